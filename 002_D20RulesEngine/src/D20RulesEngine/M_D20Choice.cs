@@ -1,0 +1,202 @@
+using System.Runtime.InteropServices;
+
+namespace D20RulesEngine
+{
+	public unsafe partial class M_D20Choice
+	{
+		public D20Choice * wrapped;
+
+		public M_D20Choice(D20Choice * _wrapped)
+		{
+			wrapped = _wrapped;
+		}
+
+		/// <summary>
+		/// The rule pointer is read without a null check on wrapped, unlike ChosenLost.
+		/// </summary>
+		public InternalRule * rule => *(InternalRule**)((byte*)wrapped + 600);
+
+		/// <summary>
+		/// Gives an empty string, never null, when the rule has no comment text.
+		/// </summary>
+		public string comment
+		{
+			get
+			{
+				string result;
+				if (Module1.GetStringTableText((StringTableStr*)((byte*)rule + 8)) == null)
+				{
+					result = "";
+				}
+				else
+				{
+					result = new string(Module1.GetStringTableText((StringTableStr*)((byte*)rule + 8)));
+				}
+				return result;
+			}
+		}
+
+		public uint lose_count => (uint)(*(int*)((byte*)wrapped + 48));
+
+		/// <summary>
+		/// Returns null when no choice is wrapped, rather than dereferencing it.
+		/// </summary>
+		public CharElement * ChosenLost()
+		{
+			CharElement* result2;
+			if (wrapped == null)
+			{
+				result2 = null;
+			}
+			else
+			{
+				result2 = *(CharElement**)((byte*)wrapped + 56);
+			}
+			CharElement* result = result2;
+			return result;
+		}
+
+		public void ChooseToLose(RulesElement * elem)
+		{
+			Module1.SetChoiceLostElement(wrapped, elem);
+		}
+
+		public bool optional => *((byte*)wrapped + 16) != 0;
+
+		public bool existing => *((byte*)wrapped + 24) != 0;
+
+		public CharElement * parent => *(CharElement**)((byte*)wrapped + 12);
+
+		/// <summary>
+		/// Gives an empty string when the choice has no type.
+		/// </summary>
+		public string type_english
+		{
+			get
+			{
+				string result;
+				if (type == null)
+				{
+					result = "";
+				}
+				else
+				{
+					result = new string(*(char**)((byte*)type + 12));
+				}
+				return result;
+			}
+		}
+
+		public void Choose(D20Workspace ws, string m_str)
+		{
+			Module1.SetChoiceText(wrapped, ws, m_str);
+		}
+
+		public void Choose(RulesElement * elem)
+		{
+			Module1.SetChoiceElement(wrapped, elem);
+		}
+
+		public void Choose(int index)
+		{
+			Module1.SetChoiceIndex(wrapped, index);
+		}
+
+		public RulesElement * ChooseCustom(D20Workspace ws, string name, string url)
+		{
+			RulesElement* result = Module1.CreateCustomChoice(wrapped, ws, name, url);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool AutoComplete(D20Workspace ws)
+		{
+			bool result = Module1.ValidateChoice(wrapped, ws);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool PerPageAutoComplete(D20Workspace ws)
+		{
+			bool result = Module1.ValidateChoiceStrict(wrapped, ws);
+			return result;
+		}
+
+		public RulesElement * ChosenElement()
+		{
+			RulesElement* result = Module1.GetChosenElement(wrapped);
+			return result;
+		}
+
+		public CharLevel * Level()
+		{
+			CharLevel* result = Module1.GetChoiceLevel(wrapped);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool Selected(uint index)
+		{
+			bool result = Module1.IsChoiceSelected(wrapped, index);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool Legal(uint index)
+		{
+			bool result = Module1.IsChoiceLegal(wrapped, index);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool IsLegalChoice()
+		{
+			bool result = Module1.IsLegalChoice(wrapped);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool IsChoiceMade(D20Workspace ws)
+		{
+			// Checks against the workspace's current character.
+			bool result = Module1.IsChoiceMade(wrapped, ws.character);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool IsChoiceMade(D20Character * character)
+		{
+			bool result = Module1.IsChoiceMade(wrapped, character);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool IsUserEdit()
+		{
+			bool result = Module1.IsUserEditChoice(wrapped);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool Remove(D20Workspace ws)
+		{
+			bool result = Module1.RemoveChoice(wrapped, ws);
+			return result;
+		}
+
+		/// <summary>
+		/// Unlike comment, this passes the text to the string constructor without a null check.
+		/// </summary>
+		public string Category()
+		{
+			string result = new string(Module1.GetStringTableText((StringTableStr*)((byte*)wrapped + 592)));
+			return result;
+		}
+
+		public CharElement * chelem()
+		{
+			CharElement* result = *(CharElement**)((byte*)wrapped + 596);
+			return result;
+		}
+	}
+}

@@ -1,0 +1,974 @@
+using System;
+using D20RulesEngine;
+
+internal partial class Module1
+{
+    private const int RuleTypeRequiresFeat = 3;
+    private const int RuleTypeRepeatedReferral = 4;
+    private const int RuleTypeReferral = 5;
+
+    /// <summary>
+    /// Returns true if any comma-separated item of hasList satisfies ees against list; leading
+    /// whitespace of each item is skipped, and an empty or all-whitespace remainder yields false.
+    /// </summary>
+    internal static unsafe bool MatchesAnyCommaItem(char* list, char* hasList)
+    {
+        while (true)
+        {
+            while (iswspace((ushort)(*hasList)) != 0)
+            {
+                hasList = hasList + 1;
+            }
+            if (*hasList == 0)
+            {
+                return false;
+            }
+            // The comma is overwritten with a terminator so the single item can be compared as its
+            // own string, then put back at 33; the input buffer must be writable and is left
+            // unchanged on return.
+            char* p = FindCharInString(hasList, ',');
+            if (p == null)
+            {
+                return ees(list, hasList);
+            }
+            *p = '\0';
+            bool flag1 = ees(list, hasList);
+            *p = ',';
+            if (flag1)
+            {
+                return true;
+            }
+            hasList = p + 1;
+        }
+    }
+
+    /// <summary>
+    /// Same walk as MatchesAnyCommaItem, but an item matches when it occurs anywhere inside list
+    /// (case-insensitive substring), not by ees.
+    /// </summary>
+    internal static unsafe bool ContainsAnyCommaItem(char* list, char* hasList)
+    {
+        while (true)
+        {
+            while (iswspace((ushort)(*hasList)) != 0)
+            {
+                hasList = hasList + 1;
+            }
+            if (*hasList == 0)
+            {
+                return false;
+            }
+            char* p = FindCharInString(hasList, ',');
+            if (p == null)
+            {
+                return stristr(list, hasList) != null;
+            }
+            *p = '\0';
+            bool flag1 = stristr(list, hasList) != null;
+            *p = ',';
+            if (flag1)
+            {
+                return true;
+            }
+            hasList = p + 1;
+        }
+    }
+
+    /// <summary>
+    /// An element counts as belonging to itself, so passing the same pointer for both arguments
+    /// always returns true.
+    /// </summary>
+    internal static unsafe bool ElementHasCategory(RulesElement* elem, RulesElement* category)
+    {
+        if (elem == category)
+        {
+            return true;
+        }
+        // The category count lives at offset 612 and the category pointers start at offset 100,
+        // four bytes apiece; the count must not exceed the slots stored there.
+        uint count = (uint)(*(int*)((sbyte*)elem + 612));
+        for (uint num = 0; num < count; num++)
+        {
+            RulesElement* obj = *(RulesElement**)((sbyte*)elem + 100 + (int)(num * 4));
+            if (category == obj)
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+
+    internal static unsafe bool IsMatchingParentRule(D20Workspace ws, CharElement* parent, CharLevel* level, RulesElement* elem, CategoryMatch* match)
+    {
+        // The element's rules type at offset 64 must equal the database type at offset 40 before
+        // the parent is looked at at all.
+        if (*(int*)((sbyte*)elem + 64) != *(int*)((sbyte*)ws.db + 40))
+        {
+            return false;
+        }
+        if (parent == null)
+        {
+            return false;
+        }
+        RulesElement* rulesElement = GetCharElementRules(parent);
+        // Besides the parent's type check, the element must be takeable at this level and pass
+        // both eex and eey on the match.
+        return *(int*)((sbyte*)rulesElement + 64) == *(int*)((sbyte*)ws.db + 36)
+            && CanTakeElementAtLevel(ws.character, *(RulesElement**)((sbyte*)ws.character + 2196), level)
+            && eex(ws, elem)
+            && eey(match);
+    }
+
+    internal static unsafe bool IsMatchingClassRule(D20Workspace ws, CharElement* parent, CharLevel* level, RulesElement* elem, CategoryMatch* match)
+    {
+        if (*(int*)((sbyte*)elem + 64) != *(int*)((sbyte*)ws.db + 40))
+        {
+            return false;
+        }
+        if (parent == null)
+        {
+            return false;
+        }
+        RulesElement* rulesElement = GetCharElementRules(parent);
+        // Unlike the parent-rule test, the parent's rules element must be the exact pointer stored
+        // at character offset 2212, and no eey check on the match is made.
+        return rulesElement == *(RulesElement**)((sbyte*)ws.character + 2212)
+            && CanTakeElementAtLevel(ws.character, *(RulesElement**)((sbyte*)ws.character + 2208), level)
+            && eex(ws, elem);
+    }
+
+    internal static unsafe bool IsDbTypeWithFlag(D20Workspace ws, RulesElement* elem)
+    {
+        int rulesType = *(int*)((sbyte*)elem + 64);
+        // Only the two database types at offsets 72 and 76 are considered; the flag byte at offset
+        // 25 must also be set.
+        if (rulesType == *(int*)((sbyte*)ws.db + 72) || rulesType == *(int*)((sbyte*)ws.db + 76))
+        {
+            if (*((byte*)elem + 25) != 0)
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+
+    internal static unsafe bool IsElementEnabled(D20Workspace ws, RulesElement* elem)
+    {
+        if (*((byte*)elem + 24) != 0)
+        {
+            return true;
+        }
+        // Byte 24 alone enables the element; otherwise byte 25 must be set and the element's first
+        // field must equal the database value at offset 12.
+        return *((byte*)elem + 25) != 0 && *(int*)elem == *(int*)((sbyte*)ws.db + 12);
+    }
+
+    internal static unsafe bool HasElementName(D20Workspace ws, RulesElement* elem)
+    {
+        bool flag = efk(ws, elem, GetStringTableText((StringTableStr*)((sbyte*)elem + 40)));
+        return flag;
+    }
+
+    internal static unsafe void ShiftChoicesByOffset(D20Workspace ws, RulesTypeDB* db, int start, int end, int offset)
+    {
+        for (D20Choice* choice = *(D20Choice**)((sbyte*)ws.character + 552); choice != null; choice = *(D20Choice**)((sbyte*)choice + 4))
+        {
+            if (*(RulesTypeDB**)((sbyte*)choice + 20) != db)
+            {
+                continue;
+            }
+            // Both bounds are inclusive: a choice at exactly start or end is moved. Choices
+            // belonging to other type databases are left alone.
+            if (GetChoiceOffset(choice) >= start && GetChoiceOffset(choice) <= end)
+            {
+                AdjustChoiceOffset(choice, offset);
+            }
+        }
+    }
+
+    internal static unsafe void FreeInternalRule(InternalRule* rule)
+    {
+        free((void*)rule);
+    }
+
+    internal static unsafe void FreeRulesElement(RulesElement* elem)
+    {
+        // The two buffers at offsets 88 and 92 are freed before efs runs and before the element
+        // itself, since they are reached through the element.
+        if (*(void**)((sbyte*)elem + 88) != null)
+        {
+            free(*(void**)((sbyte*)elem + 88));
+        }
+        if (*(void**)((sbyte*)elem + 92) != null)
+        {
+            free(*(void**)((sbyte*)elem + 92));
+        }
+        efs(elem);
+        free((void*)elem);
+    }
+
+    internal static unsafe void FreeD20Type(D20Type* type)
+    {
+        if (type == null)
+        {
+            return;
+        }
+        // Recurses into both child links at offsets 0 and 4 before freeing the node, so the whole
+        // tree below this node is released; a null node ends the recursion.
+        FreeD20Type(*(D20Type**)type);
+        FreeD20Type(*(D20Type**)((sbyte*)type + 4));
+        free((void*)type);
+    }
+
+    internal static unsafe void* DeletePrereqBlock(PrereqBlock* p, uint t)
+    {
+        ReleasePrereqGroup(p);
+        // Bit 0 of t decides whether the block's own storage is deleted; the group is released
+        // either way and the pointer is returned regardless.
+        if ((t & 1) != 0)
+        {
+            delete((void*)p);
+        }
+        void* voidPointer = (void*)p;
+        return voidPointer;
+    }
+
+    internal static unsafe void ClearTypeDbEntries(RulesTypeDB* db)
+    {
+        uint count = (uint)(*(int*)((sbyte*)db + 16));
+        for (uint num = 0; num < count; num++)
+        {
+        }
+    }
+
+    internal static unsafe void ClearRulesDbTypes(RulesDB* db)
+    {
+        // The type databases form a singly linked list through their first field; the extra
+        // database at offset 12 is handled separately and may be null.
+        for (RulesTypeDB* rulesTypeDBPointer = *(RulesTypeDB**)((sbyte*)db + 8); rulesTypeDBPointer != null; rulesTypeDBPointer = *(RulesTypeDB**)rulesTypeDBPointer)
+        {
+            ClearTypeDbEntries(rulesTypeDBPointer);
+        }
+        if (*(RulesTypeDB**)((sbyte*)db + 12) != null)
+        {
+            ClearTypeDbEntries(*(RulesTypeDB**)((sbyte*)db + 12));
+        }
+    }
+
+    internal static unsafe void ReleaseRulesDbTypes(RulesDB* db)
+    {
+        for (RulesTypeDB* rulesTypeDBPointer = *(RulesTypeDB**)((sbyte*)db + 8); rulesTypeDBPointer != null; rulesTypeDBPointer = *(RulesTypeDB**)rulesTypeDBPointer)
+        {
+            ega(rulesTypeDBPointer);
+        }
+        if (*(RulesTypeDB**)((sbyte*)db + 12) != null)
+        {
+            ega(*(RulesTypeDB**)((sbyte*)db + 12));
+        }
+    }
+
+    internal static unsafe InternalRule* AllocInternalRule(D20Workspace ws)
+    {
+        // The rule block is 1732 bytes and zero-filled, then its type at offset 4 is set to 8.
+        // Returns null if allocation fails.
+        InternalRule* internalRulePointer = (InternalRule*)malloc(1732);
+        if (internalRulePointer != null)
+        {
+            memset((void*)internalRulePointer, 0, 1732);
+            *(int*)((sbyte*)internalRulePointer + 4) = 8;
+        }
+        InternalRule* internalRulePointer1 = internalRulePointer;
+        return internalRulePointer1;
+    }
+
+    internal static unsafe D20Type* FindD20TypeByName(D20Workspace ws, char* type)
+    {
+        D20Type* d20TypePointer = egh(ws, type, wcslen(type));
+        return d20TypePointer;
+    }
+
+    internal static unsafe RulesElement* ReleaseElementStrings(RulesElement* p)
+    {
+        // Each string table reference held by the element is cleared; the element itself is not
+        // freed, and the same pointer is returned for chaining.
+        ClearStringTableRef((StringTableStr*)((sbyte*)p + 16));
+        ClearStringTableRef((StringTableStr*)((sbyte*)p + 20));
+        ClearStringTableRef((StringTableStr*)((sbyte*)p + 28));
+        ClearStringTableRef((StringTableStr*)((sbyte*)p + 36));
+        ClearStringTableRef((StringTableStr*)((sbyte*)p + 40));
+        ClearStringTableRef((StringTableStr*)((sbyte*)p + 44));
+        ClearStringTableRef((StringTableStr*)((sbyte*)p + 48));
+        ClearStringTableRef((StringTableStr*)((sbyte*)p + 52));
+        ClearStringTableRef((StringTableStr*)((sbyte*)p + 56));
+        ClearStringTableRef((StringTableStr*)((sbyte*)p + 60));
+        ClearStringTableRef((StringTableStr*)((sbyte*)p + 72));
+        ClearStringTableRef((StringTableStr*)((sbyte*)p + 76));
+        ClearStringTableRef((StringTableStr*)((sbyte*)p + 96));
+        return p;
+    }
+
+    internal static unsafe void LinkElementToTable(D20Workspace ws, RulesElement* elem)
+    {
+        // Prepends the element to the chain kept in its name's table entry: its next link at
+        // offset 8 takes the old head, then the entry points to it.
+        StringTableEntryStruct* stringTableEntryStructPointer = GetStringTableEntry((StringTableStr*)((sbyte*)elem + 40));
+        *(RulesElement**)((sbyte*)elem + 8) = *(RulesElement**)((sbyte*)stringTableEntryStructPointer + 8);
+        *(RulesElement**)((sbyte*)stringTableEntryStructPointer + 8) = elem;
+    }
+
+    internal static unsafe bool ValidateStringTable(StringTableStruct* table, RulesDB* db)
+    {
+        bool flag = true;
+        return flag;
+    }
+
+    internal static unsafe long GetUnixTime(long* _Time)
+    {
+        long num = _time64(_Time);
+        return num;
+    }
+
+    internal static unsafe CharElement* FindCharElementByName(D20Character* character, StringTableStruct* table, StringTableStr* table_name, D20Type* type)
+    {
+        // A name with no text cannot match, so the search is skipped.
+        if (GetStringTableText(table_name) == null)
+        {
+            return null;
+        }
+        for (CharElement* charElementPointer = *(CharElement**)((sbyte*)character + 24); charElementPointer != null; charElementPointer = *(CharElement**)((sbyte*)charElementPointer + 4))
+        {
+            // A character element matches when its rules element's name at offset 40 or 44 equals
+            // table_name, and, when type is given, its type equals it. The first match in list
+            // order wins.
+            if (GetCharElementRules(charElementPointer) != null
+                && (StringTableRefEquals((StringTableStr*)((sbyte*)GetCharElementRules(charElementPointer) + 40), table_name)
+                    || StringTableRefEquals((StringTableStr*)((sbyte*)GetCharElementRules(charElementPointer) + 44), table_name))
+                && (type == null || *(D20Type**)((sbyte*)GetCharElementRules(charElementPointer) + 64) == type))
+            {
+                return charElementPointer;
+            }
+        }
+        return null;
+    }
+
+    internal static unsafe RulesElementMod* FindRulesElementMod(D20Character* character, RulesElement* elem, StringTableStr* field)
+    {
+        if (character != null)
+        {
+            for (RulesElementMod* rulesElementModPointer = *(RulesElementMod**)((sbyte*)character + 572); rulesElementModPointer != null; rulesElementModPointer = *(RulesElementMod**)rulesElementModPointer)
+            {
+                // Overrides are keyed by both the element and the field name; the first match in
+                // the list is returned.
+                if (*(RulesElement**)((sbyte*)rulesElementModPointer + 4) == elem && StringTableRefEquals((StringTableStr*)((sbyte*)rulesElementModPointer + 8), field))
+                {
+                    return rulesElementModPointer;
+                }
+            }
+        }
+        return null;
+    }
+
+    /// <summary>
+    /// Returns the length of the leading run of letters; a non-letter first character counts as a
+    /// one-character token, and an empty string gives 0.
+    /// </summary>
+    internal static unsafe uint GetIdentifierLength(char* start)
+    {
+        if (*start == 0)
+        {
+            return 0;
+        }
+        if (iswalpha((ushort)(*start)) == 0)
+        {
+            return 1;
+        }
+        char* charPointer = start;
+        while (*charPointer != 0 && iswalpha((ushort)(*charPointer)) != 0)
+        {
+            charPointer = charPointer + 1;
+        }
+        return (uint)(charPointer - start);
+    }
+
+    internal static unsafe int FindAbilityIndex(AbilityBlock* abilities, char* start, uint len)
+    {
+        uint count = (uint)(*(int*)abilities);
+        for (uint num = 0; num < count; num++)
+        {
+            // Ability names are pointers stored from offset 260, four bytes apiece.
+            char* abilityName = *(char**)((sbyte*)abilities + 260 + (int)(num * 4));
+            // The name must match in length as well as case-insensitively, so "Str" will not match
+            // "Strength".
+            if (wcslen(abilityName) == len && _wcsnicmp(abilityName, start, len) == 0)
+            {
+                return (int)num;
+            }
+        }
+        return -1;
+    }
+
+    internal static unsafe void InitChoiceForElement(D20Choice* p, RulesElement* elem)
+    {
+        *(int*)((sbyte*)p + 28) = -1;
+        *(RulesElement**)((sbyte*)p + 32) = elem;
+        dnm(p);
+        cyd(p);
+    }
+
+    internal static string StripFivePrefix(string originalTitle)
+    {
+        // Assumes the title has at least five characters; a shorter one throws
+        // ArgumentOutOfRangeException.
+        string str = originalTitle.Substring(5);
+        return str;
+    }
+
+    internal static unsafe void CollectUserEditNotes(D20Workspace ws)
+    {
+        string userEditComment = null;
+        string str = null;
+        string statValue = null;
+        string statComment = null;
+        // Levels 1 to 30 are scanned; the first missing level ends the whole scan, so later levels
+        // are never reached.
+        for (uint num1 = 1; num1 <= 30; num1++)
+        {
+            CharLevel* charLevelPointer = ws.GetLevel(num1);
+            if (charLevelPointer == null)
+            {
+                return;
+            }
+            for (uint num = 0; num < ws.UserEditCount(charLevelPointer); num++)
+            {
+                userEditComment = ws.GetUserEditComment(charLevelPointer, num);
+                if (string.IsNullOrEmpty(userEditComment))
+                {
+                    userEditComment = "<unlabeled>";
+                }
+                // Edits that are not stat edits keep the plain "UserEdit" text.
+                str = "UserEdit";
+                if (ws.GetStatUserEdit(charLevelPointer, num, ref statValue, ref statComment))
+                {
+                    str = "";
+                    // A value without a leading sign is shown with "+", so "2" becomes "+2
+                    // comment" and "-1" stays "-1 comment". An empty statValue would throw here.
+                    if (statValue[0] != '+' && statValue[0] != '-')
+                    {
+                        str = "+";
+                    }
+                    str = string.Concat(str, string.Concat(string.Concat(statValue, " "), statComment));
+                }
+                ws.characterNotes.Add(new CharacterNote("Stat Notes", str, userEditComment));
+            }
+        }
+    }
+
+    internal static unsafe void CollectHouseRuleNotes(D20Workspace ws)
+    {
+        RulesElement* rulesElementPointer;
+        CharElement* charElementPointer = null;
+        while (true)
+        {
+            charElementPointer = ws.IterateCharElements(charElementPointer, 0);
+            if (charElementPointer == null)
+            {
+                break;
+            }
+            rulesElementPointer = ws.CharToRulesElement(charElementPointer);
+            if (rulesElementPointer == null)
+            {
+                continue;
+            }
+            // Only custom rules elements are listed as house rules; elements without rules data
+            // are skipped.
+            if (!ws.RulesElementCustom(rulesElementPointer))
+            {
+                continue;
+            }
+            ws.characterNotes.Add(new CharacterNote("House Rules", ws.RulesElementName(rulesElementPointer), ws.RulesElementDescription(rulesElementPointer)));
+        }
+    }
+
+    internal static unsafe void CollectItemNotes(D20Workspace ws)
+    {
+        CharLoot* charLootPointer;
+        string str = null;
+        charLootPointer = null;
+        while (true)
+        {
+            charLootPointer = ws.IterateCharLoot(charLootPointer);
+            if (charLootPointer == null)
+            {
+                break;
+            }
+            // Loot with a zero count, or with no note, adds no entry.
+            if (ws.CharLootCount(charLootPointer) < 1)
+            {
+                continue;
+            }
+            str = ws.CharLootNote(charLootPointer);
+            if (string.IsNullOrEmpty(str))
+            {
+                continue;
+            }
+            ws.characterNotes.Add(new CharacterNote("Item Notes", ws.CharLootName(charLootPointer), str));
+        }
+    }
+
+    internal static bool ContainsChannelDivinity(string text)
+    {
+        // Lower-cases the text, so the match ignores case; a null text throws.
+        bool flag = text.ToLower().Contains("channel divinity");
+        return flag;
+    }
+
+    internal static unsafe bool IsClassFeatureChoice(D20Workspace ws, RulesElement* elem)
+    {
+        bool flag;
+        if (ContainsChannelDivinity(ws.RulesElementField(elem, "_PARSED_CLASS_FEATURE")))
+        {
+            flag = true;
+        }
+        else if (ContainsChannelDivinity(ws.RulesElementField(elem, "Hybrid Talent Options")))
+        {
+            flag = true;
+        }
+        else
+        {
+            flag = false;
+        }
+        return flag;
+    }
+
+    internal static unsafe D20Choice* FindChoiceByName(D20Character* character, StringTableStruct* table, StringTableStr* name)
+    {
+        for (D20Choice* d20ChoicePointer1 = *(D20Choice**)((sbyte*)character + 552); d20ChoicePointer1 != null; d20ChoicePointer1 = *(D20Choice**)((sbyte*)d20ChoicePointer1 + 4))
+        {
+            // The choice's name is the string reference at offset 12 of the block whose pointer is
+            // at offset 600.
+            if (StringTableRefEquals((StringTableStr*)(*(sbyte**)((sbyte*)d20ChoicePointer1 + 600) + 12), name))
+            {
+                return d20ChoicePointer1;
+            }
+        }
+        return null;
+    }
+
+    internal static bool IsLevelInRange(int minLevel, int maxLevel, int actualLevel)
+    {
+        // Zero means unbounded: a missing minimum becomes 1 and a missing maximum 30. Both bounds
+        // are inclusive, so min 0, max 0 accepts levels 1 to 30.
+        if (minLevel == 0)
+        {
+            minLevel = 1;
+        }
+        if (maxLevel == 0)
+        {
+            maxLevel = 30;
+        }
+        return actualLevel >= minLevel && actualLevel <= maxLevel;
+    }
+
+    internal static unsafe bool ParseTypeWithCategory(D20Workspace ws, char* str, uint len, D20Type** type, char** category)
+    {
+        *category = null;
+        char* charPointer = FindCharInString(str, ':');
+        if (charPointer != null)
+        {
+            uint num = (uint)(charPointer - str);
+            // Text after a colon is split off as a category only when the colon lies within len;
+            // for "Feat:Divine" with len 11, the type is "Feat" (len 4) and the category "Divine".
+            // An unknown category fails the whole parse.
+            if (num < len)
+            {
+                *category = GetEntryString(ws.table, charPointer + 1, len - num - 1);
+                if (*category == null)
+                {
+                    return false;
+                }
+                len = num;
+            }
+        }
+        *type = egh(ws, str, len);
+        return *type != null;
+    }
+
+    internal static unsafe bool SetCharacterElementOverride(D20Workspace ws, RulesElement* elem, StringTableStr* field, StringTableStr* newval)
+    {
+        RulesElementMod* rulesElementModPointer;
+        for (rulesElementModPointer = *(RulesElementMod**)((sbyte*)ws.character + 572); rulesElementModPointer != null; rulesElementModPointer = *(RulesElementMod**)rulesElementModPointer)
+        {
+            if (*(RulesElement**)((sbyte*)rulesElementModPointer + 4) == elem && StringTableRefEquals((StringTableStr*)((sbyte*)rulesElementModPointer + 8), field))
+            {
+                // An existing override for the same element and field is updated in place rather
+                // than duplicated.
+                CopyStringTableRef((StringTableStr*)((sbyte*)rulesElementModPointer + 12), newval);
+                return true;
+            }
+        }
+        // A new 16-byte record is pushed at the head of the character's override list; a failed
+        // allocation returns false with nothing changed.
+        rulesElementModPointer = (RulesElementMod*)malloc(16);
+        if (rulesElementModPointer == null)
+        {
+            return false;
+        }
+        *(RulesElement**)((sbyte*)rulesElementModPointer + 4) = elem;
+        CopyStringTableRef((StringTableStr*)((sbyte*)rulesElementModPointer + 8), field);
+        CopyStringTableRef((StringTableStr*)((sbyte*)rulesElementModPointer + 12), newval);
+        *(RulesElementMod**)rulesElementModPointer = *(RulesElementMod**)((sbyte*)ws.character + 572);
+        *(RulesElementMod**)((sbyte*)ws.character + 572) = rulesElementModPointer;
+        return true;
+    }
+
+    internal static unsafe D20Choice* ResolveReplacedChoice(D20Workspace ws, D20Choice* orig)
+    {
+        CharElement* charElementPointer = *(CharElement**)((sbyte*)orig + 596);
+        // Only elements flagged at byte 12 as replaced are followed; otherwise the original choice
+        // stands.
+        if (*((byte*)charElementPointer + 12) == 0)
+        {
+            return orig;
+        }
+        D20Choice* d20ChoicePointer = null;
+        while (true)
+        {
+            d20ChoicePointer = ws.IterateReplaceChoices(d20ChoicePointer);
+            if (d20ChoicePointer == null)
+            {
+                break;
+            }
+            CharElement* charElementPointer1 = *(CharElement**)((sbyte*)d20ChoicePointer + 56);
+            RulesElement* rulesElementPointer = cxy(d20ChoicePointer);
+            if (charElementPointer == charElementPointer1 && rulesElementPointer != null)
+            {
+                // Follows replacements recursively, so a chain of replacements ends at the last
+                // choice found; a replacement with no rules element is skipped.
+                return ResolveReplacedChoice(ws, d20ChoicePointer);
+            }
+        }
+        return orig;
+    }
+
+    internal static unsafe bool ApplyRuleChildren(D20Workspace ws, CharElement* me, InternalRule* rule, CharElement*** child)
+    {
+        // Rule types other than the three handled here add no children and count as success.
+        int ruleType = *(int*)((sbyte*)rule + 4);
+        switch (ruleType)
+        {
+            case RuleTypeRequiresFeat:
+                {
+                    // The required feat must exist in the rules before a child is created; if
+                    // either lookup or creation fails, the rule fails.
+                    RulesElement* rulesElementPointer = efg(ws, GetStringTableText((StringTableStr*)((sbyte*)rule + 12)), *(D20Type**)((sbyte*)rule + 16));
+                    if (rulesElementPointer == null)
+                    {
+                        return false;
+                    }
+                    CharElement* charElementPointer = eio(ws.character, me, child, RulestextOption.RESOLVE_REQUIRESFEAT1);
+                    if (charElementPointer == null)
+                    {
+                        return false;
+                    }
+                    break;
+                }
+            case RuleTypeRepeatedReferral:
+                {
+                    int count = *(int*)((sbyte*)rule + 584);
+                    // The repeat count is at offset 584; a count of zero or less adds nothing and
+                    // succeeds, and the first failing child stops the loop.
+                    for (int num = 0; num < count; num++)
+                    {
+                        if (eio(ws.character, me, child, RulestextOption.RESOLVE_REQUIRESFEAT2) == null)
+                        {
+                            return false;
+                        }
+                    }
+                    break;
+                }
+            case RuleTypeReferral:
+                {
+                    if (eio(ws.character, me, child, RulestextOption.RESOLVE_REFERRAL) == null)
+                    {
+                        return false;
+                    }
+                    break;
+                }
+        }
+        return true;
+    }
+
+    internal static unsafe char* FindLastChar(char* _Str, char _Ch)
+    {
+        char* charPointer = enj(_Str, _Ch);
+        return charPointer;
+    }
+
+    internal static unsafe StatMax* ResetStatMax(StatMax* p)
+    {
+        // Clears the name reference, zeroes the value at offset 4 and the byte at offset 8.
+        ClearStringTableRef((StringTableStr*)p);
+        *(int*)((sbyte*)p + 4) = 0;
+        *((sbyte*)p + 8) = 0;
+        return p;
+    }
+
+    internal static unsafe void* DestroyStatList(std.BonusList* p, uint t)
+    {
+        eju(p);
+        if ((t & 1) != 0)
+        {
+            delete((void*)p);
+        }
+        void* voidPointer = (void*)p;
+        return voidPointer;
+    }
+
+    internal static unsafe int ComputeStatAddValue(D20Workspace ws, CharLevel* level, D20StatAdd* add, std.BonusList* type_max)
+    {
+        int num = *(int*)((sbyte*)add + 40);
+        // With no stat reference at offset 44, the base value at offset 40 is used as is.
+        // Otherwise the stat value, or its ability modifier when byte 48 is set, is multiplied by
+        // that base; for a modifier of 3 and a base of 2 the result is 6.
+        if (*(int*)((sbyte*)add + 44) != 0)
+        {
+            num = ejn(ws, level, *(int*)((sbyte*)add + 44), type_max);
+            if (*((byte*)add + 48) != 0)
+            {
+                num = AbilityModifier(num);
+                // When byte 49 is set the modifier is raised to at least 1, so a modifier of -1
+                // gives 1.
+                if (*((byte*)add + 49) != 0 && num < 1)
+                {
+                    num = 1;
+                }
+            }
+            num = num * *(int*)((sbyte*)add + 40);
+        }
+        int num1 = num;
+        return num1;
+    }
+
+    internal static unsafe bool IsEmptyListState(std.ListState* p)
+    {
+        return *(int*)((sbyte*)p + 24) == 0;
+    }
+
+    internal static unsafe std.BonusList.ListIterator* MakeBeginIterator(std.BonusList* p, std.BonusList.ListIterator* t)
+    {
+        InitIterator(t, *NodePointerSlot(*(std.ListNodeTypes._Node**)((sbyte*)p + 20)), p);
+        std.BonusList.ListIterator* mwPointer = t;
+        return mwPointer;
+    }
+
+    internal static unsafe std.BonusList.ListIterator* MakeEndIterator(std.BonusList* p, std.BonusList.ListIterator* t)
+    {
+        InitIterator(t, *(std.ListNodeTypes._Node**)((sbyte*)p + 20), p);
+        std.BonusList.ListIterator* mwPointer = t;
+        return mwPointer;
+    }
+
+    internal static unsafe std.BonusList.ListIterator* ClearIterator(std.BonusList.ListIterator* p)
+    {
+        ResetIteratorState((std.BonusList.ListIteratorBase*)p);
+        return p;
+    }
+
+    internal static unsafe StatMax** GetIteratorValuePtr(std.BonusList.ListIterator* p)
+    {
+        StatMax** statMaxPointer = GetIteratorValueSlot((std.BonusList.ListIteratorBase*)p);
+        return statMaxPointer;
+    }
+
+    internal static unsafe bool IteratorEquals(std.BonusList.ListIteratorBase* p, std.BonusList.ListIteratorBase* _Right)
+    {
+        // Both iterators must be valid and belong to the same container before their nodes are
+        // compared.
+        if (!IteratorIsValid((std._Iterator_base_aux*)p) || !IteratorEquals((std._Iterator_base_aux*)p, (std._Iterator_base_aux*)_Right))
+        {
+            _invalid_parameter_noinfo();
+        }
+        return *(std.ListNodeTypes._Node**)((sbyte*)p + 4) == *(std.ListNodeTypes._Node**)((sbyte*)_Right + 4);
+    }
+
+    internal static unsafe bool IteratorNotEquals(std.BonusList.ListIteratorBase* p, std.BonusList.ListIteratorBase* _Right)
+    {
+        return !IteratorEquals(p, _Right);
+    }
+
+    internal static unsafe void ClearStatList(std.BonusList* p)
+    {
+        ClearListNodes(p);
+        // The head node at offset 20 must be emptied of elements before its link slots are
+        // destroyed and it is released; the head pointer is then set to null.
+        DestroySlot((std.ListNodeMapping*)((sbyte*)p + 12), NodePointerSlot(*(std.ListNodeTypes._Node**)((sbyte*)p + 20)));
+        DestroySlot((std.ListNodeMapping*)((sbyte*)p + 12), NodePointerSlotOffset(*(std.ListNodeTypes._Node**)((sbyte*)p + 20)));
+        DeallocateNode((std.ListNodeAllocator*)((sbyte*)p + 8), *(std.ListNodeTypes._Node**)((sbyte*)p + 20), 1);
+        *(std.ListNodeTypes._Node**)((sbyte*)p + 20) = null;
+    }
+
+    internal static unsafe std.BonusList.ListIterator* InitIterator(std.BonusList.ListIterator* p, std.ListNodeTypes._Node* _Pnode, std.BonusList* _Plist)
+    {
+        InitIteratorState((std.BonusList.ListIteratorBase*)p, _Pnode, _Plist);
+        return p;
+    }
+
+    internal static unsafe std.BonusList.ListIterator* AdvanceIteratorValue(std.BonusList.ListIterator* p)
+    {
+        AdvanceIterator((std.BonusList.ListIteratorBase*)p);
+        std.BonusList.ListIterator* mwPointer = p;
+        return mwPointer;
+    }
+
+    internal static unsafe std.BonusList.ListIteratorBase* ResetIteratorState(std.BonusList.ListIteratorBase* p)
+    {
+        ResetIteratorWrapper((std.IteratorWrapper*)p);
+        *(std.ListNodeTypes._Node**)((sbyte*)p + 4) = null;
+        return p;
+    }
+
+    internal static unsafe StatMax** GetIteratorValueSlot(std.BonusList.ListIteratorBase* p)
+    {
+        if (!IteratorIsValid((std._Iterator_base_aux*)p))
+        {
+            _invalid_parameter_noinfo();
+        }
+        // Reading through the end iterator, which sits on the head node, is rejected as an invalid
+        // parameter.
+        if (*(std.ListNodeTypes._Node**)((sbyte*)p + 4) == *(std.ListNodeTypes._Node**)((sbyte*)dae((std._Iterator_base_aux*)p) + 20))
+        {
+            _invalid_parameter_noinfo();
+        }
+        StatMax** statMaxPointer = GetNodeValueSlot(*(std.ListNodeTypes._Node**)((sbyte*)p + 4));
+        return statMaxPointer;
+    }
+
+    internal static unsafe std.IteratorWrapper* ResetIteratorWrapper(std.IteratorWrapper* p)
+    {
+        ResetIteratorAdapter((std.IteratorAdapter*)p);
+        return p;
+    }
+
+    internal static unsafe std.IteratorAdapter* ResetIteratorAdapter(std.IteratorAdapter* p)
+    {
+        InitIteratorBase((std._Iterator_base_aux*)p);
+        return p;
+    }
+
+    internal static unsafe StatMax** GetNodeValueSlot(std.ListNodeTypes._Node* _Pnode)
+    {
+        StatMax** statMaxPointer = (StatMax**)((sbyte*)_Pnode + 8);
+        return statMaxPointer;
+    }
+
+    internal static unsafe void ClearListNodes(std.BonusList* p)
+    {
+        std.ListNodeTypes._Node* nodePointer = *NodePointerSlot(*(std.ListNodeTypes._Node**)((sbyte*)p + 20));
+        *NodePointerSlot(*(std.ListNodeTypes._Node**)((sbyte*)p + 20)) = *(std.ListNodeTypes._Node**)((sbyte*)p + 20);
+        *NodePointerSlotOffset(*(std.ListNodeTypes._Node**)((sbyte*)p + 20)) = *(std.ListNodeTypes._Node**)((sbyte*)p + 20);
+        *(int*)((sbyte*)p + 24) = 0;
+        while (nodePointer != *(std.ListNodeTypes._Node**)((sbyte*)p + 20))
+        {
+            // The next link is read before the node is released, as the node cannot be read
+            // afterwards.
+            std.ListNodeTypes._Node* nodePointer1 = *NodePointerSlot(nodePointer);
+            DestroyListNode((std.ListNodeAllocator*)((sbyte*)p + 8), nodePointer);
+            DeallocateNode((std.ListNodeAllocator*)((sbyte*)p + 8), nodePointer, 1);
+            nodePointer = nodePointer1;
+        }
+    }
+
+    internal static unsafe std.BonusList.ListIteratorBase* InitIteratorState(std.BonusList.ListIteratorBase* p, std.ListNodeTypes._Node* _Pnode, std.BonusList* _Plist)
+    {
+        ResetIteratorWrapper((std.IteratorWrapper*)p);
+        *(std.ListNodeTypes._Node**)((sbyte*)p + 4) = _Pnode;
+        if (_Plist == null)
+        {
+            _invalid_parameter_noinfo();
+        }
+        BindIteratorToContainer((std._Iterator_base_aux*)p, (std._Container_base_aux*)_Plist);
+        return p;
+    }
+
+    internal static unsafe std.BonusList.ListIteratorBase* AdvanceIterator(std.BonusList.ListIteratorBase* p)
+    {
+        if (!IteratorIsValid((std._Iterator_base_aux*)p))
+        {
+            _invalid_parameter_noinfo();
+        }
+        if (*(std.ListNodeTypes._Node**)((sbyte*)p + 4) == *(std.ListNodeTypes._Node**)((sbyte*)dae((std._Iterator_base_aux*)p) + 20))
+        {
+            _invalid_parameter_noinfo();
+        }
+        *(std.ListNodeTypes._Node**)((sbyte*)p + 4) = *NodePointerSlot(*(std.ListNodeTypes._Node**)((sbyte*)p + 4));
+        std.BonusList.ListIteratorBase* mvPointer = p;
+        return mvPointer;
+    }
+
+    internal static unsafe std.ListNodeTypes._Node* GetIteratorNode(std.BonusList.ListIteratorBase* p)
+    {
+        std.ListNodeTypes._Node* nodePointer = *(std.ListNodeTypes._Node**)((sbyte*)p + 4);
+        return nodePointer;
+    }
+
+    internal static unsafe uint GetListMaxSize(std.BonusList* p)
+    {
+        uint num = GetMaxCapacity((std.AllocatorBase*)((sbyte*)p + 16));
+        return num;
+    }
+
+    internal static unsafe void AssignStatMaxPointer(std.AllocatorBase* p, StatMax** _Ptr, StatMax** _Val)
+    {
+        AllocateStatMaxSlot(_Ptr, _Val);
+    }
+
+    internal static unsafe void DestroyListNode(std.ListNodeAllocator* p, std.ListNodeTypes._Node* _Ptr)
+    {
+        DestroyNodeNoop(_Ptr);
+    }
+
+    internal static unsafe uint GetMaxCapacity(std.AllocatorBase* p)
+    {
+        uint maxCount = 0x3fffffff;
+        uint num;
+        if (0 < maxCount)
+        {
+            num = maxCount;
+        }
+        else
+        {
+            num = 1;
+        }
+        return num;
+    }
+
+    internal static unsafe void AllocateStatMaxSlot(StatMax** _Ptr, StatMax** _Val)
+    {
+        void* voidPointer = (void*)_Ptr;
+        StatMax** statMaxPointer = (StatMax**)PlacementNew(4, voidPointer);
+        if (statMaxPointer != null)
+        {
+            *statMaxPointer = *_Val;
+        }
+    }
+
+    internal static unsafe void DestroyNodeNoop(std.ListNodeTypes._Node* _Ptr)
+    {
+    }
+
+    internal static unsafe StringTableStruct* AllocStringTable()
+    {
+        // The table holds 65536 four-byte slots, 262144 bytes in all, each set to zero; returns
+        // null if allocation fails.
+        StringTableStruct* stringTableStructPointer = (StringTableStruct*)malloc(262144);
+        if (stringTableStructPointer != null)
+        {
+            for (uint num = 0; num < 65536; num++)
+            {
+                *(int*)((sbyte*)stringTableStructPointer + (int)(num * 4)) = 0;
+            }
+        }
+        StringTableStruct* stringTableStructPointer1 = stringTableStructPointer;
+        return stringTableStructPointer1;
+    }
+}

@@ -1,0 +1,420 @@
+using D20RulesEngine;
+using System.Runtime.InteropServices;
+
+internal unsafe partial class Module1
+{
+	/// <summary>
+	/// Frees a node's two children first, then the node itself; the first two pointer slots of an
+	/// entry are its left and right child links.
+	/// </summary>
+	internal static void FreeEntryTree(StringTableEntryStruct * entry)
+	{
+		StringTableEntryStruct** children = (StringTableEntryStruct**)entry;
+		if (children[0] != null)
+		{
+			FreeEntryTree(children[0]);
+		}
+		if (children[1] != null)
+		{
+			FreeEntryTree(children[1]);
+		}
+		free(entry);
+	}
+
+	/// <summary>
+	/// A table is an array of 65536 bucket roots, each the root of a binary tree; every tree is
+	/// freed before the array itself.
+	/// </summary>
+	internal static void FreeStringTable(StringTableStruct * table)
+	{
+		if (table != null)
+		{
+			StringTableEntryStruct** chain = (StringTableEntryStruct**)table;
+			for (uint i = 0u; i < 65536; i++)
+			{
+				if (chain[i] != null)
+				{
+					FreeEntryTree(chain[i]);
+				}
+			}
+			free(table);
+		}
+	}
+
+	/// <summary>
+	/// Zeroes the fields at byte offsets 8, 12 and 16 of every node but keeps the nodes and their
+	/// strings, so later lookups still find the same entries.
+	/// </summary>
+	internal static void ClearEntryTree(StringTableEntryStruct * entry)
+	{
+		StringTableEntryStruct** children = (StringTableEntryStruct**)entry;
+		if (children[0] != null)
+		{
+			ClearEntryTree(children[0]);
+		}
+		if (children[1] != null)
+		{
+			ClearEntryTree(children[1]);
+		}
+		*(int*)((byte*)entry + 8) = 0;
+		*(int*)((byte*)entry + 16) = 0;
+		*(int*)((byte*)entry + 12) = 0;
+	}
+
+	internal static void ClearStringTable(StringTableStruct * table)
+	{
+		if (table != null)
+		{
+			StringTableEntryStruct** chain = (StringTableEntryStruct**)table;
+			for (uint i = 0u; i < 65536; i++)
+			{
+				if (chain[i] != null)
+				{
+					ClearEntryTree(chain[i]);
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// Orders an entry against a key case-insensitively; when the first length characters match,
+	/// the shorter string sorts first, so a key that is a prefix of a stored name stays distinct
+	/// from it.
+	/// </summary>
+	internal static int CompareEntry(char* str, StringTableEntryStruct * entry, uint length)
+	{
+		char* value = (char*)((byte*)entry + 28);
+		int num = _wcsnicmp(str, value, length);
+		if (num != 0)
+		{
+			return num;
+		}
+		uint num2 = wcslen(value);
+		if (length > num2)
+		{
+			return 1;
+		}
+		if (length < num2)
+		{
+			return -1;
+		}
+		return 0;
+	}
+
+	/// <summary>
+	/// A djb2-style hash over lowercased characters, so case variants land in the same bucket; the
+	/// result is kept below 65536 to index the bucket array.
+	/// </summary>
+	internal static uint HashBucket(char* str, uint length)
+	{
+		uint num;
+		uint  n = 5381u;
+		while (true)
+		{
+			uint num4 = length;
+			length--;
+			if (num4 <= 0u)
+			{
+				break;
+			}
+			char c = *str;
+			str++;
+			int num2 = (int)towlower((ushort)c);
+			n = (n << 5) + n + (uint)num2;
+		}
+		num = n % 65536;
+		return num;
+	}
+
+	/// <summary>
+	/// Rewrites U+2019 (right single quote) to an ASCII apostrophe in place, so the caller's buffer
+	/// changes and both spellings map to one entry.
+	/// </summary>
+	internal static StringTableEntryStruct * FindOrAddEntry(StringTableStruct * table, char* str, uint length, bool search_only)
+	{
+		StringTableEntryStruct* result2;
+		for (uint num = 0u; num < length; num++)
+		{
+			if (str[num] == 8217)
+			{
+				str[num] = '\'';
+			}
+		}
+		uint num2 = HashBucket(str, length);
+		// Walks the bucket's tree by comparison sign: negative goes to the left slot, positive to
+		// the right, until a match or an empty slot.
+		StringTableEntryStruct** ptr6 = (StringTableEntryStruct**)table + num2;
+		while (*ptr6 != null)
+		{
+			int num3 = CompareEntry(str, *ptr6, length);
+			if (num3 == 0)
+			{
+				result2 = *ptr6;
+				return result2;
+			}
+			StringTableEntryStruct** ptr3;
+			if (num3 < 0)
+			{
+				ptr3 = (StringTableEntryStruct**)*ptr6;
+			}
+			else
+			{
+				ptr3 = (StringTableEntryStruct**)*ptr6 + 1;
+			}
+			ptr6 = ptr3;
+		}
+		// The empty slot reached is where a new entry belongs, so inserting there keeps the tree
+		// ordered.
+		if (search_only)
+		{
+			result2 = null;
+		}
+		else
+		{
+			*ptr6 = CreateEntry(table, str, length);
+			result2 = *ptr6;
+		}
+		return result2;
+	}
+
+
+	internal static StringTableEntryStruct * FindOrAddEntry(StringTableStruct * table, char* str, uint length)
+	{
+		StringTableEntryStruct* result = FindOrAddEntry(table, str, length, false);
+		return result;
+	}
+
+	internal static StringTableEntryStruct * FindEntry(StringTableStruct * table, char* str, uint len)
+	{
+		StringTableEntryStruct* result = FindOrAddEntry(table, str, len, true);
+		return result;
+	}
+
+	internal static StringTableEntryStruct * FindOrAddEntry(StringTableStruct * table, char* str)
+	{
+		StringTableEntryStruct* result = FindOrAddEntry(table, str, wcslen(str));
+		return result;
+	}
+
+	/// <summary>
+	/// This calls the adding overload, so an unknown string is inserted rather than returning null.
+	/// </summary>
+	internal static char* GetEntryString(StringTableStruct * table, char* str)
+	{
+		char* result2;
+		StringTableEntryStruct* ptr = FindOrAddEntry(table, str);
+		if (ptr != null)
+		{
+			result2 = (char*)((byte*)ptr + 28);
+		}
+		else
+		{
+			result2 = null;
+		}
+		char* result = result2;
+		return result;
+	}
+
+	internal static char* GetEntryString(StringTableStruct * table, char* str, uint length)
+	{
+		char* result2;
+		StringTableEntryStruct* ptr = FindOrAddEntry(table, str, length);
+		if (ptr != null)
+		{
+			result2 = (char*)((byte*)ptr + 28);
+		}
+		else
+		{
+			result2 = null;
+		}
+		char* result = result2;
+		return result;
+	}
+
+	/// <summary>
+	/// Appends the rule at the tail of the element's singly linked rule list, keeping insertion
+	/// order; the new rule's next link is cleared first.
+	/// </summary>
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool AddRule(CharLevel * level, InternalRule * rule)
+	{
+		InternalRule* ptr;
+		InternalRule* ptr2 = null;
+		ptr = *(InternalRule**)((byte*)GetCharElementRules(*(CharElement**)((byte*)level + 20)) + 80);
+		while (ptr != null)
+		{
+			ptr2 = ptr;
+			ptr = *(InternalRule**)ptr;
+		}
+		*(InternalRule**)rule = null;
+		if (ptr2 != null)
+		{
+			*(InternalRule**)ptr2 = rule;
+		}
+		else
+		{
+			*(InternalRule**)((byte*)GetCharElementRules(*(CharElement**)((byte*)level + 20)) + 80) = rule;
+		}
+		return true;
+	}
+
+	internal static void DecrementDepth(D20XML.XMLParse * p)
+	{
+		// The decrement is skipped at zero, so the value never goes negative.
+		int* position = (int*)((byte*)p + 528);
+		if ((uint)*position > 0u)
+		{
+			*position = *position - 1;
+		}
+	}
+
+	internal static D20XML.Tag * InitTag(D20XML.Tag * p)
+	{
+		*(int *)p = 0;
+		*(int *)((byte*)p + 4) = 0;
+		*(int *)((byte*)p + 8) = 0;
+		*(int *)((byte*)p + 12) = 0;
+		*(int *)((byte*)p + 16) = 0;
+		return p;
+	}
+
+	/// <summary>
+	/// Bit 1 of t decides whether the tag's storage is deleted as well as cleared; the pointer is
+	/// returned either way.
+	/// </summary>
+	internal static void * FreeTag(D20XML.Tag * p, uint t)
+	{
+		ClearTag(p);
+		if ((t & 1) != 0)
+		{
+			delete(p);
+		}
+		void* result = p;
+		return result;
+	}
+
+
+	/// <summary>
+	/// Loops until a non-space character, so it relies on ReadChar producing one eventually.
+	/// </summary>
+	[return: MarshalAs(UnmanagedType.U2)]
+	internal static char ReadNonWhitespace(D20XML.XMLParse * p)
+	{
+		while (true)
+		{
+			char c = ReadChar(p);
+			if (iswspace(c) == 0)
+			{
+				char result = c;
+				return result;
+			}
+		}
+	}
+
+	/// <summary>
+	/// Each attribute node owns two heap strings in slots 1 and 2, freed before the node; the next
+	/// pointer is read before the node is freed.
+	/// </summary>
+	internal static void FreeAttributeList(D20XML.TagAttribute * list)
+	{
+		while (list != null)
+		{
+			D20XML.TagAttribute* next = *(D20XML.TagAttribute**)list;
+			void** fields = (void**)list;
+			if (fields[1] != null)
+			{
+				free(fields[1]);
+			}
+			if (fields[2] != null)
+			{
+				free(fields[2]);
+			}
+			free((void*)list);
+			list = next;
+		}
+	}
+
+	internal static void ResetTag(char** tag, D20XML.TagAttribute** attr_list)
+	{
+		if (*tag != null)
+		{
+			free(*tag);
+		}
+		*tag = null;
+		FreeAttributeList(*attr_list);
+		*attr_list = null;
+	}
+
+	internal static D20XML.XMLParse * InitParser(D20XML.XMLParse * p, char* filename)
+	{
+		*(char**)p = filename;
+		*(int*)((byte*)p + 4) = 1;
+		*(int*)((byte*)p + 8) = 0;
+		*(char**)((byte*)p + 524) = null;
+		*(int*)((byte*)p + 528) = 0;
+		return p;
+	}
+
+	internal static D20XML.Tag * ParseTag(D20XML.XMLParse * p)
+	{
+		D20XML.Tag *result2;
+		bool flag = FindTagStart(p);
+		result2 = null;
+		if (flag)
+		{
+			result2 = ReadTag(p);
+		}
+		D20XML.Tag* result = result2;
+		return result;
+	}
+
+	/// <summary>
+	/// The same djb2 scheme as HashBucket but case-sensitive and unreduced, so the whole 32-bit
+	/// value is returned.
+	/// </summary>
+	internal static uint GenerateHash(char* str, uint length)
+	{
+		uint result;
+		uint  num = 5381u;
+		while (true)
+		{
+			uint num2 = length;
+			length--;
+			if (num2 <= 0u)
+			{
+				break;
+			}
+			int num3 = *(ushort *)str;
+			str++;
+			num = (num << 5) + num + (uint)num3;
+		}
+		result = num;
+		return result;
+	}
+
+	/// <summary>
+	/// Hashes the text from the current position to the end; an unloadable file gives 0, which
+	/// cannot be told apart from a file whose hash is 0.
+	/// </summary>
+	internal static uint FileHash(char* filename)
+	{
+		D20XML.XMLParse *ptr2 = LoadXmlFile(filename);
+		uint result;
+		if (ptr2 == null)
+		{
+			result = 0u;
+		}
+		else
+		{
+			char* start = *(char**)((byte*)ptr2 + 524);
+			int position = *(int*)((byte*)ptr2 + 528);
+			uint result2 = GenerateHash(start + position, (uint)(*(int*)((byte*)ptr2 + 532) - position));
+			if (ptr2 != null)
+			{
+				DestroyXmlParser(ptr2, 1u);
+			}
+			result = result2;
+		}
+		return result;
+	}
+}

@@ -1,0 +1,4 @@
+namespace Solid.Patcher
+{
+    public delegate void MaintenanceHandler(string packageName, int userHandle, PatcherMaintenanceOptionsParam maintenanceOptionsParam);
+}

@@ -1,0 +1,12 @@
+namespace Solid.Patcher
+{
+    public enum PatcherPackageDescriptorTypes : int
+    {
+        /// <summary>
+        /// Zero means no type was assigned.
+        /// </summary>
+        Invalid = 0,
+        Required,
+        Optional
+    }
+}

@@ -1,0 +1,10 @@
+namespace RulesEngineCommon
+{
+    /// <summary>
+    /// Non-generic form for wrappers whose owner is any rules engine wrapper.
+    /// </summary>
+    public abstract class RulesEnginePropertyWrapperBase : RulesEnginePropertyWrapperBase<IRulesEnginePropertyWrapper>
+    {
+    }
+
+}

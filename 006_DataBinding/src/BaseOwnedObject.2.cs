@@ -1,0 +1,8 @@
+namespace DataBinding
+{
+    /// <summary>
+    /// Non-generic form, using object as the type argument.
+    /// </summary>
+    public class BaseOwnedObject : BaseOwnedObject<object>
+    { }
+}
