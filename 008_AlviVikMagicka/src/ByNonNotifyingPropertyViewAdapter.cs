@@ -1,5 +1,4 @@
 using System;
-using AlviVik.Magicka.Extensions;
 
 namespace AlviVik.Magicka
 {

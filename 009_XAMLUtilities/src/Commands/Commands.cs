@@ -22,7 +22,6 @@ using System.Reflection;
 using System.Windows.Documents;
 using System.Windows.Controls;
 using XAMLUtilities.ResourceKeys;
-using XAMLUtilities.Editing.Commands;
 
 namespace XAMLUtilities.Commands
 {

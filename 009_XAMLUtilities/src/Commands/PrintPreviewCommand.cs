@@ -5,7 +5,6 @@ using XAMLUtilities.NotificationProperties;
 using XAMLUtilities.NotificationProperties.Interfaces;
 using XAMLUtilities.Attributes;
 using XAMLUtilities.OwnedObjects;
-using XAMLUtilities.Utility;
 using XAMLUtilities.UIHelpers.Interfaces;
 using XAMLUtilities.ResourceKeys;
 using XAMLUtilities.Selectors;

@@ -4,7 +4,6 @@ using XAMLUtilities.NotificationProperties.Interfaces;
 using XAMLUtilities.Attributes;
 using XAMLUtilities.OwnedObjects;
 using XAMLUtilities.ResourceKeys;
-using XAMLUtilities.Utility;
 using XAMLUtilities.ViewModel;
 using StandardIconKeys=XAMLUtilities.ResourceKeys.StandardIconKeys;
 

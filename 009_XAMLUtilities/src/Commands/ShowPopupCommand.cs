@@ -1,7 +1,6 @@
 using System;
 using XAMLUtilities.NotificationProperties;
 using XAMLUtilities.NotificationProperties.Interfaces;
-using XAMLUtilities.Utility;
 using XAMLUtilities.ViewModel;
 
 namespace XAMLUtilities.Commands {

@@ -8,25 +8,15 @@ using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using XAMLUtilities.NotificationProperties;
 using XAMLUtilities.NotificationProperties.Interfaces;
-using XAMLUtilities.Utility;
 using Attributes=XAMLUtilities.Attributes;
-using Interfaces=XAMLUtilities.Controls.Interfaces;
-using Indexers=XAMLUtilities.Indexers;
 using Commands=XAMLUtilities.Commands;
 using Converters=XAMLUtilities.Converters;
 using GeneralHelpers=XAMLUtilities.GeneralHelpers;
-using Input=XAMLUtilities.Input;
-using InputHelpers=XAMLUtilities.InputHelpers;
 using OwnedObjects=XAMLUtilities.OwnedObjects;
-using Panels=XAMLUtilities.Panels;
-using RecentFiles=XAMLUtilities.RecentFiles;
 using ResourceKeys=XAMLUtilities.ResourceKeys;
-using Search=XAMLUtilities.Search;
 using Selectors=XAMLUtilities.Selectors;
-using SerializationHelpers=XAMLUtilities.SerializationHelpers;
 using State=XAMLUtilities.State;
 using UIHelpers=XAMLUtilities.UIHelpers;
-using Undo=XAMLUtilities.Undo;
 using ViewModel=XAMLUtilities.ViewModel;
 
 namespace XAMLUtilities.Controls {

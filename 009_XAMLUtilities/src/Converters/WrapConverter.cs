@@ -1,10 +1,8 @@
 using System;
-using XAMLUtilities.DebugViews;
 using System.Windows.Data;
 using System.Windows;
 using XAMLUtilities.ViewModel.Interfaces;
 using XAMLUtilities.GeneralHelpers;
-using XAMLUtilities.Multiplexers.Interfaces;
 using System.Windows.Markup;
 using XAMLUtilities.ViewModel;
 using System.Globalization;

@@ -3,16 +3,12 @@ using System.Collections.Generic;
 using XAMLUtilities.Editing;
 using XAMLUtilities.Attributes;
 using XAMLUtilities.NotificationProperties;
-using XAMLUtilities.ComponentModel;
 using XAMLUtilities.GeneralHelpers;
-using XAMLUtilities.XMLData;
 using System.Windows.Data;
 using XAMLUtilities.Extensions;
 using System.Windows;
 using System.Windows.Markup;
 using System.Collections;
-using XAMLUtilities.Bindings;
-using XAMLUtilities.DataStorage;
 
 namespace XAMLUtilities.EditableViews
 {

@@ -1,5 +1,4 @@
 using XAMLUtilities.ViewModel;
-using XAMLUtilities.DataStorage;
 
 namespace XAMLUtilities.EditableViews
 {

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using XAMLUtilities.Editing;
-using XAMLUtilities.ComponentModel;
 using System.ComponentModel;
 using System.Collections;
-using XAMLUtilities.DataStorage;
 using XAMLUtilities.NotificationProperties;
 using System.Windows.Controls;
 

@@ -4,24 +4,17 @@ using System.Linq;
 using XAMLUtilities.ViewModel;
 using XAMLUtilities.NotificationProperties;
 using System.Collections;
-using XAMLUtilities.Bindings;
 using System.ComponentModel;
 using XAMLUtilities.WeakReferenceUtilities;
 using System.Windows.Data;
 using XAMLUtilities.Attributes;
 using System.Reflection;
 using XAMLUtilities.Extensions.Interfaces;
-using XAMLUtilities.MultiplicityAttributes;
 using System.Windows.Markup;
-using XAMLUtilities.IListInterfaceHelpers;
-using XAMLUtilities.ExceptionHandlers;
 using XAMLUtilities.GeneralHelpers;
 using System.Linq.Expressions;
 using System.Windows;
-using XAMLUtilities.Bindings.Interfaces;
-using XAMLUtilities.Bindings.Interfaces.MultiBindings;
 using XAMLUtilities.Commands.Interfaces;
-using XAMLUtilities.DataStorage;
 
 namespace XAMLUtilities.Editing
 {

@@ -6,7 +6,6 @@ using XAMLUtilities.Editing.Interfaces;
 using XAMLUtilities.OwnedObjects.Interfaces;
 using XAMLUtilities.ViewModel.Interfaces;
 using System.Windows.Documents;
-using XAMLUtilities.DebugViews;
 using XAMLUtilities.ViewModel;
 using XAMLUtilities.Selectors;
 using XAMLUtilities.Editing;

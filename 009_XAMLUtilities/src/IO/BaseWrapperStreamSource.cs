@@ -1,6 +1,5 @@
 using System.IO;
 using XAMLUtilities.IO.Interfaces;
-using XAMLUtilities.ObjectModel;
 
 namespace XAMLUtilities.IO
 {

@@ -6,7 +6,6 @@ using System.Windows.Documents;
 using XAMLUtilities.GeneralHelpers;
 using XAMLUtilities.NotificationProperties;
 using XAMLUtilities.NotificationProperties.Interfaces;
-using XAMLUtilities.ObjectModel;
 using XAMLUtilities.OwnedObjects.Interfaces;
 using XAMLUtilities.UIHelpers.Interfaces;
 using XAMLUtilities.ViewModel.Interfaces;

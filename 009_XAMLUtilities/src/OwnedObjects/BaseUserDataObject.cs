@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using XAMLUtilities.Attributes;
-using XAMLUtilities.ElementFactories;
 using XAMLUtilities.GeneralHelpers;
 using XAMLUtilities.NotificationProperties;
 using XAMLUtilities.NotificationProperties.Interfaces;
@@ -9,7 +8,6 @@ using XAMLUtilities.ViewModel.Interfaces;
 using XAMLUtilities.IO;
 using XAMLUtilities.IO.Interfaces;
 using XAMLUtilities.OwnedObjects.Interfaces;
-using XAMLUtilities.ReflectionHelpers;
 using XAMLUtilities.OwnedObjects;
 
 namespace XAMLUtilities.OwnedObjects

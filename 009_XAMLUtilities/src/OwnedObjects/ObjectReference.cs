@@ -9,7 +9,6 @@ using XAMLUtilities.IO;
 using XAMLUtilities.NotificationProperties;
 using XAMLUtilities.NotificationProperties.Interfaces;
 using XAMLUtilities.OwnedObjects.Interfaces;
-using XAMLUtilities.ReflectionHelpers;
 using XAMLUtilities.ViewModel.Interfaces;
 
 namespace XAMLUtilities.OwnedObjects

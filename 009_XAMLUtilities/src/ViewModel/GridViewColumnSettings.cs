@@ -5,7 +5,6 @@ using XAMLUtilities.WeakReferenceUtilities;
 using System.Windows;
 using System.Windows.Controls;
 using XAMLUtilities.Controls;
-using XAMLUtilities.GeneralHelpers.Exceptions;
 using XAMLUtilities.NotificationProperties;
 using XAMLUtilities.NotificationProperties.Interfaces;
 

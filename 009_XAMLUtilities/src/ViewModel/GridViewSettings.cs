@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using XAMLUtilities.Attributes;
 using XAMLUtilities.GeneralHelpers;
-using XAMLUtilities.GeneralHelpers.Exceptions;
 using System.Windows.Controls;
 using XAMLUtilities.NotificationProperties;
 

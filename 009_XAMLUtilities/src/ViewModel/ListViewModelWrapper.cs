@@ -6,7 +6,6 @@ using XAMLUtilities.GeneralHelpers;
 using XAMLUtilities.NotificationProperties;
 using XAMLUtilities.State;
 using XAMLUtilities.State.Interfaces;
-using XAMLUtilities.Validation;
 using XAMLUtilities.ViewModel.Interfaces;
 using XAMLUtilities.WeakReferenceUtilities;
 

@@ -1,16 +1,13 @@
 using System;
 using XAMLUtilities.ViewModel.Interfaces;
-using XAMLUtilities.DebugViews;
 using System.Windows;
 using XAMLUtilities.Attributes;
 using XAMLUtilities.GeneralHelpers;
-using XAMLUtilities.Multiplexers.Interfaces;
 using System.Windows.Markup;
 using XAMLUtilities.OwnedObjects;
 using XAMLUtilities.OwnedObjects.Interfaces;
 using XAMLUtilities.Editing;
 using XAMLUtilities.Editing.Interfaces;
-using XAMLUtilities.ContentLoaders;
 using XAMLUtilities.NotificationProperties;
 using XAMLUtilities.NotificationProperties.Interfaces;
 
