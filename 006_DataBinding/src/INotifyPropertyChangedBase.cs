@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 using System.ComponentModel;
+using System.Linq.Expressions;
 
 namespace DataBinding
 {
@@ -83,6 +84,22 @@ namespace DataBinding
         {
             return UpdatePropertyValue<TOwnerType, TValueType>(propertyName, ref currentValue, newValue, null);
         }
+
+		// Forms without type arguments, for bare and base. calls; a lambda names the property.
+		public bool UpdatePropertyValue<TValueType>(string propertyName, ref TValueType currentValue, TValueType newValue, Action<TValueType> valueChanged = null)
+		{
+			return UpdatePropertyValue<object, TValueType>(propertyName, ref currentValue, newValue, valueChanged);
+		}
+
+		public bool UpdatePropertyValue<TValueType>(Expression<Func<TValueType>> property, ref TValueType currentValue, TValueType newValue)
+		{
+			return UpdatePropertyValue<object, TValueType>(((MemberExpression)property.Body).Member.Name, ref currentValue, newValue);
+		}
+
+		public bool UpdatePropertyValue<TOwnerType, TValueType>(Expression<Func<TOwnerType, TValueType>> property, ref TValueType currentValue, TValueType newValue)
+		{
+			return UpdatePropertyValue<TOwnerType, TValueType>(((MemberExpression)property.Body).Member.Name, ref currentValue, newValue);
+		}
 
 		public void InvalidateProperty(string propertyName)
 		{
