@@ -50,25 +50,3 @@ namespace Solid.Patcher
 		public int AvailableVersion;
 	}
 }
-
-namespace Solid.Patcher
-{
-	using System;
-
-	public delegate void PostProcessEventHandler(String packageName,
-			int userHandle, out bool waitForProcess, PatcherPostProcessParam postProcess);
-	/// <summary>
-	/// The out flags must be assigned by every handler before returning, as C# requires for out
-	/// parameters.
-	/// </summary>
-	public delegate void PreProcessEventHandler(String packageName,
-			int userHandle, out bool waitForProcess, out bool performCopy,
-			out bool performDelete, PatcherPreProcessParam preProcess);
-	public delegate void StateChangeEventHandler(String packageName,
-			int userHandle, PatcherStateChangeParam patcherStateChange);
-	public delegate void StatusEventHandler(String packageName, int userHandle,
-			PatcherStatus patcherStatus);
-	public delegate void UpdateAvailableEventHandler(String packageName,
-			int userHandle, PatcherUpdateAvailableParam updateAvailable);
-	public delegate void PerformRestartEventHandler(int userHandle);
-}
