@@ -15,6 +15,7 @@ using XAMLUtilities.GeneralHelpers;
 using System.Linq.Expressions;
 using System.Windows;
 using XAMLUtilities.Commands.Interfaces;
+using XAMLUtilities.ViewModel.Interfaces;
 
 namespace XAMLUtilities.Editing
 {

@@ -19,7 +19,7 @@ namespace XAMLUtilities.Editing
     /// Editable wrapper with a name, a lazily built header and a list of editing components owned
     /// by this view model.
     /// </summary>
-    public abstract class EditableViewModel<TModelType,TOwnerType> : ViewModelBase<TModelType, TOwnerType> ,IEditableViewModel
+    public abstract class EditableViewModel<TModelType,TOwnerType> : ViewModelBase<TModelType, TOwnerType> ,IEditableViewModel, ISupportInfo
 		where TModelType:class
 		where TOwnerType : class
     {

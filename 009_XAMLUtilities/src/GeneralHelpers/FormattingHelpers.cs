@@ -345,7 +345,7 @@ namespace XAMLUtilities.GeneralHelpers {
 
 		#region Binding Helpers
 
-		static IValueConverter booleanConverter = new BooleanConverter();
+		static IValueConverter booleanConverter = new Converters.BooleanConverter();
 
 		public static TObjectType BindToBoolean<TObjectType>(this TObjectType obj, DependencyProperty property, string path) 
 			where TObjectType : DependencyObject {

@@ -292,7 +292,7 @@ namespace XAMLUtilities.GeneralHelpers
         /// The routes are tried in order. If none applies, obj itself is returned, and callers test
         /// that identity to tell a shared value from a copy.
         /// </summary>
-        public static object Clone(this object obj, object targetInstance)
+        public static object Clone(this object obj, object targetInstance = null)
         {
             {
                 var c = targetInstance as ICopyable;

@@ -156,7 +156,7 @@ namespace XAMLUtilities.IO
             serializer.Serialize(writer, data, name, expectedType, GetAdditionalSerializers(dataType, data));
         }
 
-        public static object DeserializeObject(XPathNavigator reader, object existingObject, string name, Type expectedType)
+        public static object DeserializeObject(XPathNavigator reader, object existingObject, string name = null, Type expectedType = null)
         {
             // When there is an existing object, both ExtractXmlType and the check below return its
             // type, so the object's own type always overrides the type found in the XML.

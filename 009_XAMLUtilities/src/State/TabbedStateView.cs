@@ -7,7 +7,7 @@ namespace XAMLUtilities.State
     /// <summary>
     /// Class TabbedStateView.
     /// </summary>
-    public class TabbedStateView : BaseHaveState<ViewModel.Interfaces.IWrapperViewModel>
+    public class TabbedStateView : BaseHaveState<XAMLUtilities.ViewModel.Interfaces.IWrapperViewModel>
     {
         /// <summary>
         /// Initializes a new instance of the <see cref="TabbedStateView"/> class.
@@ -20,7 +20,7 @@ namespace XAMLUtilities.State
         /// Initializes a new instance of the <see cref="TabbedStateView"/> class.
         /// </summary>
         /// <param name="model">The model.</param>
-        public TabbedStateView(ViewModel.Interfaces.IWrapperViewModel model)
+        public TabbedStateView(XAMLUtilities.ViewModel.Interfaces.IWrapperViewModel model)
             : base(model)
         {
         }
@@ -29,7 +29,7 @@ namespace XAMLUtilities.State
         /// Creates the model.
         /// </summary>
         /// <returns>IWrapperViewModel.</returns>
-        public override ViewModel.Interfaces.IWrapperViewModel CreateModel()
+        public override XAMLUtilities.ViewModel.Interfaces.IWrapperViewModel CreateModel()
         {
             return new DefaultView();
         }
@@ -84,7 +84,7 @@ namespace XAMLUtilities.State
                             {
                                 // Objects without an icon get a null icon rather than being
                                 // skipped, so every state still gets a button.
-                                object icon = obj is ViewModel.Interfaces.IHasIcon ? (obj as ViewModel.Interfaces.IHasIcon).Icon : null;
+                                object icon = obj is XAMLUtilities.ViewModel.Interfaces.IHasIcon ? (obj as XAMLUtilities.ViewModel.Interfaces.IHasIcon).Icon : null;
 
                                 commandView = new CommandView(ChangeStateCommand)
                                 {

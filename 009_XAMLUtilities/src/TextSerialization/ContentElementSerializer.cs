@@ -109,9 +109,8 @@ namespace XAMLUtilities.TextSerialization
             // single final value.
             var groups = from data in properties.Distinct()
                          let dependencyProperty = data.Value as DependencyProperty
-                         let interimValue = data.Key.GetTemporaryValue(obj, context,
-                                                                       dependencyProperty != null ? obj.GetValue(dependencyProperty) : data.Value,
-                                                                       new Dictionary<ITextAttributeHandler, object>())
+                         let interimValue = data.Key.ApplyValue(obj, context, dependencyProperty,
+                                                                       dependencyProperty != null ? obj.GetValue(dependencyProperty) : data.Value)
                          group new { data, interimValue } by data.Key.AttributeType into g
                          select g;
 

@@ -121,7 +121,7 @@ namespace XAMLUtilities.ViewModel
         {
             ICollectionView listView;
             IEnumerable valueCollection;
-            valueCollection = Model;
+            valueCollection = (IEnumerable)Model;
             listView = CollectionViewSource.GetDefaultView(valueCollection);
             return listView;
         }

@@ -17,7 +17,7 @@ namespace XAMLUtilities.ViewModel
     /// Base wrapper around a model of TModelType; IsEnabled starts true.
     /// </summary>
     [ContentProperty("Model")]
-    public class ViewModelBase<TModelType, TOwnerType> : BaseOwnedObject<TOwnerType>, IWrapperViewModel<TModelType>
+    public class ViewModelBase<TModelType, TOwnerType> : BaseOwnedObject<TOwnerType>, IWrapperViewModel<TModelType>, IComparable, ICopyable, ICloneable
         where TModelType : class
         where TOwnerType : class
     {

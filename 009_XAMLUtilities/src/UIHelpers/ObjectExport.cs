@@ -1,0 +1,83 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Windows;
+using System.Windows.Documents;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using XAMLUtilities.Commands;
+using XAMLUtilities.Controls;
+using XAMLUtilities.GeneralHelpers;
+using XAMLUtilities.NotificationProperties;
+using XAMLUtilities.UIHelpers.Interfaces;
+
+namespace XAMLUtilities.UIHelpers
+{
+    /// <summary>
+    /// Turns an object into what the copy and print commands hand on: a clipboard data object or a
+    /// printable document.
+    /// </summary>
+    public static class ObjectExport
+    {
+        /// <summary>
+        /// Printed under exported objects; the application sets it.
+        /// </summary>
+        public static string CopyrightText { get; set; } = string.Empty;
+
+        /// <summary>
+        /// The object's export document, with CopyrightText as its last paragraph.
+        /// </summary>
+        public static FlowDocument GetExportDocument(ICreateSummary summary, SummaryOptions options)
+        {
+            var document = new SummaryFlowDocument { SummaryOptions = options, DataContext = summary };
+            document.Blocks.Add(new Paragraph(new Run(CopyrightText)) { FontSize = 8 });
+            return document;
+        }
+
+        /// <summary>
+        /// Builds the data object for obj in the given clipboard formats and puts it on the clipboard.
+        /// A summary object gives its export document as text formats (RTF and text when no format is
+        /// given); any other object gives its standalone visual as an image and its name as text.
+        /// </summary>
+        public static DataObject PrepareDataObject(object obj, double width, ObservableList<string> formats)
+        {
+            var data = new DataObject();
+            var summary = obj as ICreateSummary;
+            if (summary != null)
+            {
+                var document = GetExportDocument(summary, new SummaryOptions(SummaryMode.Export));
+                if (width > 0)
+                    document.PageWidth = width;
+                var range = new TextRange(document.ContentStart, document.ContentEnd);
+                foreach (var format in formats != null && formats.Count > 0 ? formats.ToArray() : new[] { DataFormats.Rtf, DataFormats.Text })
+                {
+                    if (format == DataFormats.Text || format == DataFormats.UnicodeText)
+                    {
+                        data.SetData(format, range.Text);
+                    }
+                    else if (range.CanSave(format))
+                    {
+                        using (var stream = new MemoryStream())
+                        {
+                            range.Save(stream, format);
+                            data.SetData(format, Encoding.UTF8.GetString(stream.ToArray()));
+                        }
+                    }
+                }
+            }
+            else if (obj != null)
+            {
+                var visual = PrintPreviewCommand.BuildStandaloneVisual(obj);
+                PrintPreviewCommand.PrepareStandaloneVisual(visual, width > 0 ? width : double.PositiveInfinity, double.PositiveInfinity);
+                var size = visual.DesiredSize;
+                var bitmap = new RenderTargetBitmap((int)Math.Ceiling(Math.Max(size.Width, 1)), (int)Math.Ceiling(Math.Max(size.Height, 1)), 96, 96, PixelFormats.Pbgra32);
+                bitmap.Render(visual);
+                data.SetImage(bitmap);
+                data.SetText(obj.GetName() ?? obj.ToString());
+            }
+            Clipboard.SetDataObject(data, true);
+            return data;
+        }
+    }
+}
