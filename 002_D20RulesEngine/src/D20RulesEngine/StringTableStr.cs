@@ -6,9 +6,11 @@ using Microsoft.VisualC;
 namespace D20RulesEngine
 {
 	[Microsoft.VisualC.MiscellaneousBits(64)]
-	[StructLayout(LayoutKind.Sequential, Size = 4), CLSCompliant(false), NativeCppClass, DebugInfoInPDB]
-	public struct StringTableStr
+	[StructLayout(LayoutKind.Sequential), CLSCompliant(false), NativeCppClass, DebugInfoInPDB]
+	public unsafe struct StringTableStr
 	{
+		public char* text;
+
 		/// <summary>
 		/// Copies the table reference from t into p through Module1.
 		/// </summary>
