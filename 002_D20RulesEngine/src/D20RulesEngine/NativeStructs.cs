@@ -21,6 +21,8 @@ namespace D20RulesEngine
 		PowerSwap = 6,
 		/// <summary>The kind AllocInternalRule gives a new rule (user stat edits).</summary>
 		STATIC_INT = 8,
+		TextString = 9,	// E2: <textstring> rule
+		Drop = 10,	// E2: <drop> rule
 	}
 
 	/// <summary>65,536 bucket roots, each a binary tree of entries.</summary>
@@ -104,6 +106,8 @@ namespace D20RulesEngine
 		public D20Type* type_companion;
 		public D20Type* type_familiar;
 		public D20Type* type_godfragment;
+		public D20Type* type_tree;	// E2: root of the D20Type name tree
+		public PrereqBlock* prereqs;	// E2: NewPrereq's blocks
 	}
 
 	public unsafe struct RulesElement
@@ -254,6 +258,8 @@ namespace D20RulesEngine
 		public OptionsEngine options_engine;
 		public RulesElement* level_gate;	// @2196 must be takeable for a level-granted pick
 		public RulesElement* class_gate;	// @2208 must be takeable for a class-granted pick
+		public CharString* text_strings;	// E2: the character's text strings
+		public CharString* level_strings;	// E2: per-level strings of the whole character (null level)
 		public RulesElement* class_elem;	// @2212 the element whose children are class picks
 		public fixed int level_scores[(MaxLevel + 1) * 6];	// @2216 [level_num][6] ability scores
 
@@ -268,6 +274,7 @@ namespace D20RulesEngine
 		public int level_num;	// @12
 		public CharElement* hit_die;	// @20
 		public CharElement* skill_points;	// @24
+		public CharString* strings;	// E2: this level's per-level strings
 	}
 
 	/// <summary>60 bytes on 32-bit, zeroed by InitCharElement.</summary>
@@ -288,6 +295,7 @@ namespace D20RulesEngine
 		public int reserved48;	// @48 zeroed only
 		public D20Choice* choice;	// @52
 		public RulesElement* rules;	// @56
+		public int saved_level;	// E2: rules->level kept while the character is unlinked
 	}
 
 	public unsafe struct CharLoot
@@ -351,6 +359,7 @@ namespace D20RulesEngine
 
 	public unsafe struct CharString
 	{
+		public CharString* next;	// E2: @0 list link
 		public StringTableStr key;	// @8
 		public char* text;	// @12
 	}
@@ -424,4 +433,5 @@ public unsafe struct GrowingString
 /// <summary>The C runtime's FILE.</summary>
 public unsafe struct _iobuf
 {
+	public System.IntPtr writer;	// E2: GCHandle of the System.IO.TextWriter the file is written through
 }
