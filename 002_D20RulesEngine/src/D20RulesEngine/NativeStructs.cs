@@ -210,6 +210,7 @@ namespace D20RulesEngine
 
 	public unsafe struct D20Stat
 	{
+		public StringTableStr name; public D20StatAdd* adds; public D20Stat* next; public int @base; public int busy;	// E3: a character's stat: score base + its adds
 	}
 
 	public unsafe struct D20StatAdd
@@ -222,6 +223,7 @@ namespace D20RulesEngine
 		public D20Stat* derived_stat;	// @44
 		public byte addend_is_abilmod;	// @48
 		public byte abilmod_min_one;	// @49 raise the modifier to at least 1
+		public D20Stat* stat; public CharLevel* level; public int atlevel_min, atlevel_max; public StringTableStr requires;	// E3
 	}
 
 	public unsafe struct StatMax
@@ -248,6 +250,7 @@ namespace D20RulesEngine
 		public CharLoot* loot;
 		public RulesElementMod* mods;	// @572 per-character field overrides
 		public CharElement* grabbag;	// @576
+		public D20Stat* stats;	// E3: the character's stats (linked into the string table while it is current)
 		public byte dirty;	// @592
 		public byte complete;
 		public byte legal;
@@ -295,6 +298,7 @@ namespace D20RulesEngine
 		public int reserved48;	// @48 zeroed only
 		public D20Choice* choice;	// @52
 		public RulesElement* rules;	// @56
+		public InternalRule* rule; public RulesElement* applied;	// E3: rule that made this child slot; rules element last applied
 		public int saved_level;	// E2: rules->level kept while the character is unlinked
 	}
 
