@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
-using System.Windows;
 
 namespace D20RulesEngine
 {

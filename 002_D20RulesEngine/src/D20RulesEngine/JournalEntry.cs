@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.IO;
 using System.Xml.Serialization;
 
-using DDICharacterInterchange;
 
 namespace D20RulesEngine
 {
