@@ -151,11 +151,11 @@ namespace XAMLUtilities.Attributes
                 for (int i = 1; i < numParams; ++i)
                 {
                     gen.Emit(OpCodes.Ldarg, i);
-                    // Value-type arguments are passed on unconverted, so their types must already
-                    // match exactly.
+                    // Object arguments are cast, or unboxed for a value-type parameter; value-type
+                    // arguments are passed on unconverted, so their types must already match.
                     if (!delegateParameters[i].IsValueType)
                     {
-                        gen.Emit(OpCodes.Castclass, methodParameters[i - 1]);
+                        gen.Emit(OpCodes.Unbox_Any, methodParameters[i - 1]);
                     }
                 }
 
