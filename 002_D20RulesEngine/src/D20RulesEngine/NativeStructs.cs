@@ -370,6 +370,7 @@ namespace D20RulesEngine
 
 	public unsafe struct LineParse
 	{
+		public char* text;	public uint length;	public uint position;	public char sep;	// E2: InitLineParse
 	}
 
 	public unsafe struct CharElemLink
