@@ -126,6 +126,12 @@ namespace D20RulesEngine
 			ID = 0u;
 		}
 
+		// The IDs of a loot entry's elements, with the name the sheet shows for it.
+		public unsafe CharLootID(D20Workspace ws, CharLoot* loot) : this(ws, ws.CharLootBase(loot), ws.CharLootEnchant(loot))
+		{
+			_name = ws.CharLootName(loot);
+		}
+
 		public CharLootID()
 		{
 			_name = null;
