@@ -9,6 +9,9 @@ using XAMLUtilities.ViewModel.Interfaces;
 using XAMLUtilities.WeakReferenceUtilities;
 using Xunit;
 
+// The library's type registries are built for one (UI) thread.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 // Uses the owner-inferring this.UpdatePropertyValue forms the library itself uses.
 public class Hero : BaseOwnedObject, IDataItem
 {
