@@ -605,10 +605,10 @@ internal partial class Module1
 
 	internal unsafe static GrowingString* InitGrowingString(GrowingString* p)
 	{
-		*(sbyte*)p = 0;
-		*(int*)((nint)p + 4) = 0;
-		*(int*)((nint)p + 8) = 0;
-		*(int*)((nint)p + 12) = 0;
+		p->borrowed = 0;
+		p->buffer = null;
+		p->length = 0;
+		p->capacity = 0;
 		return p;
 	}
 
@@ -616,9 +616,9 @@ internal partial class Module1
 	{
 		// The buffer is freed only when the flag byte at offset 0 is zero and a buffer pointer is
 		// present.
-		if (*(byte*)p == 0 && *(void**)((nint)p + 4) != null)
+		if (p->borrowed == 0 && p->buffer != null)
 		{
-			free(*(void**)((nint)p + 4));
+			free(p->buffer);
 		}
 	}
 
@@ -661,46 +661,46 @@ internal partial class Module1
 
 	internal unsafe static char* GetStringTableText(StringTableStr* p)
 	{
-		char* result = *(char**)p;
+		char* result = p->text;
 		return result;
 	}
 
 	internal unsafe static string GetStringTableValue(StringTableStr* p)
 	{
-		string result = new string(*(char**)p);
+		string result = new string(p->text);
 		return result;
 	}
 
 	internal unsafe static StringTableStr* CopyStringTableRef(StringTableStr* p, StringTableStr* source)
 	{
-		*(int*)p = *(int*)source;
+		p->text = source->text;
 		StringTableStr* result = p;
 		return result;
 	}
 
 	internal unsafe static StringTableStr* AssignStringTableRef(StringTableStr* p, StringTableStr* source)
 	{
-		*(int*)p = *(int*)source;
+		p->text = source->text;
 		return p;
 	}
 
 	internal unsafe static StringTableStr* SetStringTableFromString(StringTableStr* p, string str, StringTableStruct* table)
 	{
-		*(char**)p = InternString(table, str);
+		p->text = InternString(table, str);
 		return p;
 	}
 
 	internal unsafe static StringTableStr* SetStringTableFromChars(StringTableStr* p, char* str, StringTableStruct* table)
 	{
 		char* value = str != null ? GetEntryString(table, str) : null;
-		*(char**)p = value;
+		p->text = value;
 		return p;
 	}
 
 	internal unsafe static StringTableStr* SetStringTableFromCharsLength(StringTableStr* p, char* str, uint len, StringTableStruct* table)
 	{
 		char* value = str != null ? GetEntryString(table, str, len) : null;
-		*(char**)p = value;
+		p->text = value;
 		return p;
 	}
 
@@ -710,7 +710,7 @@ internal partial class Module1
 		bool result;
 		// The entry counts as empty only when all five flag bytes and the int at offset 512 are
 		// zero.
-		if (*(byte*)((nint)p + 524) == 0 && *(byte*)((nint)p + 525) == 0 && *(byte*)((nint)p + 527) == 0 && *(byte*)((nint)p + 526) == 0 && *(byte*)((nint)p + 528) == 0 && *(int*)((nint)p + 512) == 0)
+		if (p->flags[0] == 0 && p->flags[1] == 0 && p->flags[3] == 0 && p->flags[2] == 0 && p->flags[4] == 0 && p->category.count == 0)
 		{
 			result = true;
 		}
@@ -723,24 +723,24 @@ internal partial class Module1
 
 	internal unsafe static RulesElement* GetCharElementRules(CharElement* p)
 	{
-		RulesElement* result = *(RulesElement**)((nint)p + 56);
+		RulesElement* result = p->rules;
 		return result;
 	}
 
 	internal unsafe static void SetCharElementRules(CharElement* p, RulesElement* new_elem)
 	{
-		*(RulesElement**)((nint)p + 56) = new_elem;
+		p->rules = new_elem;
 	}
 
 	internal unsafe static void SetChoiceIndex(D20Choice* ch, int index)
 	{
-		*(int*)((nint)ch + 32) = 0;
+		ch->element = null;
 		// dnm runs only when the index actually changes, before the new index is stored.
-		if (*(int*)((nint)ch + 28) != index)
+		if (ch->index != index)
 		{
 			dnm(ch);
 		}
-		*(int*)((nint)ch + 28) = index;
+		ch->index = index;
 		cyd(ch);
 	}
 
@@ -749,10 +749,10 @@ internal partial class Module1
 		// When the byte at offset 24 is set, the element is applied directly and mirrored into the
 		// linked CharElement; otherwise the choice is driven by the element's index, or -1 for
 		// null.
-		if (*(byte*)((nint)p + 24) != 0)
+		if (p->existing != 0)
 		{
 			cxx(p, elem);
-			SetCharElementRules(*(CharElement**)((nint)p + 596), cxy(p));
+			SetCharElementRules(p->chelem, cxy(p));
 		}
 		else if (elem == null)
 		{
@@ -760,7 +760,7 @@ internal partial class Module1
 		}
 		else
 		{
-			SetChoiceIndex(p, *(int*)((nint)elem + 4));
+			SetChoiceIndex(p, (int)elem->filled_size);
 		}
 	}
 
@@ -774,10 +774,10 @@ internal partial class Module1
 		int total = 0;
 		// The first int is the entry count; scores follow as consecutive ints starting at offset
 		// 4.
-		uint count = (uint)(*(int*)abilities);
+		uint count = (uint)abilities->count;
 		for (uint i = 0u; i < count; i++)
 		{
-			int value = cye(*(int*)((nint)abilities + 4 + (int)(i * 4u)));
+			int value = cye(abilities->score[i]);
 			if (value == -1)
 			{
 				return -1;
@@ -821,10 +821,10 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool HasZeroAbility(AbilityBlock* block)
 	{
-		uint count = (uint)(*(int*)block);
+		uint count = (uint)block->count;
 		for (uint i = 0u; i < count; i++)
 		{
-			if (*(int*)((nint)block + 4 + (int)(i * 4u)) == 0)
+			if (block->score[i] == 0)
 			{
 				return true;
 			}
@@ -858,14 +858,14 @@ internal partial class Module1
 
 	internal unsafe static StringTableStr* ClearStringTableRef(StringTableStr* p)
 	{
-		*(int*)p = 0;
+		p->text = null;
 		return p;
 	}
 
 	internal unsafe static StringTableStr* SetStringTableFromPointer(StringTableStr* p, StringTableStruct* table, char* str)
 	{
 		char* value = str != null ? GetEntryString(table, str) : null;
-		*(char**)p = value;
+		p->text = value;
 		return p;
 	}
 
@@ -885,7 +885,7 @@ internal partial class Module1
 			return;
 		}
 		CharLoot* loot = ws.FindLoot(base_elem, enchant_elem);
-		if (loot != null && *(int*)((nint)loot + 20) > 0)
+		if (loot != null && loot->count > 0)
 		{
 			return;
 		}
@@ -897,7 +897,7 @@ internal partial class Module1
 				return;
 			}
 			D20Currency money = new D20Currency();
-			if (!money.FromString(ws.GetPerLevelString("Carried Money", 0)))
+			if (!money.FromString(ws.GetPerLevelString("Carried Money", null)))
 			{
 				return;
 			}
@@ -912,7 +912,7 @@ internal partial class Module1
 			{
 				return;
 			}
-			ws.SetPerLevelString("Carried Money", 0, money.ToString());
+			ws.SetPerLevelString("Carried Money", null, money.ToString());
 		}
 		ws.AddEquippedLoot(base_elem, enchant_elem, num);
 		// Update runs before the second FindLoot so the newly added entry can be found.
@@ -920,9 +920,9 @@ internal partial class Module1
 		loot = ws.FindLoot(base_elem, enchant_elem);
 		// When several items were requested but the entry shows a count of 1 at offset 24, one
 		// more unenchanted copy is added.
-		if (num > 1 && loot != null && *(int*)((nint)loot + 24) == 1)
+		if (num > 1 && loot != null && loot->equip_count == 1)
 		{
-			ws.AddLoot(base_elem, 0, 0, 1);
+			ws.AddLoot(base_elem, null, 0, 1);
 			ws.Update();
 		}
 	}
@@ -952,7 +952,7 @@ internal partial class Module1
 			else
 			{
 				D20Currency money = new D20Currency();
-				if (!money.FromString(ws.GetPerLevelString("Carried Money", 0)))
+				if (!money.FromString(ws.GetPerLevelString("Carried Money", null)))
 				{
 					result = false;
 				}
@@ -995,17 +995,17 @@ internal partial class Module1
 
 	internal unsafe static RulesElementArray* InitRulesElementArray(RulesElementArray* p)
 	{
-		*(int*)((nint)p + 4) = 0;
-		*(int*)p = 0;
-		*(int*)((nint)p + 8) = 0;
+		p->capacity = 0;
+		p->count = 0;
+		p->items = null;
 		return p;
 	}
 
 	internal unsafe static void FreeRulesElementArray(RulesElementArray* p)
 	{
-		if (*(void**)((nint)p + 8) != null)
+		if (p->items != null)
 		{
-			free(*(void**)((nint)p + 8));
+			free(p->items);
 		}
 	}
 
@@ -1059,7 +1059,7 @@ internal partial class Module1
 		CharElement* ptr = null;
 		// Element categories at db offsets 80, 72 and 64 are tried in that order; the first match
 		// wins, and if none matches the reference is cleared.
-		ptr = ws.IterateCharElements(ptr, *(int*)((nint)ws.db + 80));
+		ptr = ws.IterateCharElements(ptr, ws.db->type_epicdestiny);
 		StringTableStr* result;
 		if (ptr != null)
 		{
@@ -1068,7 +1068,7 @@ internal partial class Module1
 		}
 		else
 		{
-			ptr = ws.IterateCharElements(ptr, *(int*)((nint)ws.db + 72));
+			ptr = ws.IterateCharElements(ptr, ws.db->type_paragonpath);
 			if (ptr != null)
 			{
 				czo(p, ws, GetCharElementRules(ptr));
@@ -1076,7 +1076,7 @@ internal partial class Module1
 			}
 			else
 			{
-				ptr = ws.IterateCharElements(ptr, *(int*)((nint)ws.db + 64));
+				ptr = ws.IterateCharElements(ptr, ws.db->type_class);
 				if (ptr != null)
 				{
 					czo(p, ws, GetCharElementRules(ptr));
@@ -1094,16 +1094,16 @@ internal partial class Module1
 
 	internal unsafe static char* FindCarriedLootText(D20Workspace ws)
 	{
-		CharLoot* ptr = *(CharLoot**)((nint)ws.character + 564);
+		CharLoot* ptr = ws.character->cloot_tmp;
 		while (ptr != null)
 		{
 			// Returns the text of the first carried loot with a count of at least 1 whose rules
 			// type matches the one at db offset 156; null if there is none.
-			if (*(int*)((nint)ptr + 24) >= 1 && *(int*)((nint)GetCharElementRules(*(CharElement**)((nint)ptr + 12)) + 64) == *(int*)((nint)ws.db + 156))
+			if (ptr->equip_count >= 1 && GetCharElementRules(ptr->base_elem)->type == ws.db->type_weapon)
 			{
-				return GetStringTableText((StringTableStr*)((nint)GetCharElementRules(*(CharElement**)((nint)ptr + 12)) + 40));
+				return GetStringTableText(&GetCharElementRules(ptr->base_elem)->name);
 			}
-			ptr = *(CharLoot**)ptr;
+			ptr = ptr->next;
 		}
 		return null;
 	}
@@ -1111,9 +1111,9 @@ internal partial class Module1
 	internal unsafe static void FreeXmlParseBuffer(D20XML.XMLParse* p)
 	{
 		// Offset 524 holds a buffer from AllocHGlobal; zero means none was allocated.
-		if (*(int*)((nint)p + 524) != 0)
+		if (p->buffer != null)
 		{
-			IntPtr buffer = new IntPtr(*(int*)((nint)p + 524));
+			IntPtr buffer = new IntPtr(p->buffer);
 			Marshal.FreeHGlobal(buffer);
 		}
 	}
@@ -1207,7 +1207,7 @@ internal partial class Module1
 	internal unsafe static bool StringTableRefEquals(D20RulesEngine.StringTableStr* p, D20RulesEngine.StringTableStr* source)
 	{
 		bool result;
-		if ((*(int*)p == *(int*)source))
+		if ((p->text == source->text))
 		{
 			result = true;
 		}
@@ -1220,9 +1220,9 @@ internal partial class Module1
 
 	internal unsafe static D20RulesEngine.StringTableEntryStruct* GetStringTableEntry(D20RulesEngine.StringTableStr* p)
 	{
-		// The entry header sits 28 bytes before the string text, so this is valid only for
+		// The entry header sits right before the string text, so this is valid only for
 		// pointers returned by the string table.
-		D20RulesEngine.StringTableEntryStruct* result = (D20RulesEngine.StringTableEntryStruct*)(*(byte**)p - 28);
+		D20RulesEngine.StringTableEntryStruct* result = (D20RulesEngine.StringTableEntryStruct*)p->text - 1;
 		return result;
 	}
 }
