@@ -375,9 +375,9 @@ internal partial class Module1
     /// </summary>
     internal unsafe static void ClearCategory(D20RulesEngine.Category* category)
     {
-        *(int*)((byte*)category + 512) = 0;
-        *(int*)((byte*)category + 516) = 0;
-        *(sbyte*)((byte*)category + 520) = 0;
+        category->count = 0;
+        category->number = 0;
+        category->plus = 0;
     }
 
     /// <summary>
@@ -387,20 +387,20 @@ internal partial class Module1
     /// </summary>
     internal unsafe static void CopyCategory(D20RulesEngine.Category* dest, D20RulesEngine.Category* src)
     {
-        int* count = (int*)((byte*)dest + 512);
+        int* count = &dest->count;
         *count = 0;
         // Copies the first src count entries of two parallel int arrays, one at offset 0 and one
         // at offset 256, using dest's own count field as the loop index. When the loop ends,
         // dest's count equals src's count. A src count of 0 copies no entries and leaves dest
         // count at 0.
-        while ((uint)*count < (uint)*(int*)((byte*)src + 512))
+        while ((uint)*count < (uint)src->count)
         {
-            ((int*)dest)[*count] = ((int*)src)[*count];
-            ((int*)((byte*)dest + 256))[*count] = ((int*)((byte*)src + 256))[*count];
+            dest->items[*count] = src->items[*count];
+            dest->flags[*count] = src->flags[*count];
             *count = *count + 1;
         }
-        *(int*)((byte*)dest + 516) = *(int*)((byte*)src + 516);
-        *(byte*)((byte*)dest + 520) = *(byte*)((byte*)src + 520);
+        dest->number = src->number;
+        dest->plus = src->plus;
     }
 
     internal unsafe static void AppendCategoryMatch(D20RulesEngine.CategoryMatch* match, GrowingString* result)
@@ -415,12 +415,12 @@ internal partial class Module1
     /// </summary>
     internal unsafe static void ResetCategoryMatch(D20RulesEngine.CategoryMatch* match)
     {
-        *(sbyte*)((byte*)match + 524) = 0;
-        *(sbyte*)((byte*)match + 525) = 0;
-        *(sbyte*)((byte*)match + 526) = 0;
-        *(sbyte*)((byte*)match + 527) = 0;
-        *(sbyte*)((byte*)match + 528) = 0;
-        ClearCategory((D20RulesEngine.Category*)match);
+        match->flags[0] = 0;
+        match->flags[1] = 0;
+        match->flags[2] = 0;
+        match->flags[3] = 0;
+        match->flags[4] = 0;
+        ClearCategory(&match->category);
     }
 
     /// <summary>
@@ -429,7 +429,7 @@ internal partial class Module1
     /// </summary>
     internal unsafe static void InitCategoryMatch(D20RulesEngine.CategoryMatch* match, D20RulesEngine.RulesDB* db, D20RulesEngine.RulesElement* elem)
     {
-        AddCategoryElement((D20RulesEngine.Category*)match, db, elem, 0);
+        AddCategoryElement(&match->category, db, elem, 0);
     }
 
     /// <summary>
@@ -438,25 +438,25 @@ internal partial class Module1
     /// </summary>
     internal unsafe static void CopyCategoryMatch(D20RulesEngine.CategoryMatch* match, D20RulesEngine.CategoryMatch* src)
     {
-        *(byte*)((byte*)match + 524) = *(byte*)((byte*)src + 524);
-        *(byte*)((byte*)match + 525) = *(byte*)((byte*)src + 525);
-        *(byte*)((byte*)match + 526) = *(byte*)((byte*)src + 526);
-        *(byte*)((byte*)match + 527) = *(byte*)((byte*)src + 527);
-        *(byte*)((byte*)match + 528) = *(byte*)((byte*)src + 528);
-        CopyCategory((D20RulesEngine.Category*)match, (D20RulesEngine.Category*)src);
+        match->flags[0] = src->flags[0];
+        match->flags[1] = src->flags[1];
+        match->flags[2] = src->flags[2];
+        match->flags[3] = src->flags[3];
+        match->flags[4] = src->flags[4];
+        CopyCategory(&match->category, &src->category);
     }
 
     internal unsafe static bool HasPrimaryString(D20RulesEngine.InternalRule* rule)
     {
         bool hasText;
-        hasText = GetStringTableText((D20RulesEngine.StringTableStr*)((byte*)rule + 632)) != null;
+        hasText = GetStringTableText(&rule->primary) != null;
         return hasText;
     }
 
     internal unsafe static bool HasSecondaryString(D20RulesEngine.InternalRule* rule)
     {
         bool hasText;
-        hasText = GetStringTableText((D20RulesEngine.StringTableStr*)((byte*)rule + 1168)) != null;
+        hasText = GetStringTableText(&rule->secondary) != null;
         return hasText;
     }
 
@@ -475,7 +475,7 @@ internal partial class Module1
         }
         else
         {
-            if ((*(int*)((byte*)elem + 12) == 0))
+            if ((elem->level == 0))
             {
                 result = false;
             }
@@ -484,7 +484,7 @@ internal partial class Module1
                 if ((level != null))
                 {
                     bool reached;
-                    reached = (uint)*(int*)((byte*)level + 12) >= (uint)*(int*)((byte*)elem + 12);
+                    reached = (uint)level->level_num >= (uint)elem->level;
                     result = reached;
                 }
                 else
@@ -498,7 +498,7 @@ internal partial class Module1
 
     internal unsafe static void MarkCharacterDirty(D20RulesEngine.D20Character* character)
     {
-        *(sbyte*)((byte*)character + 592) = 1;
+        character->dirty = 1;
     }
 
     /// <summary>
@@ -509,14 +509,14 @@ internal partial class Module1
     internal unsafe static void FreeCharLoot(D20RulesEngine.CharLoot* loot)
     {
         D20RulesEngine.CharElement* second;
-        D20RulesEngine.CharElement* first = *(D20RulesEngine.CharElement**)((byte*)loot + 12);
+        D20RulesEngine.CharElement* first = loot->base_elem;
         if ((first != null))
         {
             daz(first, 1u);
         }
-        if ((*(int*)((byte*)loot + 16) != 0))
+        if ((loot->enchant_elem != null))
         {
-            second = *(D20RulesEngine.CharElement**)((byte*)loot + 16);
+            second = loot->enchant_elem;
             if ((second != null))
             {
                 daz(second, 1u);
@@ -531,14 +531,14 @@ internal partial class Module1
     /// </summary>
     internal unsafe static D20RulesEngine.CharLevel* FindLevelByNumber(D20RulesEngine.D20Character* character, int levelNum)
     {
-        D20RulesEngine.CharLevel* level = *(D20RulesEngine.CharLevel**)((byte*)character + 12);
+        D20RulesEngine.CharLevel* level = character->levels;
         while (level != null)
         {
-            if ((*(int*)((byte*)level + 12) == levelNum))
+            if ((level->level_num == levelNum))
             {
                 return level;
             }
-            level = *(D20RulesEngine.CharLevel**)((byte*)level + 4);
+            level = level->next;
         }
         return null;
     }
@@ -550,21 +550,21 @@ internal partial class Module1
     /// </summary>
     internal unsafe static D20RulesEngine.CharElement* InitCharElement(D20RulesEngine.CharElement* element, D20RulesEngine.D20Character* ch, D20RulesEngine.RulesElement* elem, D20RulesEngine.CharLevel* parent)
     {
-        *(int*)element = 0;
-        *(int*)((byte*)element + 4) = 0;
-        *(int*)((byte*)element + 8) = 0;
-        *(sbyte*)((byte*)element + 12) = 0;
-        *(int*)((byte*)element + 16) = 0;
-        *(sbyte*)((byte*)element + 20) = 0;
-        *(D20RulesEngine.D20Character**)((byte*)element + 24) = ch;
-        *(D20RulesEngine.CharLevel**)((byte*)element + 28) = parent;
-        *(int*)((byte*)element + 32) = 0;
-        *(int*)((byte*)element + 36) = 0;
-        *(sbyte*)((byte*)element + 40) = 1;
-        *(int*)((byte*)element + 44) = 0;
-        *(int*)((byte*)element + 48) = 0;
-        *(int*)((byte*)element + 52) = 0;
-        *(int*)((byte*)element + 56) = 0;
+        element->sibling = null;
+        element->next = null;
+        element->parent = null;
+        element->replaced = 0;
+        element->reserved16 = 0;
+        element->reserved20 = 0;
+        element->owner = ch;
+        element->level = parent;
+        element->reserved32 = 0;
+        element->reserved36 = 0;
+        element->correct = 1;
+        element->children = null;
+        element->reserved48 = 0;
+        element->choice = null;
+        element->rules = null;
         SetCharElementRules(element, elem);
         return element;
     }
@@ -592,16 +592,16 @@ internal partial class Module1
     /// </summary>
     internal unsafe static void RemoveElementFromLevels(D20RulesEngine.D20Character* character, D20RulesEngine.CharElement* lose)
     {
-        D20RulesEngine.CharLevel* level = *(D20RulesEngine.CharLevel**)((byte*)character + 12);
-        while (level != *(D20RulesEngine.CharLevel**)((byte*)character + 16))
+        D20RulesEngine.CharLevel* level = character->levels;
+        while (level != character->current_level)
         {
-            if (level == *(D20RulesEngine.CharLevel**)((byte*)character + 12))
+            if (level == character->levels)
             {
-                dls(*(D20RulesEngine.CharElement**)((byte*)character + 576), lose);
+                dls(character->grabbag, lose);
             }
-            dls(*(D20RulesEngine.CharElement**)((byte*)level + 24), lose);
-            dls(*(D20RulesEngine.CharElement**)((byte*)level + 20), lose);
-            level = *(D20RulesEngine.CharLevel**)((byte*)level + 4);
+            dls(level->skill_points, lose);
+            dls(level->hit_die, lose);
+            level = level->next;
         }
     }
 
@@ -614,20 +614,20 @@ internal partial class Module1
     internal unsafe static void UnlinkCharElement(D20RulesEngine.CharElement* element)
     {
         SetCharElementRules(element, null);
-        RemoveElementFromLevels(*(D20RulesEngine.D20Character**)((byte*)element + 24), element);
+        RemoveElementFromLevels(element->owner, element);
         dlv(element);
-        dlq(element, (D20RulesEngine.D20Choice**)((byte*)element + 52));
-        D20RulesEngine.CharElement** link = (D20RulesEngine.CharElement**)((byte*)*(D20RulesEngine.D20Character**)((byte*)element + 24) + 24);
+        dlq(element, &element->choice);
+        D20RulesEngine.CharElement** link = &element->owner->elements;
         while (*link != null)
         {
             if (*link == element)
             {
-                *link = *(D20RulesEngine.CharElement**)((byte*)element + 4);
+                *link = element->next;
                 break;
             }
-            link = (D20RulesEngine.CharElement**)((byte*)*link + 4);
+            link = &(*link)->next;
         }
-        dlu(*(D20RulesEngine.D20Character**)((byte*)element + 24), element);
+        dlu(element->owner, element);
     }
 
     /// <summary>
@@ -636,8 +636,8 @@ internal partial class Module1
     /// </summary>
     internal unsafe static void FreeCharString(D20RulesEngine.CharString* str)
     {
-        *(int*)((byte*)GetStringTableEntry((D20RulesEngine.StringTableStr*)((byte*)str + 8)) + 24) = 0;
-        free(*(void**)((byte*)str + 12));
+        GetStringTableEntry(&str->key)->text_string = null;
+        free(str->text);
         free((void*)str);
     }
 
@@ -691,14 +691,14 @@ internal partial class Module1
     /// </summary>
     internal unsafe static bool ContainsElement(D20RulesEngine.D20Character* character, D20RulesEngine.CharElement* elem)
     {
-        D20RulesEngine.CharElement** link = (D20RulesEngine.CharElement**)((byte*)character + 24);
+        D20RulesEngine.CharElement** link = &character->elements;
         while (*link != null)
         {
             if ((void*)GetCharElementRules(*link) == (void*)GetCharElementRules(elem))
             {
                 return true;
             }
-            link = (D20RulesEngine.CharElement**)((byte*)*link + 4);
+            link = &(*link)->next;
         }
         return false;
     }
@@ -712,24 +712,24 @@ internal partial class Module1
     /// </summary>
     internal unsafe static bool TryAddElement(D20RulesEngine.D20Character* character, D20RulesEngine.CharElement* elem)
     {
-        D20RulesEngine.CharElement** link = (D20RulesEngine.CharElement**)((byte*)character + 24);
+        D20RulesEngine.CharElement** link = &character->elements;
         while (*link != null)
         {
             if ((void*)GetCharElementRules(*link) == (void*)GetCharElementRules(elem))
             {
                 return false;
             }
-            link = (D20RulesEngine.CharElement**)((byte*)*link + 4);
+            link = &(*link)->next;
         }
         dlu(character, elem);
         *link = elem;
-        *(int*)((byte*)elem + 4) = 0;
+        elem->next = null;
         if ((GetCharElementRules(elem) != null))
         {
             uint level = dli(character, elem);
-            if (((*(int*)((byte*)GetCharElementRules(elem) + 12) == 0) || ((uint)*(int*)((byte*)GetCharElementRules(elem) + 12) > level)))
+            if (((GetCharElementRules(elem)->level == 0) || ((uint)GetCharElementRules(elem)->level > level)))
             {
-                *(int*)((byte*)GetCharElementRules(elem) + 12) = (int)level;
+                GetCharElementRules(elem)->level = (int)level;
             }
         }
         return true;
@@ -741,27 +741,27 @@ internal partial class Module1
     /// </summary>
     internal unsafe static void ClearElementTree(D20RulesEngine.CharElement* elem)
     {
-        *(sbyte*)((byte*)elem + 12) = 0;
-        D20RulesEngine.CharElement* child = *(D20RulesEngine.CharElement**)((byte*)elem + 44);
+        elem->replaced = 0;
+        D20RulesEngine.CharElement* child = elem->children;
         while (child != null)
         {
             ClearElementTree(child);
-            child = *(D20RulesEngine.CharElement**)child;
+            child = child->sibling;
         }
     }
 
     internal unsafe static void ClearAllElements(D20RulesEngine.D20Character* character)
     {
-        D20RulesEngine.CharLevel* level = *(D20RulesEngine.CharLevel**)((byte*)character + 12);
-        while (level != *(D20RulesEngine.CharLevel**)((byte*)character + 16))
+        D20RulesEngine.CharLevel* level = character->levels;
+        while (level != character->current_level)
         {
-            if (level == *(D20RulesEngine.CharLevel**)((byte*)character + 12))
+            if (level == character->levels)
             {
-                ClearElementTree(*(D20RulesEngine.CharElement**)((byte*)character + 576));
+                ClearElementTree(character->grabbag);
             }
-            ClearElementTree(*(D20RulesEngine.CharElement**)((byte*)level + 24));
-            ClearElementTree(*(D20RulesEngine.CharElement**)((byte*)level + 20));
-            level = *(D20RulesEngine.CharLevel**)((byte*)level + 4);
+            ClearElementTree(level->skill_points);
+            ClearElementTree(level->hit_die);
+            level = level->next;
         }
     }
 
@@ -771,16 +771,16 @@ internal partial class Module1
     /// </summary>
     internal unsafe static bool ProcessAllElements(D20RulesEngine.D20Workspace ws)
     {
-        D20RulesEngine.CharLevel* level = *(D20RulesEngine.CharLevel**)((byte*)ws.character + 12);
-        while (level != *(D20RulesEngine.CharLevel**)((byte*)ws.character + 16))
+        D20RulesEngine.CharLevel* level = ws.character->levels;
+        while (level != ws.character->current_level)
         {
-            if (level == *(D20RulesEngine.CharLevel**)((byte*)ws.character + 12))
+            if (level == ws.character->levels)
             {
-                dng(ws, *(D20RulesEngine.CharElement**)((byte*)ws.character + 576));
+                dng(ws, ws.character->grabbag);
             }
-            dng(ws, *(D20RulesEngine.CharElement**)((byte*)level + 24));
-            dng(ws, *(D20RulesEngine.CharElement**)((byte*)level + 20));
-            level = *(D20RulesEngine.CharLevel**)((byte*)level + 4);
+            dng(ws, level->skill_points);
+            dng(ws, level->hit_die);
+            level = level->next;
         }
         bool result = true;
         return result;
@@ -792,31 +792,31 @@ internal partial class Module1
     /// </summary>
     internal unsafe static void DestroyRulesDB(D20RulesEngine.RulesDB* db)
     {
-        D20RulesEngine.RulesTypeDB* typeDb = *(D20RulesEngine.RulesTypeDB**)((byte*)db + 8);
+        D20RulesEngine.RulesTypeDB* typeDb = db->types;
         while (typeDb != null)
         {
             dni(typeDb);
-            typeDb = *(D20RulesEngine.RulesTypeDB**)typeDb;
+            typeDb = typeDb->next;
         }
-        if ((*(int*)((byte*)db + 12) != 0))
+        if ((db->extra_types != null))
         {
-            dni(*(D20RulesEngine.RulesTypeDB**)((byte*)db + 12));
+            dni(db->extra_types);
         }
     }
 
     internal unsafe static void FreeChoiceBuffers(D20RulesEngine.D20Choice* choice)
     {
-        if ((*(int*)((byte*)choice + 36) != 0))
+        if ((choice->buffer1 != null))
         {
-            free(*(void**)((byte*)choice + 36));
+            free(choice->buffer1);
         }
-        if ((*(int*)((byte*)choice + 40) != 0))
+        if ((choice->buffer2 != null))
         {
-            free(*(void**)((byte*)choice + 40));
+            free(choice->buffer2);
         }
-        if ((*(int*)((byte*)choice + 44) != 0))
+        if ((choice->buffer3 != null))
         {
-            free(*(void**)((byte*)choice + 44));
+            free(choice->buffer3);
         }
     }
 
@@ -827,40 +827,40 @@ internal partial class Module1
     /// </summary>
     internal unsafe static D20RulesEngine.D20Choice* InitChoice(D20RulesEngine.D20Choice* choice, D20RulesEngine.D20Character* character, D20RulesEngine.CharElement* _ch_elem, D20RulesEngine.CharElement* _parent, D20RulesEngine.InternalRule* _rule, bool _optional)
     {
-        ClearStringTableRef((D20RulesEngine.StringTableStr*)((byte*)choice + 8));
-        ClearStringTableRef((D20RulesEngine.StringTableStr*)((byte*)choice + 592));
-        *(int*)((byte*)choice + 4) = 0;
-        *(int*)choice = 0;
-        if ((*(int*)((byte*)character + 552) != 0))
+        ClearStringTableRef(&choice->name);
+        ClearStringTableRef(&choice->category);
+        choice->next = null;
+        choice->prev = null;
+        if ((character->choices != null))
         {
-            D20RulesEngine.D20Choice* last = *(D20RulesEngine.D20Choice**)((byte*)character + 552);
-            while (*(int*)((byte*)last + 4) != 0)
+            D20RulesEngine.D20Choice* last = character->choices;
+            while (last->next != null)
             {
-                last = *(D20RulesEngine.D20Choice**)((byte*)last + 4);
+                last = last->next;
             }
-            *(D20RulesEngine.D20Choice**)choice = last;
-            *(D20RulesEngine.D20Choice**)((byte*)last + 4) = choice;
+            choice->prev = last;
+            last->next = choice;
         }
         else
         {
-            *(D20RulesEngine.D20Choice**)((byte*)character + 552) = choice;
+            character->choices = choice;
         }
-        *(D20RulesEngine.CharElement**)((byte*)choice + 12) = _parent;
-        *(bool*)((byte*)choice + 16) = _optional;
-        *(byte*)((byte*)choice + 24) = *(byte*)((byte*)_rule + 1729);
-        CopyStringTableRef((D20RulesEngine.StringTableStr*)((byte*)choice + 8), (D20RulesEngine.StringTableStr*)((byte*)_rule + 12));
-        *(int*)((byte*)choice + 20) = 0;
-        *(int*)((byte*)choice + 36) = 0;
-        *(int*)((byte*)choice + 40) = 0;
-        *(int*)((byte*)choice + 28) = -1;
-        *(int*)((byte*)choice + 32) = 0;
-        *(int*)((byte*)choice + 44) = 0;
-        *(int*)((byte*)choice + 48) = 0;
-        *(int*)((byte*)choice + 52) = 0;
-        *(int*)((byte*)choice + 56) = 0;
-        ResetCategoryMatch((D20RulesEngine.CategoryMatch*)((byte*)choice + 60));
-        *(D20RulesEngine.CharElement**)((byte*)choice + 596) = _ch_elem;
-        *(D20RulesEngine.InternalRule**)((byte*)choice + 600) = _rule;
+        choice->parent = _parent;
+        choice->optional = _optional;
+        choice->existing = _rule->existing;
+        CopyStringTableRef(&choice->name, &_rule->name);
+        choice->type_db = null;
+        choice->buffer1 = null;
+        choice->buffer2 = null;
+        choice->index = -1;
+        choice->element = null;
+        choice->buffer3 = null;
+        choice->lose_count = 0;
+        choice->chosen = 0;
+        choice->lose = null;
+        ResetCategoryMatch(&choice->match);
+        choice->chelem = _ch_elem;
+        choice->rule = _rule;
         return choice;
     }
 
@@ -879,7 +879,7 @@ internal partial class Module1
     /// </summary>
     internal unsafe static void RefreshChoice(D20RulesEngine.D20Choice* choice, D20RulesEngine.D20Workspace ws)
     {
-        if ((*(int*)((byte*)choice + 28) == -1))
+        if ((choice->index == -1))
         {
             return;
         }
@@ -888,16 +888,16 @@ internal partial class Module1
         D20RulesEngine.CharLevel* choiceLevel;
         D20RulesEngine.RulesElement* resolved = dna(ws, chosen);
         choiceLevel = cxz(choice);
-        level = *(D20RulesEngine.CharLevel**)((byte*)ws.character + 12);
+        level = ws.character->levels;
         while (level != null)
         {
-            if (dnn(ws, (uint)*(int*)((byte*)level + 12), *(D20RulesEngine.CharElement**)((byte*)level + 24), *(D20RulesEngine.CharElement**)((byte*)choice + 596), chosen))
+            if (dnn(ws, (uint)level->level_num, level->skill_points, choice->chelem, chosen))
             {
                 SetChoiceIndex(choice, -1);
                 MarkCharacterDirty(ws.character);
                 break;
             }
-            if (((void*)chosen != (void*)resolved) && dnn(ws, (uint)*(int*)((byte*)choiceLevel + 12), *(D20RulesEngine.CharElement**)((byte*)level + 24), *(D20RulesEngine.CharElement**)((byte*)choice + 596), resolved))
+            if (((void*)chosen != (void*)resolved) && dnn(ws, (uint)choiceLevel->level_num, level->skill_points, choice->chelem, resolved))
             {
                 SetChoiceIndex(choice, -1);
                 MarkCharacterDirty(ws.character);
@@ -907,7 +907,7 @@ internal partial class Module1
             {
                 break;
             }
-            level = *(D20RulesEngine.CharLevel**)((byte*)level + 4);
+            level = level->next;
         }
     }
 
@@ -944,23 +944,23 @@ internal partial class Module1
         {
             return;
         }
-        *(int*)info = *(int*)((byte*)rules + 12);
-        *(int*)((byte*)rules + 12) = 0;
+        info->level = rules->level;
+        rules->level = 0;
         count = 0;
-        child = *(D20RulesEngine.CharElement**)((byte*)ch_elem + 44);
+        child = ch_elem->children;
         while (child != null && count != 6)
         {
             childRules = GetCharElementRules(child);
             if ((childRules != null))
             {
-                ((int*)((byte*)info + 4))[count] = *(int*)((byte*)childRules + 12);
+                info->child_levels[count] = childRules->level;
                 count = count + 1;
-                if ((*(int*)((byte*)childRules + 64) != *(int*)((byte*)ws.db + 68)))
+                if ((childRules->type != ws.db->type_hybridclass))
                 {
-                    *(int*)((byte*)childRules + 12) = 0;
+                    childRules->level = 0;
                 }
             }
-            child = *(D20RulesEngine.CharElement**)child;
+            child = child->sibling;
         }
     }
 
@@ -979,18 +979,18 @@ internal partial class Module1
         {
             return;
         }
-        *(int*)((byte*)rules + 12) = *(int*)info;
+        rules->level = info->level;
         count = 0;
-        child = *(D20RulesEngine.CharElement**)((byte*)ch_elem + 44);
+        child = ch_elem->children;
         while (child != null && count != 6)
         {
             childRules = GetCharElementRules(child);
             if ((childRules != null))
             {
-                *(int*)((byte*)childRules + 12) = ((int*)((byte*)info + 4))[count];
+                childRules->level = info->child_levels[count];
                 count = count + 1;
             }
-            child = *(D20RulesEngine.CharElement**)child;
+            child = child->sibling;
         }
     }
 
