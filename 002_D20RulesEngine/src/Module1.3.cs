@@ -457,8 +457,8 @@ unsafe internal partial class Module1
 
     internal static PrereqBlock* InitPrereqGroup(PrereqBlock* self, PrereqBlock* prev)
     {
-        *(int*)((byte*)self + 4) = 0;
-        *(PrereqBlock**)self = prev;
+        self->count = 0;
+        self->prev = prev;
         return self;
     }
 
@@ -468,9 +468,9 @@ unsafe internal partial class Module1
     internal static Prereq* CreatePrereqNode(RulesDB* db, Prereq* left, Prereq* right, [MarshalAs(UnmanagedType.U1)] bool @and)
     {
         Prereq* res = NewPrereq(db);
-        *(Prereq**)res = left;
-        *(Prereq**)((byte*)res + 4) = right;
-        *(bool*)((byte*)res + 8) = @and;
+        res->left = left;
+        res->right = right;
+        res->and = (byte)(@and ? 1 : 0);
         return res;
     }
 
@@ -493,8 +493,8 @@ unsafe internal partial class Module1
         // any error.
         if (res == null) return thisItem;
 
-        *(RulesElement**)((byte*)res + 12) = elem;
-        *(sbyte*)((byte*)res + 16) = 0;
+        res->element = elem;
+        res->negate = 0;
         // The new leaf is joined to the existing tree with OR, so any one listed element satisfies
         // the prerequisite.
         thisItem = CreatePrereqNode(db, thisItem, res, false);
@@ -504,7 +504,7 @@ unsafe internal partial class Module1
     internal static Prereq* AddLevelPrereq(RulesDB* db, RulesElement* elem, Prereq* previous, uint level)
     {
         Prereq* res = NewPrereq(db);
-        *(int*)((byte*)res + 28) = (int)level;
+        res->levelMin = level;
         // The first prerequisite becomes the root itself; later ones are joined to the existing
         // tree with OR.
         return previous == null ? res : CreatePrereqNode(db, previous, res, false);
@@ -513,8 +513,8 @@ unsafe internal partial class Module1
     internal static Prereq* CreateAbilityPrereq(RulesDB* db, RulesElement* elem, uint index, uint min)
     {
         Prereq* res = NewPrereq(db);
-        *(int*)((byte*)res + 20) = (int)index;
-        *(int*)((byte*)res + 24) = (int)min;
+        res->ability = (int)index;
+        res->ability_min = min;
         return res;
     }
 
@@ -543,12 +543,12 @@ unsafe internal partial class Module1
         Prereq *res = null;
 
         var len = wcslen(str);
-        // Only elements of the type stored at offset 32 of the database are scanned.
-        while ((elem = ws.IterateRulesElements(elem, *(D20Type**)((byte*)ws.db + 32))) != null)
+        // Only elements of the database's feat type are scanned.
+        while ((elem = ws.IterateRulesElements(elem, ws.db->type_feat)) != null)
         {
             // This compares only the first len characters, ignoring case, so every element whose
             // name starts with str is collected.
-            if (_wcsnicmp(GetStringTableText((StringTableStr*)((byte*)elem + 40)), str, len) != 0)
+            if (_wcsnicmp(GetStringTableText(&elem->name), str, len) != 0)
             {
                 continue;
             }
@@ -566,16 +566,16 @@ unsafe internal partial class Module1
         bool res;
         // A leaf is checked in a fixed order: an element reference first, then a minimum level,
         // and only when both are unset an ability score minimum.
-        RulesElement* required = *(RulesElement**)((byte*)prereq + 12);
-        uint minLevel = *(uint*)((byte*)prereq + 28);
-        int index = *(int*)((byte*)prereq + 20);
-        uint min = *(uint*)((byte*)prereq + 24);
+        RulesElement* required = prereq->element;
+        uint minLevel = prereq->levelMin;
+        int index = prereq->ability;
+        uint min = prereq->ability_min;
         if (required != null)
         {
             var b = CanTakeElementAtLevel(ws.character, required, level);
             // The byte at offset 16 inverts the result, so a leaf can require that an element
             // cannot be taken.
-            if (*(byte*)((byte*)prereq + 16) != 0)
+            if (prereq->negate != 0)
             {
                 res = (b == false);
             }
@@ -590,24 +590,24 @@ unsafe internal partial class Module1
             {
                 // With no level given, the character's current level at offset 8 is compared
                 // instead of the level record's.
-                res = (*(uint*)((byte*)ws.character + 8) >= minLevel);
+                res = ((uint)ws.character->level_num >= minLevel);
             }
             else
             {
-                res = (*(uint*)((byte*)level + 12) >= minLevel);
+                res = ((uint)level->level_num >= minLevel);
             }
         }
         else if (level == null)
         {
             // With no level given, the ability scores are read from the first row of the per-level
             // table; index picks the score within that row.
-            res = (*(uint*)((byte*)ws.character + 2216 + index * 4) >= min);
+            res = ((uint)ws.character->level_scores[index] >= min);
         }
         else
         {
             // Each level row is 24 bytes, six 4-byte scores, so level 3 and index 2 read at 2216 +
             // 3*24 + 2*4 = 2296.
-            res = (*(uint*)((byte*)ws.character + 2216 + *(int*)((byte*)level + 12) * 24 + index * 4) >= min);
+            res = ((uint)ws.character->level_scores[level->level_num * 6 + index] >= min);
         }
         return res;
     }
@@ -618,14 +618,14 @@ unsafe internal partial class Module1
         bool res;
         // An element with no prerequisite tree is always legal.
         if (list == null) res = true;
-        else if (*(Prereq**)list != null)
+        else if (list->left != null)
         {
-            res = CheckPrereqTree(ws, level, elem, *(Prereq**)list);
+            res = CheckPrereqTree(ws, level, elem, list->left);
             // Short-circuit evaluation: an AND node whose left side fails, or an OR node whose
             // left side passes, already has its answer, so the right side is only checked when the
             // left result equals the node's AND flag.
-            if (res == (*(byte*)((byte*)list + 8) != 0))
-                res = CheckPrereqTree(ws, level, elem, *(Prereq**)((byte*)list + 4));
+            if (res == (list->and != 0))
+                res = CheckPrereqTree(ws, level, elem, list->right);
         }
         else
             res = CheckPrereqLeaf(ws, level, elem, list);
@@ -635,7 +635,7 @@ unsafe internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool EvaluateLegality(D20Workspace ws, CharLevel* level, RulesElement* elem, bool* legal)
     {
-        *legal = CheckPrereqTree(ws, level, elem, *(Prereq**)((byte*)elem + 68));
+        *legal = CheckPrereqTree(ws, level, elem, elem->internal_prereqs);
         // The return value is always true; the outcome is reported only through legal.
         return true;
     }
@@ -649,7 +649,7 @@ unsafe internal partial class Module1
         }
         // Children form a singly linked list that starts at offset 44; each entry's first field
         // points to the next one.
-        for (CharElement* current = *(CharElement**)((byte*)parent + 44); current != null; current = *(CharElement**)current)
+        for (CharElement* current = parent->children; current != null; current = current->sibling)
         {
             if (IsDescendantElement(current, child))
             {
@@ -665,10 +665,10 @@ unsafe internal partial class Module1
         // Every node in both subtrees is searched, so a reference is found whether it sits under
         // an AND or an OR.
         if (p == null) return false;
-        if (*(RulesElement**)((byte*)p + 12) == prereq) return true;
-        Prereq* left = *(Prereq**)p;
+        if (p->element == prereq) return true;
+        Prereq* left = p->left;
         if (left != null && PrereqReferencesElement(left, prereq)) return true;
-        Prereq* right = *(Prereq**)((byte*)p + 4);
+        Prereq* right = p->right;
         if (right != null && PrereqReferencesElement(right, prereq)) return true;
         return false;
     }
@@ -676,12 +676,12 @@ unsafe internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool ElementDependsOn(D20Workspace ws, RulesElement* elem, RulesElement* prereq)
     {
-        return PrereqReferencesElement(*(Prereq**)((byte*)elem + 68), prereq);
+        return PrereqReferencesElement(elem->internal_prereqs, prereq);
     }
 
     internal static RulesElement* FindChildOfType(RulesElement* parent, D20Type* type)
     {
-        RulesElement* res = FindPrereqElementOfType(*(Prereq**)((byte*)parent + 68), type);
+        RulesElement* res = FindPrereqElementOfType(parent->internal_prereqs, type);
         return res;
     }
 
@@ -731,9 +731,9 @@ unsafe internal partial class Module1
     /// </summary>
     internal static void InitCategory(Category* p, StringTableStruct* table, RulesDB* db, char* src)
     {
-        *(int*)((byte*)p + 512) = 0;
-        *(int*)((byte*)p + 516) = 0;
-        *(sbyte*)((byte*)p + 520) = 0;
+        p->count = 0;
+        p->number = 0;
+        p->plus = 0;
         ParseCategoryList(p, table, db, src);
     }
 
@@ -741,27 +741,27 @@ unsafe internal partial class Module1
     {
     }
 
-    internal static int  GetChoiceOffset(D20Choice* p) => *(int*)((byte*)p + 28);
+    internal static int  GetChoiceOffset(D20Choice* p) => p->index;
     internal static void AdjustChoiceOffset(D20Choice* p, int offset)
     {
-        *(int*)((byte*)p + 28) = *(int*)((byte*)p + 28) + offset;
+        p->index = p->index + offset;
     }
 
     internal static void BuildCategoryString(Category* p, GrowingString* result, [MarshalAs(UnmanagedType.U1)] bool useNames)
     {
-        for (uint i = 0; i < *(uint*)((byte*)p + 512); ++i)
+        for (uint i = 0; i < (uint)p->count; ++i)
         {
-            int flags = *(int*)((byte*)p + 256 + i * 4);
+            int flags = p->flags[i];
             // Flag bit 2 writes a leading '!' for the item; flag bit 1 writes '|' after it in
             // place of ','.
             if ((flags & 2) != 0)
             {
                 AppendCharToGrowingString(result, '!');
             }
-            byte* element = *(byte**)((byte*)p + i * 4);
-            // useNames chooses the string at offset 40, otherwise the one at 44.
-            AppendToGrowingString(result, GetStringTableText((StringTableStr*)(element + (useNames ? 40 : 44))));
-            if (i + 1 < *(uint*)((byte*)p + 512))
+            RulesElement* element = (RulesElement*)p->items[i];
+            // useNames chooses the name, otherwise the ID.
+            AppendToGrowingString(result, GetStringTableText(useNames ? &element->name : &element->MR_ID));
+            if (i + 1 < (uint)p->count)
             {
                 if ((flags & 1) != 0)
                 {
@@ -775,14 +775,14 @@ unsafe internal partial class Module1
         }
 
         // A zero number is never written, so a zero cannot be told apart from no number at all.
-        if (*(int*)((byte*)p + 516) != 0)
+        if (p->number != 0)
         {
             // The number only gets a separating comma when at least one element was written before
             // it, so a category holding only the number 3 prints "3".
-            if (*(uint*)((byte*)p + 512) > 0) AppendCharToGrowingString(result, ',');
-            AppendNumberToGrowingString(result, *(int*)((byte*)p + 516));
+            if ((uint)p->count > 0) AppendCharToGrowingString(result, ',');
+            AppendNumberToGrowingString(result, p->number);
             // A set byte at offset 520 adds '+' after the number.
-            if (*(byte*)((byte*)p + 520) != 0)
+            if (p->plus != 0)
             {
                 AppendCharToGrowingString(result, '+');
             }
@@ -793,31 +793,31 @@ unsafe internal partial class Module1
     {
         // An element of the database's number type, at offset 36, is not stored as an item. Its
         // name is parsed as the category's numeric value, and a later one replaces an earlier one.
-        if (*(D20Type**)((byte*)elem + 64) == *(D20Type**)((byte*)db + 36))
+        if (elem->type == db->type_level)
         {
-            *(int*)((byte*)p + 516) = _wtoi(GetStringTableText((StringTableStr*)((byte*)elem + 40)));
+            p->number = _wtoi(GetStringTableText(&elem->name));
             return;
         }
 
         // Duplicates are skipped, so each element appears at most once.
-        for (uint i = 0; i < *(uint*)((byte*)p + 512); i = i + 1)
+        for (uint i = 0; i < (uint)p->count; i = i + 1)
         {
-            if (*(RulesElement**)((byte*)p + i * 4) == elem)
+            if ((RulesElement*)p->items[i] == elem)
             {
                 return;
             }
         }
 
-        int count = *(int*)((byte*)p + 512);
+        int count = p->count;
         // At most 64 elements fit, with pointers at 0..255 and flags at 256..511; further elements
         // are dropped without an error.
         if ((uint)count >= 64u)
         {
             return;
         }
-        *(RulesElement**)((byte*)p + count * 4) = elem;
-        *(int*)((byte*)p + 256 + count * 4) = flags;
-        *(int*)((byte*)p + 512) = count + 1;
+        p->items[count] = (ulong)elem;
+        p->flags[count] = flags;
+        p->count = count + 1;
     }
 
     internal static void ParseCategoryList(Category* p, StringTableStruct* table, RulesDB* db, char* src)
@@ -844,10 +844,10 @@ unsafe internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool ContainsNameExact(Category* p, char* name)
     {
-        for (uint i = 0; i < *(uint*)((byte*)p + 512); ++i)
+        for (uint i = 0; i < (uint)p->count; ++i)
         {
             // Matching is case-insensitive and compares the whole name at offset 40.
-            if (_wcsicmp(name, GetStringTableText((StringTableStr*)(*(byte**)((byte*)p + i * 4) + 40))) == 0)
+            if (_wcsicmp(name, GetStringTableText(&((RulesElement*)p->items[i])->name)) == 0)
             {
                 return true;
             }
@@ -859,11 +859,11 @@ unsafe internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool ContainsNameSubstring(Category* p, char* name)
     {
-        for (uint i = 0; i < *(uint*)((byte*)p + 512); ++i)
+        for (uint i = 0; i < (uint)p->count; ++i)
         {
             // Matching is case-insensitive and succeeds when name appears anywhere inside an
             // element's name.
-            if (stristr(GetStringTableText((StringTableStr*)(*(byte**)((byte*)p + i * 4) + 40)), name) != null)
+            if (stristr(GetStringTableText(&((RulesElement*)p->items[i])->name), name) != null)
             {
                 return true;
             }
