@@ -86,10 +86,10 @@ internal partial class Module1
         }
         // The category count lives at offset 612 and the category pointers start at offset 100,
         // four bytes apiece; the count must not exceed the slots stored there.
-        uint count = (uint)(*(int*)((sbyte*)elem + 612));
+        uint count = (uint)elem->category_count;
         for (uint num = 0; num < count; num++)
         {
-            RulesElement* obj = *(RulesElement**)((sbyte*)elem + 100 + (int)(num * 4));
+            RulesElement* obj = (RulesElement*)elem->categories[num];
             if (category == obj)
             {
                 return true;
@@ -102,7 +102,7 @@ internal partial class Module1
     {
         // The element's rules type at offset 64 must equal the database type at offset 40 before
         // the parent is looked at at all.
-        if (*(int*)((sbyte*)elem + 64) != *(int*)((sbyte*)ws.db + 40))
+        if (elem->type != ws.db->type_power)
         {
             return false;
         }
@@ -113,15 +113,15 @@ internal partial class Module1
         RulesElement* rulesElement = GetCharElementRules(parent);
         // Besides the parent's type check, the element must be takeable at this level and pass
         // both eex and eey on the match.
-        return *(int*)((sbyte*)rulesElement + 64) == *(int*)((sbyte*)ws.db + 36)
-            && CanTakeElementAtLevel(ws.character, *(RulesElement**)((sbyte*)ws.character + 2196), level)
+        return rulesElement->type == ws.db->type_level
+            && CanTakeElementAtLevel(ws.character, ws.character->level_gate, level)
             && eex(ws, elem)
             && eey(match);
     }
 
     internal static unsafe bool IsMatchingClassRule(D20Workspace ws, CharElement* parent, CharLevel* level, RulesElement* elem, CategoryMatch* match)
     {
-        if (*(int*)((sbyte*)elem + 64) != *(int*)((sbyte*)ws.db + 40))
+        if (elem->type != ws.db->type_power)
         {
             return false;
         }
@@ -132,19 +132,19 @@ internal partial class Module1
         RulesElement* rulesElement = GetCharElementRules(parent);
         // Unlike the parent-rule test, the parent's rules element must be the exact pointer stored
         // at character offset 2212, and no eey check on the match is made.
-        return rulesElement == *(RulesElement**)((sbyte*)ws.character + 2212)
-            && CanTakeElementAtLevel(ws.character, *(RulesElement**)((sbyte*)ws.character + 2208), level)
+        return rulesElement == ws.character->class_elem
+            && CanTakeElementAtLevel(ws.character, ws.character->class_gate, level)
             && eex(ws, elem);
     }
 
     internal static unsafe bool IsDbTypeWithFlag(D20Workspace ws, RulesElement* elem)
     {
-        int rulesType = *(int*)((sbyte*)elem + 64);
+        D20Type* rulesType = elem->type;
         // Only the two database types at offsets 72 and 76 are considered; the flag byte at offset
         // 25 must also be set.
-        if (rulesType == *(int*)((sbyte*)ws.db + 72) || rulesType == *(int*)((sbyte*)ws.db + 76))
+        if (rulesType == ws.db->type_paragonpath || rulesType == ws.db->type_race)
         {
-            if (*((byte*)elem + 25) != 0)
+            if (elem->houserule != 0)
             {
                 return true;
             }
@@ -154,26 +154,26 @@ internal partial class Module1
 
     internal static unsafe bool IsElementEnabled(D20Workspace ws, RulesElement* elem)
     {
-        if (*((byte*)elem + 24) != 0)
+        if (elem->restricted != 0)
         {
             return true;
         }
         // Byte 24 alone enables the element; otherwise byte 25 must be set and the element's first
         // field must equal the database value at offset 12.
-        return *((byte*)elem + 25) != 0 && *(int*)elem == *(int*)((sbyte*)ws.db + 12);
+        return elem->houserule != 0 && elem->type_db == ws.db->extra_types;
     }
 
     internal static unsafe bool HasElementName(D20Workspace ws, RulesElement* elem)
     {
-        bool flag = efk(ws, elem, GetStringTableText((StringTableStr*)((sbyte*)elem + 40)));
+        bool flag = efk(ws, elem, GetStringTableText(&elem->name));
         return flag;
     }
 
     internal static unsafe void ShiftChoicesByOffset(D20Workspace ws, RulesTypeDB* db, int start, int end, int offset)
     {
-        for (D20Choice* choice = *(D20Choice**)((sbyte*)ws.character + 552); choice != null; choice = *(D20Choice**)((sbyte*)choice + 4))
+        for (D20Choice* choice = ws.character->choices; choice != null; choice = choice->next)
         {
-            if (*(RulesTypeDB**)((sbyte*)choice + 20) != db)
+            if (choice->type_db != db)
             {
                 continue;
             }
@@ -195,13 +195,13 @@ internal partial class Module1
     {
         // The two buffers at offsets 88 and 92 are freed before efs runs and before the element
         // itself, since they are reached through the element.
-        if (*(void**)((sbyte*)elem + 88) != null)
+        if (elem->specific_fields != null)
         {
-            free(*(void**)((sbyte*)elem + 88));
+            free(elem->specific_fields);
         }
-        if (*(void**)((sbyte*)elem + 92) != null)
+        if (elem->specific_values != null)
         {
-            free(*(void**)((sbyte*)elem + 92));
+            free(elem->specific_values);
         }
         efs(elem);
         free((void*)elem);
@@ -215,8 +215,8 @@ internal partial class Module1
         }
         // Recurses into both child links at offsets 0 and 4 before freeing the node, so the whole
         // tree below this node is released; a null node ends the recursion.
-        FreeD20Type(*(D20Type**)type);
-        FreeD20Type(*(D20Type**)((sbyte*)type + 4));
+        FreeD20Type(type->left);
+        FreeD20Type(type->right);
         free((void*)type);
     }
 
@@ -235,7 +235,7 @@ internal partial class Module1
 
     internal static unsafe void ClearTypeDbEntries(RulesTypeDB* db)
     {
-        uint count = (uint)(*(int*)((sbyte*)db + 16));
+        uint count = (uint)db->count;
         for (uint num = 0; num < count; num++)
         {
         }
@@ -245,37 +245,37 @@ internal partial class Module1
     {
         // The type databases form a singly linked list through their first field; the extra
         // database at offset 12 is handled separately and may be null.
-        for (RulesTypeDB* rulesTypeDBPointer = *(RulesTypeDB**)((sbyte*)db + 8); rulesTypeDBPointer != null; rulesTypeDBPointer = *(RulesTypeDB**)rulesTypeDBPointer)
+        for (RulesTypeDB* rulesTypeDBPointer = db->types; rulesTypeDBPointer != null; rulesTypeDBPointer = rulesTypeDBPointer->next)
         {
             ClearTypeDbEntries(rulesTypeDBPointer);
         }
-        if (*(RulesTypeDB**)((sbyte*)db + 12) != null)
+        if (db->extra_types != null)
         {
-            ClearTypeDbEntries(*(RulesTypeDB**)((sbyte*)db + 12));
+            ClearTypeDbEntries(db->extra_types);
         }
     }
 
     internal static unsafe void ReleaseRulesDbTypes(RulesDB* db)
     {
-        for (RulesTypeDB* rulesTypeDBPointer = *(RulesTypeDB**)((sbyte*)db + 8); rulesTypeDBPointer != null; rulesTypeDBPointer = *(RulesTypeDB**)rulesTypeDBPointer)
+        for (RulesTypeDB* rulesTypeDBPointer = db->types; rulesTypeDBPointer != null; rulesTypeDBPointer = rulesTypeDBPointer->next)
         {
             ega(rulesTypeDBPointer);
         }
-        if (*(RulesTypeDB**)((sbyte*)db + 12) != null)
+        if (db->extra_types != null)
         {
-            ega(*(RulesTypeDB**)((sbyte*)db + 12));
+            ega(db->extra_types);
         }
     }
 
     internal static unsafe InternalRule* AllocInternalRule(D20Workspace ws)
     {
-        // The rule block is 1732 bytes and zero-filled, then its type at offset 4 is set to 8.
+        // The rule block is zero-filled, then its type is set to 8 (STATIC_INT).
         // Returns null if allocation fails.
-        InternalRule* internalRulePointer = (InternalRule*)malloc(1732);
+        InternalRule* internalRulePointer = (InternalRule*)malloc(sizeof(InternalRule));
         if (internalRulePointer != null)
         {
-            memset((void*)internalRulePointer, 0, 1732);
-            *(int*)((sbyte*)internalRulePointer + 4) = 8;
+            memset((void*)internalRulePointer, 0, sizeof(InternalRule));
+            internalRulePointer->rule_type = RulestextOption.STATIC_INT;
         }
         InternalRule* internalRulePointer1 = internalRulePointer;
         return internalRulePointer1;
@@ -291,29 +291,29 @@ internal partial class Module1
     {
         // Each string table reference held by the element is cleared; the element itself is not
         // freed, and the same pointer is returned for chaining.
-        ClearStringTableRef((StringTableStr*)((sbyte*)p + 16));
-        ClearStringTableRef((StringTableStr*)((sbyte*)p + 20));
-        ClearStringTableRef((StringTableStr*)((sbyte*)p + 28));
-        ClearStringTableRef((StringTableStr*)((sbyte*)p + 36));
-        ClearStringTableRef((StringTableStr*)((sbyte*)p + 40));
-        ClearStringTableRef((StringTableStr*)((sbyte*)p + 44));
-        ClearStringTableRef((StringTableStr*)((sbyte*)p + 48));
-        ClearStringTableRef((StringTableStr*)((sbyte*)p + 52));
-        ClearStringTableRef((StringTableStr*)((sbyte*)p + 56));
-        ClearStringTableRef((StringTableStr*)((sbyte*)p + 60));
-        ClearStringTableRef((StringTableStr*)((sbyte*)p + 72));
-        ClearStringTableRef((StringTableStr*)((sbyte*)p + 76));
-        ClearStringTableRef((StringTableStr*)((sbyte*)p + 96));
+        ClearStringTableRef(&p->category);
+        ClearStringTableRef(&p->short_description);
+        ClearStringTableRef(&p->prerequisites);
+        ClearStringTableRef(&p->prereq_text);
+        ClearStringTableRef(&p->name);
+        ClearStringTableRef(&p->MR_ID);
+        ClearStringTableRef(&p->description);
+        ClearStringTableRef(&p->source);
+        ClearStringTableRef(&p->url);
+        ClearStringTableRef(&p->text60);
+        ClearStringTableRef(&p->text72);
+        ClearStringTableRef(&p->text76);
+        ClearStringTableRef(&p->text96);
         return p;
     }
 
     internal static unsafe void LinkElementToTable(D20Workspace ws, RulesElement* elem)
     {
-        // Prepends the element to the chain kept in its name's table entry: its next link at
-        // offset 8 takes the old head, then the entry points to it.
-        StringTableEntryStruct* stringTableEntryStructPointer = GetStringTableEntry((StringTableStr*)((sbyte*)elem + 40));
-        *(RulesElement**)((sbyte*)elem + 8) = *(RulesElement**)((sbyte*)stringTableEntryStructPointer + 8);
-        *(RulesElement**)((sbyte*)stringTableEntryStructPointer + 8) = elem;
+        // Prepends the element to the chain kept in its name's table entry: its next link takes
+        // the old head, then the entry points to it.
+        StringTableEntryStruct* stringTableEntryStructPointer = GetStringTableEntry(&elem->name);
+        elem->next = stringTableEntryStructPointer->elements;
+        stringTableEntryStructPointer->elements = elem;
     }
 
     internal static unsafe bool ValidateStringTable(StringTableStruct* table, RulesDB* db)
@@ -335,15 +335,15 @@ internal partial class Module1
         {
             return null;
         }
-        for (CharElement* charElementPointer = *(CharElement**)((sbyte*)character + 24); charElementPointer != null; charElementPointer = *(CharElement**)((sbyte*)charElementPointer + 4))
+        for (CharElement* charElementPointer = character->elements; charElementPointer != null; charElementPointer = charElementPointer->next)
         {
             // A character element matches when its rules element's name at offset 40 or 44 equals
             // table_name, and, when type is given, its type equals it. The first match in list
             // order wins.
             if (GetCharElementRules(charElementPointer) != null
-                && (StringTableRefEquals((StringTableStr*)((sbyte*)GetCharElementRules(charElementPointer) + 40), table_name)
-                    || StringTableRefEquals((StringTableStr*)((sbyte*)GetCharElementRules(charElementPointer) + 44), table_name))
-                && (type == null || *(D20Type**)((sbyte*)GetCharElementRules(charElementPointer) + 64) == type))
+                && (StringTableRefEquals(&GetCharElementRules(charElementPointer)->name, table_name)
+                    || StringTableRefEquals(&GetCharElementRules(charElementPointer)->MR_ID, table_name))
+                && (type == null || GetCharElementRules(charElementPointer)->type == type))
             {
                 return charElementPointer;
             }
@@ -355,11 +355,11 @@ internal partial class Module1
     {
         if (character != null)
         {
-            for (RulesElementMod* rulesElementModPointer = *(RulesElementMod**)((sbyte*)character + 572); rulesElementModPointer != null; rulesElementModPointer = *(RulesElementMod**)rulesElementModPointer)
+            for (RulesElementMod* rulesElementModPointer = character->mods; rulesElementModPointer != null; rulesElementModPointer = rulesElementModPointer->next)
             {
                 // Overrides are keyed by both the element and the field name; the first match in
                 // the list is returned.
-                if (*(RulesElement**)((sbyte*)rulesElementModPointer + 4) == elem && StringTableRefEquals((StringTableStr*)((sbyte*)rulesElementModPointer + 8), field))
+                if (rulesElementModPointer->element == elem && StringTableRefEquals(&rulesElementModPointer->field, field))
                 {
                     return rulesElementModPointer;
                 }
@@ -392,11 +392,10 @@ internal partial class Module1
 
     internal static unsafe int FindAbilityIndex(AbilityBlock* abilities, char* start, uint len)
     {
-        uint count = (uint)(*(int*)abilities);
+        uint count = (uint)abilities->count;
         for (uint num = 0; num < count; num++)
         {
-            // Ability names are pointers stored from offset 260, four bytes apiece.
-            char* abilityName = *(char**)((sbyte*)abilities + 260 + (int)(num * 4));
+                        char* abilityName = (char*)abilities->name[num];
             // The name must match in length as well as case-insensitively, so "Str" will not match
             // "Strength".
             if (wcslen(abilityName) == len && _wcsnicmp(abilityName, start, len) == 0)
@@ -409,8 +408,8 @@ internal partial class Module1
 
     internal static unsafe void InitChoiceForElement(D20Choice* p, RulesElement* elem)
     {
-        *(int*)((sbyte*)p + 28) = -1;
-        *(RulesElement**)((sbyte*)p + 32) = elem;
+        p->index = -1;
+        p->element = elem;
         dnm(p);
         cyd(p);
     }
@@ -469,7 +468,7 @@ internal partial class Module1
         CharElement* charElementPointer = null;
         while (true)
         {
-            charElementPointer = ws.IterateCharElements(charElementPointer, 0);
+            charElementPointer = ws.IterateCharElements(charElementPointer, null);
             if (charElementPointer == null)
             {
                 break;
@@ -542,11 +541,10 @@ internal partial class Module1
 
     internal static unsafe D20Choice* FindChoiceByName(D20Character* character, StringTableStruct* table, StringTableStr* name)
     {
-        for (D20Choice* d20ChoicePointer1 = *(D20Choice**)((sbyte*)character + 552); d20ChoicePointer1 != null; d20ChoicePointer1 = *(D20Choice**)((sbyte*)d20ChoicePointer1 + 4))
+        for (D20Choice* d20ChoicePointer1 = character->choices; d20ChoicePointer1 != null; d20ChoicePointer1 = d20ChoicePointer1->next)
         {
-            // The choice's name is the string reference at offset 12 of the block whose pointer is
-            // at offset 600.
-            if (StringTableRefEquals((StringTableStr*)(*(sbyte**)((sbyte*)d20ChoicePointer1 + 600) + 12), name))
+            // The choice's name is the name of its rule.
+            if (StringTableRefEquals(&d20ChoicePointer1->rule->name, name))
             {
                 return d20ChoicePointer1;
             }
@@ -596,37 +594,37 @@ internal partial class Module1
     internal static unsafe bool SetCharacterElementOverride(D20Workspace ws, RulesElement* elem, StringTableStr* field, StringTableStr* newval)
     {
         RulesElementMod* rulesElementModPointer;
-        for (rulesElementModPointer = *(RulesElementMod**)((sbyte*)ws.character + 572); rulesElementModPointer != null; rulesElementModPointer = *(RulesElementMod**)rulesElementModPointer)
+        for (rulesElementModPointer = ws.character->mods; rulesElementModPointer != null; rulesElementModPointer = rulesElementModPointer->next)
         {
-            if (*(RulesElement**)((sbyte*)rulesElementModPointer + 4) == elem && StringTableRefEquals((StringTableStr*)((sbyte*)rulesElementModPointer + 8), field))
+            if (rulesElementModPointer->element == elem && StringTableRefEquals(&rulesElementModPointer->field, field))
             {
                 // An existing override for the same element and field is updated in place rather
                 // than duplicated.
-                CopyStringTableRef((StringTableStr*)((sbyte*)rulesElementModPointer + 12), newval);
+                CopyStringTableRef(&rulesElementModPointer->value, newval);
                 return true;
             }
         }
-        // A new 16-byte record is pushed at the head of the character's override list; a failed
+        // A new record is pushed at the head of the character's override list; a failed
         // allocation returns false with nothing changed.
-        rulesElementModPointer = (RulesElementMod*)malloc(16);
+        rulesElementModPointer = (RulesElementMod*)malloc(sizeof(RulesElementMod));
         if (rulesElementModPointer == null)
         {
             return false;
         }
-        *(RulesElement**)((sbyte*)rulesElementModPointer + 4) = elem;
-        CopyStringTableRef((StringTableStr*)((sbyte*)rulesElementModPointer + 8), field);
-        CopyStringTableRef((StringTableStr*)((sbyte*)rulesElementModPointer + 12), newval);
-        *(RulesElementMod**)rulesElementModPointer = *(RulesElementMod**)((sbyte*)ws.character + 572);
-        *(RulesElementMod**)((sbyte*)ws.character + 572) = rulesElementModPointer;
+        rulesElementModPointer->element = elem;
+        CopyStringTableRef(&rulesElementModPointer->field, field);
+        CopyStringTableRef(&rulesElementModPointer->value, newval);
+        rulesElementModPointer->next = ws.character->mods;
+        ws.character->mods = rulesElementModPointer;
         return true;
     }
 
     internal static unsafe D20Choice* ResolveReplacedChoice(D20Workspace ws, D20Choice* orig)
     {
-        CharElement* charElementPointer = *(CharElement**)((sbyte*)orig + 596);
-        // Only elements flagged at byte 12 as replaced are followed; otherwise the original choice
+        CharElement* charElementPointer = orig->chelem;
+        // Only elements flagged as replaced are followed; otherwise the original choice
         // stands.
-        if (*((byte*)charElementPointer + 12) == 0)
+        if (charElementPointer->replaced == 0)
         {
             return orig;
         }
@@ -638,7 +636,7 @@ internal partial class Module1
             {
                 break;
             }
-            CharElement* charElementPointer1 = *(CharElement**)((sbyte*)d20ChoicePointer + 56);
+            CharElement* charElementPointer1 = d20ChoicePointer->lose;
             RulesElement* rulesElementPointer = cxy(d20ChoicePointer);
             if (charElementPointer == charElementPointer1 && rulesElementPointer != null)
             {
@@ -653,14 +651,14 @@ internal partial class Module1
     internal static unsafe bool ApplyRuleChildren(D20Workspace ws, CharElement* me, InternalRule* rule, CharElement*** child)
     {
         // Rule types other than the three handled here add no children and count as success.
-        int ruleType = *(int*)((sbyte*)rule + 4);
+        int ruleType = (int)rule->rule_type;
         switch (ruleType)
         {
             case RuleTypeRequiresFeat:
                 {
                     // The required feat must exist in the rules before a child is created; if
                     // either lookup or creation fails, the rule fails.
-                    RulesElement* rulesElementPointer = efg(ws, GetStringTableText((StringTableStr*)((sbyte*)rule + 12)), *(D20Type**)((sbyte*)rule + 16));
+                    RulesElement* rulesElementPointer = efg(ws, GetStringTableText(&rule->name), rule->type);
                     if (rulesElementPointer == null)
                     {
                         return false;
@@ -674,8 +672,8 @@ internal partial class Module1
                 }
             case RuleTypeRepeatedReferral:
                 {
-                    int count = *(int*)((sbyte*)rule + 584);
-                    // The repeat count is at offset 584; a count of zero or less adds nothing and
+                    int count = rule->count;
+                    // The repeat count is the rule's count; a count of zero or less adds nothing and
                     // succeeds, and the first failing child stops the loop.
                     for (int num = 0; num < count; num++)
                     {
@@ -706,10 +704,10 @@ internal partial class Module1
 
     internal static unsafe StatMax* ResetStatMax(StatMax* p)
     {
-        // Clears the name reference, zeroes the value at offset 4 and the byte at offset 8.
-        ClearStringTableRef((StringTableStr*)p);
-        *(int*)((sbyte*)p + 4) = 0;
-        *((sbyte*)p + 8) = 0;
+        // Clears the name reference, zeroes the value and the flag.
+        ClearStringTableRef(&p->type);
+        p->value = 0;
+        p->has_value = 0;
         return p;
     }
 
@@ -726,24 +724,24 @@ internal partial class Module1
 
     internal static unsafe int ComputeStatAddValue(D20Workspace ws, CharLevel* level, D20StatAdd* add, std.BonusList* type_max)
     {
-        int num = *(int*)((sbyte*)add + 40);
+        int num = add->addend;
         // With no stat reference at offset 44, the base value at offset 40 is used as is.
         // Otherwise the stat value, or its ability modifier when byte 48 is set, is multiplied by
         // that base; for a modifier of 3 and a base of 2 the result is 6.
-        if (*(int*)((sbyte*)add + 44) != 0)
+        if (add->derived_stat != null)
         {
-            num = ejn(ws, level, *(int*)((sbyte*)add + 44), type_max);
-            if (*((byte*)add + 48) != 0)
+            num = ejn(ws, level, add->derived_stat, type_max);
+            if (add->addend_is_abilmod != 0)
             {
                 num = AbilityModifier(num);
                 // When byte 49 is set the modifier is raised to at least 1, so a modifier of -1
                 // gives 1.
-                if (*((byte*)add + 49) != 0 && num < 1)
+                if (add->abilmod_min_one != 0 && num < 1)
                 {
                     num = 1;
                 }
             }
-            num = num * *(int*)((sbyte*)add + 40);
+            num = num * add->addend;
         }
         int num1 = num;
         return num1;
@@ -958,14 +956,13 @@ internal partial class Module1
 
     internal static unsafe StringTableStruct* AllocStringTable()
     {
-        // The table holds 65536 four-byte slots, 262144 bytes in all, each set to zero; returns
-        // null if allocation fails.
-        StringTableStruct* stringTableStructPointer = (StringTableStruct*)malloc(262144);
+        // The table holds 65536 bucket roots, each set to null; returns null if allocation fails.
+        StringTableStruct* stringTableStructPointer = (StringTableStruct*)malloc(sizeof(StringTableStruct));
         if (stringTableStructPointer != null)
         {
             for (uint num = 0; num < 65536; num++)
             {
-                *(int*)((sbyte*)stringTableStructPointer + (int)(num * 4)) = 0;
+                stringTableStructPointer->roots[num] = 0;
             }
         }
         StringTableStruct* stringTableStructPointer1 = stringTableStructPointer;
