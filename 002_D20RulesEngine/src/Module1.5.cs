@@ -9,14 +9,13 @@ internal unsafe partial class Module1
 	/// </summary>
 	internal static void FreeEntryTree(StringTableEntryStruct * entry)
 	{
-		StringTableEntryStruct** children = (StringTableEntryStruct**)entry;
-		if (children[0] != null)
+		if (entry->left != null)
 		{
-			FreeEntryTree(children[0]);
+			FreeEntryTree(entry->left);
 		}
-		if (children[1] != null)
+		if (entry->right != null)
 		{
-			FreeEntryTree(children[1]);
+			FreeEntryTree(entry->right);
 		}
 		free(entry);
 	}
@@ -29,7 +28,7 @@ internal unsafe partial class Module1
 	{
 		if (table != null)
 		{
-			StringTableEntryStruct** chain = (StringTableEntryStruct**)table;
+			StringTableEntryStruct** chain = (StringTableEntryStruct**)table->roots;
 			for (uint i = 0u; i < 65536; i++)
 			{
 				if (chain[i] != null)
@@ -42,30 +41,29 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>
-	/// Zeroes the fields at byte offsets 8, 12 and 16 of every node but keeps the nodes and their
+	/// Clears the elements, stat and stat cache of every node but keeps the nodes and their
 	/// strings, so later lookups still find the same entries.
 	/// </summary>
 	internal static void ClearEntryTree(StringTableEntryStruct * entry)
 	{
-		StringTableEntryStruct** children = (StringTableEntryStruct**)entry;
-		if (children[0] != null)
+		if (entry->left != null)
 		{
-			ClearEntryTree(children[0]);
+			ClearEntryTree(entry->left);
 		}
-		if (children[1] != null)
+		if (entry->right != null)
 		{
-			ClearEntryTree(children[1]);
+			ClearEntryTree(entry->right);
 		}
-		*(int*)((byte*)entry + 8) = 0;
-		*(int*)((byte*)entry + 16) = 0;
-		*(int*)((byte*)entry + 12) = 0;
+		entry->elements = null;
+		entry->stat_cache = null;
+		entry->stat_name = null;
 	}
 
 	internal static void ClearStringTable(StringTableStruct * table)
 	{
 		if (table != null)
 		{
-			StringTableEntryStruct** chain = (StringTableEntryStruct**)table;
+			StringTableEntryStruct** chain = (StringTableEntryStruct**)table->roots;
 			for (uint i = 0u; i < 65536; i++)
 			{
 				if (chain[i] != null)
@@ -83,7 +81,7 @@ internal unsafe partial class Module1
 	/// </summary>
 	internal static int CompareEntry(char* str, StringTableEntryStruct * entry, uint length)
 	{
-		char* value = (char*)((byte*)entry + 28);
+		char* value = (char*)(entry + 1);
 		int num = _wcsnicmp(str, value, length);
 		if (num != 0)
 		{
@@ -143,7 +141,7 @@ internal unsafe partial class Module1
 		uint num2 = HashBucket(str, length);
 		// Walks the bucket's tree by comparison sign: negative goes to the left slot, positive to
 		// the right, until a match or an empty slot.
-		StringTableEntryStruct** ptr6 = (StringTableEntryStruct**)table + num2;
+		StringTableEntryStruct** ptr6 = (StringTableEntryStruct**)table->roots + num2;
 		while (*ptr6 != null)
 		{
 			int num3 = CompareEntry(str, *ptr6, length);
@@ -155,11 +153,11 @@ internal unsafe partial class Module1
 			StringTableEntryStruct** ptr3;
 			if (num3 < 0)
 			{
-				ptr3 = (StringTableEntryStruct**)*ptr6;
+				ptr3 = &(*ptr6)->left;
 			}
 			else
 			{
-				ptr3 = (StringTableEntryStruct**)*ptr6 + 1;
+				ptr3 = &(*ptr6)->right;
 			}
 			ptr6 = ptr3;
 		}
@@ -205,7 +203,7 @@ internal unsafe partial class Module1
 		StringTableEntryStruct* ptr = FindOrAddEntry(table, str);
 		if (ptr != null)
 		{
-			result2 = (char*)((byte*)ptr + 28);
+			result2 = (char*)(ptr + 1);
 		}
 		else
 		{
@@ -221,7 +219,7 @@ internal unsafe partial class Module1
 		StringTableEntryStruct* ptr = FindOrAddEntry(table, str, length);
 		if (ptr != null)
 		{
-			result2 = (char*)((byte*)ptr + 28);
+			result2 = (char*)(ptr + 1);
 		}
 		else
 		{
@@ -240,20 +238,20 @@ internal unsafe partial class Module1
 	{
 		InternalRule* ptr;
 		InternalRule* ptr2 = null;
-		ptr = *(InternalRule**)((byte*)GetCharElementRules(*(CharElement**)((byte*)level + 20)) + 80);
+		ptr = GetCharElementRules(level->hit_die)->rules;
 		while (ptr != null)
 		{
 			ptr2 = ptr;
-			ptr = *(InternalRule**)ptr;
+			ptr = ptr->next;
 		}
-		*(InternalRule**)rule = null;
+		rule->next = null;
 		if (ptr2 != null)
 		{
-			*(InternalRule**)ptr2 = rule;
+			ptr2->next = rule;
 		}
 		else
 		{
-			*(InternalRule**)((byte*)GetCharElementRules(*(CharElement**)((byte*)level + 20)) + 80) = rule;
+			GetCharElementRules(level->hit_die)->rules = rule;
 		}
 		return true;
 	}
@@ -261,7 +259,7 @@ internal unsafe partial class Module1
 	internal static void DecrementDepth(D20XML.XMLParse * p)
 	{
 		// The decrement is skipped at zero, so the value never goes negative.
-		int* position = (int*)((byte*)p + 528);
+		int* position = &p->position;
 		if ((uint)*position > 0u)
 		{
 			*position = *position - 1;
@@ -270,11 +268,11 @@ internal unsafe partial class Module1
 
 	internal static D20XML.Tag * InitTag(D20XML.Tag * p)
 	{
-		*(int *)p = 0;
-		*(int *)((byte*)p + 4) = 0;
-		*(int *)((byte*)p + 8) = 0;
-		*(int *)((byte*)p + 12) = 0;
-		*(int *)((byte*)p + 16) = 0;
+		p->name = null;
+		p->attributes = null;
+		p->is_end = 0;
+		p->is_empty = 0;
+		p->line = 0;
 		return p;
 	}
 
@@ -312,22 +310,21 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>
-	/// Each attribute node owns two heap strings in slots 1 and 2, freed before the node; the next
+	/// Each attribute node owns two heap strings, its name and value, freed before the node; the next
 	/// pointer is read before the node is freed.
 	/// </summary>
 	internal static void FreeAttributeList(D20XML.TagAttribute * list)
 	{
 		while (list != null)
 		{
-			D20XML.TagAttribute* next = *(D20XML.TagAttribute**)list;
-			void** fields = (void**)list;
-			if (fields[1] != null)
+			D20XML.TagAttribute* next = list->next;
+			if (list->name != null)
 			{
-				free(fields[1]);
+				free(list->name);
 			}
-			if (fields[2] != null)
+			if (list->value != null)
 			{
-				free(fields[2]);
+				free(list->value);
 			}
 			free((void*)list);
 			list = next;
@@ -347,11 +344,11 @@ internal unsafe partial class Module1
 
 	internal static D20XML.XMLParse * InitParser(D20XML.XMLParse * p, char* filename)
 	{
-		*(char**)p = filename;
-		*(int*)((byte*)p + 4) = 1;
-		*(int*)((byte*)p + 8) = 0;
-		*(char**)((byte*)p + 524) = null;
-		*(int*)((byte*)p + 528) = 0;
+		p->filename = filename;
+		p->line = 1;
+		p->column = 0;
+		p->buffer = null;
+		p->position = 0;
 		return p;
 	}
 
@@ -406,9 +403,9 @@ internal unsafe partial class Module1
 		}
 		else
 		{
-			char* start = *(char**)((byte*)ptr2 + 524);
-			int position = *(int*)((byte*)ptr2 + 528);
-			uint result2 = GenerateHash(start + position, (uint)(*(int*)((byte*)ptr2 + 532) - position));
+			char* start = ptr2->buffer;
+			int position = ptr2->position;
+			uint result2 = GenerateHash(start + position, (uint)(ptr2->length - position));
 			if (ptr2 != null)
 			{
 				DestroyXmlParser(ptr2, 1u);
