@@ -23,7 +23,7 @@ namespace D20RulesEngine
 		private uint alloced_houserules;
 
 		/// <summary>
-		/// The byte at offset 24 marks an element as restricted, so the linear duplicate scan runs
+		/// The element's restricted flag marks it as restricted, so the linear duplicate scan runs
 		/// only for marked elements.
 		/// </summary>
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -33,7 +33,7 @@ namespace D20RulesEngine
 			{
 				return true;
 			}
-			if (*((byte*)elem + 24) != 0)
+			if (elem->restricted != 0)
 			{
 				bool flag = false;
 				for (uint num = 0u; num < num_restricted; num++)
@@ -49,13 +49,13 @@ namespace D20RulesEngine
 					return true;
 				}
 			}
-			// The array grows in steps of 100 pointers of 4 bytes; 250 entries, for example, need
+			// The array grows in steps of 100 pointers; 250 entries, for example, need
 			// three growths to 300 slots. On allocation failure the old array and count stay
 			// intact.
 			if (num_restricted >= alloced_restricted)
 			{
 				uint num2 = alloced_restricted + 100;
-				RulesElement** ptr = (RulesElement**)((alloced_restricted != 0) ? Module1.realloc(restricted_elems, num2 * 4) : Module1.malloc(num2 * 4));
+				RulesElement** ptr = (RulesElement**)((alloced_restricted != 0) ? Module1.realloc(restricted_elems, num2 * sizeof(RulesElement*)) : Module1.malloc(num2 * sizeof(RulesElement*)));
 				if (ptr == null)
 				{
 					return false;
@@ -65,7 +65,7 @@ namespace D20RulesEngine
 			}
 			restricted_elems[num_restricted] = elem;
 			num_restricted++;
-			*((byte*)elem + 24) = 1;
+			elem->restricted = 1;
 			return true;
 		}
 
@@ -88,9 +88,9 @@ namespace D20RulesEngine
 			}
 			else
 			{
-				Module1.memmove(restricted_elems + num, restricted_elems + num + 1, (num_restricted - num - 1) * 4);
+				Module1.memmove(restricted_elems + num, restricted_elems + num + 1, (num_restricted - num - 1) * sizeof(RulesElement*));
 				num_restricted--;
-				*((byte*)elem + 24) = 0;
+				elem->restricted = 0;
 				result = true;
 			}
 			return result;
@@ -127,7 +127,7 @@ namespace D20RulesEngine
 				if (houserule_elems[num] == elem)
 				{
 					Module1.UnapplyHouserule(ws, elem);
-					Module1.memmove(houserule_elems + num, houserule_elems + num + 1, (num_houserules - num - 1) * 4);
+					Module1.memmove(houserule_elems + num, houserule_elems + num + 1, (num_houserules - num - 1) * sizeof(RulesElement*));
 					num_houserules--;
 					return true;
 				}
@@ -154,7 +154,7 @@ namespace D20RulesEngine
 			if (num_houserules >= alloced_houserules)
 			{
 				uint num2 = alloced_houserules + 100;
-				RulesElement** ptr = (RulesElement**)((alloced_houserules != 0) ? Module1.realloc(houserule_elems, num2 * 4) : Module1.malloc(num2 * 4));
+				RulesElement** ptr = (RulesElement**)((alloced_houserules != 0) ? Module1.realloc(houserule_elems, num2 * sizeof(RulesElement*)) : Module1.malloc(num2 * sizeof(RulesElement*)));
 				if (ptr == null)
 				{
 					return false;

@@ -70,7 +70,7 @@ namespace D20RulesEngine
 			}
 			else
 			{
-				result = ws.FindRulesElement(_baseID, 0);
+				result = ws.FindRulesElement(_baseID, null);
 			}
 			return result;
 		}
@@ -84,7 +84,7 @@ namespace D20RulesEngine
 			}
 			else
 			{
-				result = ws.FindRulesElement(_enchantID, 0);
+				result = ws.FindRulesElement(_enchantID, null);
 			}
 			return result;
 		}
@@ -98,7 +98,7 @@ namespace D20RulesEngine
 		}
 
 		/// <summary>
-		/// Both IDs come from the string table field at offset 44 of each element; a null element
+		/// Both IDs come from the MR_ID of each element; a null element
 		/// leaves its ID null.
 		/// </summary>
 		public unsafe CharLootID(D20Workspace ws, RulesElement* @base, RulesElement* enchant)
@@ -106,7 +106,7 @@ namespace D20RulesEngine
 			string enchantID, baseID;
 			if (@base != null)
 			{
-				baseID = new string(Module1.GetStringTableText((StringTableStr*)((byte*)@base + 44)));
+				baseID = new string(Module1.GetStringTableText(&@base->MR_ID));
 			}
 			else
 			{
@@ -115,7 +115,7 @@ namespace D20RulesEngine
 			_baseID = baseID;
 			if (enchant != null)
 			{
-				enchantID = new string(Module1.GetStringTableText((StringTableStr*)((byte*)enchant + 44)));
+				enchantID = new string(Module1.GetStringTableText(&enchant->MR_ID));
 			}
 			else
 			{

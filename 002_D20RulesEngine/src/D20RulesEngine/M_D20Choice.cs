@@ -14,7 +14,7 @@ namespace D20RulesEngine
 		/// <summary>
 		/// The rule pointer is read without a null check on wrapped, unlike ChosenLost.
 		/// </summary>
-		public InternalRule * rule => *(InternalRule**)((byte*)wrapped + 600);
+		public InternalRule * rule => wrapped->rule;
 
 		/// <summary>
 		/// Gives an empty string, never null, when the rule has no comment text.
@@ -24,19 +24,19 @@ namespace D20RulesEngine
 			get
 			{
 				string result;
-				if (Module1.GetStringTableText((StringTableStr*)((byte*)rule + 8)) == null)
+				if (Module1.GetStringTableText(&rule->comment) == null)
 				{
 					result = "";
 				}
 				else
 				{
-					result = new string(Module1.GetStringTableText((StringTableStr*)((byte*)rule + 8)));
+					result = new string(Module1.GetStringTableText(&rule->comment));
 				}
 				return result;
 			}
 		}
 
-		public uint lose_count => (uint)(*(int*)((byte*)wrapped + 48));
+		public uint lose_count => (uint)wrapped->lose_count;
 
 		/// <summary>
 		/// Returns null when no choice is wrapped, rather than dereferencing it.
@@ -50,7 +50,7 @@ namespace D20RulesEngine
 			}
 			else
 			{
-				result2 = *(CharElement**)((byte*)wrapped + 56);
+				result2 = wrapped->lose;
 			}
 			CharElement* result = result2;
 			return result;
@@ -61,11 +61,11 @@ namespace D20RulesEngine
 			Module1.SetChoiceLostElement(wrapped, elem);
 		}
 
-		public bool optional => *((byte*)wrapped + 16) != 0;
+		public bool optional => wrapped->optional;
 
-		public bool existing => *((byte*)wrapped + 24) != 0;
+		public bool existing => wrapped->existing != 0;
 
-		public CharElement * parent => *(CharElement**)((byte*)wrapped + 12);
+		public CharElement * parent => wrapped->parent;
 
 		/// <summary>
 		/// Gives an empty string when the choice has no type.
@@ -81,7 +81,7 @@ namespace D20RulesEngine
 				}
 				else
 				{
-					result = new string(*(char**)((byte*)type + 12));
+					result = new string(type->name);
 				}
 				return result;
 			}
@@ -189,13 +189,13 @@ namespace D20RulesEngine
 		/// </summary>
 		public string Category()
 		{
-			string result = new string(Module1.GetStringTableText((StringTableStr*)((byte*)wrapped + 592)));
+			string result = new string(Module1.GetStringTableText(&wrapped->category));
 			return result;
 		}
 
 		public CharElement * chelem()
 		{
-			CharElement* result = *(CharElement**)((byte*)wrapped + 596);
+			CharElement* result = wrapped->chelem;
 			return result;
 		}
 	}

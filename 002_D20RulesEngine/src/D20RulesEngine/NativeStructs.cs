@@ -74,8 +74,8 @@ namespace D20RulesEngine
 		public D20Type* type_classbuild;
 		public D20Type* type_classfeature;
 		public D20Type* type_paragonpath;	// @72
-		public D20Type* type_epicdestiny;	// @76
-		public D20Type* type_race;	// @80
+		public D20Type* type_epicdestiny;	// @80 (tried before paragon path and class for the title)
+		public D20Type* type_race;	// @76
 		public D20Type* type_racialtrait;
 		public D20Type* type_flexbonus;
 		public D20Type* type_skill;
