@@ -388,6 +388,17 @@ internal unsafe partial class Module1
 		return null;
 	}
 
+	/// <summary>
+	/// The table's copy of the string (case-insensitive), or null when the table does not hold it.
+	/// </summary>
+	internal static char* LookupString(StringTableStruct* table, string s)
+	{
+		char* copy = StrdupManaged(s);
+		StringTableEntryStruct* entry = (copy == null) ? null : FindEntry(table, copy, (uint)s.Length);
+		free(copy);
+		return (entry == null) ? null : (char*)(entry + 1);
+	}
+
 	internal static RulesElement* efg(D20Workspace ws, char* name, D20Type* type)
 	{
 		return (name == null) ? null : FindElementInDB(ws.db, ws.table, name, wcslen(name), type);
