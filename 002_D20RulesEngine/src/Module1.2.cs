@@ -389,8 +389,7 @@ internal partial class Module1
     {
         int* count = &dest->count;
         *count = 0;
-        // Copies the first src count entries of two parallel int arrays, one at offset 0 and one
-        // at offset 256, using dest's own count field as the loop index. When the loop ends,
+        // Copies the first src count entries of the two parallel arrays (items and flags), using dest's own count field as the loop index. When the loop ends,
         // dest's count equals src's count. A src count of 0 copies no entries and leaves dest
         // count at 0.
         while ((uint)*count < (uint)src->count)

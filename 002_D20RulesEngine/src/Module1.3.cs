@@ -605,8 +605,7 @@ unsafe internal partial class Module1
         }
         else
         {
-            // Each level row is 24 bytes, six 4-byte scores, so level 3 and index 2 read at 2216 +
-            // 3*24 + 2*4 = 2296.
+            // Each level row holds six scores, so level 3 and index 2 read entry 3*6 + 2 = 20.
             res = ((uint)ws.character->level_scores[level->level_num * 6 + index] >= min);
         }
         return res;
@@ -809,7 +808,7 @@ unsafe internal partial class Module1
         }
 
         int count = p->count;
-        // At most 64 elements fit, with pointers at 0..255 and flags at 256..511; further elements
+        // At most 64 elements fit, each with its flags; further elements
         // are dropped without an error.
         if ((uint)count >= 64u)
         {

@@ -84,8 +84,7 @@ internal partial class Module1
         {
             return true;
         }
-        // The category count lives at offset 612 and the category pointers start at offset 100,
-        // four bytes apiece; the count must not exceed the slots stored there.
+        // The count must not exceed the category slots stored in the element.
         uint count = (uint)elem->category_count;
         for (uint num = 0; num < count; num++)
         {
