@@ -178,11 +178,21 @@ namespace D20RulesEngine
         public RulesElement* IterateAllLoot(RulesElement* prev)
         {
             D20Type*[] kinds = { db->type_weapon, db->type_armor, db->type_gear, db->type_magicitem, db->type_ritual, db->type_ritscroll };
-            int k = (prev == null) ? 0 : Array.IndexOf(kinds, prev->type);
-            RulesElement* next = (prev == null) ? null : IterateRulesElements(prev, prev->type);
-            while (next == null && ++k < kinds.Length + ((prev == null) ? 1 : 0))
-                next = IterateRulesElements(null, kinds[(prev == null) ? k - 1 : k]);
-            return next;
+            int k = 0;
+            if (prev != null)
+            {
+                while (k < kinds.Length && kinds[k] != prev->type)
+                    k++;
+                if ((prev = IterateRulesElements(prev, prev->type)) != null)
+                    return prev;
+                k++;
+            }
+            for (; k < kinds.Length; k++)
+            {
+                if ((prev = IterateRulesElements(null, kinds[k])) != null)
+                    return prev;
+            }
+            return null;
         }
 
         // The carried weapons and implements. Passing null starts with the first.
