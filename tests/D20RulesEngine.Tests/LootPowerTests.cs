@@ -1,0 +1,134 @@
+using System.Collections.Generic;
+using D20RulesEngine;
+using Xunit;
+
+public unsafe class LootPowerTests
+{
+    // A level 1 Wayfarer (proficient with simple and military melee weapons) with Strength 16.
+    static D20Workspace Wayfarer()
+    {
+        var ws = new D20Workspace("D&D4E");
+        Assert.True(ws.InitDatabase());
+        Assert.True(ws.Reset());
+        ws.LevelUp(1);
+        ws.IterateCharChoices(null, ws.StockTypeClass()).Choose(ws, "Wayfarer");
+        ws.set_score(0, 16);
+        Assert.True(ws.Update());
+        return ws;
+    }
+
+    // AutoEquip as the new-character wizard runs it: the kit is bought from carried money, and the
+    // carried weapon the character is proficient with is equipped in the main hand.
+    [Fact]
+    public void LootIsAddedEquippedWeighedAndBoughtWithCarriedMoney()
+    {
+        D20Workspace ws = Wayfarer();
+        RulesElement* sword = ws.FindRulesElement("Broadsword", ws.StockTypeWeapon());
+        ws.SetPerLevelString("Carried Money", null, "1 pp 2 gp");
+        ws.AddLoot(new CharLootID(ws, sword, null), 1, 0);
+        Assert.True(ws.Update());
+
+        ws.AutoEquip(true);
+
+        CharLoot* loot = ws.FindLoot(sword, null);
+        Assert.Equal(1, ws.CharLootEquip(loot));
+        Assert.Equal("Main Hand", ws.CharLootSlot(loot));
+        Assert.True(ws.FindLoot(ws.FindRulesElement("Adventurer's Kit", null), null) != null);
+        Assert.Equal(4 + 33, ws.StockStatWeight());
+        var money = new D20Currency();
+        Assert.True(money.FromString(ws.GetPerLevelString("Carried Money", null)));
+        money.CashIn();
+        Assert.Equal("87 gp", money.ToString());
+    }
+
+    // An enchanted broadsword with Driving Strike (Strength vs. AC, 1[W] + Strength modifier):
+    // +3 ability, +3 proficiency, +1 enhancement; the card reads each bonus by its name.
+    [Fact]
+    public void PowerWithWeaponGivesAttackAndDamageWithNamedBonuses()
+    {
+        D20Workspace ws = Wayfarer();
+        RulesElement* sword = ws.FindRulesElement("Broadsword", null);
+        RulesElement* keen = ws.FindRulesElement("Keen Edge Weapon +1", null);
+        ws.AddLoot(new CharLootID(ws, sword, keen), 1, 1);
+        Assert.True(ws.Update());
+
+        D20PowerStats stats = ws.PowerStats(ws.FindLoot(sword, keen), ws.FindRulesElement("Driving Strike", null));
+
+        var bonuses = new Dictionary<string, int>();
+        for (uint i = 0; i < stats.AttBonusCount(); i++)
+            bonuses[stats.AttBonusName(i)] = stats.AttBonus(i);
+        Assert.Equal(new Dictionary<string, int> { { "abilmod", 3 }, { "Proficiency", 3 }, { "Enhancement", 1 } }, bonuses);
+        Assert.Equal(7, stats.attack);
+        Assert.Equal("AC", stats.defense);
+        Assert.Equal("1d8+4", stats.damage);
+        Assert.Equal("Keen Edge Broadsword +1", ws.CharLootName(ws.FindLoot(sword, keen)));
+        stats.Dispose();
+    }
+
+    // The Wayfarer's Trail Companion feature brings a beast companion whose block the sheet shows.
+    [Fact]
+    public void CompanionStatsComeFromItsTypeAndTheCharacterLevel()
+    {
+        D20Workspace ws = Wayfarer();
+        ws.IterateCharChoices(null, ws.StockTypeClassFeature()).Choose(ws, "Trail Companion");
+        Assert.True(ws.Update());
+        M_D20Choice companion = ws.IterateCharChoices(null, ws.StockTypeCompanion());
+        companion.Choose(ws, "Trail Hound");
+        Assert.True(ws.Update());
+
+        var block = new BeastBlock(ws, companion.ChosenElement());
+
+        Assert.True(ws.HasBeast());
+        Assert.Equal("Strength: 14, Constitution: 12, Dexterity: 14, Intelligence: 4, Wisdom: 12, Charisma: 6", block.AbilityScores);
+        Assert.Equal("16", block.HitPoints);
+        Assert.Equal("15", block.ArmorClass);
+        Assert.Equal("1d8", block.Damage);
+    }
+
+    // Which basic attack a weapon makes, and which weapon and power pairs are valid.
+    [Fact]
+    public void DefaultPowerAndValidCombosFollowTheWeaponKind()
+    {
+        D20Workspace ws = Wayfarer();
+        RulesElement* dagger = ws.FindRulesElement("Dagger", null);
+        RulesElement* sling = ws.FindRulesElement("Sling", null);
+        ws.AddLoot(new CharLootID(ws, dagger, null), 1, 0);
+        ws.AddLoot(new CharLootID(ws, sling, null), 1, 0);
+        Assert.True(ws.Update());
+        CharLoot* d = ws.FindLoot(dagger, null), s = ws.FindLoot(sling, null);
+        RulesElement* melee = ws.FindRulesElement("Melee Basic Attack", null);
+        RulesElement* ranged = ws.FindRulesElement("Ranged Basic Attack", null);
+
+        Assert.True(ws.IsDualWeapon(d));
+        Assert.True(ws.DefaultPower(d) == melee);
+        Assert.True(ws.DefaultPower(d, D20Workspace.PREFER_RANGE) == ranged);
+        Assert.True(ws.DefaultPower(s, D20Workspace.PREFER_MELEE) == null);
+        Assert.False(ws.IsValidPowerCombo(s, melee));
+        Assert.True(ws.IsValidPowerCombo(s, ranged));
+    }
+
+    // Text form round trip, cashing in to non-negative coins of the same worth, and comparing.
+    [Fact]
+    public void CurrencyTextCashInAndComparison()
+    {
+        var money = new D20Currency();
+        Assert.True(money.FromString("1 pp 20 gp 5 sp"));
+        var copy = new D20Currency();
+        Assert.True(copy.FromString(money.ToString()));
+        Assert.Equal("1 pp 20 gp 5 sp", copy.ToString());
+        Assert.True(money.FromString("12gp, 5sp"));
+        Assert.Equal("12 gp 5 sp", money.ToString());
+        Assert.False(money.FromString("12 bananas"));
+        Assert.Equal("12 gp 5 sp", money.ToString());
+
+        Assert.True(money.FromString("1 pp -20 gp 5 sp"));
+        money.CashIn();
+        Assert.Equal("80 gp 5 sp", money.ToString());
+
+        var cost = new D20Currency();
+        cost.FromString("81 gp");
+        Assert.True(money.IsLess(cost));
+        Assert.False(cost.IsLess(money));
+        Assert.Equal(1, money.CompareTo(null));
+    }
+}
