@@ -7,8 +7,8 @@ internal partial class Module1
 {
 	/// <summary>
 	/// Adds a bonus to a list of bonuses by type, making the list on the first add. Bonuses of one
-	/// named type don't stack: the larger is kept. Untyped bonuses (no name) add up. The type is a
-	/// string table text (compared by pointer).
+	/// named type (any case) don't stack: the larger is kept. Untyped bonuses (no name) add up.
+	/// The list keeps its own copy of the name.
 	/// </summary>
 	internal unsafe static void AddBonus(BonusList** list, char* type, int value)
 	{
@@ -22,7 +22,8 @@ internal partial class Module1
 		ListNodeTypes._Node* head = (*list)->head;
 		for (ListNodeTypes._Node* node = head->next; node != head; node = node->next)
 		{
-			if (GetStringTableText(&node->value->type) == type)
+			char* name = GetStringTableText(&node->value->type);
+			if (name == type || (name != null && type != null && _wcsicmp(name, type) == 0))
 			{
 				node->value->value = (type == null || *type == '\0') ? node->value->value + value : Math.Max(node->value->value, value);
 				return;
@@ -30,7 +31,7 @@ internal partial class Module1
 		}
 		ListNodeTypes._Node* add = (ListNodeTypes._Node*)malloc((uint)sizeof(ListNodeTypes._Node));
 		add->value = (StatMax*)malloc((uint)sizeof(StatMax));
-		add->value->type.text = type;
+		add->value->type.text = (type == null) ? null : StrdupManaged(new string(type));
 		add->value->value = value;
 		add->value->has_value = 1;
 		add->next = head;
@@ -73,6 +74,8 @@ internal partial class Module1
 		while (node != list->head)
 		{
 			ListNodeTypes._Node* next = node->next;
+			if (node->value->type.text != null)
+				free(node->value->type.text);
 			free(node->value);
 			free(node);
 			node = next;
