@@ -657,6 +657,32 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>
+	/// An element whose rules element is a spellbook (by name).
+	/// </summary>
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool IsSpellbookElement(CharElement* chelem)
+	{
+		RulesElement* elem = GetCharElementRules(chelem);
+		return elem != null && elem->name.text != null && new string(elem->name.text).IndexOf("Spellbook", StringComparison.OrdinalIgnoreCase) >= 0;
+	}
+
+	/// <summary>
+	/// Prints a category match: its category's items and number.
+	/// </summary>
+	internal static void dkv(CategoryMatch* match, GrowingString* result, bool useNames)
+	{
+		BuildCategoryString(&match->category, result, useNames);
+	}
+
+	/// <summary>
+	/// Sets the reference to the element's name.
+	/// </summary>
+	internal static StringTableStr* czo(StringTableStr* p, D20Workspace ws, RulesElement* elem)
+	{
+		return CopyStringTableRef(p, &elem->name);
+	}
+
+	/// <summary>
 	/// The text with $$CLASS and $$MULTICLASS replaced by the character's class and hybrid class;
 	/// "" for no text.
 	/// </summary>
