@@ -9,11 +9,11 @@ internal unsafe partial class Module1
 {
 	// The workspace of the last update: the choice functions that get no workspace check
 	// prerequisites against it.
-	internal static D20Workspace active_ws;
+	[ThreadStatic] internal static D20Workspace active_ws;
 
 	// The rule and level that eio is making child slots for.
-	static InternalRule* applying_rule;
-	static CharLevel* applying_level;
+	[ThreadStatic] static InternalRule* applying_rule;
+	[ThreadStatic] static CharLevel* applying_level;
 
 	static string Text(StringTableStr* s)
 	{
@@ -285,7 +285,7 @@ internal unsafe partial class Module1
 			bonuses.Add(new KeyValuePair<string, int>("", stat->@base));
 		for (D20StatAdd* add = stat->adds; add != null; add = add->next)
 		{
-			if (add->condition.text != null || !StatAddAppliesAtLevel(ws, level, add))
+			if ((add->condition.text != null && *add->condition.text != 0) || !StatAddAppliesAtLevel(ws, level, add))
 				continue;
 			int value = ComputeStatAddValue(ws, level, add, null);
 			string name = Text(&add->type);
@@ -389,14 +389,41 @@ internal unsafe partial class Module1
 		{
 			CharElement* c = element->children;
 			element->children = c->sibling;
-			UnlinkCharElement(c);
-			free(c);
+			FreeSlot(c);
 		}
+	}
+
+	// A detached element and its subtree go; their rules elements stop pointing at them first.
+	static void FreeSlot(CharElement* e)
+	{
+		ForgetTree(e);
+		UnlinkCharElement(e);
+		free(e);
+	}
+
+	static void ForgetTree(CharElement* e)
+	{
+		RulesElement* r = GetCharElementRules(e);
+		if (r != null && r->element == e)
+			r->element = null;
+		for (CharElement* c = e->children; c != null; c = c->sibling)
+			ForgetTree(c);
+	}
+
+	static bool IsListed(D20Character* character, CharElement* e)
+	{
+		for (CharElement* c = character->elements; c != null; c = c->next)
+		{
+			if (c == e)
+				return true;
+		}
+		return false;
 	}
 
 	// Destroys an element: out of the character's lists, children and choice released; flag 1 frees it.
 	internal static void* daz(CharElement* element, uint flags)
 	{
+		ForgetTree(element);
 		UnlinkCharElement(element);
 		if ((flags & 1u) != 0u)
 			free(element);
@@ -544,8 +571,7 @@ internal unsafe partial class Module1
 		{
 			CharElement* stale = *cursor;
 			*cursor = stale->sibling;
-			UnlinkCharElement(stale);
-			free(stale);
+			FreeSlot(stale);
 		}
 		for (CharElement* c = e->children; c != null; c = c->sibling)
 			ApplyElement(ws, c, e->level, unselect);
@@ -626,7 +652,7 @@ internal unsafe partial class Module1
 		CollectAll(ws, true);
 		for (D20Choice* ch = ws.character->choices; ch != null; ch = ch->next)
 		{
-			if (ch->lose != null && cxy(ch) != null && IsChoiceActive(ch, ws))
+			if (ch->lose != null && cxy(ch) != null && IsChoiceActive(ch, ws) && IsListed(ws.character, ch->lose))
 				ch->lose->replaced = 1;
 		}
 		CollectAll(ws, false);
@@ -816,8 +842,7 @@ internal unsafe partial class Module1
 			}
 		}
 		dls(parent, slot);
-		UnlinkCharElement(slot);
-		free(slot);
+		FreeSlot(slot);
 		FreeInternalRule(rule);
 		MarkCharacterDirty(ws.character);
 		return true;

@@ -38,12 +38,13 @@ namespace D20RulesEngine
             return true;
         }
 
-        // The next open choice that has exactly one legal option, which AutoUpdate would make.
+        // The next open choice (not an optional one) that has exactly one legal option, which
+        // AutoUpdate would make.
         public D20Choice* NextAutoChoice(D20Choice* prev, Boolean strict)
         {
             for (D20Choice* ch = (prev == null) ? character->choices : prev->next; ch != null; ch = ch->next)
             {
-                if (!Module1.IsChoiceActive(ch, this) || Module1.cxy(ch) != null || ch->existing != 0)
+                if (!Module1.IsChoiceActive(ch, this) || Module1.cxy(ch) != null || ch->existing != 0 || ch->optional)
                     continue;
                 int legal = 0;
                 for (uint i = 0; ch->type_db != null && i < (uint)ch->type_db->count; i++)

@@ -1,0 +1,129 @@
+using D20RulesEngine;
+using Xunit;
+
+public unsafe class UpdateTests
+{
+    // A new level 1 character with legal point-buy scores (Str 16, Con 14, Dex 11, Int 10, Wis 13,
+    // Cha 12 unless given), the race and class chosen as the program's choice fields do.
+    static D20Workspace Character(int[] scores = null, string race = "Stoneborn", string @class = "Wayfarer")
+    {
+        var ws = new D20Workspace("D&D4E");
+        Assert.True(ws.InitDatabase());
+        Assert.True(ws.Reset());
+        ws.LevelUp(1);
+        scores = scores ?? new[] { 16, 14, 11, 10, 13, 12 };
+        for (uint i = 0; i < 6; i++)
+            ws.set_score(i, (uint)scores[i]);
+        Assert.True(ws.Update());
+        if (race != null)
+            ws.IterateCharChoices(null, ws.StockTypeRace()).Choose(ws, race);
+        if (@class != null)
+            ws.IterateCharChoices(null, ws.StockTypeClass()).Choose(ws, @class);
+        Assert.True(ws.Update());
+        return ws;
+    }
+
+    static void ChooseFeat(D20Workspace ws, string feat)
+    {
+        ws.IterateNeededChoices((M_D20Choice)null, ws.StockTypeFeat(), false).Choose(ws.FindRulesElement(feat, null));
+        Assert.True(ws.Update());
+    }
+
+    // Stoneborn (+2 Con, +2 Wis, +1 racial Fortitude, +2 racial Endurance, speed 5) Wayfarer
+    // (12 + Con HP, 7 + Con mod surges, +1 class Fortitude and Will, trained in Endurance).
+    [Fact]
+    public void RaceAndClassGiveTheComputedSheet()
+    {
+        D20Workspace ws = Character();
+
+        Assert.Equal(16u, ws.score_value(1));
+        Assert.Equal(28, ws.GetCharStat("Hit Points"));
+        Assert.Equal(10, ws.GetCharStat("Healing Surges"));
+        Assert.Equal(10, ws.GetCharStat("AC"));
+        Assert.Equal(15, ws.GetCharStat("Fortitude Defense"));
+        Assert.Equal(10, ws.GetCharStat("Reflex Defense"));
+        Assert.Equal(13, ws.GetCharStat("Will Defense"));
+        Assert.Equal(5, ws.GetCharStat("Speed"));
+        Assert.Equal(10, ws.GetCharStat("Endurance"));
+        Assert.Equal(3, ws.GetCharStat("Athletics"));
+        Assert.Equal(12, ws.GetCharStat("Passive Perception"));
+        Assert.Equal(1, ws.CharStatBonus("Fortitude Defense", "Class"));
+        Assert.Equal(1, ws.CharStatBonus("Fortitude Defense", "racial"));
+        Assert.True(ws.legal);
+        Assert.False(ws.complete);
+
+        // Training a class skill changes it; the choice's options are the trainings of the class.
+        M_D20Choice skill = ws.IterateNeededChoices((M_D20Choice)null, ws.StockTypeSkillTraining(), false);
+        skill.Choose(ws, "Athletics Training");
+        Assert.True(ws.Update());
+        Assert.Equal(8, ws.GetCharStat("Athletics"));
+        Assert.True(ws.legal);
+    }
+
+    // Without a class the sheet has only what level 1 gives; AutoUpdate makes the choices that
+    // have a single legal option (the one race and the one class of the rules data).
+    [Fact]
+    public void AutoUpdateMakesChoicesWithOneLegalOption()
+    {
+        D20Workspace ws = Character(race: null, @class: null);
+        Assert.Equal(0, ws.GetCharStat("Hit Points"));
+        Assert.True(ws.IterateNeededChoices((M_D20Choice)null, ws.StockTypeRace(), false) != null);
+
+        Assert.True(ws.AutoUpdate());
+
+        Assert.Null(ws.IterateNeededChoices((M_D20Choice)null, ws.StockTypeRace(), false));
+        Assert.Equal("Wayfarer", ws.RulesElementName(ws.IterateCharChoices(null, ws.StockTypeClass()).ChosenElement()));
+        Assert.Equal(28, ws.GetCharStat("Hit Points"));
+    }
+
+    // Prerequisites: an ability minimum (Wisdom 13), an element (the Trail Companion feature) and a
+    // level (11). A feat whose prerequisite fails is not offered as legal, and taking it anyway
+    // makes the character illegal.
+    [Fact]
+    public void PrerequisitesDecideWhichChoicesAreLegal()
+    {
+        D20Workspace low = Character(new[] { 16, 14, 13, 12, 8, 13 });
+        Assert.True(low.legal);
+        ChooseFeat(low, "Keen Senses");
+        Assert.False(low.legal);
+        Assert.False(low.CharElementLegal(low.FindCharElement("Keen Senses", null)));
+
+        D20Workspace ws = Character();
+        M_D20Choice feat = ws.IterateNeededChoices((M_D20Choice)null, ws.StockTypeFeat(), false);
+        uint keen = ws.RulesElementIndex(ws.FindRulesElement("Keen Senses", null));
+        uint handler = ws.RulesElementIndex(ws.FindRulesElement("Hound Handler", null));
+        uint traveller = ws.RulesElementIndex(ws.FindRulesElement("Seasoned Traveller", null));
+        Assert.True(feat.Legal(keen));
+        Assert.False(feat.Legal(handler));
+        Assert.False(feat.Legal(traveller));
+
+        ws.IterateCharChoices(null, ws.StockTypeClassFeature()).Choose(ws, "Trail Companion");
+        Assert.True(ws.Update());
+        Assert.True(feat.Legal(handler));
+        ChooseFeat(ws, "Seasoned Traveller");
+        Assert.False(ws.legal);
+    }
+
+    // Typed bonuses of one type do not stack (Keen Senses' feat +2 and Alert Eyes' feat +1 give
+    // +2; Perception at level 2 = Wis mod 2 + half level 1 + 2); a conditional add is listed but
+    // not summed.
+    [Fact]
+    public void TypedBonusesTakeTheLargestAndConditionalAddsAreNotSummed()
+    {
+        D20Workspace ws = Character();
+        ChooseFeat(ws, "Keen Senses");
+        ws.LevelUp(2);
+        Assert.True(ws.Update());
+        ChooseFeat(ws, "Alert Eyes");
+
+        Assert.Equal(2 + 1 + 2, ws.GetCharStat("Perception"));
+        Assert.Equal(2, ws.CharStatBonus("Perception", "Feat"));
+        Assert.Equal(0, ws.GetCharStat("Saving Throws"));
+        D20StatAdd* add = ws.IterateStatAdds(null, "Saving Throws");
+        while (add != null && ws.StatAddCondition(add) == "")
+            add = ws.IterateStatAdds(add, "Saving Throws");
+        Assert.True(add != null);
+        Assert.Equal("against fear", ws.StatAddCondition(add));
+        Assert.Equal(2, ws.StatAddValue(add));
+    }
+}
