@@ -884,48 +884,21 @@ internal unsafe partial class Module1
 		if (u != null)
 			free(u);
 		if (elem != null)
-		{
-			ch->index = -1;
-			cxx(ch, elem);
-		}
+			SetChoiceElement(ch, elem);
 		return elem;
 	}
 
-	// A custom (user-made) element: kept in the database's table of custom elements, found by its
-	// name, which is also its ID.
+	// A custom (user-made) element, added to its type's table (so it is listed and offered with the
+	// others) and found by its name or by its ID "ID_CUSTOM_<type>_<name>".
 	internal static RulesElement* CreateCustomElement(D20Workspace ws, char* name, D20Type* type, char* category, char* url)
 	{
-		RulesDB* db = ws.db;
-		if (db->extra_types == null)
-		{
-			db->extra_types = (RulesTypeDB*)malloc(sizeof(RulesTypeDB));
-			if (db->extra_types == null)
-				return null;
-			memset(db->extra_types, 0, sizeof(RulesTypeDB));
-		}
-		RulesTypeDB* tdb = db->extra_types;
-		if ((uint)tdb->count >= tdb->capacity)
-		{
-			uint capacity = tdb->capacity + 16;
-			RulesElement** grown = (RulesElement**)((tdb->elements == null) ? malloc(capacity * sizeof(RulesElement*)) : realloc(tdb->elements, capacity * sizeof(RulesElement*)));
-			if (grown == null)
-				return null;
-			tdb->elements = grown;
-			tdb->capacity = capacity;
-		}
-		RulesElement* elem = (RulesElement*)malloc(sizeof(RulesElement));
+		string text = new string(name);
+		RulesElement* elem = NewRulesElement(ws.db, ws.table, type, text, "ID_CUSTOM_" + new string(type->name) + "_" + text);
 		if (elem == null)
 			return null;
-		memset(elem, 0, sizeof(RulesElement));
-		SetStringTableFromChars(&elem->name, name, ws.table);
-		elem->MR_ID = elem->name;
 		SetStringTableFromChars(&elem->category, category, ws.table);
 		SetStringTableFromChars(&elem->url, url, ws.table);
-		elem->type = type;
 		elem->custom = 1;
-		elem->type_db = tdb;
-		elem->filled_size = (uint)tdb->count;
-		tdb->elements[tdb->count++] = elem;
 		LinkElementToTable(ws, elem);
 		return elem;
 	}
