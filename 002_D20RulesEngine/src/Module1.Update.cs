@@ -488,7 +488,7 @@ internal unsafe partial class Module1
 	{
 		if (!IsSelectRule(rule))
 		{
-			SetCharElementRules(c, efg(ws, rule->name.text, rule->type));
+			SetCharElementRules(c, efg(ws, (rule->rule_type == RulestextOption.PowerSwap) ? rule->new_power_name.text : rule->name.text, rule->type));
 			return;
 		}
 		if (c->choice == null)
@@ -512,6 +512,12 @@ internal unsafe partial class Module1
 			c->correct = 0;
 			ws.character->legal = 0;
 		}
+	}
+
+	// On the character in this update (a dropped element still counts).
+	static bool IsTaken(RulesElement* elem)
+	{
+		return elem != null && elem->element != null;
 	}
 
 	static bool RuleAppliesNow(D20Workspace ws, InternalRule* rule)
@@ -551,15 +557,19 @@ internal unsafe partial class Module1
 		CharElement** cursor = &e->children;
 		for (InternalRule* rule = r->rules; rule != null; rule = rule->next)
 		{
+			// A power swap gives the new power while the character has the one it replaces.
+			bool swap = rule->rule_type == RulestextOption.PowerSwap;
 			bool grant = rule->rule_type == RulestextOption.DYNAMIC_IFACE || rule->rule_type == RulestextOption.RESOLVE_REQUIRESFEAT1;
-			if (!grant && !IsSelectRule(rule))
+			if (!grant && !swap && !IsSelectRule(rule))
 				continue;
 			if (!RuleAppliesNow(ws, rule))
+				continue;
+			if (swap && !IsTaken(efg(ws, rule->name.text, rule->type)))
 				continue;
 			CharElement** start = cursor;
 			applying_rule = rule;
 			applying_level = e->level;
-			if (rule->rule_type == RulestextOption.DYNAMIC_IFACE)
+			if (rule->rule_type == RulestextOption.DYNAMIC_IFACE || swap)
 				eio(ws.character, e, &cursor, rule->rule_type);
 			else
 				ApplyRuleChildren(ws, e, rule, &cursor);
@@ -601,7 +611,7 @@ internal unsafe partial class Module1
 					continue;
 				if (drops)
 				{
-					if (rule->rule_type == RulestextOption.Drop)
+					if (rule->rule_type == RulestextOption.Drop || rule->rule_type == RulestextOption.PowerSwap)
 					{
 						RulesElement* target = efg(ws, rule->name.text, rule->type);
 						if (target != null && target->element != null)
@@ -654,6 +664,18 @@ internal unsafe partial class Module1
 		{
 			if (ch->lose != null && cxy(ch) != null && IsChoiceActive(ch, ws) && IsListed(ws.character, ch->lose))
 				ch->lose->replaced = 1;
+		}
+		// What is dropped or replaced leaves the character's element list too.
+		for (CharElement** link = &ws.character->elements; *link != null; )
+		{
+			if ((*link)->replaced != 0)
+			{
+				if (GetCharElementRules(*link) != null)
+					GetCharElementRules(*link)->level = 0;
+				*link = (*link)->next;
+			}
+			else
+				link = &(*link)->next;
 		}
 		CollectAll(ws, false);
 	}
