@@ -293,6 +293,13 @@ internal unsafe partial class Module1
 		((TextWriter)GCHandle.FromIntPtr(fp->writer).Target).Write(text);
 	}
 
+	internal static string ElementAttrs(RulesElement* elem, string idAttribute)
+	{
+		return XmlAttr(RULE.NAME, GetStringTableValue(&elem->name)) +
+			XmlAttr(RULE.TYPE, (elem->type == null) ? "" : new string(elem->type->name)) +
+			XmlAttr(idAttribute, GetStringTableValue(&elem->MR_ID));
+	}
+
 	internal static string XmlAttr(string name, string value)
 	{
 		return " " + name + "=\"" + System.Security.SecurityElement.Escape(value ?? "") + "\"";

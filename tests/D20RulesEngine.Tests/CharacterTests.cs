@@ -70,6 +70,7 @@ public unsafe class CharacterTests
         ws.UserEditStatAdd("Speed", ws.GetLevel(2), 1, "boots");
         ws.AddGrabbagElement(ws.FindRulesElement("Sturdy Frame", null));
         ws.AddLoot(ws.FindRulesElement("Broadsword", null), null, 2, 1);
+        ws.CustomLoot("Lucky Coin", null, 1, 0);
         Assert.True(ws.Update());
         int hp = ws.GetCharStat("Hit Points");
         string file = TempFile();
@@ -96,6 +97,7 @@ public unsafe class CharacterTests
         Assert.True(loot != null);
         Assert.Equal(2, back.CharLootCount(loot));
         Assert.Equal(1, back.CharLootEquip(loot));
+        Assert.True(back.FindLoot(back.FindRulesElement("Lucky Coin", null), null) != null);
         Assert.Equal(hp, back.GetCharStat("Hit Points"));
         Assert.Equal(ws.GetCharStat("Speed"), back.GetCharStat("Speed"));
     }

@@ -40,11 +40,11 @@ namespace D20RulesEngine
 			Module1.WriteText(fp, pad + "<" + RULE.CAMPAIGN + Module1.XmlAttr(RULE.NAME, name) + ">\n");
 			for (uint i = 0u; i < num_restricted; i++)
 			{
-				Module1.WriteText(fp, pad + " <restricted" + Module1.XmlAttr(RULE.INTERNAL_ID, Module1.GetStringTableValue(&restricted_elems[i]->MR_ID)) + "/>\n");
+				Module1.WriteText(fp, pad + " <restricted" + Module1.ElementAttrs(restricted_elems[i], RULE.INTERNAL_ID) + "/>\n");
 			}
 			for (uint i = 0u; i < num_houserules; i++)
 			{
-				Module1.WriteText(fp, pad + " <houserule" + Module1.XmlAttr(RULE.INTERNAL_ID, Module1.GetStringTableValue(&houserule_elems[i]->MR_ID)) + "/>\n");
+				Module1.WriteText(fp, pad + " <houserule" + Module1.ElementAttrs(houserule_elems[i], RULE.INTERNAL_ID) + "/>\n");
 			}
 			Module1.WriteText(fp, pad + "</" + RULE.CAMPAIGN + ">\n");
 			return true;

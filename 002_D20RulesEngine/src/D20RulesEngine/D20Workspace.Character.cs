@@ -147,8 +147,16 @@ namespace D20RulesEngine
 
         private RulesElement* FileElement(D20XML.Tag* tag, string idAttribute, ref string error)
         {
-            string id = Module1.TagAttribute(tag, idAttribute);
-            RulesElement* elem = FindRulesElement(id, TypeByName(Module1.TagAttribute(tag, RULE.TYPE)));
+            string id = Module1.TagAttribute(tag, idAttribute), name = Module1.TagAttribute(tag, RULE.NAME);
+            D20Type* type = TypeByName(Module1.TagAttribute(tag, RULE.TYPE));
+            RulesElement* elem = FindRulesElement(id, type);
+            // A custom element made in an earlier session is made again from its name.
+            if (elem == null && id != null && id.StartsWith("ID_CUSTOM_") && type != null && name != null)
+            {
+                char* n = Module1.StrdupManaged(name);
+                elem = Module1.CreateCustomElement(this, n, type, null, null);
+                Module1.free(n);
+            }
             if (elem == null && id != null && error == null)
                 error = "the file names " + id + ", which the rules do not hold";
             return elem;
@@ -235,15 +243,10 @@ namespace D20RulesEngine
                     int count, equip;
                     int.TryParse(Module1.TagAttribute(tag, RULE.COUNT), out count);
                     int.TryParse(Module1.TagAttribute(tag, RULE.EQUIP_COUNT), out equip);
-                    if (Module1.TagAttribute(tag, "custom") == "true")
-                        item = CustomLoot(key, null, count, equip);
-                    else
-                    {
-                        RulesElement* @base = FileElement(tag, RULE.INTERNAL_ID, ref error);
-                        RulesElement* enchant = FileElement(tag, "enchant", ref error);
-                        if (@base != null)
-                            item = AddLoot(@base, enchant, count, equip);
-                    }
+                    RulesElement* @base = FileElement(tag, RULE.INTERNAL_ID, ref error);
+                    RulesElement* enchant = FileElement(tag, "enchant", ref error);
+                    if (@base != null)
+                        item = AddLoot(@base, enchant, count, equip);
                     double weight;
                     if (item != null)
                     {
@@ -348,13 +351,6 @@ namespace D20RulesEngine
             return true;
         }
 
-        private static string ElementAttrs(RulesElement* elem, string idAttribute)
-        {
-            return Module1.XmlAttr(RULE.NAME, Module1.GetStringTableValue(&elem->name)) +
-                Module1.XmlAttr(RULE.TYPE, (elem->type == null) ? "" : new string(elem->type->name)) +
-                Module1.XmlAttr(idAttribute, Module1.GetStringTableValue(&elem->MR_ID));
-        }
-
         private void WriteCharacter(_iobuf* fp)
         {
             Func<string, string, string> attr = Module1.XmlAttr;
@@ -379,7 +375,7 @@ namespace D20RulesEngine
                     RulesElement* lose = (c->lose == null) ? null : Module1.GetCharElementRules(c->lose);
                     if (Module1.cxz(c) != level || (chosen == null && lose == null))
                         continue;
-                    Module1.WriteText(fp, "  <" + RULE.RULES_ELEMENT + ((chosen == null) ? "" : ElementAttrs(chosen, RULE.INTERNAL_ID)) +
+                    Module1.WriteText(fp, "  <" + RULE.RULES_ELEMENT + ((chosen == null) ? "" : Module1.ElementAttrs(chosen, RULE.INTERNAL_ID)) +
                         attr(RULE.GRANTER_NAME, Module1.GetStringTableValue(&c->name)) +
                         ((lose == null) ? "" : attr(RULE.REPLACES, Module1.GetStringTableValue(&lose->MR_ID))) + "/>\n");
                 }
@@ -390,7 +386,7 @@ namespace D20RulesEngine
             {
                 RulesElement* rules = Module1.GetCharElementRules(e);
                 if (rules != null && rules->MR_ID.text != null)
-                    Module1.WriteText(fp, "  <" + RULE.RULES_ELEMENT + ElementAttrs(rules, RULE.INTERNAL_ID) + attr(RULE.LEVEL, rules->level.ToString()) + "/>\n");
+                    Module1.WriteText(fp, "  <" + RULE.RULES_ELEMENT + Module1.ElementAttrs(rules, RULE.INTERNAL_ID) + attr(RULE.LEVEL, rules->level.ToString()) + "/>\n");
             }
             Module1.WriteText(fp, " </" + RULE.RULES_ELEMENT_TALLY + ">\n");
             for (InternalRule* rule = Module1.GetCharElementRules(character->grabbag)->rules; rule != null; rule = rule->next)
@@ -402,7 +398,7 @@ namespace D20RulesEngine
             {
                 RulesElement* @base = Module1.GetCharElementRules(loot->base_elem);
                 RulesElement* enchant = CharLootEnchant(loot);
-                Module1.WriteText(fp, " <" + RULE.LOOT + ((@base->custom != 0) ? attr(RULE.NAME, RulesElementName(@base)) + attr("custom", "true") : ElementAttrs(@base, RULE.INTERNAL_ID)) +
+                Module1.WriteText(fp, " <" + RULE.LOOT + Module1.ElementAttrs(@base, RULE.INTERNAL_ID) +
                     ((enchant == null) ? "" : attr("enchant", RulesElementID(enchant))) +
                     attr(RULE.COUNT, loot->count.ToString()) + attr(RULE.EQUIP_COUNT, loot->equip_count.ToString()) +
                     attr(RULE.WEIGHT, loot->weight.ToString(System.Globalization.CultureInfo.InvariantCulture)) +
