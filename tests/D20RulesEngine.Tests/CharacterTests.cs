@@ -64,7 +64,7 @@ public unsafe class CharacterTests
     {
         D20Workspace ws = Wayfarer();
         ws.LevelUp(1);
-        ws.SetTextString("Name", "Brannoc <the \"Steady\">");
+        ws.SetTextString("Name", "Brannoc <the \"Steady\"> O'Hara &amp;");
         ws.SetPerLevelString("Carried Money", null, "12 gp");
         ws.SetPerLevelString("Note", ws.GetLevel(2), "second");
         ws.UserEditStatAdd("Speed", ws.GetLevel(2), 1, "boots");
@@ -87,7 +87,7 @@ public unsafe class CharacterTests
         Assert.Equal("Stoneborn", First(back, back.StockTypeRace()));
         Assert.Equal("Wayfarer", First(back, back.StockTypeClass()));
         Assert.Equal(16u, back.score_base(0));
-        Assert.Equal("Brannoc <the \"Steady\">", back.GetTextString("Name"));
+        Assert.Equal("Brannoc <the \"Steady\"> O'Hara &amp;", back.GetTextString("Name"));
         Assert.Equal("12 gp", back.GetPerLevelString("Carried Money"));
         Assert.Equal("second", back.GetPerLevelString("Note", back.GetLevel(2)));
         Assert.Equal(1u, back.UserEditCount(back.GetLevel(2)));
