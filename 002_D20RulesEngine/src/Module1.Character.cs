@@ -180,12 +180,7 @@ internal unsafe partial class Module1
 			DestroyChoice(ch->choices, 1);
 			ch->choices = next;
 		}
-		while (ch->cloot_tmp != null)
-		{
-			CharLoot* next = ch->cloot_tmp->next;
-			free(ch->cloot_tmp);
-			ch->cloot_tmp = next;
-		}
+		ResetLootState(ch);
 		while (ch->loot != null)
 		{
 			CharLoot* next = ch->loot->next;

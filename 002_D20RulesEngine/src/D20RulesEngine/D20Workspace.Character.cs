@@ -11,15 +11,17 @@ namespace D20RulesEngine
     public unsafe partial class D20Workspace
     {
         /// <summary>
-        /// Adds the given number of levels after the last one (at most 30 in all).
+        /// Adds the given number of levels after the last one (at most 30 in all) and updates the
+        /// character, so the new levels' choices and stats exist.
         /// </summary>
         public void LevelUp(int count)
         {
             for (int i = 0; i < count; i++)
             {
                 if (Module1.AddCharLevel(this, character) == null)
-                    return;
+                    break;
             }
+            Update();
         }
 
         // ---------- Text strings ----------
@@ -205,8 +207,7 @@ namespace D20RulesEngine
                 }
                 else if (name == RULE.LEVEL)
                 {
-                    LevelUp(1);
-                    level = LatestLevelNode();
+                    level = Module1.AddCharLevel(this, character);
                 }
                 else if (name == RULE.USEREDIT && level != null && int.TryParse(value, out number))
                     UserEditStatAdd(key, level, number, Module1.TagAttribute(tag, RULE.NOTE));
@@ -276,15 +277,6 @@ namespace D20RulesEngine
             if (error == null && !light)
                 RemakeChoices(choices);
             return error;
-        }
-
-        // The last level in the list, whatever is shown.
-        private CharLevel* LatestLevelNode()
-        {
-            CharLevel* level = character->levels;
-            while (level != null && level->next != null)
-                level = level->next;
-            return level;
         }
 
         /// <summary>
