@@ -140,15 +140,15 @@ internal unsafe partial class Module1
 				DecrementDepth(p);
 				return true;
 			}
-			// Skip to the end of the declaration or comment.
-			string end = (c == '!' && p->position + 1 < p->length && p->buffer[p->position] == '-') ? "-->" : ">";
-			int matched = 0;
-			while (matched < end.Length)
+			// Skip to the end of the declaration or comment ("-->" for a comment).
+			bool comment = c == '!' && p->position < p->length && p->buffer[p->position] == '-';
+			char before = '\0', last = '\0';
+			while ((c = ReadChar(p)) != '>' || (comment && (before != '-' || last != '-')))
 			{
-				c = ReadChar(p);
 				if (c == '\0')
 					return false;
-				matched = (c == end[matched]) ? matched + 1 : (c == end[0] ? 1 : 0);
+				before = last;
+				last = c;
 			}
 		}
 	}
