@@ -69,7 +69,7 @@ public unsafe class CharacterTests
         ws.SetPerLevelString("Note", ws.GetLevel(2), "second");
         ws.UserEditStatAdd("Speed", ws.GetLevel(2), 1, "boots");
         ws.AddGrabbagElement(ws.FindRulesElement("Sturdy Frame", null));
-        ws.AddLoot(ws.FindRulesElement("Broadsword", null), null, 2, 1);
+        ws.AddLoot(ws.FindRulesElement("Broadsword", null), ws.FindRulesElement("Keen Edge Weapon +1", null), 2, 1);
         ws.CustomLoot("Lucky Coin", null, 1, 0);
         Assert.True(ws.Update());
         int hp = ws.GetCharStat("Hit Points");
@@ -93,7 +93,7 @@ public unsafe class CharacterTests
         Assert.Equal(1u, back.UserEditCount(back.GetLevel(2)));
         Assert.Equal("boots", back.GetUserEditComment(back.GetLevel(2), 0));
         Assert.True(back.HasGrabbagElement(back.FindRulesElement("Sturdy Frame", null)));
-        CharLoot* loot = back.FindLoot(back.FindRulesElement("Broadsword", null), null);
+        CharLoot* loot = back.FindLoot(back.FindRulesElement("Broadsword", null), back.FindRulesElement("Keen Edge Weapon +1", null));
         Assert.True(loot != null);
         Assert.Equal(2, back.CharLootCount(loot));
         Assert.Equal(1, back.CharLootEquip(loot));

@@ -150,7 +150,8 @@ namespace D20RulesEngine
         private RulesElement* FileElement(D20XML.Tag* tag, string idAttribute, ref string error)
         {
             string id = Module1.TagAttribute(tag, idAttribute), name = Module1.TagAttribute(tag, RULE.NAME);
-            D20Type* type = TypeByName(Module1.TagAttribute(tag, RULE.TYPE));
+            // The name and type attributes describe the element of the internal-id attribute.
+            D20Type* type = (idAttribute == RULE.INTERNAL_ID) ? TypeByName(Module1.TagAttribute(tag, RULE.TYPE)) : null;
             RulesElement* elem = FindRulesElement(id, type);
             // A custom element made in an earlier session is made again from its name.
             if (elem == null && id != null && id.StartsWith("ID_CUSTOM_") && type != null && name != null)
