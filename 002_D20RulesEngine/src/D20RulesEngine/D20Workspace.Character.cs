@@ -181,9 +181,8 @@ namespace D20RulesEngine
 
             string error = null;
             CharLevel* level = null;
-            bool inLoot = false, inTally = false, inCampaign = false;
+            bool inTally = false, inCampaign = false;
             List<SavedChoice> choices = new List<SavedChoice>();
-            List<IntPtr> loot = new List<IntPtr>();
             while (error == null && (tag = Module1.ParseTag(p)) != null)
             {
                 string name = Module1.TagName(tag);
