@@ -41,12 +41,14 @@ public unsafe class LootPowerTests
         Assert.Equal("87 gp", money.ToString());
     }
 
-    // An enchanted broadsword with Driving Strike (Strength vs. AC, 1[W] + Strength modifier):
-    // +3 ability, +3 proficiency, +1 enhancement; the card reads each bonus by its name.
+    // An enchanted broadsword with Driving Strike (Strength vs. AC, 1[W] + Strength modifier) at
+    // level 2: +1 half level, +3 ability, +3 proficiency, +1 enhancement; the card reads each
+    // bonus by its name.
     [Fact]
     public void PowerWithWeaponGivesAttackAndDamageWithNamedBonuses()
     {
         D20Workspace ws = Wayfarer();
+        ws.LevelUp(1);
         RulesElement* sword = ws.FindRulesElement("Broadsword", null);
         RulesElement* keen = ws.FindRulesElement("Keen Edge Weapon +1", null);
         ws.AddLoot(new CharLootID(ws, sword, keen), 1, 1);
@@ -57,8 +59,8 @@ public unsafe class LootPowerTests
         var bonuses = new Dictionary<string, int>();
         for (uint i = 0; i < stats.AttBonusCount(); i++)
             bonuses[stats.AttBonusName(i)] = stats.AttBonus(i);
-        Assert.Equal(new Dictionary<string, int> { { "abilmod", 3 }, { "Proficiency", 3 }, { "Enhancement", 1 } }, bonuses);
-        Assert.Equal(7, stats.attack);
+        Assert.Equal(new Dictionary<string, int> { { "HALF-LEVEL", 1 }, { "abilmod", 3 }, { "Proficiency", 3 }, { "Enhancement", 1 } }, bonuses);
+        Assert.Equal(8, stats.attack);
         Assert.Equal("AC", stats.defense);
         Assert.Equal("1d8+4", stats.damage);
         Assert.Equal("Keen Edge Broadsword +1", ws.CharLootName(ws.FindLoot(sword, keen)));
