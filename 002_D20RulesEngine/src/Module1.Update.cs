@@ -598,12 +598,20 @@ internal unsafe partial class Module1
 
 	// ---------- After each pass: collect what the live elements add ----------
 
+	static void MarkReplaced(CharElement* e)
+	{
+		e->replaced = 1;
+		for (CharElement* c = e->children; c != null; c = c->sibling)
+			MarkReplaced(c);
+	}
+
+	// A dropped or replaced element adds nothing, and neither does what it brought.
 	static void CollectTree(D20Workspace ws, CharElement* e, bool drops)
 	{
-		if (e == null)
+		if (e == null || e->replaced != 0)
 			return;
 		RulesElement* r = GetCharElementRules(e);
-		if (r != null && e->replaced == 0)
+		if (r != null)
 		{
 			for (InternalRule* rule = r->rules; rule != null; rule = rule->next)
 			{
@@ -615,7 +623,7 @@ internal unsafe partial class Module1
 					{
 						RulesElement* target = efg(ws, rule->name.text, rule->type);
 						if (target != null && target->element != null)
-							target->element->replaced = 1;
+							MarkReplaced(target->element);
 					}
 					continue;
 				}
@@ -663,7 +671,7 @@ internal unsafe partial class Module1
 		for (D20Choice* ch = ws.character->choices; ch != null; ch = ch->next)
 		{
 			if (ch->lose != null && cxy(ch) != null && IsChoiceActive(ch, ws) && IsListed(ws.character, ch->lose))
-				ch->lose->replaced = 1;
+				MarkReplaced(ch->lose);
 		}
 		// What is dropped or replaced leaves the character's element list too.
 		for (CharElement** link = &ws.character->elements; *link != null; )
