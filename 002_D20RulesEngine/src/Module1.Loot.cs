@@ -188,7 +188,7 @@ internal partial class Module1
 
 	/// <summary>
 	/// Equips the first carried weapon the character is proficient with and the first such armor,
-	/// when nothing of the kind is equipped, and names the weapon as the main-hand weapon.
+	/// when nothing of the kind is equipped; the first equipped weapon becomes the main-hand one.
 	/// </summary>
 	internal unsafe static void EquipStartingWeapons(D20Workspace ws, [MarshalAs(UnmanagedType.U1)] bool pay)
 	{
@@ -209,26 +209,18 @@ internal partial class Module1
 				if (pick == null && ws.IsProficient(@base, null))
 					pick = loot;
 			}
-			if (pick == null)
-				continue;
-			if (kind == ws.db->type_weapon)
-				ws.SetTextString("_INTERNAL_MainHandWeapon", GetLootName(ws, pick));
-			ws.AddLoot(GetCharElementRules(pick->base_elem), GetCharElementRules(pick->enchant_elem), 0, 1);
+			if (pick != null)
+				ws.AddLoot(GetCharElementRules(pick->base_elem), GetCharElementRules(pick->enchant_elem), 0, 1);
 		}
 		ws.Update();
+		char* mainhand = FindCarriedLootText(ws);
+		if (mainhand != null)
+			ws.SetTextString("_INTERNAL_MainHandWeapon", new string(mainhand));
 	}
 
-	// Drops a house rule from the character: loot made of it goes, and it no longer counts as one.
+	// A house rule taken out of the campaign no longer counts as one.
 	internal unsafe static void UnapplyHouserule(D20Workspace ws, RulesElement* elem)
 	{
-		CharLoot* loot = ws.character->loot;
-		while (loot != null)
-		{
-			CharLoot* next = loot->next;
-			if (GetCharElementRules(loot->base_elem) == elem || GetCharElementRules(loot->enchant_elem) == elem)
-				ws.AddLoot(GetCharElementRules(loot->base_elem), GetCharElementRules(loot->enchant_elem), -loot->count, -loot->equip_count);
-			loot = next;
-		}
 		elem->houserule = 0;
 	}
 }
