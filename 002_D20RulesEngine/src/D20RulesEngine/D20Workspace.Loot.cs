@@ -174,15 +174,12 @@ namespace D20RulesEngine
             return @base != null && Module1.AreLootElementsValid(this, @base, enchant);
         }
 
-        // Every loot element of the database, type by type, then the custom (house-ruled) ones.
-        // Passing null starts with the first.
+        // Every loot element of the database, type by type. Passing null starts with the first.
         public RulesElement* IterateAllLoot(RulesElement* prev)
         {
             D20Type*[] kinds = { db->type_weapon, db->type_armor, db->type_gear, db->type_magicitem, db->type_ritual, db->type_ritscroll };
-            RulesTypeDB* custom = db->extra_types;
-            bool in_custom = prev != null && prev->type_db == custom;
             int k = 0;
-            if (prev != null && !in_custom)
+            if (prev != null)
             {
                 while (k < kinds.Length && kinds[k] != prev->type)
                     k++;
@@ -190,15 +187,10 @@ namespace D20RulesEngine
                     return prev;
                 k++;
             }
-            for (; !in_custom && k < kinds.Length; k++)
+            for (; k < kinds.Length; k++)
             {
                 if ((prev = IterateRulesElements(null, kinds[k])) != null)
                     return prev;
-            }
-            for (uint i = in_custom ? prev->filled_size + 1 : 0; custom != null && i < (uint)custom->count; i++)
-            {
-                if (IsLoot(custom->elements[i]))
-                    return custom->elements[i];
             }
             return null;
         }
