@@ -70,7 +70,7 @@ namespace RulesEngineCommon
         /// Reads must finish before UpdateInternal restores the snapshot, because in the
         /// file-backed case the workspace holds the loaded file.
         /// </summary>
-        private void UpdateProperties()
+        private unsafe void UpdateProperties()
         {
             Name = Builder.Workspace.GetTextString("Name");
             CharacterPortrait = Builder.Workspace.GetTextString("Character Portrait");

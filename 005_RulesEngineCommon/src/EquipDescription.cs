@@ -1,6 +1,3 @@
-using XAMLUtilities.NotificationProperties;
-using XAMLUtilities.NotificationProperties.Interfaces;
-
 namespace RulesEngineCommon
 {
     /// <summary>

@@ -115,7 +115,7 @@ namespace RulesEngineCommon
             Workspace.AddLoot(EquippedItem.CharLootID, 0, 1);
         }
 
-        public override void Unequip()
+        public override unsafe void Unequip()
         {
             if (EquippedItem != null)
             {

@@ -6,8 +6,7 @@ using System.Windows.Data;
 using System.Windows;
 
 using D20RulesEngine;
-using XAMLUtilities.NotificationProperties;
-using XAMLUtilities.NotificationProperties.Interfaces;
+using DataBinding;
 
 namespace RulesEngineCommon
 {
@@ -42,9 +41,9 @@ namespace RulesEngineCommon
             GridView view = new GridView();
 
             view.Columns.Add(LevelColumn);
-            view.Columns.Add(XAMLUtilities.GeneralHelpers.GridHelpers.BasicColumn("Name", "Name"));
+            view.Columns.Add(GridHelpers.BasicColumn("Name", "Name"));
             view.Columns.Add(PriceColumn);
-            view.Columns.Add(XAMLUtilities.GeneralHelpers.GridHelpers.BasicColumn("Item Slot", "Slot"));
+            view.Columns.Add(GridHelpers.BasicColumn("Item Slot", "Slot"));
 
             return view;
         }

@@ -115,7 +115,7 @@ namespace RulesEngineCommon
         public unsafe RulesElement* Element
         {
             get { return (RulesElement*)_element.ToPointer(); }
-            set { this.UpdatePropertyValue(() => Element, ref _element, new IntPtr(value)); }
+            set { UpdatePropertyValue("Element", ref _element, new IntPtr(value)); }
         }
 
 
