@@ -1086,7 +1086,7 @@ namespace CharTracker
                     {
                         if (bh.GetSelectedCount() > 0)
                         {
-                            sCustom += bh.GetSelectedWeapons();
+                            sCustom += bh.GetSelectedWeaponsString();
                         }
                     }
                     break;

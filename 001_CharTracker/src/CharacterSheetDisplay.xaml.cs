@@ -1951,7 +1951,7 @@ namespace CharTracker
             _statTextBox = null;
         }
 
-        private void HandleUserEditAccept_Clicked(object sender, RoutedEventArgs e)
+        private unsafe void HandleUserEditAccept_Clicked(object sender, RoutedEventArgs e)
         {
             if (string.IsNullOrEmpty(_statToEdit))
                 return;

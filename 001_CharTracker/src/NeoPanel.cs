@@ -502,7 +502,7 @@ namespace CharTracker
 
                         if (null != basicAtkHolder && (basicAtkHolder.GetSelectedCount() > 0))
                         {
-                            strCharArg += basicAtkHolder.GetSelectedWeapons();
+                            strCharArg += basicAtkHolder.GetSelectedWeaponsString();
                         }
                     }
                     break;

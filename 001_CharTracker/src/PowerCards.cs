@@ -42,7 +42,7 @@ namespace CharTracker
             }
             else
             {
-                _bah = new BasicAttackHolder(_parent, new List<String>(), _workspace.RulesElementName(_rulesElem));
+                _bah = new BasicAttackHolder(_parent, new List<String>(), _workspace.RulesElementName(_rulesElem), false);
             }
             // The back-link is set before the holder joins the parent's list, so code walking that
             // list can reach the card.

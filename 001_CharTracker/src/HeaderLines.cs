@@ -1,0 +1,59 @@
+namespace CharTracker
+{
+    /// <summary>
+    /// First line of the sheet header, shown by the subpanelCharSheetHeader template.
+    /// </summary>
+    public class HeaderLine1
+    {
+        public string CharacterName { get; private set; }
+        public string Level { get; private set; }
+        public string Class { get; private set; }
+        public string ParagonPath { get; private set; }
+        public string EpicDestiny { get; private set; }
+        public string Experience { get; private set; }
+
+        public HeaderLine1(string characterName, string level, string className,
+            string paragonPath, string epicDestiny, string experience)
+        {
+            CharacterName = characterName;
+            Level = level;
+            Class = className;
+            ParagonPath = paragonPath;
+            EpicDestiny = epicDestiny;
+            Experience = experience;
+        }
+    }
+
+    /// <summary>
+    /// Second line of the sheet header. Company and MemberNumber hold the "Company" and "RPGA"
+    /// text strings of the character.
+    /// </summary>
+    public class HeaderLine2
+    {
+        public string Race { get; private set; }
+        public string Size { get; private set; }
+        public string Age { get; private set; }
+        public string Gender { get; private set; }
+        public string Height { get; private set; }
+        public string Weight { get; private set; }
+        public string Alignment { get; private set; }
+        public string Deity { get; private set; }
+        public string Company { get; private set; }
+        public string MemberNumber { get; private set; }
+
+        public HeaderLine2(string race, string size, string age, string gender, string height,
+            string weight, string alignment, string deity, string company, string memberNumber)
+        {
+            Race = race;
+            Size = size;
+            Age = age;
+            Gender = gender;
+            Height = height;
+            Weight = weight;
+            Alignment = alignment;
+            Deity = deity;
+            Company = company;
+            MemberNumber = memberNumber;
+        }
+    }
+}
