@@ -34,7 +34,7 @@ namespace CharTracker
         App()
         {
             // Set application specific initialization parameters
-            splashScreen = new SplashScreen("images/DDI_CB splash Tracker.png");
+            splashScreen = new SplashScreen("images/ddi_cb%20splash%20tracker.png");
             this.splashScreen.Show(false);
             m_startupFilenames = new List<string>();
         }

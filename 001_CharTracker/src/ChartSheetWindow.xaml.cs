@@ -577,6 +577,7 @@ namespace CharTracker
         {
             // The close is never cancelled here. Each dirty sheet is only offered a save first.
             this.TaintCheckAll();
+            this.CharTrackerWindow_Closed(sender, null);
         }
         private void CharTrackerWindow_Closed(object sender, ExecutedRoutedEventArgs e)
         {

@@ -5,17 +5,17 @@ namespace CharTracker
     /// </summary>
     public class HeaderLine1
     {
-        public string CharacterName { get; private set; }
+        public string CharName { get; private set; }
         public string Level { get; private set; }
         public string Class { get; private set; }
         public string ParagonPath { get; private set; }
         public string EpicDestiny { get; private set; }
         public string Experience { get; private set; }
 
-        public HeaderLine1(string characterName, string level, string className,
+        public HeaderLine1(string charName, string level, string className,
             string paragonPath, string epicDestiny, string experience)
         {
-            CharacterName = characterName;
+            CharName = charName;
             Level = level;
             Class = className;
             ParagonPath = paragonPath;
