@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Text;
 using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Media;
@@ -37,8 +35,9 @@ namespace XAMLUtilities.UIHelpers
 
         /// <summary>
         /// Builds the data object for obj in the given clipboard formats and puts it on the clipboard.
-        /// A summary object gives its export document as text formats (RTF and text when no format is
-        /// given); any other object gives its standalone visual as an image and its name as text.
+        /// A summary object gives its export document in the text formats of TextSerialization (HTML, RTF
+        /// and text; only the given ones when formats are given); any other object gives its standalone
+        /// visual as an image and its name as text.
         /// </summary>
         public static DataObject PrepareDataObject(object obj, double width, ObservableList<string> formats)
         {
@@ -49,21 +48,12 @@ namespace XAMLUtilities.UIHelpers
                 var document = GetExportDocument(summary, new SummaryOptions(SummaryMode.Export));
                 if (width > 0)
                     document.PageWidth = width;
-                var range = new TextRange(document.ContentStart, document.ContentEnd);
-                foreach (var format in formats != null && formats.Count > 0 ? formats.ToArray() : new[] { DataFormats.Rtf, DataFormats.Text })
+                var all = new DataObject();
+                TextSerialization.TextSerialization.SerializeForClipboard(document, all);
+                foreach (var format in formats != null && formats.Count > 0 ? formats.ToArray() : all.GetFormats(false))
                 {
-                    if (format == DataFormats.Text || format == DataFormats.UnicodeText)
-                    {
-                        data.SetData(format, range.Text);
-                    }
-                    else if (range.CanSave(format))
-                    {
-                        using (var stream = new MemoryStream())
-                        {
-                            range.Save(stream, format);
-                            data.SetData(format, Encoding.UTF8.GetString(stream.ToArray()));
-                        }
-                    }
+                    if (all.GetDataPresent(format))
+                        data.SetData(format, all.GetData(format));
                 }
             }
             else if (obj != null)
