@@ -1,5 +1,6 @@
 // Stand-in for the outside MDX library (not available here), written from its callers in
-// AlviVik.Magicka: a colour built from R, G, B, A bytes, and named colours found by reflection.
+// AlviVik.Magicka: a colour built from R, G, B, A bytes, and the named colour Transparent, found by
+// reflection (the converter hands other names to System.Drawing's converter).
 namespace MDX
 {
     public struct Color
@@ -18,10 +19,5 @@ namespace MDX
         }
 
         public static Color Transparent { get { return new Color(0, 0, 0, 0); } }
-        public static Color Black { get { return new Color(0, 0, 0, 255); } }
-        public static Color White { get { return new Color(255, 255, 255, 255); } }
-        public static Color Red { get { return new Color(255, 0, 0, 255); } }
-        public static Color Green { get { return new Color(0, 128, 0, 255); } }
-        public static Color Blue { get { return new Color(0, 0, 255, 255); } }
     }
 }
