@@ -136,7 +136,7 @@ internal partial class Module1
 
 	internal unsafe static RulesElement* BeastElement(D20Workspace ws)
 	{
-		return GetCharElementRules(ws.IterateCharElements(null, ws.db->type_companion));
+		return ws.CharToRulesElement(ws.IterateCharElements(null, ws.db->type_companion));
 	}
 
 	[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]

@@ -75,6 +75,7 @@ public unsafe class LootPowerTests
         ws.IterateCharChoices(null, ws.StockTypeClassFeature()).Choose(ws, "Trail Companion");
         Assert.True(ws.Update());
         M_D20Choice companion = ws.IterateCharChoices(null, ws.StockTypeCompanion());
+        Assert.Equal("", new BeastBlock(ws, companion.ChosenElement()).Damage); // none chosen yet
         companion.Choose(ws, "Trail Hound");
         Assert.True(ws.Update());
 
