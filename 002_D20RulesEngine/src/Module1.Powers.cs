@@ -148,8 +148,7 @@ internal partial class Module1
 	// i: 0..5 = Strength, Constitution, Dexterity, Intelligence, Wisdom, Charisma.
 	internal unsafe static uint ComputeBeastAbilityScore(D20Workspace ws, uint i)
 	{
-		string[] scores = { "Strength", "Constitution", "Dexterity", "Intelligence", "Wisdom", "Charisma" };
-		return (uint)Math.Max(0, BeastStat(ws, scores[i]));
+		return (uint)Math.Max(0, BeastStat(ws, ScoreNames[i]));
 	}
 
 	// The character's level plus the companion's "Attack Bonus" stat.
