@@ -142,7 +142,7 @@ internal partial class Module1
 	[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 	internal unsafe static bool HasCharacterElements(D20Workspace ws)
 	{
-		return ws.IterateCharElements(null, ws.db->type_companion) != null;
+		return BeastElement(ws) != null;
 	}
 
 	// i: 0..5 = Strength, Constitution, Dexterity, Intelligence, Wisdom, Charisma.
