@@ -453,16 +453,6 @@ internal unsafe partial class Module1
 			GetCharElementRules(elem)->element = elem;
 	}
 
-	static RulesTypeDB* TypeTable(D20Workspace ws, D20Type* type)
-	{
-		for (RulesTypeDB* tdb = ws.db->types; tdb != null; tdb = tdb->next)
-		{
-			if (tdb->type == type)
-				return tdb;
-		}
-		return null;
-	}
-
 	static D20Choice* NewChoice(D20Workspace ws, CharElement* slot, CharElement* parent, InternalRule* rule)
 	{
 		D20Choice* ch = (D20Choice*)malloc(sizeof(D20Choice));
@@ -471,7 +461,7 @@ internal unsafe partial class Module1
 		memset(ch, 0, sizeof(D20Choice));
 		string arg = Text(&rule->arg);
 		InitChoice(ch, ws.character, slot, parent, rule, arg != null && arg.Trim().Equals("optional", StringComparison.OrdinalIgnoreCase));
-		ch->type_db = TypeTable(ws, rule->type);
+		ch->type_db = FindTypeDB(ws.db, rule->type);
 		CopyStringTableRef(&ch->category, (rule->setTextValue.text != null) ? &rule->setTextValue : &rule->primary);
 		InitCategory(&ch->match.category, ws.table, ws.db, ch->category.text);
 		if (rule->rule_type == RulestextOption.RESOLVE_REFERRAL && rule->name.text != null)
