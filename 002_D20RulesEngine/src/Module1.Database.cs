@@ -488,9 +488,7 @@ internal unsafe partial class Module1
 			elem = NewRulesElement(db, table, MakeD20Type(db, table, "Category"), word, word);
 			if (elem == null)
 				return;
-			StringTableEntryStruct* entry = GetStringTableEntry(&elem->name);
-			elem->next = entry->elements;
-			entry->elements = elem;
+			LinkElementToTable(null, elem);
 		}
 		AddCategoryElement(p, db, elem, flags);
 	}
