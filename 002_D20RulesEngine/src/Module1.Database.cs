@@ -615,17 +615,6 @@ internal unsafe partial class Module1
 
 	// ---------- Element queries ----------
 
-	[return: MarshalAs(UnmanagedType.U1)]
-	internal static bool ElementInCategoryNamed(RulesElement* elem, string name)
-	{
-		for (int i = 0; i < elem->category_count; i++)
-		{
-			if (string.Equals(new string(GetStringTableText(&((RulesElement*)elem->categories[i])->name)), name, StringComparison.OrdinalIgnoreCase))
-				return true;
-		}
-		return false;
-	}
-
 	/// <summary>
 	/// A power that is part of another power ("_ParentPower") is shown on its parent's card, not
 	/// in the power list.
@@ -639,7 +628,7 @@ internal unsafe partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsBasicAttackPower(D20Workspace ws, RulesElement* elem)
 	{
-		return elem != null && ElementInCategoryNamed(elem, "Basic Attack");
+		return elem != null && ElementHasCategory(elem, ws.FindRulesElement("Basic Attack", null));
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
