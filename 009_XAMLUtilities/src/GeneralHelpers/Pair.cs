@@ -11,7 +11,7 @@ namespace XAMLUtilities.GeneralHelpers
 			Second = second;
 		}
 
-		public TFirstType First { get; set; }
-		public TSecondType Second { get; set; }
+		public TFirstType First { get; private set; }
+		public TSecondType Second { get; private set; }
 	}
 }

@@ -12,6 +12,6 @@ namespace XAMLUtilities.UIHelpers.Interfaces
             Mode = mode;
         }
 
-        public SummaryMode Mode { get; set; }
+        public SummaryMode Mode { get; private set; }
     }
 }
