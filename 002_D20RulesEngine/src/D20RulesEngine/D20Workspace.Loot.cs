@@ -174,25 +174,13 @@ namespace D20RulesEngine
             return @base != null && Module1.AreLootElementsValid(this, @base, enchant);
         }
 
-        // Every loot element of the database, type by type. Passing null starts with the first.
+        // Every loot element of the database (of the types IsLoot takes). Passing null starts with the first.
         public RulesElement* IterateAllLoot(RulesElement* prev)
         {
-            D20Type*[] kinds = { db->type_weapon, db->type_armor, db->type_gear, db->type_magicitem, db->type_ritual, db->type_ritscroll };
-            int k = 0;
-            if (prev != null)
-            {
-                while (k < kinds.Length && kinds[k] != prev->type)
-                    k++;
-                if ((prev = IterateRulesElements(prev, prev->type)) != null)
-                    return prev;
-                k++;
-            }
-            for (; k < kinds.Length; k++)
-            {
-                if ((prev = IterateRulesElements(null, kinds[k])) != null)
-                    return prev;
-            }
-            return null;
+            do
+                prev = IterateRulesElements(prev, null);
+            while (prev != null && !IsLoot(prev));
+            return prev;
         }
 
         // The carried weapons and implements. Passing null starts with the first.
