@@ -308,15 +308,7 @@ internal unsafe partial class Module1
 	{
 		int total = 0;
 		foreach (var bonus in StatBonuses(ws, level, stat))
-		{
 			total += bonus.Value;
-			if (type_max != null && bonus.Key.Length > 0)
-			{
-				char* type = StrdupManaged(bonus.Key);
-				AddBonus(&type_max, type, bonus.Value);
-				free(type);
-			}
-		}
 		return total;
 	}
 
