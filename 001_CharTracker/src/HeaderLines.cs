@@ -25,8 +25,8 @@ namespace CharTracker
     }
 
     /// <summary>
-    /// Second line of the sheet header. Company and MemberNumber hold the "Company" and "RPGA"
-    /// text strings of the character.
+    /// Second line of the sheet header. Company and MemberNumber hold the character's company and
+    /// membership-number text strings, as CharSheetPanel reads them.
     /// </summary>
     public class HeaderLine2
     {
