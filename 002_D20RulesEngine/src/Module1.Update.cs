@@ -915,9 +915,8 @@ internal unsafe partial class Module1
 		return elem;
 	}
 
-	// Auto-completes a choice that has exactly one legal option not taken elsewhere.
-	[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-	internal static bool czk(D20Choice* ch, D20Workspace ws, bool strict)
+	// The index of the one legal option not taken elsewhere; -1 when there is none or more than one.
+	internal static int SingleLegalOption(D20Choice* ch)
 	{
 		int found = -1;
 		for (uint i = 0; ch->type_db != null && i < (uint)ch->type_db->count; i++)
@@ -925,9 +924,17 @@ internal unsafe partial class Module1
 			if (!IsChoiceLegal(ch, i) || IsChoiceSelected(ch, i))
 				continue;
 			if (found >= 0)
-				return false;
+				return -1;
 			found = (int)i;
 		}
+		return found;
+	}
+
+	// Auto-completes a choice that has exactly one legal option not taken elsewhere.
+	[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+	internal static bool czk(D20Choice* ch, D20Workspace ws, bool strict)
+	{
+		int found = SingleLegalOption(ch);
 		if (found < 0)
 			return false;
 		SetChoiceIndex(ch, found);

@@ -46,13 +46,7 @@ namespace D20RulesEngine
             {
                 if (!Module1.IsChoiceActive(ch, this) || Module1.cxy(ch) != null || ch->existing != 0 || ch->optional)
                     continue;
-                int legal = 0;
-                for (uint i = 0; ch->type_db != null && i < (uint)ch->type_db->count; i++)
-                {
-                    if (Module1.IsChoiceLegal(ch, i) && !Module1.IsChoiceSelected(ch, i))
-                        legal++;
-                }
-                if (legal == 1)
+                if (Module1.SingleLegalOption(ch) >= 0)
                     return ch;
             }
             return null;
