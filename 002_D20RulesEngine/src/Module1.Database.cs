@@ -360,22 +360,18 @@ internal unsafe partial class Module1
 	{
 		if (db == null || str == null)
 			return null;
-		char* copy = (char*)malloc((len + 1) * 2);
-		for (uint i = 0; i < len; i++)
-			copy[i] = str[i];
-		copy[len] = '\0';
-		StringTableEntryStruct* entry = FindEntry(table, copy, len);
-		free(copy);
-		if (entry == null)
+		StringTableStr key;
+		key.text = LookupString(table, new string(str, 0, (int)len));
+		if (key.text == null)
 			return null;
-		char* key = (char*)(entry + 1);
+		StringTableEntryStruct* entry = GetStringTableEntry(&key);
 		for (int pass = 0; pass < 2; pass++)
 		{
 			for (RulesTypeDB* t = (pass == 0) ? db->types : db->extra_types; t != null; t = t->next)
 			{
 				for (int i = 0; i < t->count; i++)
 				{
-					if (GetStringTableText(&t->elements[i]->MR_ID) == key && (type == null || t->elements[i]->type == type))
+					if (GetStringTableText(&t->elements[i]->MR_ID) == key.text && (type == null || t->elements[i]->type == type))
 						return t->elements[i];
 				}
 			}

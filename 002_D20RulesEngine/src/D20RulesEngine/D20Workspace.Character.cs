@@ -31,10 +31,11 @@ namespace D20RulesEngine
         /// </summary>
         public String GetTextString(string key)
         {
-            char* k = (character == null || key == null) ? null : Module1.LookupString(table, key);
-            if (k == null)
+            StringTableStr k;
+            k.text = (character == null || key == null) ? null : Module1.LookupString(table, key);
+            if (k.text == null)
                 return "";
-            CharString* s = ((StringTableEntryStruct*)k - 1)->text_string;
+            CharString* s = Module1.GetStringTableEntry(&k)->text_string;
             return (s == null) ? "" : new string(s->text);
         }
 
