@@ -381,16 +381,8 @@ internal unsafe partial class Module1
 		{
 			CharElement* c = element->children;
 			element->children = c->sibling;
-			FreeSlot(c);
+			daz(c, 1u);
 		}
-	}
-
-	// A detached element and its subtree go; their rules elements stop pointing at them first.
-	static void FreeSlot(CharElement* e)
-	{
-		ForgetTree(e);
-		UnlinkCharElement(e);
-		free(e);
 	}
 
 	static void ForgetTree(CharElement* e)
@@ -563,7 +555,7 @@ internal unsafe partial class Module1
 		{
 			CharElement* stale = *cursor;
 			*cursor = stale->sibling;
-			FreeSlot(stale);
+			daz(stale, 1u);
 		}
 		for (CharElement* c = e->children; c != null; c = c->sibling)
 			ApplyElement(ws, c, e->level, unselect);
@@ -854,7 +846,7 @@ internal unsafe partial class Module1
 			}
 		}
 		dls(parent, slot);
-		FreeSlot(slot);
+		daz(slot, 1u);
 		FreeInternalRule(rule);
 		MarkCharacterDirty(ws.character);
 		return true;
