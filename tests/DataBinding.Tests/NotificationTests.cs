@@ -2,6 +2,9 @@ using System.Collections.Generic;
 using DataBinding;
 using Xunit;
 
+// The library's property-store registry is built for one (UI) thread.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 // Calls UpdatePropertyValue bare and through base. in each form 001 and 005 use.
 public class Hero : BaseOwnedObject
 {
