@@ -385,15 +385,6 @@ internal unsafe partial class Module1
 		}
 	}
 
-	static void ForgetTree(CharElement* e)
-	{
-		RulesElement* r = GetCharElementRules(e);
-		if (r != null && r->element == e)
-			r->element = null;
-		for (CharElement* c = e->children; c != null; c = c->sibling)
-			ForgetTree(c);
-	}
-
 	static bool IsListed(D20Character* character, CharElement* e)
 	{
 		for (CharElement* c = character->elements; c != null; c = c->next)
@@ -404,10 +395,13 @@ internal unsafe partial class Module1
 		return false;
 	}
 
-	// Destroys an element: out of the character's lists, children and choice released; flag 1 frees it.
+	// Destroys an element: its rules element stops pointing at it, it leaves the character's lists,
+	// its children (each through daz) and choice are released; flag 1 frees it.
 	internal static void* daz(CharElement* element, uint flags)
 	{
-		ForgetTree(element);
+		RulesElement* r = GetCharElementRules(element);
+		if (r != null && r->element == element)
+			r->element = null;
 		UnlinkCharElement(element);
 		if ((flags & 1u) != 0u)
 			free(element);
