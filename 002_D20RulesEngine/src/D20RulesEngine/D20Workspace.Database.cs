@@ -31,7 +31,7 @@ namespace D20RulesEngine
 
         /// <summary>
         /// The rules file of a game system lies beside the engine's assembly and is named after
-        /// the system, letters and digits only: "D&amp;D4E" reads DD4E.xml.
+        /// the system, letters and digits only: "A&amp;B1" reads AB1.xml.
         /// </summary>
         public static string RulesFilePath(string system)
         {
