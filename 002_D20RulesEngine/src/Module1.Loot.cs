@@ -74,8 +74,9 @@ internal partial class Module1
 		if (@base == null)
 			return name;
 		string kind = ws.RulesElementField(enchant, "Magic Item Type");
-		if (kind.Length > 0 && name.IndexOf(kind, StringComparison.OrdinalIgnoreCase) >= 0)
-			return name.Substring(0, name.IndexOf(kind, StringComparison.OrdinalIgnoreCase)) + ws.RulesElementName(@base) + name.Substring(name.IndexOf(kind, StringComparison.OrdinalIgnoreCase) + kind.Length);
+		int at = (kind.Length > 0) ? name.IndexOf(kind, StringComparison.OrdinalIgnoreCase) : -1;
+		if (at >= 0)
+			return name.Substring(0, at) + ws.RulesElementName(@base) + name.Substring(at + kind.Length);
 		return name + " " + ws.RulesElementName(@base);
 	}
 
