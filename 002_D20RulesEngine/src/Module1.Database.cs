@@ -741,10 +741,11 @@ internal unsafe partial class Module1
 		error = ReadRules(ws, p, progress, loaded);
 		if (error == null)
 		{
-			// Categories and prerequisites may name elements that come later in the file.
+			// Categories and prerequisites may name elements that come later in the file, and
+			// read the stock types (feats for a name prefix, levels for a number).
+			SetStockTypes(ws, db);
 			foreach (IntPtr e in loaded)
 				ResolveElement(ws, (RulesElement*)e);
-			SetStockTypes(ws, db);
 		}
 		else
 		{

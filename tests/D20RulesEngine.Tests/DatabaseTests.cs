@@ -51,6 +51,18 @@ public unsafe class DatabaseTests
         Assert.False(ws.Reset());
     }
 
+    // A prerequisite that names no element stands for the feats whose names start with it.
+    [Fact]
+    public void APrerequisiteNamePrefixMeansFeatsOnly()
+    {
+        File.WriteAllText(D20Workspace.RulesFilePath("E2Prefix"), "<D20Rules game-system=\"E2Prefix\"><RulesElement name=\"Keen Blade\" type=\"Weapon\"/>" +
+            "<RulesElement name=\"Keen Eye\" type=\"Feat\"/><RulesElement name=\"Sharp\" type=\"Feat\"><Prereqs>Keen</Prereqs></RulesElement></D20Rules>");
+        var ws = new D20Workspace("E2Prefix");
+        Assert.True(ws.InitDatabase(), ws.Error());
+        Prereq* keen = ws.RulesElement_internal_prereqs(ws.FindRulesElement("Sharp", null));
+        Assert.True(ws.Prereq_element(keen) == ws.FindRulesElement("Keen Eye", null));
+    }
+
     // Categories name elements by id or by name (unknown words become category elements), and the
     // prerequisite text becomes a tree: an ability minimum, an element, a level.
     [Fact]
