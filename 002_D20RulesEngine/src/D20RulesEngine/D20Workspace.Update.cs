@@ -42,9 +42,9 @@ namespace D20RulesEngine
         // AutoUpdate would make.
         public D20Choice* NextAutoChoice(D20Choice* prev, Boolean strict)
         {
-            for (D20Choice* ch = (prev == null) ? character->choices : prev->next; ch != null; ch = ch->next)
+            for (D20Choice* ch = IterateCharChoices(prev, null); ch != null; ch = IterateCharChoices(ch, null))
             {
-                if (!Module1.IsChoiceActive(ch, this) || Module1.cxy(ch) != null || ch->existing != 0 || ch->optional)
+                if (Module1.cxy(ch) != null || ch->existing != 0 || ch->optional)
                     continue;
                 if (Module1.SingleLegalOption(ch) >= 0)
                     return ch;
@@ -72,9 +72,9 @@ namespace D20RulesEngine
         // Choices that replace an element the character already has (retraining).
         public D20Choice* IterateReplaceChoices(D20Choice* prev)
         {
-            for (D20Choice* ch = (prev == null) ? character->choices : prev->next; ch != null; ch = ch->next)
+            for (D20Choice* ch = IterateCharChoices(prev, null); ch != null; ch = IterateCharChoices(ch, null))
             {
-                if ((ch->lose != null || ch->rule->retrain != 0) && Module1.IsChoiceActive(ch, this))
+                if (ch->lose != null || ch->rule->retrain != 0)
                     return ch;
             }
             return null;
