@@ -94,12 +94,10 @@ namespace D20RulesEngine
         // The modifier of the named ability score; int.MinValue when no score has that name.
         private int AbilityScoreMod(string name)
         {
-            for (uint i = 0; i < num_scores(); i++)
-            {
-                if (string.Equals(score_name(i), name, StringComparison.OrdinalIgnoreCase))
-                    return score_mod(i);
-            }
-            return int.MinValue;
+            int i;
+            fixed (char* c = name)
+                i = Module1.FindAbilityIndex(&character->scores, c, (uint)name.Length);
+            return (i < 0) ? int.MinValue : score_mod((uint)i);
         }
 
         // Proficient with an item = its prerequisites (the proficiency it needs) are met.
