@@ -394,7 +394,7 @@ internal partial class Module1
         uint count = (uint)abilities->count;
         for (uint num = 0; num < count; num++)
         {
-                        char* abilityName = (char*)abilities->name[num];
+            char* abilityName = (char*)abilities->name[num];
             // The name must match in length as well as case-insensitively, so "Str" will not match
             // "Strength".
             if (wcslen(abilityName) == len && _wcsnicmp(abilityName, start, len) == 0)
