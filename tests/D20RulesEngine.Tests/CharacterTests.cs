@@ -14,20 +14,6 @@ public unsafe class CharacterTests
         return ws;
     }
 
-    // A level 1 Stoneborn Wayfarer, as the program's choice fields make one.
-    static D20Workspace Wayfarer()
-    {
-        D20Workspace ws = Blank();
-        int[] scores = { 16, 14, 11, 10, 13, 12 };
-        for (uint i = 0; i < 6; i++)
-            ws.set_score(i, (uint)scores[i]);
-        Assert.True(ws.Update());
-        ws.IterateCharChoices(null, ws.StockTypeRace()).Choose(ws, "Stoneborn");
-        ws.IterateCharChoices(null, ws.StockTypeClass()).Choose(ws, "Wayfarer");
-        Assert.True(ws.Update());
-        return ws;
-    }
-
     static string First(D20Workspace ws, D20Type* type)
     {
         CharElement* e = ws.IterateCharElements(null, type);
@@ -62,7 +48,7 @@ public unsafe class CharacterTests
     [Fact]
     public void SavedCharacterLoadsBackTheSame()
     {
-        D20Workspace ws = Wayfarer();
+        D20Workspace ws = UpdateTests.Character();
         ws.LevelUp(1);
         ws.SetTextString("Name", "Brannoc <the \"Steady\"> O'Hara &amp;");
         ws.SetPerLevelString("Carried Money", null, "12 gp");
@@ -107,7 +93,7 @@ public unsafe class CharacterTests
     [Fact]
     public void AFileThatDoesNotMatchTheRulesFailsAndResets()
     {
-        D20Workspace ws = Wayfarer();
+        D20Workspace ws = UpdateTests.Character();
         Assert.False(ws.Load(TempFile()));
         Assert.Contains("Cannot read", ws.Error());
 
@@ -150,7 +136,7 @@ public unsafe class CharacterTests
     [Fact]
     public void UserEditChangesAStatUntilDeleted()
     {
-        D20Workspace ws = Wayfarer();
+        D20Workspace ws = UpdateTests.Character();
         int hp = ws.GetCharStat("Hit Points");
         bool legal = ws.legal;
 
@@ -177,7 +163,7 @@ public unsafe class CharacterTests
     [Fact]
     public void LoadLightBetweenPreserveAndRestore()
     {
-        D20Workspace other = Wayfarer();
+        D20Workspace other = UpdateTests.Character();
         other.LevelUp(1);
         other.SetTextString("Name", "Brannoc");
         Assert.True(other.Update());

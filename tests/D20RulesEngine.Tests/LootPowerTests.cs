@@ -4,25 +4,12 @@ using Xunit;
 
 public unsafe class LootPowerTests
 {
-    // A level 1 Wayfarer (proficient with simple and military melee weapons) with Strength 16.
-    static D20Workspace Wayfarer()
-    {
-        var ws = new D20Workspace("D&D4E");
-        Assert.True(ws.InitDatabase());
-        Assert.True(ws.Reset());
-        ws.LevelUp(1);
-        ws.IterateCharChoices(null, ws.StockTypeClass()).Choose(ws, "Wayfarer");
-        ws.set_score(0, 16);
-        Assert.True(ws.Update());
-        return ws;
-    }
-
     // AutoEquip as the new-character wizard runs it: the kit is bought from carried money, and the
     // carried weapon the character is proficient with is equipped in the main hand.
     [Fact]
     public void LootIsAddedEquippedWeighedAndBoughtWithCarriedMoney()
     {
-        D20Workspace ws = Wayfarer();
+        D20Workspace ws = UpdateTests.Character();
         RulesElement* sword = ws.FindRulesElement("Broadsword", ws.StockTypeWeapon());
         ws.SetPerLevelString("Carried Money", null, "1 pp 2 gp");
         ws.AddLoot(new CharLootID(ws, sword, null), 1, 0);
@@ -47,7 +34,7 @@ public unsafe class LootPowerTests
     [Fact]
     public void PowerWithWeaponGivesAttackAndDamageWithNamedBonuses()
     {
-        D20Workspace ws = Wayfarer();
+        D20Workspace ws = UpdateTests.Character();
         ws.LevelUp(1);
         RulesElement* sword = ws.FindRulesElement("Broadsword", null);
         RulesElement* keen = ws.FindRulesElement("Keen Edge Weapon +1", null);
@@ -71,7 +58,7 @@ public unsafe class LootPowerTests
     [Fact]
     public void CompanionStatsComeFromItsTypeAndTheCharacterLevel()
     {
-        D20Workspace ws = Wayfarer();
+        D20Workspace ws = UpdateTests.Character();
         ws.IterateCharChoices(null, ws.StockTypeClassFeature()).Choose(ws, "Trail Companion");
         Assert.True(ws.Update());
         M_D20Choice companion = ws.IterateCharChoices(null, ws.StockTypeCompanion());
@@ -92,7 +79,7 @@ public unsafe class LootPowerTests
     [Fact]
     public void DefaultPowerAndValidCombosFollowTheWeaponKind()
     {
-        D20Workspace ws = Wayfarer();
+        D20Workspace ws = UpdateTests.Character();
         RulesElement* dagger = ws.FindRulesElement("Dagger", null);
         RulesElement* sling = ws.FindRulesElement("Sling", null);
         ws.AddLoot(new CharLootID(ws, dagger, null), 1, 0);

@@ -5,7 +5,7 @@ public unsafe class UpdateTests
 {
     // A new level 1 character with legal point-buy scores (Str 16, Con 14, Dex 11, Int 10, Wis 13,
     // Cha 12 unless given), the race and class chosen as the program's choice fields do.
-    static D20Workspace Character(int[] scores = null, string race = "Stoneborn", string @class = "Wayfarer")
+    internal static D20Workspace Character(int[] scores = null, string race = "Stoneborn", string @class = "Wayfarer")
     {
         var ws = new D20Workspace("D&D4E");
         Assert.True(ws.InitDatabase());
