@@ -442,12 +442,6 @@ internal unsafe partial class Module1
 		ch->type_db = FindTypeDB(ws.db, rule->type);
 		CopyStringTableRef(&ch->category, (rule->setTextValue.text != null) ? &rule->setTextValue : &rule->primary);
 		InitCategory(&ch->match.category, ws.table, ws.db, ch->category.text);
-		if (rule->rule_type == RulestextOption.RESOLVE_REFERRAL && rule->name.text != null)
-		{
-			RulesElement* lose = efg(ws, rule->name.text, rule->type);
-			if (lose != null && lose->element != null)
-				SetChoiceLostElement(ch, lose);
-		}
 		return ch;
 	}
 
@@ -464,6 +458,13 @@ internal unsafe partial class Module1
 		D20Choice* ch = c->choice;
 		if (ch == null)
 			return;
+		// A replace rule's choice loses the named element as soon as the character has it.
+		if (ch->lose == null && rule->rule_type == RulestextOption.RESOLVE_REFERRAL && rule->name.text != null)
+		{
+			RulesElement* lose = efg(ws, rule->name.text, rule->type);
+			if (lose != null && lose->element != null)
+				SetChoiceLostElement(ch, lose);
+		}
 		// The first pass drops a selection that another choice already holds.
 		if (unselect)
 			RefreshChoice(ch, ws);

@@ -1,3 +1,4 @@
+using System.IO;
 using D20RulesEngine;
 using Xunit;
 
@@ -102,6 +103,31 @@ public unsafe class UpdateTests
         Assert.True(feat.Legal(handler));
         ChooseFeat(ws, "Seasoned Traveller");
         Assert.False(ws.legal);
+    }
+
+    // A replace rule's choice loses the named element, also when the choice was there before the
+    // element was taken; what it loses adds nothing.
+    [Fact]
+    public void AReplaceChoiceTakesAwayTheNamedElement()
+    {
+        File.WriteAllText(D20Workspace.RulesFilePath("E3Replace"), "<D20Rules game-system=\"E3Replace\">" +
+            "<RulesElement name=\"1\" type=\"Level\"><rules><select type=\"Feat\" name=\"Feat\"/></rules></RulesElement>" +
+            "<RulesElement name=\"2\" type=\"Level\"><rules><replace type=\"Feat\" name=\"Alpha\"/></rules></RulesElement>" +
+            "<RulesElement name=\"Alpha\" type=\"Feat\"><rules><statadd name=\"Speed\" value=\"3\"/></rules></RulesElement>" +
+            "<RulesElement name=\"Delta\" type=\"Feat\"/></D20Rules>");
+        var ws = new D20Workspace("E3Replace");
+        Assert.True(ws.InitDatabase(), ws.Error());
+        Assert.True(ws.Reset());
+        ws.LevelUp(2);
+        M_D20Choice feat = ws.IterateCharChoices(null, ws.StockTypeFeat());
+        feat.Choose(ws, "Alpha");
+        Assert.True(ws.Update());
+        Assert.Equal(3, ws.GetCharStat("Speed"));
+
+        ws.IterateCharChoices(feat, ws.StockTypeFeat()).Choose(ws, "Delta");
+        Assert.True(ws.Update());
+        Assert.Equal(0, ws.GetCharStat("Speed"));
+        Assert.True(ws.FindCharElement("Alpha", null) == null);
     }
 
     // Typed bonuses of one type do not stack (Keen Senses' feat +2 and Alert Eyes' feat +1 give
