@@ -863,15 +863,9 @@ internal unsafe partial class Module1
 			SetChoiceElement(ch, null);
 			return;
 		}
-		for (uint i = 0; ch->type_db != null && i < (uint)ch->type_db->count; i++)
-		{
-			RulesElement* elem = ChoiceOption(ch, i);
-			if (string.Equals(Text(&elem->name), text, StringComparison.OrdinalIgnoreCase) || string.Equals(Text(&elem->MR_ID), text, StringComparison.OrdinalIgnoreCase))
-			{
-				SetChoiceElement(ch, elem);
-				return;
-			}
-		}
+		RulesElement* elem = (ch->type_db == null) ? null : ws.FindRulesElement(text, ch->type_db->type);
+		if (elem != null)
+			SetChoiceElement(ch, elem);
 	}
 
 	internal static RulesElement* CreateCustomChoice(D20Choice* ch, D20Workspace ws, string name, string url)
