@@ -100,8 +100,8 @@ namespace CharTracker
             App PlatformView = Application.Current as App;
             if (PlatformView != null)
             {
-                // Startup files are loaded into this window. Temporary ones are deleted after the
-                // attempt, whether or not it succeeded.
+                // Startup files are loaded into the first window only, so the list is emptied after.
+                // Temporary ones are deleted after the attempt, whether or not it succeeded.
                 foreach (string fileName in PlatformView.StartupFilenames)
                 {
                     string errorStr = this.LoadNewCharSheet(fileName, false);
@@ -110,6 +110,7 @@ namespace CharTracker
                     if (PlatformView.StartupFilenamesAreTemp)
                         System.IO.File.Delete(fileName);
                 }
+                PlatformView.StartupFilenames.Clear();
 
                 App App = Application.Current as App;
                 if (App != null) App.splashScreen.Close(TimeSpan.FromSeconds(0));
