@@ -1020,13 +1020,15 @@ namespace CharTracker
             DoubleAnimation da = new DoubleAnimation(
                 this.ActualHeight, 0, TimeSpan.FromMilliseconds(400));
             // The default fill behavior holds the height at zero until Completed takes the panel
-            // out of its parent. A parent that is not a Panel keeps a zero-height panel.
+            // out of its parent and writes the layout back. A parent that is not a Panel keeps a
+            // zero-height panel.
             da.Completed += (EventHandler)((o, e) =>
             {
                 // remove the panel on the parent page layout object
                 Panel p = this.Parent as Panel;
                 if (p != null)
                     p.Children.Remove(this);
+                m_parent.ParentDisplay.SaveLayoutData();
             });
             this.BeginAnimation(HeightProperty, da);
 

@@ -267,6 +267,7 @@ namespace CharTracker
                 _pageLayouts.Remove(page);
             }
             PlacePages();
+            SaveLayoutData();
             return count;
         }
 
