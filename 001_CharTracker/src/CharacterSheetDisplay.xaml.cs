@@ -2212,11 +2212,11 @@ namespace CharTracker
         {
             _parent.MouseMove -= new MouseEventHandler(Portrait_MouseMove);
             _parent.MouseLeftButtonUp -= new MouseButtonEventHandler(Portrait_MouseUp);
+
+            // Save the values while _curMouseGrid still names the dragged portrait
+            PortraitSaveValues(null);
             _curMouseGrid = null;
             e.MouseDevice.Capture(null);
-
-            // Save the values
-            PortraitSaveValues(null);
         }
         private void Portrait_MouseWheel(object sender, MouseWheelEventArgs e)
         {
