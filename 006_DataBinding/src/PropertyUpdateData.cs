@@ -52,14 +52,14 @@ namespace DataBinding
 
         public static void AddPropertyStores(Type ownerType, string propertyName, IEnumerable<PropertyStorageAttribute> attributes)
         {
-            AddPropertyStores(ownerType, ownerType.GetProperty(propertyName), attributes);
+            AddPropertyStores(ownerType, propertyName, ownerType.GetProperty(propertyName), attributes);
         }
 
         /// <summary>
         /// A property's first entry is seeded with its own attributes plus the type-level stores of
         /// its property type; supplied attributes are appended.
         /// </summary>
-        public static PropertyStorageAttribute[] AddPropertyStores(Type ownerType, PropertyInfo property, IEnumerable<PropertyStorageAttribute> attributes)
+        public static PropertyStorageAttribute[] AddPropertyStores(Type ownerType, string propertyName, PropertyInfo property, IEnumerable<PropertyStorageAttribute> attributes)
         {
             PropertyStorageAttribute[] existing;
             var data = GetTypeData(ownerType);
@@ -68,7 +68,7 @@ namespace DataBinding
             SetDeclaringProperty(property, attributes);
 
             // Add the stored properties
-            if (!data.PropertyStores.TryGetValue(property.Name, out existing))
+            if (!data.PropertyStores.TryGetValue(propertyName, out existing))
             {
                 existing = BuildDefaultPropertyStores(ownerType, property);
                 SetDeclaringProperty(property, existing);
@@ -79,7 +79,7 @@ namespace DataBinding
             // Sorted by Priority, High first; OrderBy is stable, so equal priorities keep
             // insertion order. Repeated calls accumulate entries.
             var result = attributes.OrderBy(a => a.Priority).ToArray();
-            data.PropertyStores[property.Name] = result;
+            data.PropertyStores[propertyName] = result;
 
             return result;
         }
@@ -104,7 +104,7 @@ namespace DataBinding
             {
                 // No exisiting property return default values
                 var property = ownerType.GetProperty(propertyName);
-                return AddPropertyStores(ownerType, property, Enumerable.Empty<PropertyStorageAttribute>());
+                return AddPropertyStores(ownerType, propertyName, property, Enumerable.Empty<PropertyStorageAttribute>());
             }
             return result;
         }

@@ -52,4 +52,15 @@ public class NotificationTests
         h.Friend.Age = 10;
         Assert.Equal(17, h.Total);
     }
+
+    [Fact]
+    public void AStoreWithAnOwnerNotifiesANameItsTypeHasNoPropertyFor()
+    {
+        var store = new NotifyPropertyChangedBase(new Hero());
+        var names = new List<string>();
+        store.PropertyChanged += (s, e) => names.Add(e.PropertyName);
+        string title = null;
+        store.UpdatePropertyValue("Title", ref title, "Sir");
+        Assert.Equal(new[] { "Title" }, names);
+    }
 }
