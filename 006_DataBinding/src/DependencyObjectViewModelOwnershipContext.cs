@@ -20,6 +20,8 @@ namespace DataBinding
                     ((IInputElement)lastParent).RemoveHandler(FrameworkElement.LoadedEvent, handler);
                 // lastParent is null once an owner is set, otherwise the topmost ancestor reached.
                 lastParent = AssignOwnership(this.View, viewModel);
+                if (lastParent != null)
+                    ((IInputElement)lastParent).AddHandler(FrameworkElement.LoadedEvent, handler);
             };
             handler(this.View, null);
         }

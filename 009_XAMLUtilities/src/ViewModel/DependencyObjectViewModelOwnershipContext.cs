@@ -24,6 +24,10 @@ namespace XAMLUtilities.ViewModel
 							}
 
 							lastParent = AssignOwnership(View , viewModel);
+							if (lastParent != null)
+							{
+								((IInputElement)lastParent).AddHandler(FrameworkElement.LoadedEvent , handler);
+							}
 						};
 
 			// The first attempt runs straight away.
