@@ -163,6 +163,10 @@ namespace DataBinding
 					break;
 
 				case NotifyCollectionChangedAction.Remove:
+					foreach (var item in args.OldItems)
+					{
+						InternalList.RemoveAt(args.OldStartingIndex);
+					}
 					break;
 			}
 		}
