@@ -1,7 +1,7 @@
 namespace XAMLUtilities.RtfSerialization
 {
     /// <summary>
-    /// Writes "\f&lt;ID&gt; \f&lt;family&gt; Name". The ";" terminator is not written here.
+    /// Writes "\f&lt;ID&gt; \f&lt;family&gt; Name;".
     /// </summary>
     public class RtfFontDefinition : RtfItem
     {
@@ -26,6 +26,7 @@ namespace XAMLUtilities.RtfSerialization
             context.WriteControlWord("f", ID);
             context.WriteControlWord("f", Family.ToString().ToLowerInvariant());
             context.Output.Write(Name);
+            context.Output.Write(";");
         }
     }
 }
