@@ -96,11 +96,6 @@ namespace DataBinding
 			return UpdatePropertyValue<object, TValueType>(((MemberExpression)property.Body).Member.Name, ref currentValue, newValue);
 		}
 
-		public bool UpdatePropertyValue<TOwnerType, TValueType>(Expression<Func<TOwnerType, TValueType>> property, ref TValueType currentValue, TValueType newValue)
-		{
-			return UpdatePropertyValue<TOwnerType, TValueType>(((MemberExpression)property.Body).Member.Name, ref currentValue, newValue);
-		}
-
 		public void InvalidateProperty(string propertyName)
 		{
 			bool gotten = false;

@@ -17,7 +17,7 @@ public class Hero : BaseOwnedObject
     public int Age { get { return age; } set { base.UpdatePropertyValue("Age", ref age, value, a => Log.Add("action " + a)); } }
 
     [DependentProperty("Total"), CallOnChangedMethod(PassOldValue = true)]
-    public int Level { get { return level; } set { base.UpdatePropertyValue<Hero, int>(o => o.Level, ref level, value); } }
+    public int Level { get { return level; } set { base.UpdatePropertyValue<Hero, int>("Level", ref level, value); } }
     void OnLevelChanged(int old) { Log.Add("level was " + old); }
 
     [InvalidateOnPropertyChange, DependentProperty("Total")]
