@@ -84,7 +84,7 @@ public class HelperTests
     [Fact]
     public void StringHelpersFormatWithCommasAndCompareInvariantly()
     {
-        Assert.Equal(string.Format("{0:#,0}", 1234567), "1234567".CommaFormat());
+        Assert.Equal("1,234,567", "1234567".CommaFormat());
         Assert.Equal("0", "12.5".CommaFormat());
         Assert.True("Ab".EqualsInvariant("aB"));
         Assert.False("a".EqualsInvariant(null));
