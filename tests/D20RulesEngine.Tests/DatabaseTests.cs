@@ -35,9 +35,9 @@ public unsafe class DatabaseTests
     // A missing rules file, a malformed one and one for another game system leave the workspace
     // failed, with the reason in Error().
     [Theory]
-    [InlineData("E2MissingRules", null, "Cannot read")]
-    [InlineData("E2BrokenRules", "<D20Rules game-system=\"E2BrokenRules\">\n<RulesElement name=\"X\" type=\"Feat\">\n<rules><bogus/></rules>", "line 3")]
-    [InlineData("E2OtherRules", "<D20Rules game-system=\"D&amp;D4E\"></D20Rules>", "game system")]
+    [InlineData("MissingRules", null, "Cannot read")]
+    [InlineData("BrokenRules", "<D20Rules game-system=\"BrokenRules\">\n<RulesElement name=\"X\" type=\"Feat\">\n<rules><bogus/></rules>", "line 3")]
+    [InlineData("OtherSystemRules", "<D20Rules game-system=\"D&amp;D4E\"></D20Rules>", "game system")]
     public void ABadRulesFileLeavesTheWorkspaceFailed(string system, string content, string message)
     {
         string path = D20Workspace.RulesFilePath(system);
@@ -55,9 +55,9 @@ public unsafe class DatabaseTests
     [Fact]
     public void APrerequisiteNamePrefixMeansFeatsOnly()
     {
-        File.WriteAllText(D20Workspace.RulesFilePath("E2Prefix"), "<D20Rules game-system=\"E2Prefix\"><RulesElement name=\"Keen Blade\" type=\"Weapon\"/>" +
+        File.WriteAllText(D20Workspace.RulesFilePath("PrefixPrereqRules"), "<D20Rules game-system=\"PrefixPrereqRules\"><RulesElement name=\"Keen Blade\" type=\"Weapon\"/>" +
             "<RulesElement name=\"Keen Eye\" type=\"Feat\"/><RulesElement name=\"Sharp\" type=\"Feat\"><Prereqs>Keen</Prereqs></RulesElement></D20Rules>");
-        var ws = new D20Workspace("E2Prefix");
+        var ws = new D20Workspace("PrefixPrereqRules");
         Assert.True(ws.InitDatabase(), ws.Error());
         Prereq* keen = ws.RulesElement_internal_prereqs(ws.FindRulesElement("Sharp", null));
         Assert.True(ws.Prereq_element(keen) == ws.FindRulesElement("Keen Eye", null));

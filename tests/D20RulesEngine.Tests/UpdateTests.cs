@@ -110,12 +110,12 @@ public unsafe class UpdateTests
     [Fact]
     public void AReplaceChoiceTakesAwayTheNamedElement()
     {
-        File.WriteAllText(D20Workspace.RulesFilePath("E3Replace"), "<D20Rules game-system=\"E3Replace\">" +
+        File.WriteAllText(D20Workspace.RulesFilePath("ReplaceRules"), "<D20Rules game-system=\"ReplaceRules\">" +
             "<RulesElement name=\"1\" type=\"Level\"><rules><select type=\"Feat\" name=\"Feat\"/></rules></RulesElement>" +
             "<RulesElement name=\"2\" type=\"Level\"><rules><replace type=\"Feat\" name=\"Alpha\"/></rules></RulesElement>" +
             "<RulesElement name=\"Alpha\" type=\"Feat\"><rules><statadd name=\"Speed\" value=\"3\"/></rules></RulesElement>" +
             "<RulesElement name=\"Delta\" type=\"Feat\"/></D20Rules>");
-        var ws = new D20Workspace("E3Replace");
+        var ws = new D20Workspace("ReplaceRules");
         Assert.True(ws.InitDatabase(), ws.Error());
         Assert.True(ws.Reset());
         ws.LevelUp(2);

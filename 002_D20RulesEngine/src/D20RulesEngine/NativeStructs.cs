@@ -21,8 +21,8 @@ namespace D20RulesEngine
 		PowerSwap = 6,
 		/// <summary>The kind AllocInternalRule gives a new rule (user stat edits).</summary>
 		STATIC_INT = 8,
-		TextString = 9,	// E2: <textstring> rule
-		Drop = 10,	// E2: <drop> rule
+		TextString = 9,	// <textstring> rule
+		Drop = 10,	// <drop> rule
 	}
 
 	/// <summary>65,536 bucket roots, each a binary tree of entries.</summary>
@@ -106,8 +106,8 @@ namespace D20RulesEngine
 		public D20Type* type_companion;
 		public D20Type* type_familiar;
 		public D20Type* type_godfragment;
-		public D20Type* type_tree;	// E2: root of the D20Type name tree
-		public PrereqBlock* prereqs;	// E2: NewPrereq's blocks
+		public D20Type* type_tree;	// root of the D20Type name tree
+		public PrereqBlock* prereqs;	// newest block of prerequisite nodes (NewPrereq), chained back by prev
 	}
 
 	public unsafe struct RulesElement
@@ -210,7 +210,7 @@ namespace D20RulesEngine
 
 	public unsafe struct D20Stat
 	{
-		public StringTableStr name; public D20StatAdd* adds; public D20Stat* next; public int @base; public int busy;	// E3: a character's stat: score base + its adds
+		public StringTableStr name; public D20StatAdd* adds; public D20Stat* next; public int @base; public int busy;	// a character's stat: score base + its adds
 	}
 
 	public unsafe struct D20StatAdd
@@ -223,7 +223,7 @@ namespace D20RulesEngine
 		public D20Stat* derived_stat;	// @44
 		public byte addend_is_abilmod;	// @48
 		public byte abilmod_min_one;	// @49 raise the modifier to at least 1
-		public D20Stat* stat; public CharLevel* level; public int atlevel_min, atlevel_max; public StringTableStr requires;	// E3
+		public D20Stat* stat; public CharLevel* level; public int atlevel_min, atlevel_max; public StringTableStr requires;	// the stat added to, the level it comes from, and the statadd rule's level range and requirements
 	}
 
 	public unsafe struct StatMax
@@ -250,7 +250,7 @@ namespace D20RulesEngine
 		public CharLoot* loot;
 		public RulesElementMod* mods;	// @572 per-character field overrides
 		public CharElement* grabbag;	// @576
-		public D20Stat* stats;	// E3: the character's stats (linked into the string table while it is current)
+		public D20Stat* stats;	// the character's stats (linked into the string table while it is current)
 		public byte dirty;	// @592
 		public byte complete;
 		public byte legal;
@@ -261,8 +261,8 @@ namespace D20RulesEngine
 		public OptionsEngine options_engine;
 		public RulesElement* level_gate;	// @2196 must be takeable for a level-granted pick
 		public RulesElement* class_gate;	// @2208 must be takeable for a class-granted pick
-		public CharString* text_strings;	// E2: the character's text strings
-		public CharString* level_strings;	// E2: per-level strings of the whole character (null level)
+		public CharString* text_strings;	// the character's text strings
+		public CharString* level_strings;	// per-level strings of the whole character (null level)
 		public RulesElement* class_elem;	// @2212 the element whose children are class picks
 		public fixed int level_scores[(MaxLevel + 1) * 6];	// @2216 [level_num][6] ability scores
 
@@ -277,7 +277,7 @@ namespace D20RulesEngine
 		public int level_num;	// @12
 		public CharElement* hit_die;	// @20
 		public CharElement* skill_points;	// @24
-		public CharString* strings;	// E2: this level's per-level strings
+		public CharString* strings;	// this level's per-level strings
 	}
 
 	/// <summary>60 bytes on 32-bit, zeroed by InitCharElement.</summary>
@@ -298,8 +298,8 @@ namespace D20RulesEngine
 		public int reserved48;	// @48 zeroed only
 		public D20Choice* choice;	// @52
 		public RulesElement* rules;	// @56
-		public InternalRule* rule; public RulesElement* applied;	// E3: rule that made this child slot; rules element last applied
-		public int saved_level;	// E2: rules->level kept while the character is unlinked
+		public InternalRule* rule; public RulesElement* applied;	// rule that made this child slot; rules element last applied
+		public int saved_level;	// rules->level kept while the character is unlinked
 	}
 
 	public unsafe struct CharLoot
@@ -363,14 +363,14 @@ namespace D20RulesEngine
 
 	public unsafe struct CharString
 	{
-		public CharString* next;	// E2: @0 list link
+		public CharString* next;	// @0 list link
 		public StringTableStr key;	// @8
 		public char* text;	// @12
 	}
 
 	public unsafe struct LineParse
 	{
-		public char* text;	public uint length;	public uint position;	public char sep;	// E2: InitLineParse
+		public char* text;	public uint length;	public uint position;	public char sep;	// the text being split, its length, the read position and the separator (InitLineParse)
 	}
 
 	public unsafe struct CharElemLink
@@ -438,5 +438,5 @@ public unsafe struct GrowingString
 /// <summary>The C runtime's FILE.</summary>
 public unsafe struct _iobuf
 {
-	public System.IntPtr writer;	// E2: GCHandle of the System.IO.TextWriter the file is written through
+	public System.IntPtr writer;	// GCHandle of the System.IO.TextWriter the file is written through
 }
