@@ -369,7 +369,7 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Empties a category by zeroing its count at 512, the int at 516 and the flag at 520. The
+    /// Empties a category by zeroing its count, its number and its plus flag. The
     /// array contents are left in place; because CopyCategory reads only up to the count, they are
     /// no longer used.
     /// </summary>
@@ -381,8 +381,8 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Makes dest an element-wise copy of src: both parallel arrays up to src's count, then the int
-    /// at 516 and the byte at 520. Entries in dest past src's count keep their old values but fall
+    /// Makes dest an element-wise copy of src: both parallel arrays up to src's count, then number
+    /// and plus. Entries in dest past src's count keep their old values but fall
     /// outside the new count.
     /// </summary>
     internal unsafe static void CopyCategory(D20RulesEngine.Category* dest, D20RulesEngine.Category* src)
@@ -408,9 +408,7 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Zeroes the five match flags at 524..528, then clears the embedded category. This relies on a
-    /// CategoryMatch starting with a Category layout, so the cast at 393 addresses the same count
-    /// and flags.
+    /// Zeroes the five match flags, then clears the embedded category.
     /// </summary>
     internal unsafe static void ResetCategoryMatch(D20RulesEngine.CategoryMatch* match)
     {
@@ -433,7 +431,7 @@ internal partial class Module1
 
     /// <summary>
     /// Copies the five match flags first, then the category part. Together with ResetCategoryMatch,
-    /// this treats bytes 524..528 as the only match state beyond the category.
+    /// this treats the five flags as the only match state beyond the category.
     /// </summary>
     internal unsafe static void CopyCategoryMatch(D20RulesEngine.CategoryMatch* match, D20RulesEngine.CategoryMatch* src)
     {
@@ -460,7 +458,7 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// An element counts as takeable when it has a nonzero level at offset 12 and, if a level is
+    /// An element counts as takeable when it has a nonzero level and, if a level is
     /// given, that level's number is at least the element's level. The comparison is unsigned. A
     /// null element or a level of 0 always gives false. A null level gives true for any element
     /// whose level is nonzero.
@@ -525,7 +523,7 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Walks the level list from its head, following next links at offset 4, and returns the first
+    /// Walks the level list from its head, following next links, and returns the first
     /// level whose number matches. Returns null when no level matches or the list is empty.
     /// </summary>
     internal unsafe static D20RulesEngine.CharLevel* FindLevelByNumber(D20RulesEngine.D20Character* character, int levelNum)
@@ -543,9 +541,9 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Zeroes every field, then sets the owning character, the parent level and the flag at 40 to
-    /// 1. Rules are attached last through SetCharElementRules, so the fields are already in a known
-    /// state when that call runs.
+    /// Zeroes every field, then sets the owning character, the parent level and the correct flag
+    /// to 1. Rules are attached last through SetCharElementRules, so the fields are already in a
+    /// known state when that call runs.
     /// </summary>
     internal unsafe static D20RulesEngine.CharElement* InitCharElement(D20RulesEngine.CharElement* element, D20RulesEngine.D20Character* ch, D20RulesEngine.RulesElement* elem, D20RulesEngine.CharLevel* parent)
     {
@@ -585,9 +583,9 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Removes the element from every level's two element lists, stopping at the end marker at
-    /// character+16. The character's extra list at 576 is searched once, on the first level. An
-    /// empty range does no work, and in that case the list at 576 is not searched.
+    /// Removes the element from every level's two element lists, stopping at the end marker
+    /// current_level. The character's grabbag is searched once, on the first level. An
+    /// empty range does no work, and in that case the grabbag is not searched.
     /// </summary>
     internal unsafe static void RemoveElementFromLevels(D20RulesEngine.D20Character* character, D20RulesEngine.CharElement* lose)
     {
@@ -630,8 +628,8 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Clears the field at offset 24 of the string table entry before freeing the text buffer and
-    /// the string object. A buffer at +12 is freed even if it is null.
+    /// Clears the string table entry's text_string before freeing the text buffer and
+    /// the string object. The text is freed even if it is null.
     /// </summary>
     internal unsafe static void FreeCharString(D20RulesEngine.CharString* str)
     {
@@ -705,7 +703,7 @@ internal partial class Module1
     /// <summary>
     /// Returns false without adding when an element with the same rules is already present, so each
     /// rules element appears at most once. Otherwise the element is appended at the tail with its
-    /// next link cleared. If the rules level at offset 12 is 0 or later than the level dli
+    /// next link cleared. If the rules element's level is 0 or later than the level dli
     /// computes, it is lowered to that level. For example, a stored level of 5 with a computed
     /// level of 3 becomes 3, while a stored level of 2 stays 2.
     /// </summary>
@@ -735,7 +733,7 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Clears the flag at offset 12 on this element and, recursively, on all its children. The
+    /// Clears the replaced flag on this element and, recursively, on all its children. The
     /// depth of recursion equals the depth of the tree.
     /// </summary>
     internal unsafe static void ClearElementTree(D20RulesEngine.CharElement* elem)
@@ -786,7 +784,7 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Calls dni on each type database in the chain, then on the separate one at offset 12 if it is
+    /// Calls dni on each type database in the chain, then on the separate extra_types if it is
     /// set.
     /// </summary>
     internal unsafe static void DestroyRulesDB(D20RulesEngine.RulesDB* db)
@@ -821,7 +819,7 @@ internal partial class Module1
 
     /// <summary>
     /// Appends the choice to the tail of the character's doubly linked choice list, or makes it the
-    /// head when the list is empty. The index at 28 starts at -1, meaning nothing is chosen.
+    /// head when the list is empty. The index starts at -1, meaning nothing is chosen.
     /// Buffers start as zero, so FreeChoiceBuffers skips them until they are set.
     /// </summary>
     internal unsafe static D20RulesEngine.D20Choice* InitChoice(D20RulesEngine.D20Choice* choice, D20RulesEngine.D20Character* character, D20RulesEngine.CharElement* _ch_elem, D20RulesEngine.CharElement* _parent, D20RulesEngine.InternalRule* _rule, bool _optional)
@@ -928,10 +926,10 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Saves the element's level at offset 12 and resets it to 0. Also saves the levels of up to 6
-    /// children that have rules. A child's level is reset only when its field at 64 differs from
-    /// db+68. Children without rules are skipped and do not use a slot. Children past the sixth are
-    /// neither saved nor reset.
+    /// Saves the element's level and resets it to 0. Also saves the levels of up to 6 children
+    /// that have rules. A child's level is reset only when its type differs from the db's
+    /// type_hybridclass. Children without rules are skipped and do not use a slot. Children past
+    /// the sixth are neither saved nor reset.
     /// </summary>
     internal unsafe static void SavePreserveInfo(D20RulesEngine.D20Workspace ws, D20RulesEngine.CharElement* ch_elem, D20RulesEngine.PreserveInfo* info)
     {

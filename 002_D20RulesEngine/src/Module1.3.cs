@@ -560,9 +560,8 @@ unsafe internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool CheckPrereqLeaf(D20Workspace ws, CharLevel* level, RulesElement* elem, Prereq* prereq)
     {
-        // The prerequisite node layout is: left child at 0, right child at 4, AND flag at 8,
-        // element at 12, negate byte at 16, ability index at 20, ability minimum at 24 and minimum
-        // level at 28.
+        // The prerequisite node's fields: left and right children, the AND flag and, for a leaf,
+        // element, negate, ability (the score index), ability_min and levelMin.
         bool res;
         // A leaf is checked in a fixed order: an element reference first, then a minimum level,
         // and only when both are unset an ability score minimum.
@@ -573,7 +572,7 @@ unsafe internal partial class Module1
         if (required != null)
         {
             var b = CanTakeElementAtLevel(ws.character, required, level);
-            // The byte at offset 16 inverts the result, so a leaf can require that an element
+            // negate inverts the result, so a leaf can require that an element
             // cannot be taken.
             if (prereq->negate != 0)
             {
@@ -588,7 +587,7 @@ unsafe internal partial class Module1
         {
             if (level == null)
             {
-                // With no level given, the character's current level at offset 8 is compared
+                // With no level given, the character's current level_num is compared
                 // instead of the level record's.
                 res = ((uint)ws.character->level_num >= minLevel);
             }
@@ -646,7 +645,7 @@ unsafe internal partial class Module1
         {
             return true;
         }
-        // Children form a singly linked list that starts at offset 44; each entry's first field
+        // Children form a singly linked list that starts at children; each entry's sibling
         // points to the next one.
         for (CharElement* current = parent->children; current != null; current = current->sibling)
         {
@@ -780,7 +779,7 @@ unsafe internal partial class Module1
             // it, so a category holding only the number 3 prints "3".
             if ((uint)p->count > 0) AppendCharToGrowingString(result, ',');
             AppendNumberToGrowingString(result, p->number);
-            // A set byte at offset 520 adds '+' after the number.
+            // A set plus adds '+' after the number.
             if (p->plus != 0)
             {
                 AppendCharToGrowingString(result, '+');
@@ -790,7 +789,7 @@ unsafe internal partial class Module1
 
     internal static void AddCategoryElement(Category* p, RulesDB* db, RulesElement* elem, int flags)
     {
-        // An element of the database's number type, at offset 36, is not stored as an item. Its
+        // An element of the database's number type, type_level, is not stored as an item. Its
         // name is parsed as the category's numeric value, and a later one replaces an earlier one.
         if (elem->type == db->type_level)
         {
@@ -845,7 +844,7 @@ unsafe internal partial class Module1
     {
         for (uint i = 0; i < (uint)p->count; ++i)
         {
-            // Matching is case-insensitive and compares the whole name at offset 40.
+            // Matching is case-insensitive and compares the element's whole name.
             if (_wcsicmp(name, GetStringTableText(&((RulesElement*)p->items[i])->name)) == 0)
             {
                 return true;

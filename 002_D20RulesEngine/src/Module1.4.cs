@@ -24,7 +24,7 @@ internal partial class Module1
                 return false;
             }
             // The comma is overwritten with a terminator so the single item can be compared as its
-            // own string, then put back at 33; the input buffer must be writable and is left
+            // own string, then put back; the input buffer must be writable and is left
             // unchanged on return.
             char* p = FindCharInString(hasList, ',');
             if (p == null)
@@ -99,7 +99,7 @@ internal partial class Module1
 
     internal static unsafe bool IsMatchingParentRule(D20Workspace ws, CharElement* parent, CharLevel* level, RulesElement* elem, CategoryMatch* match)
     {
-        // The element's rules type at offset 64 must equal the database type at offset 40 before
+        // The element's type must equal the database's type_power before
         // the parent is looked at at all.
         if (elem->type != ws.db->type_power)
         {
@@ -130,7 +130,7 @@ internal partial class Module1
         }
         RulesElement* rulesElement = GetCharElementRules(parent);
         // Unlike the parent-rule test, the parent's rules element must be the exact pointer stored
-        // at character offset 2212, and no eey check on the match is made.
+        // in the character's class_elem, and no eey check on the match is made.
         return rulesElement == ws.character->class_elem
             && CanTakeElementAtLevel(ws.character, ws.character->class_gate, level)
             && eex(ws, elem);
@@ -139,8 +139,8 @@ internal partial class Module1
     internal static unsafe bool IsDbTypeWithFlag(D20Workspace ws, RulesElement* elem)
     {
         D20Type* rulesType = elem->type;
-        // Only the two database types at offsets 72 and 76 are considered; the flag byte at offset
-        // 25 must also be set.
+        // Only the two database types type_paragonpath and type_race are considered; the
+        // element's houserule must also be set.
         if (rulesType == ws.db->type_paragonpath || rulesType == ws.db->type_race)
         {
             if (elem->houserule != 0)
@@ -157,8 +157,8 @@ internal partial class Module1
         {
             return true;
         }
-        // Byte 24 alone enables the element; otherwise byte 25 must be set and the element's first
-        // field must equal the database value at offset 12.
+        // restricted alone enables the element; otherwise houserule must be set and the element's
+        // type_db must be the database's extra_types.
         return elem->houserule != 0 && elem->type_db == ws.db->extra_types;
     }
 
@@ -192,8 +192,8 @@ internal partial class Module1
 
     internal static unsafe void FreeRulesElement(RulesElement* elem)
     {
-        // The two buffers at offsets 88 and 92 are freed before efs runs and before the element
-        // itself, since they are reached through the element.
+        // The two buffers specific_fields and specific_values are freed before efs runs and
+        // before the element itself, since they are reached through the element.
         if (elem->specific_fields != null)
         {
             free(elem->specific_fields);
@@ -212,7 +212,7 @@ internal partial class Module1
         {
             return;
         }
-        // Recurses into both child links at offsets 0 and 4 before freeing the node, so the whole
+        // Recurses into both child links, left and right, before freeing the node, so the whole
         // tree below this node is released; a null node ends the recursion.
         FreeD20Type(type->left);
         FreeD20Type(type->right);
@@ -242,8 +242,8 @@ internal partial class Module1
 
     internal static unsafe void ClearRulesDbTypes(RulesDB* db)
     {
-        // The type databases form a singly linked list through their first field; the extra
-        // database at offset 12 is handled separately and may be null.
+        // The type databases form a singly linked list through their next field; the extra
+        // database, extra_types, is handled separately and may be null.
         for (RulesTypeDB* rulesTypeDBPointer = db->types; rulesTypeDBPointer != null; rulesTypeDBPointer = rulesTypeDBPointer->next)
         {
             ClearTypeDbEntries(rulesTypeDBPointer);
@@ -336,7 +336,7 @@ internal partial class Module1
         }
         for (CharElement* charElementPointer = character->elements; charElementPointer != null; charElementPointer = charElementPointer->next)
         {
-            // A character element matches when its rules element's name at offset 40 or 44 equals
+            // A character element matches when its rules element's name or MR_ID equals
             // table_name, and, when type is given, its type equals it. The first match in list
             // order wins.
             if (GetCharElementRules(charElementPointer) != null
@@ -724,17 +724,17 @@ internal partial class Module1
     internal static unsafe int ComputeStatAddValue(D20Workspace ws, CharLevel* level, D20StatAdd* add, std.BonusList* type_max)
     {
         int num = add->addend;
-        // With no stat reference at offset 44, the base value at offset 40 is used as is.
-        // Otherwise the stat value, or its ability modifier when byte 48 is set, is multiplied by
-        // that base; for a modifier of 3 and a base of 2 the result is 6.
+        // With no stat reference in derived_stat, the base value addend is used as is.
+        // Otherwise the stat value, or its ability modifier when addend_is_abilmod is set, is
+        // multiplied by that base; for a modifier of 3 and a base of 2 the result is 6.
         if (add->derived_stat != null)
         {
             num = ejn(ws, level, add->derived_stat, type_max);
             if (add->addend_is_abilmod != 0)
             {
                 num = AbilityModifier(num);
-                // When byte 49 is set the modifier is raised to at least 1, so a modifier of -1
-                // gives 1.
+                // When abilmod_min_one is set the modifier is raised to at least 1, so a modifier
+                // of -1 gives 1.
                 if (add->abilmod_min_one != 0 && num < 1)
                 {
                     num = 1;

@@ -4,8 +4,8 @@ using System.Runtime.InteropServices;
 internal unsafe partial class Module1
 {
 	/// <summary>
-	/// Frees a node's two children first, then the node itself; the first two pointer slots of an
-	/// entry are its left and right child links.
+	/// Frees a node's two children first, then the node itself; an entry's left and right fields
+	/// are its child links.
 	/// </summary>
 	internal static void FreeEntryTree(StringTableEntryStruct * entry)
 	{

@@ -614,7 +614,7 @@ internal partial class Module1
 
 	internal unsafe static void FreeGrowingString(GrowingString* p)
 	{
-		// The buffer is freed only when the flag byte at offset 0 is zero and a buffer pointer is
+		// The buffer is freed only when the borrowed flag is zero and a buffer pointer is
 		// present.
 		if (p->borrowed == 0 && p->buffer != null)
 		{
@@ -708,7 +708,7 @@ internal partial class Module1
 	internal unsafe static bool IsCategoryMatchEmpty(CategoryMatch* p)
 	{
 		bool result;
-		// The entry counts as empty only when all five flag bytes and the int at offset 512 are
+		// The entry counts as empty only when all five flags and the category's count are
 		// zero.
 		if (p->flags[0] == 0 && p->flags[1] == 0 && p->flags[3] == 0 && p->flags[2] == 0 && p->flags[4] == 0 && p->category.count == 0)
 		{
@@ -746,7 +746,7 @@ internal partial class Module1
 
 	internal unsafe static void SetChoiceElement(D20Choice* p, RulesElement* elem)
 	{
-		// When the byte at offset 24 is set, the element is applied directly and mirrored into the
+		// When existing is set, the element is applied directly and mirrored into the
 		// linked CharElement; otherwise the choice is driven by the element's index, or -1 for
 		// null.
 		if (p->existing != 0)
@@ -772,8 +772,7 @@ internal partial class Module1
 	{
 		int lowScores = 0;
 		int total = 0;
-		// The first int is the entry count; scores follow as consecutive ints starting at offset
-		// 4.
+		// count is the entry count; the scores are the first count entries of score.
 		uint count = (uint)abilities->count;
 		for (uint i = 0u; i < count; i++)
 		{
@@ -870,8 +869,8 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Returns silently on a null base, invalid loot, loot already held with a positive count at
-	/// offset 20, unreadable money, a failed cost lookup, or too little money; nothing is added in
+	/// Returns silently on a null base, invalid loot, loot already held with a positive count,
+	/// unreadable money, a failed cost lookup, or too little money; nothing is added in
 	/// those cases.
 	/// </summary>
 	internal unsafe static void AddOrPayForLoot(D20Workspace ws, [MarshalAs(UnmanagedType.U1)] bool pay, RulesElement* base_elem, RulesElement* enchant_elem, int num)
@@ -918,7 +917,7 @@ internal partial class Module1
 		// Update runs before the second FindLoot so the newly added entry can be found.
 		ws.Update();
 		loot = ws.FindLoot(base_elem, enchant_elem);
-		// When several items were requested but the entry shows a count of 1 at offset 24, one
+		// When several items were requested but the entry shows an equip_count of 1, one
 		// more unenchanted copy is added.
 		if (num > 1 && loot != null && loot->equip_count == 1)
 		{
@@ -1057,8 +1056,8 @@ internal partial class Module1
 	internal unsafe static StringTableStr* GetFirstCharacterText(StringTableStr* p, D20Workspace ws)
 	{
 		CharElement* ptr = null;
-		// Element categories at db offsets 80, 72 and 64 are tried in that order; the first match
-		// wins, and if none matches the reference is cleared.
+		// Elements of the db's type_epicdestiny, type_paragonpath and type_class are tried in that
+		// order; the first match wins, and if none matches the reference is cleared.
 		ptr = ws.IterateCharElements(ptr, ws.db->type_epicdestiny);
 		StringTableStr* result;
 		if (ptr != null)
@@ -1098,7 +1097,7 @@ internal partial class Module1
 		while (ptr != null)
 		{
 			// Returns the text of the first carried loot with a count of at least 1 whose rules
-			// type matches the one at db offset 156; null if there is none.
+			// type is the db's type_weapon; null if there is none.
 			if (ptr->equip_count >= 1 && GetCharElementRules(ptr->base_elem)->type == ws.db->type_weapon)
 			{
 				return GetStringTableText(&GetCharElementRules(ptr->base_elem)->name);
@@ -1110,7 +1109,7 @@ internal partial class Module1
 
 	internal unsafe static void FreeXmlParseBuffer(D20XML.XMLParse* p)
 	{
-		// Offset 524 holds a buffer from AllocHGlobal; zero means none was allocated.
+		// buffer is from AllocHGlobal; null means none was allocated.
 		if (p->buffer != null)
 		{
 			IntPtr buffer = new IntPtr(p->buffer);
