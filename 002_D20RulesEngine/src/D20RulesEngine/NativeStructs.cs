@@ -1,9 +1,8 @@
 using System.Runtime.InteropServices;
 
-// The engine's native structs, laid out for C# with named fields. The decompiled code reached
-// their members at 32-bit byte offsets; each field notes the old offset ("@N") it replaces. The
-// layout itself is the compiler's (pointers are 8 bytes here), so always use the names and
-// sizeof, never offsets. Arrays of pointers are `fixed ulong` slots: cast on read and write.
+// The engine's native structs, laid out for C# with named fields. The layout is the compiler's
+// (pointers are 8 bytes here), so always use the names and sizeof, never offsets. Arrays of
+// pointers are `fixed ulong` slots: cast on read and write.
 
 namespace D20RulesEngine
 {
@@ -38,50 +37,50 @@ namespace D20RulesEngine
 	/// </summary>
 	public unsafe struct StringTableEntryStruct
 	{
-		public StringTableEntryStruct* left;	// @0
-		public StringTableEntryStruct* right;	// @4
-		public RulesElement* elements;	// @8 elements of this name, chained by RulesElement.next
-		public D20Stat* stat_name;	// @12 the stat of this name (cleared with the table)
-		public void* stat_cache;	// @16 per-update value (cleared with the table)
-		public CharString* text_string;	// @24 the character's text string of this key
+		public StringTableEntryStruct* left;
+		public StringTableEntryStruct* right;
+		public RulesElement* elements;	// elements of this name, chained by RulesElement.next
+		public D20Stat* stat_name;	// the stat of this name (cleared with the table)
+		public void* stat_cache;	// per-update value (cleared with the table)
+		public CharString* text_string;	// the character's text string of this key
 	}
 
 	public unsafe struct D20Type
 	{
-		public D20Type* left;	// @0
-		public D20Type* right;	// @4
-		public char* name;	// @12
+		public D20Type* left;
+		public D20Type* right;
+		public char* name;
 	}
 
 	/// <summary>A type's element table; RulesElement.filled_size is an element's index in it.</summary>
 	public unsafe struct RulesTypeDB
 	{
-		public RulesTypeDB* next;	// @0
+		public RulesTypeDB* next;
 		public D20Type* type;
 		public RulesElement** elements;
 		public uint capacity;
-		public int count;	// @16
+		public int count;
 	}
 
 	public unsafe struct RulesDB
 	{
-		public RulesTypeDB* types;	// @8 chain of the type tables
-		public RulesTypeDB* extra_types;	// @12 table of custom/house-rule elements
-		public D20Type* type_level;	// @36 (names are numbers: a category's number)
-		public D20Type* type_feat;	// @32 (prerequisite names, by prefix)
-		public D20Type* type_class;	// @64
-		public D20Type* type_hybridclass;	// @68
+		public RulesTypeDB* types;	// chain of the type tables
+		public RulesTypeDB* extra_types;	// table of custom/house-rule elements
+		public D20Type* type_level;	// names are numbers: a category's number
+		public D20Type* type_feat;	// prerequisite names, by prefix
+		public D20Type* type_class;
+		public D20Type* type_hybridclass;
 		public D20Type* type_classbuild;
 		public D20Type* type_classfeature;
-		public D20Type* type_paragonpath;	// @72
-		public D20Type* type_epicdestiny;	// @80 (tried before paragon path and class for the title)
-		public D20Type* type_race;	// @76
+		public D20Type* type_paragonpath;
+		public D20Type* type_epicdestiny;	// tried before paragon path and class for the title
+		public D20Type* type_race;
 		public D20Type* type_racialtrait;
 		public D20Type* type_flexbonus;
 		public D20Type* type_skill;
 		public D20Type* type_skillusage;
 		public D20Type* type_skilltrain;
-		public D20Type* type_power;	// @40
+		public D20Type* type_power;
 		public D20Type* type_replace;
 		public D20Type* type_information;
 		public D20Type* type_deity;
@@ -97,7 +96,7 @@ namespace D20RulesEngine
 		public D20Type* type_prof;
 		public D20Type* type_armor;
 		public D20Type* type_gear;
-		public D20Type* type_weapon;	// @156
+		public D20Type* type_weapon;
 		public D20Type* type_magicitem;
 		public D20Type* type_itemset;
 		public D20Type* type_itemsetbenefit;
@@ -113,44 +112,44 @@ namespace D20RulesEngine
 	public unsafe struct RulesElement
 	{
 		public const int MaxCategories = 128;
-		public RulesTypeDB* type_db;	// @0 the table holding the element
-		public uint filled_size;	// @4 index in that table
-		public RulesElement* next;	// @8 next element of the same name
-		public int level;	// @12 level at which the character takes it, 0 = none
-		public StringTableStr category;	// @16
-		public StringTableStr short_description;	// @20
-		public byte restricted;	// @24 set by a campaign
-		public sbyte houserule;	// @25
+		public RulesTypeDB* type_db;	// the table holding the element
+		public uint filled_size;	// index in that table
+		public RulesElement* next;	// next element of the same name
+		public int level;	// level at which the character takes it, 0 = none
+		public StringTableStr category;
+		public StringTableStr short_description;
+		public byte restricted;	// set by a campaign
+		public sbyte houserule;
 		public byte custom;
-		public StringTableStr prerequisites;	// @28
-		public StringTableStr prereq_text;	// @36
-		public StringTableStr name;	// @40
-		public StringTableStr MR_ID;	// @44
-		public StringTableStr description;	// @48
-		public StringTableStr source;	// @52
-		public StringTableStr url;	// @56
-		public StringTableStr text60;	// @60
-		public D20Type* type;	// @64
-		public Prereq* internal_prereqs;	// @68
-		public StringTableStr text72;	// @72
-		public StringTableStr text76;	// @76
-		public InternalRule* rules;	// @80
+		public StringTableStr prerequisites;
+		public StringTableStr prereq_text;
+		public StringTableStr name;
+		public StringTableStr MR_ID;
+		public StringTableStr description;
+		public StringTableStr source;
+		public StringTableStr url;
+		public StringTableStr text60;
+		public D20Type* type;
+		public Prereq* internal_prereqs;
+		public StringTableStr text72;
+		public StringTableStr text76;
+		public InternalRule* rules;
 		public int specific_count;
-		public StringTableStr* specific_fields;	// @88 malloc'd
-		public StringTableStr* specific_values;	// @92 malloc'd
-		public StringTableStr text96;	// @96
-		public fixed ulong categories[MaxCategories];	// @100 RulesElement*
-		public int category_count;	// @612
+		public StringTableStr* specific_fields;	// malloc'd
+		public StringTableStr* specific_values;	// malloc'd
+		public StringTableStr text96;
+		public fixed ulong categories[MaxCategories];	// RulesElement*
+		public int category_count;
 		public CharElement* element;	// the character's element for it
 	}
 
 	public unsafe struct InternalRule
 	{
-		public InternalRule* next;	// @0
-		public RulestextOption rule_type;	// @4
-		public StringTableStr comment;	// @8
-		public StringTableStr name;	// @12
-		public D20Type* type;	// @16
+		public InternalRule* next;
+		public RulestextOption rule_type;
+		public StringTableStr comment;
+		public StringTableStr name;
+		public D20Type* type;
 		public StringTableStr arg;
 		public StringTableStr setTextField;
 		public StringTableStr setTextValue;
@@ -159,53 +158,53 @@ namespace D20RulesEngine
 		public StringTableStr new_power_name;
 		public int atlevel_min;
 		public int atlevel_max;
-		public int count;	// @584 repeat count of a repeated referral
-		public StringTableStr primary;	// @632
-		public StringTableStr secondary;	// @1168
+		public int count;	// repeat count of a repeated referral
+		public StringTableStr primary;
+		public StringTableStr secondary;
 		public byte retrain;
-		public byte existing;	// @1729
+		public byte existing;
 	}
 
 	public unsafe struct Prereq
 	{
-		public Prereq* left;	// @0
-		public Prereq* right;	// @4
-		public byte and;	// @8 true = AND node, false = OR node
-		public RulesElement* element;	// @12
-		public byte negate;	// @16
-		public int ability;	// @20 score index
-		public uint ability_min;	// @24
-		public uint levelMin;	// @28
+		public Prereq* left;
+		public Prereq* right;
+		public byte and;	// true = AND node, false = OR node
+		public RulesElement* element;
+		public byte negate;
+		public int ability;	// score index
+		public uint ability_min;
+		public uint levelMin;
 	}
 
 	public unsafe struct PrereqBlock
 	{
-		public PrereqBlock* prev;	// @0
-		public int count;	// @4
+		public PrereqBlock* prev;
+		public int count;
 	}
 
 	public unsafe struct Category
 	{
 		public const int MaxItems = 64;
-		public fixed ulong items[MaxItems];	// @0 RulesElement*
-		public fixed int flags[MaxItems];	// @256 bit 1 = '|' after, bit 2 = '!' before
-		public int count;	// @512
-		public int number;	// @516
-		public byte plus;	// @520
+		public fixed ulong items[MaxItems];	// RulesElement*
+		public fixed int flags[MaxItems];	// bit 1 = '|' after, bit 2 = '!' before
+		public int count;
+		public int number;
+		public byte plus;
 	}
 
 	public unsafe struct CategoryMatch
 	{
-		public Category category;	// @0
-		public fixed byte flags[5];	// @524..528
+		public Category category;
+		public fixed byte flags[5];
 	}
 
 	public unsafe struct AbilityBlock
 	{
 		public const int MaxScores = 64;
-		public int count;	// @0
-		public fixed int score[MaxScores];	// @4
-		public fixed ulong name[MaxScores];	// @260 char*
+		public int count;
+		public fixed int score[MaxScores];
+		public fixed ulong name[MaxScores];	// char*
 	}
 
 	public unsafe struct D20Stat
@@ -219,18 +218,18 @@ namespace D20RulesEngine
 		public CharElement* element;
 		public StringTableStr type;
 		public StringTableStr condition;
-		public int addend;	// @40
-		public D20Stat* derived_stat;	// @44
-		public byte addend_is_abilmod;	// @48
-		public byte abilmod_min_one;	// @49 raise the modifier to at least 1
+		public int addend;
+		public D20Stat* derived_stat;
+		public byte addend_is_abilmod;
+		public byte abilmod_min_one;	// raise the modifier to at least 1
 		public D20Stat* stat; public CharLevel* level; public int atlevel_min, atlevel_max; public StringTableStr requires;	// the stat added to, the level it comes from, and the statadd rule's level range and requirements
 	}
 
 	public unsafe struct StatMax
 	{
-		public StringTableStr type;	// @0
-		public int value;	// @4
-		public sbyte has_value;	// @8
+		public StringTableStr type;
+		public int value;
+		public sbyte has_value;
 	}
 
 	/// <summary>The character's options engine (embedded in D20Character; refreshed on update).</summary>
@@ -241,17 +240,17 @@ namespace D20RulesEngine
 	public unsafe struct D20Character
 	{
 		public const int MaxLevel = 30;
-		public int level_num;	// @8 current level number
-		public CharLevel* levels;	// @12
-		public CharLevel* current_level;	// @16 end mark of the shown levels
-		public CharElement* elements;	// @24
-		public D20Choice* choices;	// @552
-		public CharLoot* cloot_tmp;	// @564
+		public int level_num;	// current level number
+		public CharLevel* levels;
+		public CharLevel* current_level;	// end mark of the shown levels
+		public CharElement* elements;
+		public D20Choice* choices;
+		public CharLoot* cloot_tmp;
 		public CharLoot* loot;
-		public RulesElementMod* mods;	// @572 per-character field overrides
-		public CharElement* grabbag;	// @576
+		public RulesElementMod* mods;	// per-character field overrides
+		public CharElement* grabbag;
 		public D20Stat* stats;	// the character's stats (linked into the string table while it is current)
-		public byte dirty;	// @592
+		public byte dirty;
 		public byte complete;
 		public byte legal;
 		public byte no_legality_check;
@@ -259,12 +258,12 @@ namespace D20RulesEngine
 		public int all_use_count;
 		public AbilityBlock scores;
 		public OptionsEngine options_engine;
-		public RulesElement* level_gate;	// @2196 must be takeable for a level-granted pick
-		public RulesElement* class_gate;	// @2208 must be takeable for a class-granted pick
+		public RulesElement* level_gate;	// must be takeable for a level-granted pick
+		public RulesElement* class_gate;	// must be takeable for a class-granted pick
 		public CharString* text_strings;	// the character's text strings
 		public CharString* level_strings;	// per-level strings of the whole character (null level)
-		public RulesElement* class_elem;	// @2212 the element whose children are class picks
-		public fixed int level_scores[(MaxLevel + 1) * 6];	// @2216 [level_num][6] ability scores
+		public RulesElement* class_elem;	// the element whose children are class picks
+		public fixed int level_scores[(MaxLevel + 1) * 6];	// [level_num][6] ability scores
 
 		public uint score_count => (uint)scores.count;
 		public int* score { get { fixed (int* p = scores.score) return p; } }
@@ -273,42 +272,42 @@ namespace D20RulesEngine
 
 	public unsafe struct CharLevel
 	{
-		public CharLevel* next;	// @4
-		public int level_num;	// @12
-		public CharElement* hit_die;	// @20
-		public CharElement* skill_points;	// @24
+		public CharLevel* next;
+		public int level_num;
+		public CharElement* hit_die;
+		public CharElement* skill_points;
 		public CharString* strings;	// this level's per-level strings
 	}
 
-	/// <summary>60 bytes on 32-bit, zeroed by InitCharElement.</summary>
+	/// <summary>Zeroed by InitCharElement.</summary>
 	public unsafe struct CharElement
 	{
-		public CharElement* sibling;	// @0 next child of the same parent
-		public CharElement* next;	// @4 next in the character's list
-		public CharElement* parent;	// @8
-		public sbyte replaced;	// @12
-		public int reserved16;	// @16 zeroed only
-		public sbyte reserved20;	// @20 zeroed only
-		public D20Character* owner;	// @24
-		public CharLevel* level;	// @28
-		public int reserved32;	// @32 zeroed only
-		public int reserved36;	// @36 zeroed only
-		public sbyte correct;	// @40 1 at init
-		public CharElement* children;	// @44 first child
-		public int reserved48;	// @48 zeroed only
-		public D20Choice* choice;	// @52
-		public RulesElement* rules;	// @56
+		public CharElement* sibling;	// next child of the same parent
+		public CharElement* next;	// next in the character's list
+		public CharElement* parent;
+		public sbyte replaced;
+		public int reserved16;	// zeroed only
+		public sbyte reserved20;	// zeroed only
+		public D20Character* owner;
+		public CharLevel* level;
+		public int reserved32;	// zeroed only
+		public int reserved36;	// zeroed only
+		public sbyte correct;	// 1 at init
+		public CharElement* children;	// first child
+		public int reserved48;	// zeroed only
+		public D20Choice* choice;
+		public RulesElement* rules;
 		public InternalRule* rule; public RulesElement* applied;	// rule that made this child slot; rules element last applied
 		public int saved_level;	// rules->level kept while the character is unlinked
 	}
 
 	public unsafe struct CharLoot
 	{
-		public CharLoot* next;	// @0
-		public CharElement* base_elem;	// @12
-		public CharElement* enchant_elem;	// @16
-		public int count;	// @20
-		public int equip_count;	// @24
+		public CharLoot* next;
+		public CharElement* base_elem;
+		public CharElement* enchant_elem;
+		public int count;
+		public int equip_count;
 		public double weight;	// -1 = computed
 		public byte is_silver;
 		public byte show_power_card;
@@ -319,53 +318,53 @@ namespace D20RulesEngine
 
 	public unsafe struct D20Choice
 	{
-		public D20Choice* prev;	// @0
-		public D20Choice* next;	// @4
-		public StringTableStr name;	// @8
-		public CharElement* parent;	// @12
-		public bool optional;	// @16
-		public RulesTypeDB* type_db;	// @20
-		public byte existing;	// @24
-		public int index;	// @28 -1 = none
-		public RulesElement* element;	// @32 set directly
-		public void* buffer1;	// @36 malloc'd
-		public void* buffer2;	// @40 malloc'd
-		public void* buffer3;	// @44 malloc'd
-		public int lose_count;	// @48
-		public int chosen;	// @52
-		public CharElement* lose;	// @56 chosen to lose
-		public CategoryMatch match;	// @60
-		public StringTableStr category;	// @592
-		public CharElement* chelem;	// @596
-		public InternalRule* rule;	// @600
+		public D20Choice* prev;
+		public D20Choice* next;
+		public StringTableStr name;
+		public CharElement* parent;
+		public bool optional;
+		public RulesTypeDB* type_db;
+		public byte existing;
+		public int index;	// -1 = none
+		public RulesElement* element;	// set directly
+		public void* buffer1;	// malloc'd
+		public void* buffer2;	// malloc'd
+		public void* buffer3;	// malloc'd
+		public int lose_count;
+		public int chosen;
+		public CharElement* lose;	// chosen to lose
+		public CategoryMatch match;
+		public StringTableStr category;
+		public CharElement* chelem;
+		public InternalRule* rule;
 	}
 
 	public unsafe struct RulesElementMod
 	{
-		public RulesElementMod* next;	// @0
-		public RulesElement* element;	// @4
-		public StringTableStr field;	// @8
-		public StringTableStr value;	// @12
+		public RulesElementMod* next;
+		public RulesElement* element;
+		public StringTableStr field;
+		public StringTableStr value;
 	}
 
 	public unsafe struct RulesElementArray
 	{
-		public int count;	// @0
-		public int capacity;	// @4
-		public RulesElement** items;	// @8
+		public int count;
+		public int capacity;
+		public RulesElement** items;
 	}
 
 	public unsafe struct PreserveInfo
 	{
-		public int level;	// @0
-		public fixed int child_levels[6];	// @4
+		public int level;
+		public fixed int child_levels[6];
 	}
 
 	public unsafe struct CharString
 	{
-		public CharString* next;	// @0 list link
-		public StringTableStr key;	// @8
-		public char* text;	// @12
+		public CharString* next;	// list link
+		public StringTableStr key;
+		public char* text;
 	}
 
 	public unsafe struct LineParse
@@ -386,15 +385,15 @@ namespace D20XML
 {
 	public unsafe struct XMLParse
 	{
-		public char* filename;	// @0
-		public int line;	// @4 starts at 1
-		public int column;	// @8
-		public char* buffer;	// @524 the whole file, from Marshal.AllocHGlobal
-		public int position;	// @528
-		public int length;	// @532
+		public char* filename;
+		public int line;	// starts at 1
+		public int column;
+		public char* buffer;	// the whole file, from Marshal.AllocHGlobal
+		public int position;
+		public int length;
 	}
 
-	/// <summary>20 bytes on 32-bit, zeroed by InitTag; ClearTag resets name and attributes.</summary>
+	/// <summary>Zeroed by InitTag; ClearTag resets name and attributes.</summary>
 	public unsafe struct Tag
 	{
 		public char* name;
@@ -406,9 +405,9 @@ namespace D20XML
 
 	public unsafe struct TagAttribute
 	{
-		public TagAttribute* next;	// @0
-		public char* name;	// [1] heap string
-		public char* value;	// [2] heap string
+		public TagAttribute* next;
+		public char* name;	// heap string
+		public char* value;	// heap string
 	}
 }
 
@@ -417,8 +416,8 @@ namespace std
 	/// <summary>A list of StatMax* (the bonus types of a stat or power).</summary>
 	public unsafe partial struct BonusList
 	{
-		public ListNodeTypes._Node* head;	// @20
-		public uint size;	// @24
+		public ListNodeTypes._Node* head;	// @20: the old offset the unported std list code in Module1.4 still reads
+		public uint size;	// @24 (likewise)
 	}
 
 	public unsafe partial struct KeywordSet
@@ -429,10 +428,10 @@ namespace std
 /// <summary>A growable UTF-16 buffer.</summary>
 public unsafe struct GrowingString
 {
-	public byte borrowed;	// @0 non-zero = the buffer is not owned
-	public char* buffer;	// @4
-	public uint length;	// @8
-	public uint capacity;	// @12
+	public byte borrowed;	// non-zero = the buffer is not owned
+	public char* buffer;
+	public uint length;
+	public uint capacity;
 }
 
 /// <summary>The C runtime's FILE.</summary>
