@@ -15,6 +15,10 @@ internal unsafe partial class Module1
 	[ThreadStatic] static InternalRule* applying_rule;
 	[ThreadStatic] static CharLevel* applying_level;
 
+	// Set once ResolveOptions has filled the score rows of this update: legality is judged only
+	// then, in the pass after it, when the whole tree of the pass before is in.
+	[ThreadStatic] static bool scores_resolved;
+
 	static string Text(StringTableStr* s)
 	{
 		return (s->text == null) ? null : new string(s->text);
@@ -47,6 +51,7 @@ internal unsafe partial class Module1
 		for (int i = 0; i < (D20Character.MaxLevel + 1) * 6; i++)
 			character->level_scores[i] = 0;
 		character->elements = null;
+		scores_resolved = false;
 	}
 
 	internal static void ResetChoiceState(D20Character* character)
@@ -465,18 +470,16 @@ internal unsafe partial class Module1
 			if (lose != null && lose->element != null)
 				SetChoiceLostElement(ch, lose);
 		}
-		// The first pass drops a selection that another choice already holds.
+		// The unselecting pass (the second) drops a selection that another choice already holds.
 		if (unselect)
 			RefreshChoice(ch, ws);
 		SetCharElementRules(c, cxy(ch));
-		if (unselect)
-			return;
 		if (cxy(ch) == null)
 		{
-			if (!ch->optional)
+			if (!unselect && !ch->optional)
 				ws.character->complete = 0;
 		}
-		else if (!IsLegalChoice(ch))
+		else if (scores_resolved && !IsLegalChoice(ch))
 		{
 			c->correct = 0;
 			ws.character->legal = 0;
@@ -511,8 +514,9 @@ internal unsafe partial class Module1
 		e->owner = ws.character;
 		TryAddElement(ws.character, e);
 
-		// The second pass checks prerequisites, once every element of the first pass is known.
-		if (!unselect)
+		// The second pass checks prerequisites, once the first has made the whole tree and
+		// ResolveOptions has filled the score rows.
+		if (scores_resolved)
 		{
 			bool ok;
 			EvaluateLegality(ws, e->level, r, &ok);
@@ -670,6 +674,7 @@ internal unsafe partial class Module1
 		}
 		for (uint i = 0; i < n; i++)
 			character->level_scores[i] = ComputeStatValue(ws, null, FindStat(character, ws.table, character->score_name[i], false), null);
+		scores_resolved = true;
 	}
 
 	// ---------- Choices ----------

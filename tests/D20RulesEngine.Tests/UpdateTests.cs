@@ -79,7 +79,8 @@ public unsafe class UpdateTests
 
     // Prerequisites: an ability minimum (Wisdom 13), an element (the Trail Companion feature) and a
     // level (11). A feat whose prerequisite fails is not offered as legal, and taking it anyway
-    // makes the character illegal.
+    // makes the character illegal; one whose prerequisite is met (the score, or the feature taken
+    // at the same level) keeps it legal.
     [Fact]
     public void PrerequisitesDecideWhichChoicesAreLegal()
     {
@@ -88,6 +89,9 @@ public unsafe class UpdateTests
         ChooseFeat(low, "Keen Senses");
         Assert.False(low.legal);
         Assert.False(low.CharElementLegal(low.FindCharElement("Keen Senses", null)));
+        D20Workspace wise = Character();
+        ChooseFeat(wise, "Keen Senses");
+        Assert.True(wise.CharElementLegal(wise.FindCharElement("Keen Senses", null)));
 
         D20Workspace ws = Character();
         M_D20Choice feat = ws.IterateNeededChoices((M_D20Choice)null, ws.StockTypeFeat(), false);
@@ -101,7 +105,10 @@ public unsafe class UpdateTests
         ws.IterateCharChoices(null, ws.StockTypeClassFeature()).Choose(ws, "Trail Companion");
         Assert.True(ws.Update());
         Assert.True(feat.Legal(handler));
-        ChooseFeat(ws, "Seasoned Traveller");
+        ChooseFeat(ws, "Hound Handler");
+        Assert.True(ws.legal);
+        feat.Choose(ws.FindRulesElement("Seasoned Traveller", null));
+        Assert.True(ws.Update());
         Assert.False(ws.legal);
     }
 
