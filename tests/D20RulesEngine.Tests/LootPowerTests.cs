@@ -75,6 +75,20 @@ public unsafe class LootPowerTests
         Assert.Equal("1d8", block.Damage);
     }
 
+    // 005's Familiar makes the familiar's block from the choice before a familiar is chosen; with
+    // none chosen the block reads no element.
+    [Fact]
+    public void FamiliarBlockBeforeAChoiceIsEmpty()
+    {
+        D20Workspace ws = UpdateTests.Character();
+        ws.IterateCharChoices(null, ws.StockTypeClassFeature()).Choose(ws, "Spirit Bond");
+        Assert.True(ws.Update());
+        var block = new FamiliarBlock(ws, ws.IterateCharChoices(null, ws.TypeByName("Familiar")).ChosenElement());
+
+        Assert.Equal("<Familiar>\n   <Description>  </Description>\n   <Name>  </Name>\n   <Senses>  </Senses>\n" +
+            "   <Speed>  </Speed>\n   <ConstantBenefits>  </ConstantBenefits>\n   <ActiveBenefits>  </ActiveBenefits>\n</Familiar>\n", block.ToXML(0));
+    }
+
     // Which basic attack a weapon makes, and which weapon and power pairs are valid.
     [Fact]
     public void DefaultPowerAndValidCombosFollowTheWeaponKind()

@@ -35,7 +35,7 @@ namespace D20RulesEngine
         {
             get 
             {
-                string answer = ws.RulesElementDescription(elem);
+                string answer = (elem == null) ? "" : ws.RulesElementDescription(elem);
                 return answer;
             }
         }
@@ -44,7 +44,7 @@ namespace D20RulesEngine
         {
             get
             {
-                string answer = ws.RulesElementName(elem);
+                string answer = (elem == null) ? "" : ws.RulesElementName(elem);
                 return answer;
             }
         }
