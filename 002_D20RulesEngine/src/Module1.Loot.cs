@@ -89,8 +89,9 @@ internal partial class Module1
 
 	/// <summary>
 	/// Where an equipped item is shown: hand items in "Main Hand" (the _INTERNAL_MainHandWeapon
-	/// item or a one-handed one) or "Off Hand", two-handed ones in "two-hands", the rest in their
-	/// item slot. Unequipped items have no slot.
+	/// item or a one-handed one) or "Off Hand", two-handed ones in "two-hands", as is a versatile
+	/// main-hand weapon while the VERSATILE_TWO_HANDED text string is "1", the rest in their item
+	/// slot. Unequipped items have no slot.
 	/// </summary>
 	internal unsafe static string GetLootSlot(D20Workspace ws, CharLoot* loot)
 	{
@@ -98,7 +99,7 @@ internal partial class Module1
 		if (loot->equip_count < 1 || slot == "two-hands")
 			return (loot->equip_count < 1) ? "" : slot;
 		if (slot == "one-hand" || (slot == "off-hand" && GetLootName(ws, loot) == ws.GetTextString("_INTERNAL_MainHandWeapon")))
-			return "Main Hand";
+			return (ws.GetTextString(RULE.VERSATILE_TWO_HANDED) == "1" && ws.RulesElementField(ws.CharLootBase(loot), "Properties").IndexOf("Versatile", StringComparison.OrdinalIgnoreCase) >= 0) ? "two-hands" : "Main Hand";
 		return (slot == "off-hand") ? "Off Hand" : slot;
 	}
 
