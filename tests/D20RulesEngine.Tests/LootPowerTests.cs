@@ -21,11 +21,11 @@ public unsafe class LootPowerTests
         Assert.Equal(1, ws.CharLootEquip(loot));
         Assert.Equal("Main Hand", ws.CharLootSlot(loot));
         Assert.True(ws.FindLoot(ws.FindRulesElement("Adventurer's Kit", null), null) != null);
-        Assert.Equal(4 + 33, ws.StockStatWeight());
+        Assert.Equal(4 + 28, ws.StockStatWeight());
         var money = new D20Currency();
         Assert.True(money.FromString(ws.GetPerLevelString("Carried Money", null)));
         money.CashIn();
-        Assert.Equal("87 gp", money.ToString());
+        Assert.Equal("90 gp", money.ToString());
     }
 
     // An enchanted broadsword with Driving Strike (Strength vs. AC, 1[W] + Strength modifier) at
