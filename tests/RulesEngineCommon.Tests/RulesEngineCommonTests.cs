@@ -1,4 +1,5 @@
 using System;
+using DataBinding;
 using D20RulesEngine;
 using RulesEngineCommon;
 using Xunit;
@@ -30,6 +31,7 @@ public unsafe class RulesEngineCommonTests
         [TextStringPropertyStorage(Name = "Player")]
         public string Player { get { return player; } set { UpdatePropertyValue("Player", ref player, value); } }
 
+        [InvalidateOnPropertyChange]
         [PerLevelStringPropertyStorage(Name = "Carried Money")]
         public D20Currency Money { get { return money; } set { UpdatePropertyValue("Money", ref money, value); } }
 

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 
 namespace D20RulesEngine
 {
@@ -6,11 +7,14 @@ namespace D20RulesEngine
     /// An amount of money in five coins: astral diamonds, platinum, gold, silver and copper
     /// pieces. 1 ad = 100 pp, 1 pp = 100 gp, 1 gp = 10 sp, 1 sp = 10 cp. The text form, kept in the
     /// "Carried Money" and "Stored Money" per-level strings, lists the coins that are not zero,
-    /// e.g. "1 pp 20 gp 5 sp"; zero is "0 gp".
+    /// e.g. "1 pp 20 gp 5 sp"; zero is "0 gp". A change of the amount is announced, so a property
+    /// holding it with [InvalidateOnPropertyChange] is recomputed.
     /// </summary>
-    public class D20Currency : IComparable<D20Currency>
+    public class D20Currency : IComparable<D20Currency>, INotifyPropertyChanged
     {
         public int ad, pp, gp, sp, cp;
+
+        public event PropertyChangedEventHandler PropertyChanged;
 
         // Coin names from the largest down, with the worth of each in copper pieces.
         static readonly string[] names = { "ad", "pp", "gp", "sp", "cp" };
@@ -42,6 +46,8 @@ namespace D20RulesEngine
         void Set(int[] c)
         {
             ad = c[0]; pp = c[1]; gp = c[2]; sp = c[3]; cp = c[4];
+            if (PropertyChanged != null)
+                PropertyChanged(this, new PropertyChangedEventArgs(string.Empty));
         }
 
         // The whole amount in copper pieces.
