@@ -3919,7 +3919,7 @@ namespace CharTracker
                 for (int i = 0; i < buildSplit.Length; i++)
                 {
                     RulesElement* reSkill = _ws.FindRulesElement(buildSplit[i].Trim(), _ws.StockTypeSkill());
-                    if (null != animal)
+                    if (null != reSkill)
                     {
                         if (i > 0)
                             buildSkillText += ", ";
