@@ -200,10 +200,10 @@ namespace CharTracker
 						D20RulesEngine.RulesElement* mp = _workspace.DefaultPower(currentWeapon, D20RulesEngine.D20Workspace.PREFER_MELEE);
 						newItemName = _workspace.CharLootName(currentWeapon) + " (Melee)";
 						WeaponSelection ws1 = new WeaponSelection(_workspace, newItemName, currentWeapon, mp);
-						// Unlike the single-weapon branch, this OR's in the first-four default
-						// even when saved choices exist. Rows added while the list holds fewer
-						// than four entries start selected on a non-blank sheet.
-						ws1.Selected = (hasTrackerSelection && _selectedWeapons.Contains(newItemName)) || (!isblank && this._basicAttackWeaponsToDisplay.Count < 4);
+						// As in the single-weapon branch, saved choices decide when they exist.
+						// Otherwise rows added while the list holds fewer than four entries
+						// start selected on a non-blank sheet.
+						ws1.Selected = hasTrackerSelection ? _selectedWeapons.Contains(newItemName) : (!isblank && this._basicAttackWeaponsToDisplay.Count < 4);
 						this._basicAttackWeaponsToDisplay.Add(ws1);
 
 						D20RulesEngine.RulesElement* rp = _workspace.DefaultPower(currentWeapon, D20RulesEngine.D20Workspace.PREFER_RANGE);
@@ -213,7 +213,7 @@ namespace CharTracker
 						// exactly to be reselected.
 						newItemName = "Ranged Basic Attack" == weapPow ? _workspace.CharLootName(currentWeapon) + " (Range)" : weapPow + " (" + _workspace.CharLootName(currentWeapon) + ")";
 						ws1 = new WeaponSelection(_workspace, newItemName, currentWeapon, rp);
-						ws1.Selected = (hasTrackerSelection && _selectedWeapons.Contains(newItemName)) || (!isblank && this._basicAttackWeaponsToDisplay.Count < 4);
+						ws1.Selected = hasTrackerSelection ? _selectedWeapons.Contains(newItemName) : (!isblank && this._basicAttackWeaponsToDisplay.Count < 4);
 						this._basicAttackWeaponsToDisplay.Add(ws1);
 					}
 					else
@@ -244,14 +244,14 @@ namespace CharTracker
 			if (0 != (uint)meleePowerPtr)
 			{
 				WeaponSelection wsm = new WeaponSelection(_workspace, "Unarmed (Melee)", null, meleePowerPtr);
-				wsm.Selected = (hasTrackerSelection && _selectedWeapons.Contains(wsm.ItemName)) || (!isblank && _basicAttackWeaponsToDisplay.Count < 4);
+				wsm.Selected = hasTrackerSelection ? _selectedWeapons.Contains(wsm.ItemName) : (!isblank && _basicAttackWeaponsToDisplay.Count < 4);
 				_basicAttackWeaponsToDisplay.Add(wsm);
 			}
 			D20RulesEngine.RulesElement* rangedPowerPtr = _workspace.FindRulesElement("Ranged Basic Attack", _workspace.StockTypePower());
 			if (0 != (uint)rangedPowerPtr)
 			{
 				WeaponSelection wsr = new WeaponSelection(_workspace, "Unarmed (Range)", null, rangedPowerPtr);
-				wsr.Selected = (hasTrackerSelection && _selectedWeapons.Contains(wsr.ItemName)) || (!isblank && _basicAttackWeaponsToDisplay.Count < 4);
+				wsr.Selected = hasTrackerSelection ? _selectedWeapons.Contains(wsr.ItemName) : (!isblank && _basicAttackWeaponsToDisplay.Count < 4);
 				_basicAttackWeaponsToDisplay.Add(wsr);
 			}
 
@@ -278,8 +278,7 @@ namespace CharTracker
 			}
 
 			// With saved choices, they are rewritten from the rebuilt rows: names that no longer
-			// exist drop out, and default-selected rows join. With none, the list stays empty, so
-			// defaults are recomputed next time.
+			// exist drop out. With none, the list stays empty, so defaults are recomputed next time.
 			if (hasTrackerSelection)
 				this.SaveSelections();
 
