@@ -576,7 +576,7 @@ namespace CharTracker
         private HashTable _custHash;
 
         /// <summary>
-        /// Only the show/hide menu changes this, and Serialize reads it to write "Expanded=False".
+        /// Set by the show/hide menu and by a saved "Expanded=False"; Serialize reads it to write "Expanded=False".
         /// </summary>
         private bool _isExpanded = true;
 
@@ -718,7 +718,10 @@ namespace CharTracker
                 // A saved "Expanded=False" starts the body at zero height.
                 string val = _custHash.Lookup("Expanded");
                 if (val != null && val == "False")
+                {
                     m_innerStackPanel.Height = 0;
+                    _isExpanded = false;
+                }
             }
 
         
@@ -1227,10 +1230,14 @@ namespace CharTracker
             }
             else
             {
-                da = new DoubleAnimation(m_innerStackPanel.Height, m_innerStackPanel.ActualHeight,
-                    TimeSpan.FromMilliseconds(200));
-                m_innerStackPanel.BeginAnimation(HeightProperty, da);
+                m_innerStackPanel.BeginAnimation(HeightProperty, null);
+                m_innerStackPanel.Height = double.NaN;
                 m_innerStackPanel.Margin = new Thickness(0);
+                m_innerStackPanel.UpdateLayout();
+                da = new DoubleAnimation(0, m_innerStackPanel.ActualHeight,
+                    TimeSpan.FromMilliseconds(200));
+                da.FillBehavior = FillBehavior.Stop;
+                m_innerStackPanel.BeginAnimation(HeightProperty, da);
                 _isExpanded = true;
             }
 
@@ -3516,7 +3523,7 @@ namespace CharTracker
 
 
             // ok, handle any extra -> add magic item
-            while (cMagicItems.Count > 0)
+            while (cMagicItems.Count > 0 && holIter < iRows)
             {
                 // Whatever is left follows the slots in workspace order, with slot and "(E)" when
                 // present.
