@@ -223,7 +223,7 @@ namespace CharTracker
 
         public void CloseAllWindows()
         {
-            foreach (CharTrackerWindow window in m_windows)
+            foreach (CharTrackerWindow window in m_windows.ToList())
             {
                 window.Close();
             }
