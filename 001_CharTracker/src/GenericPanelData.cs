@@ -143,6 +143,7 @@ namespace CharTracker
 			}
 			else
 			{
+				CharInfo = Builder.CharacterData.CharacterInfo;
 				CharInfo.Update();
 			}
 		}
