@@ -224,8 +224,6 @@ namespace CharTracker
 
         private void Parent_MouseLeftButtonUp(object sender, MouseButtonEventArgs eventArgs)
         {
-            this.RenderTransform = null;
-
             m_windowDescendant.MouseMove -= this.Parent_MouseMove;
             m_windowDescendant.MouseLeftButtonUp -= this.Parent_MouseLeftButtonUp;
 
@@ -259,6 +257,7 @@ namespace CharTracker
             // Taken while the panel is still floating, so it can slide from the drop point into
             // its new slot.
             var newPos = this.TranslatePoint(new Point(0, 0), m_pageGrid);
+            this.RenderTransform = null;
 
             m_origGrid.Children.Remove(this);
             _targetSP.Children.Insert(m_beforeMobilePanelIndex, this);
