@@ -589,9 +589,17 @@ namespace CharTracker
             else
             {
                 _isExpanded = true;
+                double target = 0;
+                foreach (UIElement child in m_innerStackPanel.Children)
+                {
+                    child.Measure(new Size(m_innerStackPanel.ActualWidth, double.PositiveInfinity));
+                    target += child.DesiredSize.Height;
+                }
                 DoubleAnimation anim1 = new DoubleAnimation(m_innerStackPanel.Height,
-                                                            m_innerStackPanel.ActualHeight,
+                                                            target,
                                                             TimeSpan.FromMilliseconds(200));
+                anim1.FillBehavior = FillBehavior.Stop;
+                m_innerStackPanel.Height = double.NaN;
                 m_innerStackPanel.BeginAnimation(FrameworkElement.HeightProperty, anim1);
                 m_innerStackPanel.Margin = new Thickness(0);
             }
