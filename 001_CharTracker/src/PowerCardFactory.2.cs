@@ -248,7 +248,7 @@ namespace CharTracker
 				return new PowerCardBasic(parent, null, cardType, false);
 			else if (PowerTypes[3] == cardType) //Utility
                 return new PowerCardUtility(parent, null, cardType, false);
-			else if (PowerTypes[4] == cardType) //magic items
+			else if (PowerTypes[7] == cardType) //magic items
                 return new PowerCardMagicItem(parent, null, cardType);
             return null;
 		}
