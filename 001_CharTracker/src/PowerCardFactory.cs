@@ -36,7 +36,7 @@ namespace CharTracker
         {
             PowerCard card = null;
 
-            if ("PowerCardBasic" == xel.Attribute("Class").ToString())
+            if ("PowerCardBasic" == xel.Attribute("Class").Value)
             {
                 card = new PowerCardBasic(parent, null, "", false);
             }
