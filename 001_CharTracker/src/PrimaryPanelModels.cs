@@ -571,6 +571,9 @@ namespace CharTracker
 
          // Specific bonus types we want to break out of the Misc 1/2 bonus pool
          string[] bonusesToHighlight = { "Class", "Feat", "Enhancement" };
+         ClassBonus = null;
+         FeatBonus = null;
+         EnhancementBonus = null;
 
          // Now begin the real work
          int value = ws.GetCharStat(Name);
