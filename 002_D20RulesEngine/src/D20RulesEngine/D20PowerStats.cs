@@ -151,8 +151,11 @@ namespace D20RulesEngine
 		private unsafe void ReleaseResources()
 		{
 			Module1.FreeBonusList(att_type_max);
+			att_type_max = null;
 			Module1.FreeBonusList(dmg_type_max);
+			dmg_type_max = null;
 			KeywordSet* ptr = keywords;
+			keywords = null;
 			if (ptr != null)
 			{
 				void* ptr2 = Module1.DestroyObject(ptr, 1u);
