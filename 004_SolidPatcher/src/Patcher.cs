@@ -641,7 +641,10 @@ namespace Solid.Patcher
 			GetDefaultPatcherOptions (out patcherOptions);
 
 			// Initialize the patcher with the original default values
-			PatcherLib_Init(appCompactName, appFriendlyName, appRegistryPath, globalSettingsURL, ref patcherOptions);
+			if (!PatcherLib_Init(appCompactName, appFriendlyName, appRegistryPath, globalSettingsURL, ref patcherOptions))
+			{
+				throw new InvalidOperationException("Unable to initialize the patcher library.");
+			}
 
 			// Set up the callbacks
 			_callbackHolder = new CallbackHolder(this);
