@@ -75,13 +75,14 @@ namespace RulesEngineCommon
             if (equip != null) IsUsable = equip.IsUsable;
             else IsUsable = true;
             // The damage field is shown for weapons and for items flagged as illegal.
-            ShowDamage = Item is WeaponItem || Item.IsIllegal;
+            ShowDamage = Item is WeaponItem || (Item != null && Item.IsIllegal);
 
             string displayName = Name;
             // Shows the total number of units. Quantity 3 with lot size 20 displays "(60)", and
             // quantity 1 with lot size 20 displays "(20)".
-            if (Quantity > 1 || Item.LotSize > 1)
-                displayName = String.Format("{0} ({1})", displayName, Quantity * Item.LotSize);
+            var lotSize = Item == null ? 1 : Item.LotSize;
+            if (Quantity > 1 || lotSize > 1)
+                displayName = String.Format("{0} ({1})", displayName, Quantity * lotSize);
             DisplayName = displayName;
         }
 

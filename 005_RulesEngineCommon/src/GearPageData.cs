@@ -110,7 +110,7 @@ namespace RulesEngineCommon
                     // Assumes the view only holds CharacterLootItem; any other object makes cli
                     // null and the next line throws.
                     CharacterLootItem cli = i as CharacterLootItem;
-                    return !cli.Item.IsInternal;
+                    return cli.Item == null || !cli.Item.IsInternal;
                 };
         }
 
@@ -143,7 +143,7 @@ namespace RulesEngineCommon
                 {
                     CharacterLoot.Remove(item);
                 }
-                else if (!item.Item.CategoryName.EqualsInvariant(RitualCategory.Name) && !item.Item.CategoryName.EqualsInvariant(AlchemicalCategory.Name))
+                else if (item.Item == null || !item.Item.CategoryName.EqualsInvariant(RitualCategory.Name) && !item.Item.CategoryName.EqualsInvariant(AlchemicalCategory.Name))
                 {
                     // Ritual and alchemical formula entries stay in CharacterLoot but are kept out
                     // of CharacterEquipment.

@@ -14,8 +14,8 @@ namespace RulesEngineCommon
         /// </summary>
         public override unsafe bool IsItemCandidate(CharacterLootItem i)
         {
-            return (Workspace.RulesElementField(i.Item.Element, "Magic Item Type").EqualsInvariant("Holy Symbol"))
-                    || i.Item.Name.EqualsInvariant("Holy Symbol");
+            return i.Item != null && (Workspace.RulesElementField(i.Item.Element, "Magic Item Type").EqualsInvariant("Holy Symbol")
+                    || i.Item.Name.EqualsInvariant("Holy Symbol"));
         }
         /// <summary>
         /// The equipped holy symbol is kept by name in an engine text string, not by slot count.

@@ -57,6 +57,8 @@ namespace RulesEngineCommon
             {
                 // Scrolls match the category name without culture effects, while books use plain
                 // ordinal equality.
+                if (item.Item == null)
+                    continue;
                 if (Workspace.RulesElement_type(item.Item.Element) == Workspace.StockTypeRitualScroll())
                 {
                     if (item.Item.Type.EqualsInvariant(Name))
