@@ -84,6 +84,7 @@ namespace RulesEngineCommon
         protected override int CompareTo(LootItem other)
         {
             ArmorItem armor = other as ArmorItem;
+            if (armor == null) return base.CompareTo(other);
 
             int c = Bonus.CompareTo(armor.Bonus);
             if (c != 0) return c;

@@ -47,7 +47,7 @@ namespace RulesEngineCommon
         {
             var weap = other as WeaponItem;
 
-            int c = IsLarge.CompareTo(weap.IsLarge);
+            int c = weap == null ? 0 : IsLarge.CompareTo(weap.IsLarge);
             if (c != 0) return c;
 
             return base.CompareTo(other);
