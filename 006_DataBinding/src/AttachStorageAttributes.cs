@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Collections.Specialized;
 using System.Collections;
+using System.Collections.Generic;
 
 namespace DataBinding
 {
@@ -54,9 +55,19 @@ namespace DataBinding
         {
             // react to later changes
             INotifyCollectionChanged notifyingList = newValue as INotifyCollectionChanged;
+            IEnumerable notifyingItems = newValue as IEnumerable;
+            List<IOwnedObject> attachedItems = notifyingItems != null ? notifyingItems.OfType<IOwnedObject>().ToList() : new List<IOwnedObject>();
             // newValue must implement INotifyCollectionChanged.
             notifyingList.CollectionChanged += delegate(object s, NotifyCollectionChangedEventArgs e)
                 {
+                    if (e.Action == NotifyCollectionChangedAction.Reset && notifyingItems != null)
+                    {
+                        // A reset carries no old items, so items no longer present are released here.
+                        foreach (var osOld in attachedItems.Except(notifyingItems.OfType<IOwnedObject>()).ToList())
+                        {
+                            AttachToItem(osOld, null, null);
+                        }
+                    }
                     if (e.OldItems != null)
                     {
                         // Items that appear in both the old and new lists, as in a move, are not
@@ -79,6 +90,10 @@ namespace DataBinding
                             // A collection that is not an IList gives its items a null ParentList.
                             AttachToItem(ios, owner, notifyingList as IList);
                         }
+                    }
+                    if (notifyingItems != null)
+                    {
+                        attachedItems = notifyingItems.OfType<IOwnedObject>().ToList();
                     }
                 };
 
