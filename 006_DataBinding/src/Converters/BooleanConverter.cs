@@ -158,7 +158,11 @@ namespace DataBinding.Converters
 						var cleanParam = param.TrimStart(NOT[0]);
 
 						// convert the parameter to a brush and compare the result up against what's specified
-						if (bc.ConvertFrom(cleanParam) == value == checkResult)
+						var paramBrush = bc.ConvertFrom(cleanParam) as SolidColorBrush;
+						var valueBrush = value as SolidColorBrush;
+						bool same = value == paramBrush || (paramBrush != null && valueBrush != null &&
+							valueBrush.Color == paramBrush.Color && valueBrush.Opacity == paramBrush.Opacity);
+						if (same == checkResult)
 						{
 							result = false;
 							break;
