@@ -119,7 +119,7 @@ namespace DataBinding
                 // Pointer-typed properties get no type-level stores; only type-level attributes
                 // are read, with no recursion into the property type's own properties.
                 if (!pi.PropertyType.IsPointer)
-                    result = result.Concat(GetTypeStores(pi.PropertyType));
+                    result = result.Concat(GetAttributes(pi.PropertyType));
             }
             return result.ToArray();
         }
