@@ -88,7 +88,7 @@ namespace DataBinding
             // bring it down to our default aspect
             var aspectRatio = (adjustedWidth / adjustedHeight);
             // if the text is higher than our grid, battle against making it smaller
-            if (textBlock.ActualHeight > adjustedHeight)
+            if (adjustedHeight > 0 && textBlock.ActualHeight > adjustedHeight)
             {
                 // Example: a 200 by 50 area gives a ratio of 4; the block grows by 10 until its
                 // actual width over height reaches 4.
