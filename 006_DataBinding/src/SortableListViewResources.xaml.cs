@@ -183,7 +183,7 @@ namespace DataBinding
 				view.SortDescriptions.PadAndInsert(GetColumnSortIndex(grid), new SortDescription(path, direction.Value));
 			}
 			else
-				view.SortDescriptions[0] = new SortDescription();
+				view.SortDescriptions[GetColumnSortIndex(grid)] = new SortDescription();
 
 			SetIsSortInitialized(grid, true);
 		}
@@ -194,10 +194,19 @@ namespace DataBinding
 
 			// watch for view changes
 			DependencyPropertyDescriptor.FromProperty(ListView.ViewProperty, typeof(ListView))
+				.RemoveValueChanged(listView, SortedListView_ViewChanged);
+			DependencyPropertyDescriptor.FromProperty(ListView.ViewProperty, typeof(ListView))
 				.AddValueChanged(listView, SortedListView_ViewChanged);
 
 			// Also runs once now for the view present at load.
 			SortedListView_ViewChanged(sender, e);
+		}
+
+		private void ListView_Unloaded(object sender, EventArgs e)
+		{
+			// stop watching for view changes; Loaded watches again
+			DependencyPropertyDescriptor.FromProperty(ListView.ViewProperty, typeof(ListView))
+				.RemoveValueChanged(sender as ListView, SortedListView_ViewChanged);
 		}
 
 		private void SortedListView_ViewChanged(object sender, EventArgs e)
