@@ -93,10 +93,10 @@ namespace DataBinding
         private static void FactoryChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             var obj = sender as DependencyObject;
-            // Setting Content again runs the coerce callback, so the new factory takes effect.
+            // Coercing Content again runs the coerce callback, so the new factory takes effect.
             var content = obj.GetValue(ContentControl.ContentProperty);
             if (content != null)
-                obj.SetValue(ContentControl.ContentProperty, GetViewModelForModel(obj, content));
+                obj.CoerceValue(ContentControl.ContentProperty);
         }
 
         public static void RegisterViewModelFactory(Type type, IViewModelFactory factory)
@@ -193,9 +193,13 @@ namespace DataBinding
         static void s_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             var selector = sender as Selector;
-            // Takes the container's Content, which holds the coerced view model, not the raw item.
+            // Takes the container's Content, which holds the coerced view model, not the raw item;
+            // the raw item is used while no container is generated.
             if (selector.SelectedIndex > -1)
-                SetSelectedView(selector, selector.ItemContainerGenerator.ContainerFromIndex(selector.SelectedIndex).GetValue(ContentControl.ContentProperty));
+            {
+                var container = selector.ItemContainerGenerator.ContainerFromIndex(selector.SelectedIndex);
+                SetSelectedView(selector, container != null ? container.GetValue(ContentControl.ContentProperty) : selector.SelectedItem);
+            }
             else SetSelectedView(selector, null);
         }
         #endregion
