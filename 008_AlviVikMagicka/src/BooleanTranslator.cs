@@ -12,8 +12,7 @@ namespace AlviVik.Magicka
 		{
 			this.indexModelValue = indexModelValue;
 			this.indexBooleanValue = indexBooleanValue;
-			// Attaching the model does not compute the starting value; the flag stays false until
-			// the model next raises ValueChanged.
+			// Attaching the model computes the starting value from the model's current value.
 			Model = model;
 		}
 
@@ -33,6 +32,7 @@ namespace AlviVik.Magicka
 				if (model != null)
 				{
 					model.ValueChanged += HandleModelValueChanged;
+					HandleModelValueChanged(model.Value, model.Value);
 				}
 			}
 		}
