@@ -28,7 +28,12 @@ namespace AlviVik.Magicka
 			{
 				// See if a key exists with the given name in
 				// the classes root.
-				RegistryKey registeredExtension = Registry.ClassesRoot.OpenSubKey(filePath);
+				string key = Path.GetExtension(filePath);
+				if (String.IsNullOrEmpty(key))
+				{
+					key = filePath;
+				}
+				RegistryKey registeredExtension = Registry.ClassesRoot.OpenSubKey(key);
 
 				if (registeredExtension != null)
 				{
@@ -39,9 +44,9 @@ namespace AlviVik.Magicka
 						return defaultValue.ToString();
 					}
 				}
-				// When there is no key or no default value, the input is returned as the type
-				// name.
-				return filePath;
+				// When there is no key or no default value, the extension (or the input when it
+				// has none) is returned as the type name.
+				return key;
 			}
 		}
 
