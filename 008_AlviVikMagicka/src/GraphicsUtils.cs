@@ -42,7 +42,12 @@ namespace AlviVik.Magicka
 
             MemoryStream memStream = new MemoryStream();
             memStream.Write(imageBytes, 0, imageBytes.Length);
-            Bitmap LargeImage = new Bitmap(memStream);
+            memStream.Position = 0;
+            Bitmap LargeImage;
+            using (Bitmap streamImage = new Bitmap(memStream))
+            {
+                LargeImage = new Bitmap(streamImage);
+            }
             memStream.Close();
             return LargeImage;
         }
