@@ -37,7 +37,7 @@ namespace AlviVik.Magicka
 				// model.
 				T oldValue = Value;
 
-				if (model != null)
+				if (model != null && modelEvent != null)
 				{
 					// Only the cached handler instance can be removed, because a fresh delegate
 					// would not match the one that was added.
