@@ -128,9 +128,9 @@ namespace AlviVik.Magicka
             string env = Environment.GetEnvironmentVariable("MagickaBinaryPath") ?? Environment.GetEnvironmentVariable("MagickaPath");
             if (env != null)
             {
-                // The environment path is used only when alt is relative; a rooted alt makes
-                // Combine ignore env.
-                abs = Path.Combine(env, alt);
+                // When alt is rooted, the standard folder relative to the root is used instead;
+                // a rooted path still makes Combine ignore env.
+                abs = Path.Combine(env, Path.IsPathRooted(alt) ? GetRelativeLocation(path, defaultExtension) : alt);
                 if (File.Exists(abs))
                 {
                     return abs;
@@ -140,6 +140,18 @@ namespace AlviVik.Magicka
             // If no location matches, this returns the full path of the input even though the file
             // does not exist.
             return Path.GetFullPath(path);
+        }
+
+        private static string GetRelativeLocation(string path, string defaultExtension)
+        {
+            string ext = defaultExtension ?? Path.GetExtension(path);
+            string result = GetExtensionLocation(ext);
+            if (ext == ".x")
+            {
+                result = Path.Combine(result, Path.GetFileNameWithoutExtension(path));
+            }
+
+            return Path.Combine(result, path);
         }
     }
 }
