@@ -87,9 +87,8 @@ namespace AlviVik.Magicka
 					model.ValueChanged += GetModelValueChangedHandler();
 				}
 
-				// The arguments are swapped compared with the setter above, so the event fires
-				// when the value through the new model differs from the old one.
-				OnValueChanged(oldValue, Value);
+				// The event fires when the value through the new model differs from the old one.
+				OnValueChanged(oldValue, oldValue);
 			}
 		}
 
@@ -135,7 +134,7 @@ namespace AlviVik.Magicka
 				{
 					T oldValue = Value;
 					enableFilter = value;
-					OnValueChanged(oldValue, Value);
+					OnValueChanged(oldValue, oldValue);
 				}
 			}
 		}
