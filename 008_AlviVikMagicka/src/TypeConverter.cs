@@ -24,17 +24,16 @@ namespace AlviVik.Magicka
 				Vector3 result = new Vector3();
 				if (values.Length > 0)
 				{
-					// float.Parse ignores the culture argument and uses the current culture; bad
-					// text throws FormatException.
-					result.X = float.Parse(values[0].Trim());
+					// float.Parse uses the culture argument; bad text throws FormatException.
+					result.X = float.Parse(values[0].Trim(), culture);
 				}
 				if (values.Length > 1)
 				{
-					result.Y = float.Parse(values[1].Trim());
+					result.Y = float.Parse(values[1].Trim(), culture);
 				}
 				if (values.Length > 2)
 				{
-					result.Z = float.Parse(values[2].Trim());
+					result.Z = float.Parse(values[2].Trim(), culture);
 				}
 				return result;
 			}
@@ -62,11 +61,11 @@ namespace AlviVik.Magicka
 				Vector2 result = new Vector2();
 				if (values.Length > 0)
 				{
-					result.X = float.Parse(values[0].Trim());
+					result.X = float.Parse(values[0].Trim(), culture);
 				}
 				if (values.Length > 1)
 				{
-					result.Y = float.Parse(values[1].Trim());
+					result.Y = float.Parse(values[1].Trim(), culture);
 				}
 				return result;
 			}
@@ -164,8 +163,8 @@ namespace AlviVik.Magicka
 	{
 		public static T ConvertFromString<T>(string value)
 		{
-			// Parses with the invariant culture, but the custom converters above do their own
-			// parsing and ignore it.
+			// Parses with the invariant culture, which the custom converters above pass on to
+			// their parsing.
 			return (T)TypeDescriptor.GetConverter(typeof(T)).ConvertFromString(null, CultureInfo.InvariantCulture, value);
 		}
 
