@@ -41,8 +41,9 @@ namespace XAMLUtilities.Attributes
         protected override void DetachFromItem(object oldItem, object owner, IList collection, bool weak)
         {
             // Owner and parent list are cleared before the base detach runs, the reverse of the
-            // attach order.
-            SetOwner(oldItem, null, null, weak);
+            // attach order. A weak list clears only an owner that is still this owner.
+            var ownedItem = oldItem as IOwnedObject;
+            SetOwner(oldItem, null, null, weak && (ownedItem == null || ownedItem.Owner != owner));
             base.DetachFromItem(oldItem, owner, collection, weak);
         }
     }
