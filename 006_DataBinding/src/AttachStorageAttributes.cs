@@ -123,6 +123,14 @@ namespace DataBinding
 
         protected override void Detach(object owner, IDataSource dataSource, object oldValue)
         {
+            IList list = oldValue as IList;
+            if (list != null)
+            {
+                foreach (IOwnedObject ios in list.OfType<IOwnedObject>())
+                {
+                    AttachToItem(ios, null, null);
+                }
+            }
         }
     }
 }

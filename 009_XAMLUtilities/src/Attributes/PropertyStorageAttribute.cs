@@ -205,6 +205,15 @@ namespace XAMLUtilities.Attributes
             var asll = oldValue as INotifyCollectionChanged;
 
             asll.RemoveCollectionChangedListener(new EventKey(true, this, owner, asll, Weak));
+
+            var ill = oldValue as System.Collections.IList;
+            if (ill != null)
+            {
+                foreach (var o in ill)
+                {
+                    this.DetachFromItem(o, owner, ill, Weak);
+                }
+            }
         }
 
         private static void CollectionChanged(object sender, EventKey key, NotifyCollectionChangedEventArgs e)
