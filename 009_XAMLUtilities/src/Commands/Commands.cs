@@ -290,7 +290,10 @@ namespace XAMLUtilities.Commands
             }
             // Restores the state that was replaced on entry and undoes the StatesToClose entry
             // added in EnterEditState.
-            EditHost.CurrentState = PreviousState;
+            if (EditHost != null)
+            {
+                EditHost.CurrentState = PreviousState;
+            }
             EditHost = null;
             var applicationState = OwnershipHelpers.GetOwner<IApplicationState>(this);
             if (applicationState != null)
@@ -657,12 +660,19 @@ namespace XAMLUtilities.Commands
                     dispatcher.BeginInvoke(new Action(() =>
                     {
                         // EndInvoke rethrows any exception from ExecuteAsync here, on the
-                        // dispatcher thread. In that case the two lines below do not run.
-                        ExecuteAsync.EndInvoke(ar);
-                        // The synchronous Execute delegate runs only after the background work
-                        // ends, on the dispatcher thread.
-                        base.ExecuteOverride(parameter);
-                        this.IsRunning = false;
+                        // dispatcher thread. In that case Execute does not run, but IsRunning
+                        // is still reset.
+                        try
+                        {
+                            ExecuteAsync.EndInvoke(ar);
+                            // The synchronous Execute delegate runs only after the background work
+                            // ends, on the dispatcher thread.
+                            base.ExecuteOverride(parameter);
+                        }
+                        finally
+                        {
+                            this.IsRunning = false;
+                        }
                     }));
 
                 ExecuteAsync.BeginInvoke(parameter, del, null);
