@@ -37,7 +37,7 @@ namespace XAMLUtilities.Controls
                     if (e.Delta < 0 && this.CanDecreaseZoom)
                         return;
                 }
-                else if (e.Delta < 0)
+                else if (e.Delta > 0)
                 {
                     if (_contentHost.VerticalOffset > 0)
                         return;
