@@ -87,9 +87,9 @@ namespace XAMLUtilities.Controls
             o.Inlines.Clear();
             // Without a converter, the value is shown as one run of its ToString text.
             if (o.Converter == null)
-                o.Inlines.Add(e.NewValue == null ? null : e.NewValue.ToString().ToRun());
+                o.Inlines.AddRange(new Inline[] { e.NewValue == null ? null : e.NewValue.ToString().ToRun() }.NonNull());
             else
-                o.Inlines.AddRange(o.Converter(e.NewValue));
+                o.Inlines.AddRange(o.Converter(e.NewValue) ?? Enumerable.Empty<Inline>());
         }
 
         public object InlineDP
@@ -128,9 +128,9 @@ namespace XAMLUtilities.Controls
             // Rebuilt now with the current value so the span is not empty until the next change.
             Inlines.Clear();
             if (Converter == null)
-                Inlines.Add(InlineDP == null ? null : InlineDP.ToString().ToRun());
+                Inlines.AddRange(new Inline[] { InlineDP == null ? null : InlineDP.ToString().ToRun() }.NonNull());
             else
-                Inlines.AddRange(Converter(InlineDP));
+                Inlines.AddRange(Converter(InlineDP) ?? Enumerable.Empty<Inline>());
         }
 
         /// <summary>
