@@ -52,17 +52,16 @@ namespace XAMLUtilities.Controls
             set { SetValue(TextDPProperty, value); }
         }
         /// <summary>
-        /// Writes the raw or converted value. _format is applied only by the Converter setter and
-        /// SetTextBinding.
+        /// Writes the raw or converted value with _format applied.
         /// </summary>
         private static void TextDPChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             var tb = sender as BindableRun<TElementType>;
 
             if (tb.Converter == null)
-                tb.Text = (e.NewValue == null) ? null : e.NewValue.ToString();
+                tb.Text = (e.NewValue == null) ? null : string.Format(tb._format, e.NewValue.ToString());
             else
-                tb.Text = tb.Converter((TElementType)e.NewValue);
+                tb.Text = string.Format(tb._format, tb.Converter((TElementType)e.NewValue));
         }
         private string _format;
 
@@ -107,7 +106,7 @@ namespace XAMLUtilities.Controls
             var binding = new Binding();
             binding.Source = o;
             binding.Path = new PropertyPath(path);
-            // Binding first triggers TextDPChanged, which writes unformatted text. The block below
+            // Binding first triggers TextDPChanged, which writes the formatted text. The block below
             // then rewrites it with _format applied.
             this.SetBinding(TextDPProperty, binding);
 
