@@ -98,6 +98,10 @@ namespace XAMLUtilities.Controls
 			// This is the container size less padding.
 			var containerWidth = this.ActualWidth - (this.Padding.Left + this.Padding.Right);
 			var containerHeight = this.ActualHeight - (this.Padding.Top + this.Padding.Bottom);
+			if (containerHeight <= 0)
+			{
+				return;
+			}
 
 			// First, toggle TextTrimming to None.
 			this.textBlock.TextTrimming = TextTrimming.None;
