@@ -121,10 +121,10 @@ namespace XAMLUtilities.Controls
 			// Example: Descending is at index 2, and (2 + 1) % 3 = 0 gives null, meaning unsorted.
 			direction = directions[(Array.IndexOf(directions, direction) + 1) % directions.Length];
 
-			// Falls back to Items when ItemsSource is not a collection view. SortByColumn casts
-			// either to ListCollectionView.
+			// Falls back to the default view of ItemsSource, then Items, when ItemsSource is not a
+			// collection view. SortByColumn casts the result to ListCollectionView.
 			SortByColumn(owner.GetValue(ListView.ViewProperty) as GridView, owner.ItemsSource as ICollectionView
-				?? owner.Items, columnHeader.Column, direction);
+				?? CollectionViewSource.GetDefaultView(owner.ItemsSource) ?? owner.Items, columnHeader.Column, direction);
 		}
 
 		/// <summary>
@@ -218,7 +218,8 @@ namespace XAMLUtilities.Controls
 		{
 			ListView list = sender as ListView;
 			GridView grid = list.View as GridView;
-			InitializeView(grid, list.ItemsSource as ICollectionView ?? list.Items);
+			InitializeView(grid, list.ItemsSource as ICollectionView
+				?? CollectionViewSource.GetDefaultView(list.ItemsSource) ?? list.Items);
 		}
 
 		public static void InitializeView(GridView grid, ICollectionView view)
