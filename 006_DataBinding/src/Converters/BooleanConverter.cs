@@ -59,9 +59,9 @@ namespace DataBinding.Converters
 				{
 					// remove any spaces
 					castParameter = castParameter.Replace(" ", "");
-					// Group 1 is an optional operator prefix and group 2 the digits. For example,
-					// "> = 5" becomes ">=5", giving type ">=" and number 5.
-					var match = Regex.Match(castParameter, @"([^\d]*)(\d+)");
+					// Group 1 is an optional operator prefix and group 2 the number, which may carry a
+					// minus sign. For example, "> = 5" becomes ">=5", giving type ">=" and number 5.
+					var match = Regex.Match(castParameter, @"([^\d-]*)(-?\d+)");
 
 					string type = null;
 

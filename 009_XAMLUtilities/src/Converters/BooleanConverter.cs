@@ -70,15 +70,15 @@ namespace XAMLUtilities.Converters
 				{
 					param = param.Replace(" ", "");
 					// Spaces are removed first, so "> = 5" splits into operator ">=" and number
-					// "5". Only digits are captured as the number.
-					Match m = Regex.Match(param, @"([^\d]*)(\d+)");
+					// "5". The number may carry a leading minus sign and a decimal point.
+					Match m = Regex.Match(param, @"([^\d.-]*)(-?\d*\.?\d+)");
 					string comp = null;
 					if (m.Success)
 					{
 						comp = m.Groups[1].Value;
 						param = m.Groups[2].Value;
 					}
-					double paramValue = double.Parse(param),
+					double paramValue = double.Parse(param, CultureInfo.InvariantCulture),
 					valueValue = System.Convert.ToDouble(value);
 					switch (comp)
 					{
@@ -149,7 +149,10 @@ namespace XAMLUtilities.Converters
 					{
 						bool not = s.StartsWith(NOT);
 						string s2 = s.TrimStart(NOT[0]);
-						if ((bc.ConvertFrom(s2) == value) == not)
+						object parsed = bc.ConvertFrom(s2);
+						SolidColorBrush parsedSolid = parsed as SolidColorBrush, valueSolid = value as SolidColorBrush;
+						bool same = parsed == value || (parsedSolid != null && valueSolid != null && parsedSolid.Color == valueSolid.Color && parsedSolid.Opacity == valueSolid.Opacity);
+						if (same == not)
 						{
 							isSame = false;
 							break;
