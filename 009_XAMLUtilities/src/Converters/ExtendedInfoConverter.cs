@@ -39,7 +39,7 @@ namespace XAMLUtilities.Converters
             // Type value used as it stands.
             if((str = value as string) != null)
             {
-                type = GeneralHelpers.GeneralHelpers.FindExtendedInfoResourceDictionaryType(Assembly, parameter.ToString(), str);
+                type = GeneralHelpers.GeneralHelpers.FindExtendedInfoResourceDictionaryType(Assembly, System.Convert.ToString(parameter), str);
             }
             else
             {
@@ -48,7 +48,7 @@ namespace XAMLUtilities.Converters
                 {
                     type = value.GetType();
                 }
-                type = GeneralHelpers.GeneralHelpers.FindExtendedInfoResourceDictionaryType(Assembly, parameter.ToString(), type);
+                type = GeneralHelpers.GeneralHelpers.FindExtendedInfoResourceDictionaryType(Assembly, System.Convert.ToString(parameter), type);
             }
             // The found type is created through its parameterless constructor; if it is not a
             // Block the array holds a single null.
