@@ -14,7 +14,8 @@ namespace XAMLUtilities.Converters
         public object Convert(object value, Type targetType, object parameter,
                               CultureInfo culture)
         {
-            // Anything that is neither null nor a string is converted as 0, not as its own value.
+            // Numbers are converted as their own value; anything else that is neither null nor a
+            // string is converted as 0.
             double result = 0;
 
             if (value == null)
@@ -32,6 +33,12 @@ namespace XAMLUtilities.Converters
                     if(parameter != null)
                         result = System.Convert.ToDouble(parameter);
                 }
+            }
+            else if(value is double || value is float || value is decimal || value is int ||
+                    value is long || value is short || value is byte || value is uint ||
+                    value is ulong || value is ushort || value is sbyte)
+            {
+                result = System.Convert.ToDouble(value, culture);
             }
             // ChangeType fits the double to the target type, e.g. 3.7 to int gives 4 under
             // banker's rounding; values out of range return the raw parameter.
