@@ -19,12 +19,16 @@ namespace XAMLUtilities.Converters
             {
                 key = view.ViewID;
             }
-            if (key == null)
+            if (value == null)
+            {
+                key = string.Empty;
+            }
+            else if (key == null)
             {
                 key = value.GetName();
                 if (key == null)
                 {
-                    // A null value makes GetType throw here.
+                    // Fall back to the type's full name.
                     key = value.GetType().FullName;
                 }
             }
