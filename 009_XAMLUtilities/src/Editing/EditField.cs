@@ -488,12 +488,24 @@ namespace XAMLUtilities.Editing
 				string valueText = Value as string;
 				if (valueText != null)
 				{
-					// Value must hold XAML for a FlowDocument; blocks are moved into the existing
-					// document so the hosting text box keeps the same instance.
-					System.Windows.Documents.FlowDocument doc = System.Windows.Markup.XamlReader.Parse(valueText) as System.Windows.Documents.FlowDocument;
+					// Value holds XAML for a FlowDocument, or else is shown as plain text; blocks are
+					// moved into the existing document so the hosting text box keeps the same instance.
+					System.Windows.Documents.FlowDocument doc = null;
+					if (valueText.Length > 0)
+					{
+						try
+						{
+							doc = System.Windows.Markup.XamlReader.Parse(valueText) as System.Windows.Documents.FlowDocument;
+						}
+						catch (XamlParseException) { }
+						catch (System.Xml.XmlException) { }
+					}
 					// Assign blocks
 					Document.Blocks.Clear();
-					Document.Blocks.AddRange(doc.Blocks.ToArray());
+					if (doc != null)
+						Document.Blocks.AddRange(doc.Blocks.ToArray());
+					else if (valueText.Length > 0)
+						Document.Blocks.Add(new System.Windows.Documents.Paragraph(new System.Windows.Documents.Run(valueText)));
 				}
 			}
 		}
