@@ -29,6 +29,10 @@ namespace XAMLUtilities.Extensions
 			if (target != null)
 			{
 				ICustomizeBindings customizingBinding = target.DataContext as ICustomizeBindings;
+				if (customizingBinding == null)
+				{
+					return DependencyProperty.UnsetValue;
+				}
 				
 				// The previous binding is passed back in, so one extension instance reused across
 				// templates can hand out a related binding.
