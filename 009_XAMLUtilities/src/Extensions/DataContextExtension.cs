@@ -36,7 +36,7 @@ namespace XAMLUtilities.Extensions
 				fe = Utilities.FindAncestor (AncestorType, fe) as FrameworkElement;
 			}
 			
-			if (PropertyName == null)
+			if (PropertyName == null || fe.DataContext == null)
 			{
 				return fe.DataContext;
 			}
