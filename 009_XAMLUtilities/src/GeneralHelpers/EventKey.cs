@@ -25,9 +25,12 @@ namespace XAMLUtilities.GeneralHelpers
 			for (int ii = 0 ; ii < values.Length ; ii++)
 			{
 				hashCode ^= values[ii].GetHashCode();
-				// Every value is replaced in place in the caller's array, so that array is changed
+				// When weak, every value is replaced in place in the caller's array, so that array is changed
 				// too.
-				values[ii] = values[ii].ToWeakReference();
+				if (weak)
+				{
+					values[ii] = values[ii].ToWeakReference();
+				}
 			}
 		}
 		
