@@ -242,18 +242,22 @@ namespace XAMLUtilities.GeneralHelpers {
 		}
 
 		
-		public static IEnumerable<Inline> GetInlineContents(this Section obj) => (IEnumerable<Inline>) obj.GetValue(InlineContentsProperty);
+		public static IEnumerable<Inline> GetInlineContents(this Section obj) {
+			var value = obj.GetValue(InlineContentsProperty);
+			return value is Inline single ? new[] { single } : (IEnumerable<Inline>) value;
+		}
 		public static void SetInlineContents(this Section obj, IEnumerable<Inline> value) => obj.SetValue(InlineContentsProperty, value);
 
 		public static readonly DependencyProperty InlineContentsProperty =
-				DependencyProperty.RegisterAttached("InlineContents", typeof(Inline), typeof(FormattingHelpers), new UIPropertyMetadata(null, InlineContentsChanged));
+				DependencyProperty.RegisterAttached("InlineContents", typeof(object), typeof(FormattingHelpers), new UIPropertyMetadata(null, InlineContentsChanged));
 
 		/// <summary>
-		/// Replaces all inlines of a Paragraph, Span or TextBlock with the new one. A null value
+		/// Replaces all inlines of a Paragraph, Span or TextBlock with the new content. A null value
 		/// leaves the current content alone, and other targets are ignored.
 		/// </summary>
 		private static void InlineContentsChanged(object sender, DependencyPropertyChangedEventArgs e) {
-			var inline = e.NewValue as Inline;
+			var single = e.NewValue as Inline;
+			var inline = single != null ? new[] { single } : (e.NewValue as IEnumerable<Inline>)?.ToArray();
 			if (inline != null) {
 				var para = sender as Paragraph;
 				if (para != null) { ReplaceInlines(para.Inlines, inline); }
@@ -271,6 +275,11 @@ namespace XAMLUtilities.GeneralHelpers {
 		private static void ReplaceInlines(InlineCollection collection, Inline inline) {
 			collection.Clear();
 			collection.Add(inline);
+		}
+
+		private static void ReplaceInlines(InlineCollection collection, IEnumerable<Inline> inlines) {
+			collection.Clear();
+			collection.AddRange(inlines);
 		}
 
 		/// <summary>
@@ -438,7 +447,7 @@ namespace XAMLUtilities.GeneralHelpers {
 				if (items.ItemContainerGenerator.Status == System.Windows.Controls.Primitives.GeneratorStatus.ContainersGenerated) {
 					for (int i = 1; i < items.Items.Count; i++) {
 						var item = items.ItemContainerGenerator.ContainerFromIndex(i) as FrameworkElement;
-						item.Margin = new Thickness(val.X, val.Y, 0, 0);
+						if (item != null) item.Margin = new Thickness(val.X, val.Y, 0, 0);
 					}
 				}
 			};

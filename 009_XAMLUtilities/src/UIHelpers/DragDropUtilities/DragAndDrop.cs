@@ -503,6 +503,8 @@ namespace XAMLUtilities.UIHelpers.DragDropUtilities
             for (int i = 0; i < itemsControl.Items.Count; i++)
             {
                 var itemContainer = itemsControl.ItemContainerGenerator.ContainerFromIndex(i) as FrameworkElement;
+                if (itemContainer == null)
+                    continue;
                 // The position is relative to each container, so "pos < size" means the pointer is
                 // before that container's far edge. With stacked 20-high containers and the
                 // pointer 45 from the top, the offsets are 45, 25, 5, so the third container is
