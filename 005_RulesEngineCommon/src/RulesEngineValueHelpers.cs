@@ -119,7 +119,7 @@ namespace RulesEngineCommon
 
             try
             {
-                uri = new Uri("pack://siteoforigin:,,,/images/" + name + ".bmp", UriKind.RelativeOrAbsolute);
+                uri = new Uri("pack://siteoforigin:,,,/images/" + name + (name.IndexOf('.') == -1 ? ".bmp" : ""), UriKind.RelativeOrAbsolute);
                 return new BitmapImage(uri);
             }
             catch { }

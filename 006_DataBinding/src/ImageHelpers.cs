@@ -50,11 +50,11 @@ namespace DataBinding
             }
             catch (Exception)
             {
-                // Retries from the site of origin, always appending ".bmp", then falls back to the
+                // Retries from the site of origin, adding ".bmp" as above, then falls back to the
                 // generic portrait; a failure there propagates.
                 try
                 {
-                    uri = new Uri("pack://siteoforigin:,,,/images/" + name + ".bmp");
+                    uri = new Uri("pack://siteoforigin:,,,/images/" + name + (name.IndexOf('.') == -1 ? ".bmp" : ""));
                     return new BitmapImage(uri);
                 }
                 catch

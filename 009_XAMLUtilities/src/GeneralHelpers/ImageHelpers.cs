@@ -60,7 +60,7 @@ public static class ImageHelpers
 			// then the generic portrait.
 			try
 			{
-				uri = new Uri ("pack://siteoforigin:,,,/images/" + name + ".bmp");
+				uri = new Uri ("pack://siteoforigin:,,,/images/" + name + (name.IndexOf ('.') == -1 ? ".bmp" : ""));
 				return new BitmapImage (uri);
 			}
 			catch
