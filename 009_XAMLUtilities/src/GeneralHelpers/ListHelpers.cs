@@ -46,12 +46,12 @@ namespace XAMLUtilities.GeneralHelpers
         public static void Insert<TElementType>(this IList<TElementType> list, TElementType obj, Func<TElementType, IComparable> OrderBy)
         {
             // Pick out the first element, in sort order, that is not less than the insert element.
-            TElementType greaterElement =
-                 (from t in list where OrderBy(t).CompareTo(OrderBy(obj)) >= 0 orderby OrderBy(t) select t).FirstOrDefault();
+            var greaterElements =
+                 (from t in list where OrderBy(t).CompareTo(OrderBy(obj)) >= 0 orderby OrderBy(t) select t).Take(1).ToList();
 
-            if (list.Contains(greaterElement))
+            if (greaterElements.Count > 0)
             {
-                var index = list.IndexOf(greaterElement);
+                var index = list.IndexOf(greaterElements[0]);
                 list.Insert(index, obj);
             }
 
@@ -139,7 +139,7 @@ namespace XAMLUtilities.GeneralHelpers
 
         public static bool Contains<TElementType>(this IEnumerable<TElementType> items, Func<TElementType, bool> where)
         {
-            return items.Where(where).FirstOrDefault() != null;
+            return items.Any(where);
         }
 
         /// <summary>
@@ -314,12 +314,15 @@ namespace XAMLUtilities.GeneralHelpers
                 cp.Copy(obj);
                 return cp;
             }
-            // This route writes into targetInstance, so it must be a non-null ITransformedList.
-            // Its Count bounds the loop.
+            // This route writes into targetInstance when it is an ITransformedList; otherwise obj
+            // itself is returned. Its Count bounds the loop.
             var t = obj as ITransformedList;
             if (t != null)
             {
                 var tl = targetInstance as ITransformedList;
+                if (tl == null)
+                    return obj;
+
                 for (int i = 0; i < tl.Count; i++)
                     ((IList)tl)[i] = t[i].Clone(null);
 
