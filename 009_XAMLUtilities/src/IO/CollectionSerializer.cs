@@ -31,14 +31,15 @@ namespace XAMLUtilities.IO
             var collection = data as System.Collections.IList;
             var itemType = ListHelpers.GetElementType(collection);
             var collectionEnumerator = collection.GetEnumerator();
+            int itemIndex = 0;
             do
             {
                 object dataItem = null;
                 // Existing items are deserialized in place in order; once they run out, new items
                 // are created and appended.
-                if(collectionEnumerator != null && collectionEnumerator.MoveNext())
+                if(collectionEnumerator != null && itemIndex < collection.Count)
                 {
-                    dataItem = collectionEnumerator.Current;
+                    dataItem = collection[itemIndex];
                 }
                 else 
                 {
@@ -52,6 +53,11 @@ namespace XAMLUtilities.IO
                     // also treated as new.
                     collectionEnumerator = null; // the enumerator is invalid once the list has been modified
                 }
+                else if(!ReferenceEquals(newDataItem, dataItem))
+                {
+                    collection[itemIndex] = newDataItem;
+                }
+                itemIndex++;
             } while(reader.MoveToNext());
         }
     }
