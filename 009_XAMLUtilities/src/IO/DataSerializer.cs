@@ -138,6 +138,8 @@ namespace XAMLUtilities.IO
             ExecuteSerializationSession(owner, listLoader, streamName, useOfficial, mode, () =>
             {
                 XPathNavigator reader = CurrentContext.OpenReadXml();
+                if (reader == null)
+                    return;
 
                 retVal = DeserializeObject(reader.CreateNavigator(), existingObject, name, expectedType);
             });
@@ -779,8 +781,8 @@ namespace XAMLUtilities.IO
 
         public object Deserialize(XPathNavigator reader, object existingObject, string name, Type expectedType, Func<Type, object, IEnumerable<IDataSerializer>> innerSerializers)
         {
-            Type keyType = DataSerializer.ResolveXmlType(reader, reader.GetAttribute("KeyType", string.Empty));
-            Type valueType = DataSerializer.ResolveXmlType(reader, reader.GetAttribute("ValueType", string.Empty));
+            Type keyType = ResolvePairType(reader, reader.GetAttribute("KeyType", string.Empty));
+            Type valueType = ResolvePairType(reader, reader.GetAttribute("ValueType", string.Empty));
             // The reader is moved forward here and not cloned, so the caller's navigator ends on
             // the Value element.
             reader.MoveToFirstChild();
@@ -788,10 +790,15 @@ namespace XAMLUtilities.IO
             reader.MoveToNext();
             object value = DataSerializer.DeserializeObject(reader, null, "Value", valueType);
 
-            // Both type attributes must resolve to registered names; a null type makes
-            // MakeGenericType throw.
+            // Both type attributes must resolve to registered names or System types; a null type
+            // makes MakeGenericType throw.
             Type actualType = typeof(KeyValuePair<,>).MakeGenericType(keyType, valueType);
             return Activator.CreateInstance(actualType, key, value);
+        }
+
+        private static Type ResolvePairType(XPathNavigator reader, string typeName)
+        {
+            return DataSerializer.ResolveXmlType(reader, typeName) ?? Type.GetType("System." + typeName);
         }
         #endregion
     }

@@ -137,7 +137,8 @@ namespace XAMLUtilities.OwnedObjects
 				DataSerializer.CurrentContext.UseText = true;
 
 				XPathNavigator nav = DataSerializer.OpenForDeserialization(DataSerializer.CurrentContext.ListLoader.LoadDocument(filename));
-				result = DataSerializer.DeserializeObject(nav, null, null, typeof(TTargetType)) as TTargetType;
+				if (nav != null)
+					result = DataSerializer.DeserializeObject(nav, null, null, typeof(TTargetType)) as TTargetType;
 			});
 
 			return result;
