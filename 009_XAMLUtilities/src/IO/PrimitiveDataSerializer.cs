@@ -20,7 +20,7 @@ namespace XAMLUtilities.IO
             if (data is byte[])
                 value = Convert.ToBase64String(data as byte[]);
             else if (data != null)
-                value = Convert.ToString(data);
+                value = Convert.ToString(data, CultureInfo.InvariantCulture);
             // Convert.ToString gives "True" or "False", so booleans are lowered to match XML's
             // "true" and "false".
             if (data is bool)
