@@ -26,8 +26,9 @@ namespace XAMLUtilities.IO
         {
             var type = DataSerializer.ExtractXmlType(reader, existingObject, name, expectedType);
 
-            // An existing object is filled in place, so its identity survives loading.
-            if (existingObject == null)
+            // An existing object is filled in place, so its identity survives loading. An array
+            // cannot grow, so it is always gathered anew.
+            if (existingObject == null || type.IsArray)
                 if (type.IsArray)
                     existingObject = new List<object>();
                 else
