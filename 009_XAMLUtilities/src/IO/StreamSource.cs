@@ -31,12 +31,11 @@ namespace XAMLUtilities.IO
             catch
             {
                 // When parsing fails on a seekable stream, it rewinds and retries once in the
-                // other format, text or binary. The retry's finally closes the same stream a
-                // second time.
+                // other format, text or binary. The finally below closes the stream.
                 if (stream.CanSeek)
                 {
                     stream.Seek(0, SeekOrigin.Begin);
-                    return stream.OpenReadXml(!useText);
+                    return ReadXmlOnce(stream, !useText);
                 }
                 else
                     throw;
@@ -45,6 +44,19 @@ namespace XAMLUtilities.IO
             {
                 reader.Close();
                 stream.Close();
+            }
+        }
+
+        private static XPathNavigator ReadXmlOnce(Stream stream, bool useText)
+        {
+            var reader = useText ? XmlDictionaryReader.CreateTextReader(stream, XmlDictionaryReaderQuotas.Max) : XmlDictionaryReader.CreateBinaryReader(stream, XmlDictionaryReaderQuotas.Max);
+            try
+            {
+                return new XPathDocument(reader).CreateNavigator();
+            }
+            finally
+            {
+                reader.Close();
             }
         }
 
