@@ -80,12 +80,30 @@ namespace XAMLUtilities.IO
         {
             // Reads up to bufferSize bytes from the inner stream at once; Read may return fewer,
             // and the rest of the buffer then stays zero.
-            innerStream.Read(Buffer = new byte[bufferSize], 0, bufferSize);
+            bufferCount = innerStream.Read(Buffer = new byte[bufferSize], 0, bufferSize);
         }
 
         public byte[] Buffer { get; set; }
 
         private long position;
+
+        private int bufferCount;
+
+        public override int Read(byte[] buffer, int offset, int count)
+        {
+            if (Buffer == null)
+                return base.Read(buffer, offset, count);
+            int read = 0;
+            if (position < bufferCount)
+            {
+                read = (int)Math.Min(count, bufferCount - position);
+                Array.Copy(Buffer, (int)position, buffer, offset, read);
+            }
+            if (read < count)
+                read += base.Read(buffer, offset + read, count - read);
+            position += read;
+            return read;
+        }
 
         public override long Position 
         { 
