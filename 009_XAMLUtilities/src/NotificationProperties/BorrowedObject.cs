@@ -32,6 +32,7 @@ namespace XAMLUtilities.NotificationProperties
 
         private DateTime lastUpdated;
         private DateTime lastChanged;
+        private readonly Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
 
         private static void OriginalObject_PropertyChanged(object sender, EventKey key, System.ComponentModel.PropertyChangedEventArgs e)
         {
@@ -44,7 +45,7 @@ namespace XAMLUtilities.NotificationProperties
                 borrowed.lastChanged = DateTime.Now;
                 // The re-clone runs later on the dispatcher, so a burst of property changes leads
                 // to one copy.
-                System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke((Action)delegate { ListHelpers.Clone(sender, borrowed.CopiedObject); borrowed.lastUpdated = DateTime.Now; });
+                borrowed.dispatcher.BeginInvoke((Action)delegate { ListHelpers.Clone(sender, borrowed.CopiedObject); borrowed.lastUpdated = DateTime.Now; });
             }
         }
 
