@@ -37,6 +37,23 @@ namespace XAMLUtilities.NotificationProperties
             base.RemoveItem(index);
         }
 
+        protected override void ClearItems()
+        {
+            byId.Clear();
+            base.ClearItems();
+        }
+
+        protected override void SetItem(int index, TElementType item)
+        {
+            var oldItem = this[index] as IDataItem;
+            if (oldItem != null)
+                byId.Remove(oldItem.ID);
+            base.SetItem(index, item);
+            var dataItem = item as IDataItem;
+            if (dataItem != null)
+                byId[dataItem.ID] = item;
+        }
+
         public TElementType FindByID(string id)
         {
             // Dictionary keys cannot be null, so a null id is answered with the default value
