@@ -224,8 +224,8 @@ namespace XAMLUtilities.NotificationProperties
         }
         public TValueType GetPropertyValue<TValueType>(IDataSource dataSource, ref TValueType value)
         {
-            // Keyed by the data source's own type, whereas updates key by the owner's type.
-            var data = GetClassSpecificData(dataSource.GetType());
+            // Keyed by the owner's type, matching updates.
+            var data = GetClassSpecificData(dataSource.DataSourceOwner.GetType());
             // Get Method Information from Property Dictionary
             var getPropertyStores = data.FinalGetPropertyStores;
 
