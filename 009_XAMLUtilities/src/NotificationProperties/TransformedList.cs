@@ -102,8 +102,8 @@ namespace XAMLUtilities.NotificationProperties
                             break;
                         case NotifyCollectionChangedAction.Remove:
                             for (int i = 0; i < e.OldItems.Count; i++)
-                                if (target.Count > e.OldStartingIndex + i)
-                                    target.RemoveAt(e.OldStartingIndex + i);
+                                if (target.Count > e.OldStartingIndex)
+                                    target.RemoveAt(e.OldStartingIndex);
                             break;
                         case NotifyCollectionChangedAction.Replace:
                             // Only the first replaced item is handled, at its current index in the
@@ -111,6 +111,16 @@ namespace XAMLUtilities.NotificationProperties
                             replace((TSourceElement)e.NewItems[0], source.IndexOf(e.NewItems[0]));
                             break;
                         case NotifyCollectionChangedAction.Move:
+                            {
+                                var moved = new List<object>();
+                                for (int i = 0; i < e.OldItems.Count; i++)
+                                {
+                                    moved.Add(target[e.OldStartingIndex]);
+                                    target.RemoveAt(e.OldStartingIndex);
+                                }
+                                for (int i = 0; i < moved.Count; i++)
+                                    target.PadAndInsert(e.NewStartingIndex + i, moved[i]);
+                            }
                             break;
                         case NotifyCollectionChangedAction.Reset:
                             target.Clear();
@@ -127,11 +137,14 @@ namespace XAMLUtilities.NotificationProperties
             // because the flag passed here is false.
             this.Update(false, delegate
             {
-                if (e.Action == NotifyCollectionChangedAction.Remove && ToRemove != null)
+                // A Replace of an item by itself (RefreshItem) keeps the item, so it is neither
+                // released nor added again.
+                bool replaced = e.Action == NotifyCollectionChangedAction.Replace && e.OldItems[0] != e.NewItems[0];
+                if ((e.Action == NotifyCollectionChangedAction.Remove || replaced) && ToRemove != null)
                     foreach (TElementType oldItem in e.OldItems)
                         if (oldItem != null)
                             ToRemove(this, oldItem);
-                if (e.Action == NotifyCollectionChangedAction.Add && ToAdd != null)
+                if ((e.Action == NotifyCollectionChangedAction.Add || replaced) && ToAdd != null)
                     foreach (TElementType newItem in e.NewItems)
                         if (newItem != null)
                             ToAdd(this, newItem);
