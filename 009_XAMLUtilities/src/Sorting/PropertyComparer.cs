@@ -97,16 +97,19 @@ namespace XAMLUtilities.Sorting
 
         bool IEqualityComparer<TElementType>.Equals(TElementType x, TElementType y)
         {
-            // This resolves to object.Equals(x, y), not a comparison of property values, so equal
-            // keys on different objects are not equal.
-            return Equals(x, y);
+            // Compares the selected property values; without a selected property this falls back
+            // to object.Equals(x, y).
+            if (Method == null)
+                return Equals(x, y);
+            return Equals(Method(x), Method(y));
         }
 
         int IEqualityComparer<TElementType>.GetHashCode(TElementType obj)
         {
-            // Throws when no property is selected (Method is null) or when the property value is
-            // null.
-            return Method(obj).GetHashCode();
+            // Without a selected property the object itself is hashed, matching Equals. A null
+            // value hashes to 0.
+            var value = Method == null ? obj : Method(obj);
+            return value == null ? 0 : value.GetHashCode();
         }
     }
 }
