@@ -72,6 +72,7 @@ namespace XAMLUtilities.State
     /// </summary>
     public class ChangeStateCommand : CommandBase<object>
     {
+        private readonly object loadingLock = new object();
         private bool loadingState;
         public bool LoadingState
         {
@@ -91,8 +92,10 @@ namespace XAMLUtilities.State
                 {
                     // The handler unsubscribes itself when loading ends, so the state does not
                     // keep the command alive afterwards.
-                    state.PropertyChanged += state_PropertyChanged;
                     LoadingState = true;
+                    state.PropertyChanged += state_PropertyChanged;
+                    if (!state.Loading)
+                        state_PropertyChanged(state, new System.ComponentModel.PropertyChangedEventArgs("Loading"));
                     return;
                 }
             }
@@ -111,8 +114,13 @@ namespace XAMLUtilities.State
             var state = sender as IState;
             if (state != null && !state.Loading)
             {
-                state.PropertyChanged -= state_PropertyChanged;
-                LoadingState = false;
+                lock (loadingLock)
+                {
+                    if (!LoadingState)
+                        return;
+                    state.PropertyChanged -= state_PropertyChanged;
+                    LoadingState = false;
+                }
                 this.GetOwner<IHaveState>().CurrentState = sender;
             }
         }
