@@ -79,19 +79,30 @@ namespace XAMLUtilities.State
         /// <summary>
         /// creator runs through delegate BeginInvoke on a thread-pool thread. The callback sets
         /// Loaded before Loading is false, so a listener that sees Loading end already sees Loaded
-        /// true.
+        /// true when creator completed without an exception.
         /// </summary>
         protected void Load(Action creator)
         {
             Loading = true;
             // Captured but not used afterwards.
             var dispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
-            // EndInvoke is never called, so an exception thrown by creator is not observed here.
+            // EndInvoke observes an exception thrown by creator; Loaded is only set when it succeeded.
             creator.BeginInvoke((ar) =>
             {
                 // ASSUME THAT WE'RE IN THE BACKGROUND THREAD that called creator here!
                 // Don't dispatch back to the dispatcher here!!!!
-                Loaded = true;
+                bool succeeded = false;
+                try
+                {
+                    creator.EndInvoke(ar);
+                    succeeded = true;
+                }
+                catch (Exception)
+                {
+                    succeeded = false;
+                }
+                if (succeeded)
+                    Loaded = true;
                 Loading = false;
             }, null);
         }
