@@ -195,9 +195,9 @@ namespace XAMLUtilities.TextSerialization
         protected override string ValueToString(object value)
         {
             var t = (Thickness)value;
-            // Thickness is written in top, right, bottom, left order separated by commas, e.g.
-            // 1,2,3,4 for Top 1, Right 2, Bottom 3, Left 4.
-            return string.Format("{0},{1},{2},{3}", t.Top, t.Right, t.Bottom, t.Left);
+            // Thickness is written in top, right, bottom, left order separated by spaces, e.g.
+            // 1px 2px 3px 4px for Top 1, Right 2, Bottom 3, Left 4.
+            return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}px {1}px {2}px {3}px", t.Top, t.Right, t.Bottom, t.Left);
         }
     }
 
