@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 using System.Windows;
 using System.Windows.Documents;
 using XAMLUtilities.TextSerialization.Interfaces;
@@ -37,25 +38,36 @@ namespace XAMLUtilities.TextSerialization
         {
             var context = Serialize(obj);
             string htmlOutput = context.FinalHtmlOutput;
-            // The header offsets are 0 and the HTML length, not byte positions that count the
-            // header itself, and all three start/end pairs share the same values.
-            string clipboardOutput = string.Format(
+            // The header offsets are byte positions that count the header itself, and all three
+            // start/end pairs share the same values.
+            string headerFormat =
                 "Version:1.0\r\n" +
                 "StartHTML:{0:00000000}\r\n" +
                 "EndHTML:{1:00000000}\r\n" +
                 "StartFragment:{0:00000000}\r\n" +
                 "EndFragment:{1:00000000}\r\n" +
                 "StartSelection:{0:00000000}\r\n" +
-                "EndSelection:{1:00000000}\r\n" +
-                "{2}",
-                    0,
-                    htmlOutput.Length,
-                    htmlOutput
-                );
+                "EndSelection:{1:00000000}\r\n";
+            int startOffset = string.Format(headerFormat, 0, 0).Length;
+            int endOffset = startOffset + Encoding.UTF8.GetByteCount(htmlOutput);
+            string clipboardOutput = string.Format(headerFormat, startOffset, endOffset) + htmlOutput;
             data.SetText(clipboardOutput, TextDataFormat.Html);
-            // The same RTF string is also placed under the plain-text format.
             data.SetText(context.RtfDocument.ToString(), TextDataFormat.Rtf);
-            data.SetText(context.RtfDocument.ToString(), TextDataFormat.Text);
+            // The element's plain text is placed under the plain-text format.
+            string plainText = GetPlainText(obj);
+            if (plainText != null)
+                data.SetText(plainText, TextDataFormat.Text);
+        }
+
+        private static string GetPlainText(DependencyObject obj)
+        {
+            var document = obj as FlowDocument;
+            if (document != null)
+                return new TextRange(document.ContentStart, document.ContentEnd).Text;
+            var element = obj as TextElement;
+            if (element != null)
+                return new TextRange(element.ContentStart, element.ContentEnd).Text;
+            return null;
         }
 
         /// <summary>
