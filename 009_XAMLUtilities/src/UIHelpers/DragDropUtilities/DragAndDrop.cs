@@ -289,6 +289,9 @@ namespace XAMLUtilities.UIHelpers.DragDropUtilities
 
         private static void control_Drop(object sender, DragEventArgs e)
         {
+            if (!CheckCanWrapData(sender, e))
+                return;
+
             var control = sender as DependencyObject;
             var wrapper = control.GetValue(ContentControl.ContentProperty) as IWrapperViewModel;
 
@@ -305,6 +308,7 @@ namespace XAMLUtilities.UIHelpers.DragDropUtilities
 
         private static void control_DragOver(object sender, DragEventArgs e)
         {
+            control_DragEnter(sender, e);
         }
 
         private static void control_DragLeave(object sender, DragEventArgs e)
@@ -314,9 +318,11 @@ namespace XAMLUtilities.UIHelpers.DragDropUtilities
 
         private static void control_DragEnter(object sender, DragEventArgs e)
         {
-            // Effects is left at its WPF default when the content cannot wrap the dragged model.
+            // Effects is None when the content cannot wrap the dragged model.
             if (CheckCanWrapData(sender, e))
                 e.Effects = GetAllowedDropEffects(sender as DependencyObject);
+            else
+                e.Effects = DragDropEffects.None;
         }
 
         private static bool CheckCanWrapData(object sender, DragEventArgs e)
@@ -326,7 +332,7 @@ namespace XAMLUtilities.UIHelpers.DragDropUtilities
             var draggedData = e.Data.GetData("Object") as IWrapperViewModel;
 
             // Besides answering, this updates IsCurrentDropTarget. DragLeave resets it to false.
-            if (wrapper.CanWrapModel(draggedData.Model))
+            if (draggedData != null && wrapper.CanWrapModel(draggedData.Model))
             {
                 SetIsCurrentDropTarget(control, true);
                 return true;
@@ -344,6 +350,11 @@ namespace XAMLUtilities.UIHelpers.DragDropUtilities
         {
             var control = sender as FrameworkElement;
             control.AllowDrop = false;
+            control.GiveFeedback -= control_GiveFeedback;
+            control.DragEnter -= control_DragEnter;
+            control.DragLeave -= control_DragLeave;
+            control.DragOver -= control_DragOver;
+            control.Drop -= control_Drop;
         }
 
         /// <summary>
@@ -498,7 +509,7 @@ namespace XAMLUtilities.UIHelpers.DragDropUtilities
 
             FrameworkElement previousItemContainer= null;
 
-            var vertical = Utilities.HasVerticalOrientation(itemsControl).Value;
+            var vertical = Utilities.HasVerticalOrientation(itemsControl) ?? true;
 
             for (int i = 0; i < itemsControl.Items.Count; i++)
             {
@@ -617,13 +628,20 @@ namespace XAMLUtilities.UIHelpers.DragDropUtilities
         /// </summary>
         private static bool CheckListSupportsContent(ListCollectionView list, IWrapperViewModel viewModel)
         {
+            if (viewModel == null)
+                return false;
+
             if (list?.SourceCollection is IObservableList basisList)
                 return basisList.FilterItem(viewModel) != null;
 
             // Otherwise the first generic argument of the source collection decides. A collection
             // of IWrapperViewModel accepts any wrapper, while a collection of a concrete type
             // accepts only that type and its subclasses.
-            return list != null && list.SourceCollection.GetType().GetGenericArguments()[0].IsAssignableFrom(viewModel.GetType());
+            var sourceType = list?.SourceCollection.GetType();
+            while (sourceType != null && !sourceType.IsGenericType)
+                sourceType = sourceType.BaseType;
+
+            return sourceType != null && sourceType.GetGenericArguments()[0].IsAssignableFrom(viewModel.GetType());
         }
 
         /// <summary>
