@@ -42,6 +42,7 @@ namespace XAMLUtilities.ViewModel
         #region Filtering Support
 
         private IFilter filter;
+        private IFilter appliedFilter;
         /// <summary>
         /// The filter is owned by this list and watched with a strong listener, so any change to it
         /// runs Filter_Changed.
@@ -57,17 +58,18 @@ namespace XAMLUtilities.ViewModel
         }
 
         /// <summary>
-        /// Nothing happens until the list's view exists. The predicate is installed only when the
-        /// view has none, and later filter changes only refresh the view. This assumes that List
-        /// and Filter are set.
+        /// Nothing happens until the list's view exists. The predicate is installed when the view
+        /// has none or when the filter object was replaced, and other filter changes only refresh
+        /// the view. This assumes that List and Filter are set.
         /// </summary>
         public void RefreshFilter()
         {
             if (List.ListViewInitialized)
             {
-                if (List.ListView.Filter == null)
+                if (List.ListView.Filter == null || (appliedFilter != null && appliedFilter != Filter))
                 {
                     List.ListView.Filter = Filter.GetFilter();
+                    appliedFilter = Filter;
                 }
 
                 List.ListView.Refresh();
