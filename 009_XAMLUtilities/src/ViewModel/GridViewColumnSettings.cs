@@ -134,8 +134,8 @@ namespace XAMLUtilities.ViewModel
 			// Unhooking happens before base detach so the old column stops updating these
 			// settings.
 			System.Windows.Data.BindingOperations.ClearBinding(oldValue, GridViewColumn.WidthProperty);
-			WeakEventHelpers.RemovePropertyChangedListener(Model, new GeneralHelpers.EventKey(false, new object[] { this, oldValue }), "ActualWidth");
-			BindableValue.EnableBoundPropertyChanged(Model, false, SortableListViewResources.SortDirectionProperty, BindableSortDirectionValueProperty, SortDirectionChanged);
+			WeakEventHelpers.RemovePropertyChangedListener(oldValue, new GeneralHelpers.EventKey(false, new object[] { this, oldValue }), "ActualWidth");
+			BindableValue.EnableBoundPropertyChanged(oldValue, false, SortableListViewResources.SortDirectionProperty, BindableSortDirectionValueProperty, SortDirectionChanged);
 			base.DetachFromModel(oldValue);
 		}
 
