@@ -64,7 +64,7 @@ namespace XAMLUtilities.ViewModel
 		{
 			object o = null;
 			var vm = model as Interfaces.IViewModel;
-			o = GetInfoDocument(vm, null);
+			o = GetInfoDocument(model, null);
 			if (o == null)
 			{
 				var hasInfo = vm as ISupportInfo;
