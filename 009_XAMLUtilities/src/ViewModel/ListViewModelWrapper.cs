@@ -68,9 +68,12 @@ namespace XAMLUtilities.ViewModel
 
 		protected override void OnCurrentStateChanged()
 		{
-			// This assumes that an IHaveState model exists. If none is found, a
-			// NullReferenceException is thrown.
-			ViewModel.FindModel<IHaveState>(this, false).CurrentState = CurrentState;
+			// This copies the state only when an IHaveState model is found.
+			var haveState = ViewModel.FindModel<IHaveState>(this, false);
+			if (haveState != null)
+			{
+				haveState.CurrentState = CurrentState;
+			}
 		}
 
 		#endregion
@@ -107,11 +110,11 @@ namespace XAMLUtilities.ViewModel
 		{
 			if (List != null)
 			{
-				// With no list, this returns a null enumerator rather than an empty one.
+				// With no list, an empty enumerator is returned below.
 				return List.GetEnumerator();
 			}
 
-			return null;
+			return ((IEnumerable<object>)new object[0]).GetEnumerator();
 		}
 
 		IEnumerator IEnumerable.GetEnumerator()
