@@ -108,7 +108,7 @@ namespace XAMLUtilities.ViewModel
 
         public IEnumerable<TObjectType> Choices
         {
-            get { return Model.Choices.OfType<TObjectType>(); }
+            get { return Model.Choices.OfType<TObjectType>().Where(o => Filter == null || Filter(o)); }
         }
 
         protected override TReferenceType CreateNewModel()
