@@ -96,7 +96,7 @@ namespace XAMLUtilities.ViewModel
             object content = obj.GetValue(ContentControl.ContentProperty);
             if (content != null)
             {
-                obj.SetValue(ContentControl.ContentProperty, GetViewModelForModel(obj, content));
+                obj.CoerceValue(ContentControl.ContentProperty);
             }
         }
 
@@ -243,8 +243,9 @@ namespace XAMLUtilities.ViewModel
             if (selector.SelectedIndex > -1)
             {
                 // Reads the container's Content, so the coerced view model is published rather
-                // than the raw item.
-                selector.SetSelectedView(selector.ItemContainerGenerator.ContainerFromIndex(selector.SelectedIndex).GetValue(ContentControl.ContentProperty));
+                // than the raw item; the raw item is used while no container is generated.
+                DependencyObject container = selector.ItemContainerGenerator.ContainerFromIndex(selector.SelectedIndex);
+                selector.SetSelectedView(container != null ? container.GetValue(ContentControl.ContentProperty) : selector.SelectedItem);
             }
             else
             {
