@@ -107,6 +107,19 @@ public class MagickaTests
         Assert.Equal(new[] { 4f, 0f }, new[] { v2.X, v2.Y });
         Assert.Equal(MDX.Color.Transparent, Converters.ConvertFromString<MDX.Color>("Transparent"));
         Assert.Equal(new MDX.Color(0x10, 0x20, 0x30, 255), Converters.ConvertFromString<MDX.Color>("#102030"));
+
+        // The text is invariant whatever the user's culture: "2.5" is not read as 25.
+        var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+        System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            Assert.Equal(2.5f, Converters.ConvertFromString<MDX.Vector3>("1, 2.5, 3").Y);
+            Assert.Equal(2.5f, Converters.ConvertFromString<MDX.Vector2>("4, 2.5").Y);
+        }
+        finally
+        {
+            System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+        }
     }
 
     [Fact]

@@ -51,7 +51,10 @@ public unsafe class LootPowerTests
         Assert.Equal("AC", stats.defense);
         Assert.Equal("1d8+4", stats.damage);
         Assert.Equal("Keen Edge Broadsword +1", ws.CharLootName(ws.FindLoot(sword, keen)));
+        // A second Dispose frees nothing again, and the freed lists read as empty.
         stats.Dispose();
+        stats.Dispose();
+        Assert.Equal(0u, stats.AttBonusCount());
     }
 
     // The Wayfarer's Trail Companion feature brings a beast companion whose block the sheet shows.

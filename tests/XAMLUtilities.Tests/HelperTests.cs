@@ -36,6 +36,40 @@ public class HelperTests
         Assert.Same(copy, copy.Pet.Owner);
     }
 
+    // Read values replace what an existing list or array held, and numbers are written in the
+    // invariant form the reader expects whatever the user's culture.
+    [Fact]
+    public void DataSerializerReadsOverExistingListsAndWritesNumbersInvariantly()
+    {
+        var powers = new List<string> { "old" };
+        DataSerializer.DeserializeObject(new XPathDocument(new StringReader("<Powers><string>Second Wind</string><string>Melee</string></Powers>")).CreateNavigator().OpenForDeserialization(), powers, "Powers", typeof(List<string>));
+        Assert.Equal(new[] { "Second Wind", "Melee" }, powers);
+        var tags = DataSerializer.DeserializeObject(new XPathDocument(new StringReader("<Tags><string>a</string><string>b</string></Tags>")).CreateNavigator().OpenForDeserialization(), new[] { "x" }, "Tags", typeof(string[]));
+        Assert.Equal(new[] { "a", "b" }, (string[])tags);
+
+        var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+        System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            var text = new StringBuilder();
+            using (var writer = XmlWriter.Create(text, new XmlWriterSettings { ConformanceLevel = ConformanceLevel.Fragment }))
+                DataSerializer.DefaultPrimitiveSerializer.Serialize(writer, 1.5);
+            Assert.Equal("1.5", text.ToString());
+        }
+        finally
+        {
+            System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+        }
+    }
+
+    // A file in neither the text nor the binary form fails once, after one retry in the other form.
+    [Fact]
+    public void OpenReadXmlFailsOnAStreamInNeitherForm()
+    {
+        var stream = new MemoryStream(Encoding.UTF8.GetBytes("not xml"));
+        Assert.ThrowsAny<System.Exception>(() => stream.OpenReadXml(true));
+    }
+
     [Fact]
     public void ModelRootsCreateOneRegisteredRootPerType()
     {
