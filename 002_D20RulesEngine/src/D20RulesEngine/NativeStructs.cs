@@ -416,7 +416,7 @@ namespace std
 	/// <summary>A list of StatMax* (the bonus types of a stat or power).</summary>
 	public unsafe partial struct BonusList
 	{
-		public ListNodeTypes._Node* head;	// @20: the old offset the unported std list code in Module1.4 still reads
+		public ListNodeTypes._Node* head;	// @20: the old offset the unported std list code in Module1.RulesAndStatLists still reads
 		public uint size;	// @24 (likewise)
 	}
 
