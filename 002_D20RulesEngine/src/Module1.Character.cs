@@ -111,7 +111,7 @@ internal unsafe partial class Module1
 		if (root == null)
 			return;
 		RulesElement* rules = GetCharElementRules(root);
-		daz(root, 1u);
+		DestroyCharElement(root, 1u);
 		if (privateRules && rules != null)
 			FreeRulesElement(rules);
 	}

@@ -404,7 +404,7 @@ internal partial class Module1
 
     internal unsafe static void AppendCategoryMatch(D20RulesEngine.CategoryMatch* match, GrowingString* result)
     {
-        dkv(match, result, false);
+        BuildCategoryMatchString(match, result, false);
     }
 
     /// <summary>
@@ -500,7 +500,7 @@ internal partial class Module1
 
     /// <summary>
     /// Frees the elements held by a loot entry, then the entry itself. The second element is
-    /// checked against both the raw field and null, so a zero field skips it either way. daz is
+    /// checked against both the raw field and null, so a zero field skips it either way. DestroyCharElement is
     /// called with flag 1 on each element before the free.
     /// </summary>
     internal unsafe static void FreeCharLoot(D20RulesEngine.CharLoot* loot)
@@ -509,14 +509,14 @@ internal partial class Module1
         D20RulesEngine.CharElement* first = loot->base_elem;
         if ((first != null))
         {
-            daz(first, 1u);
+            DestroyCharElement(first, 1u);
         }
         if ((loot->enchant_elem != null))
         {
             second = loot->enchant_elem;
             if ((second != null))
             {
-                daz(second, 1u);
+                DestroyCharElement(second, 1u);
             }
         }
         free((void*)loot);
@@ -594,17 +594,17 @@ internal partial class Module1
         {
             if (level == character->levels)
             {
-                dls(character->grabbag, lose);
+                RemoveFromElementTree(character->grabbag, lose);
             }
-            dls(level->skill_points, lose);
-            dls(level->hit_die, lose);
+            RemoveFromElementTree(level->skill_points, lose);
+            RemoveFromElementTree(level->hit_die, lose);
             level = level->next;
         }
     }
 
     /// <summary>
     /// Detaches rules first, then removes the element from the level lists, choices and the
-    /// character's main element list, and finally calls dlu. The unlink searches for the element by
+    /// character's main element list, and finally calls SetRulesBackPointer. The unlink searches for the element by
     /// pointer identity and splices it out using the element's next link. If the element is not in
     /// the list, the list is left unchanged.
     /// </summary>
@@ -612,8 +612,8 @@ internal partial class Module1
     {
         SetCharElementRules(element, null);
         RemoveElementFromLevels(element->owner, element);
-        dlv(element);
-        dlq(element, &element->choice);
+        FreeElementChildren(element);
+        ReleaseElementChoice(element, &element->choice);
         D20RulesEngine.CharElement** link = &element->owner->elements;
         while (*link != null)
         {
@@ -624,7 +624,7 @@ internal partial class Module1
             }
             link = &(*link)->next;
         }
-        dlu(element->owner, element);
+        SetRulesBackPointer(element->owner, element);
     }
 
     /// <summary>
@@ -703,7 +703,7 @@ internal partial class Module1
     /// <summary>
     /// Returns false without adding when an element with the same rules is already present, so each
     /// rules element appears at most once. Otherwise the element is appended at the tail with its
-    /// next link cleared. If the rules element's level is 0 or later than the level dli
+    /// next link cleared. If the rules element's level is 0 or later than the level GetElementTakenLevel
     /// computes, it is lowered to that level. For example, a stored level of 5 with a computed
     /// level of 3 becomes 3, while a stored level of 2 stays 2.
     /// </summary>
@@ -718,12 +718,12 @@ internal partial class Module1
             }
             link = &(*link)->next;
         }
-        dlu(character, elem);
+        SetRulesBackPointer(character, elem);
         *link = elem;
         elem->next = null;
         if ((GetCharElementRules(elem) != null))
         {
-            uint level = dli(character, elem);
+            uint level = GetElementTakenLevel(character, elem);
             if (((GetCharElementRules(elem)->level == 0) || ((uint)GetCharElementRules(elem)->level > level)))
             {
                 GetCharElementRules(elem)->level = (int)level;
@@ -763,7 +763,7 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Runs dng over the same lists that ClearAllElements visits, in the same order. Always returns
+    /// Runs MarkElementTreeCorrect over the same lists that ClearAllElements visits, in the same order. Always returns
     /// true.
     /// </summary>
     internal unsafe static bool ProcessAllElements(D20RulesEngine.D20Workspace ws)
@@ -773,10 +773,10 @@ internal partial class Module1
         {
             if (level == ws.character->levels)
             {
-                dng(ws, ws.character->grabbag);
+                MarkElementTreeCorrect(ws, ws.character->grabbag);
             }
-            dng(ws, level->skill_points);
-            dng(ws, level->hit_die);
+            MarkElementTreeCorrect(ws, level->skill_points);
+            MarkElementTreeCorrect(ws, level->hit_die);
             level = level->next;
         }
         bool result = true;
@@ -784,20 +784,20 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Calls dni on each type database in the chain, then on the separate extra_types if it is
+    /// Calls MarkTypeDbElementsUntaken on each type database in the chain, then on the separate extra_types if it is
     /// set.
     /// </summary>
-    internal unsafe static void DestroyRulesDB(D20RulesEngine.RulesDB* db)
+    internal unsafe static void MarkRulesDbElementsUntaken(D20RulesEngine.RulesDB* db)
     {
         D20RulesEngine.RulesTypeDB* typeDb = db->types;
         while (typeDb != null)
         {
-            dni(typeDb);
+            MarkTypeDbElementsUntaken(typeDb);
             typeDb = typeDb->next;
         }
         if ((db->extra_types != null))
         {
-            dni(db->extra_types);
+            MarkTypeDbElementsUntaken(db->extra_types);
         }
     }
 
@@ -864,14 +864,14 @@ internal partial class Module1
     internal unsafe static bool IsChoiceInCharacter(D20RulesEngine.D20Choice* choice, D20RulesEngine.D20Character* character)
     {
         bool found;
-        found = (void*)dno(choice, character) == (void*)choice;
+        found = (void*)FindChoiceInCharacter(choice, character) == (void*)choice;
         return found;
     }
 
     /// <summary>
     /// With no selection (index -1) there is nothing to check. Levels are scanned from the first
     /// one up to and including the choice's own level. If the chosen element, or its resolved form
-    /// when that differs, fails the dnn test at any of those levels, the selection is cleared and
+    /// when that differs, fails the IsElementTakenByOther test at any of those levels, the selection is cleared and
     /// the character is marked dirty.
     /// </summary>
     internal unsafe static void RefreshChoice(D20RulesEngine.D20Choice* choice, D20RulesEngine.D20Workspace ws)
@@ -881,20 +881,20 @@ internal partial class Module1
             return;
         }
         D20RulesEngine.CharLevel* level;
-        D20RulesEngine.RulesElement* chosen = cxy(choice);
+        D20RulesEngine.RulesElement* chosen = ResolveChosenElement(choice);
         D20RulesEngine.CharLevel* choiceLevel;
-        D20RulesEngine.RulesElement* resolved = dna(ws, chosen);
-        choiceLevel = cxz(choice);
+        D20RulesEngine.RulesElement* resolved = GetResolvedElement(ws, chosen);
+        choiceLevel = GetChoiceSlotLevel(choice);
         level = ws.character->levels;
         while (level != null)
         {
-            if (dnn(ws, (uint)level->level_num, level->skill_points, choice->chelem, chosen))
+            if (IsElementTakenByOther(ws, (uint)level->level_num, level->skill_points, choice->chelem, chosen))
             {
                 SetChoiceIndex(choice, -1);
                 MarkCharacterDirty(ws.character);
                 break;
             }
-            if (((void*)chosen != (void*)resolved) && dnn(ws, (uint)choiceLevel->level_num, level->skill_points, choice->chelem, resolved))
+            if (((void*)chosen != (void*)resolved) && IsElementTakenByOther(ws, (uint)choiceLevel->level_num, level->skill_points, choice->chelem, resolved))
             {
                 SetChoiceIndex(choice, -1);
                 MarkCharacterDirty(ws.character);
@@ -909,7 +909,7 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// When isCurrent is true, returns elem unchanged. Otherwise it is mapped through dna.
+    /// When isCurrent is true, returns elem unchanged. Otherwise it is mapped through GetResolvedElement.
     /// </summary>
     internal unsafe static D20RulesEngine.RulesElement* ResolveRulesElement(D20RulesEngine.D20Workspace ws, D20RulesEngine.D20Choice* ch, D20RulesEngine.RulesElement* elem, bool isCurrent)
     {
@@ -920,7 +920,7 @@ internal partial class Module1
         }
         else
         {
-            result = dna(ws, elem);
+            result = GetResolvedElement(ws, elem);
         }
         return result;
     }

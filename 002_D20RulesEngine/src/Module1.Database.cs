@@ -262,7 +262,7 @@ internal unsafe partial class Module1
 	/// <summary>
 	/// Finds a type by name (case-insensitive) in the database's type tree; null if there is none.
 	/// </summary>
-	internal static D20Type* egh(D20Workspace ws, char* name, uint len)
+	internal static D20Type* LookupTypeByName(D20Workspace ws, char* name, uint len)
 	{
 		return (ws.db == null) ? null : *FindTypeSlot(ws.db, name, len);
 	}
@@ -395,7 +395,7 @@ internal unsafe partial class Module1
 		return (entry == null) ? null : (char*)(entry + 1);
 	}
 
-	internal static RulesElement* efg(D20Workspace ws, char* name, D20Type* type)
+	internal static RulesElement* FindElementByIdOrName(D20Workspace ws, char* name, D20Type* type)
 	{
 		return (name == null) ? null : FindElementInDB(ws.db, ws.table, name, wcslen(name), type);
 	}
@@ -403,7 +403,7 @@ internal unsafe partial class Module1
 	/// <summary>
 	/// Releases the element's rules.
 	/// </summary>
-	internal static void efs(RulesElement* elem)
+	internal static void FreeElementRules(RulesElement* elem)
 	{
 		InternalRule* rule = elem->rules;
 		while (rule != null)
@@ -418,7 +418,7 @@ internal unsafe partial class Module1
 	/// <summary>
 	/// Frees the elements of a type table and its array; the table itself stays.
 	/// </summary>
-	internal static void ega(RulesTypeDB* tdb)
+	internal static void FreeTypeDbElements(RulesTypeDB* tdb)
 	{
 		for (int i = 0; i < tdb->count; i++)
 			FreeRulesElement(tdb->elements[i]);
@@ -584,7 +584,7 @@ internal unsafe partial class Module1
 		char* c = StrdupManaged(negate ? term.Substring(1) : term);
 		try
 		{
-			RulesElement* required = efg(ws, c, null);
+			RulesElement* required = FindElementByIdOrName(ws, c, null);
 			if (required != null)
 				return AddElementPrereq(ws, required, negate, null, 0);
 			Prereq* byName = FindElementsByName(ws, c);
@@ -652,7 +652,7 @@ internal unsafe partial class Module1
 	/// <summary>
 	/// Prints a category match: its category's items and number.
 	/// </summary>
-	internal static void dkv(CategoryMatch* match, GrowingString* result, bool useNames)
+	internal static void BuildCategoryMatchString(CategoryMatch* match, GrowingString* result, bool useNames)
 	{
 		BuildCategoryString(&match->category, result, useNames);
 	}
@@ -660,7 +660,7 @@ internal unsafe partial class Module1
 	/// <summary>
 	/// Sets the reference to the element's name.
 	/// </summary>
-	internal static StringTableStr* czo(StringTableStr* p, D20Workspace ws, RulesElement* elem)
+	internal static StringTableStr* CopyElementNameRef(StringTableStr* p, D20Workspace ws, RulesElement* elem)
 	{
 		return CopyStringTableRef(p, &elem->name);
 	}

@@ -156,13 +156,13 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool czf(D20Workspace ws, RulesElement* elem)
+	internal unsafe static bool IsValidLootElementType(D20Workspace ws, RulesElement* elem)
 	{
 		return IsTrackedDType(ws, elem);
 	}
 
 	// The text of the first class's "Implements" field (the implements the class starts with).
-	internal unsafe static char* cyw(D20Workspace ws, int flags)
+	internal unsafe static char* GetClassImplementsText(D20Workspace ws, int flags)
 	{
 		CharElement* cls = ws.IterateCharElements(null, ws.db->type_class);
 		string text = (cls == null) ? "" : ws.RulesElementField(GetCharElementRules(cls), "Implements");
@@ -170,7 +170,7 @@ internal partial class Module1
 	}
 
 	// The first item of a comma list, trimmed.
-	internal unsafe static char* cyr(D20Workspace ws, char* text)
+	internal unsafe static char* GetFirstListItem(D20Workspace ws, char* text)
 	{
 		return InternString(ws.table, new string(text).Split(',')[0].Trim());
 	}
@@ -179,7 +179,7 @@ internal partial class Module1
 	/// The item the character starts with (GetDefaultLootText) when it is loot, not yet held and,
 	/// when paying, affordable.
 	/// </summary>
-	internal unsafe static RulesElement* cyt(D20Workspace ws, [MarshalAs(UnmanagedType.U1)] bool pay)
+	internal unsafe static RulesElement* FindPendingStartingLoot(D20Workspace ws, [MarshalAs(UnmanagedType.U1)] bool pay)
 	{
 		char* text = GetDefaultLootText(ws);
 		RulesElement* elem = (text == null) ? null : ws.FindRulesElement(new string(text), null);

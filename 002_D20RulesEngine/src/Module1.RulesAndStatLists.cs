@@ -8,7 +8,7 @@ internal partial class Module1
     private const int RuleTypeReferral = 5;
 
     /// <summary>
-    /// Returns true if any comma-separated item of hasList satisfies ees against list; leading
+    /// Returns true if any comma-separated item of hasList satisfies CommaListContainsItem against list; leading
     /// whitespace of each item is skipped, and an empty or all-whitespace remainder yields false.
     /// </summary>
     internal static unsafe bool MatchesAnyCommaItem(char* list, char* hasList)
@@ -29,10 +29,10 @@ internal partial class Module1
             char* p = FindCharInString(hasList, ',');
             if (p == null)
             {
-                return ees(list, hasList);
+                return CommaListContainsItem(list, hasList);
             }
             *p = '\0';
-            bool flag1 = ees(list, hasList);
+            bool flag1 = CommaListContainsItem(list, hasList);
             *p = ',';
             if (flag1)
             {
@@ -44,7 +44,7 @@ internal partial class Module1
 
     /// <summary>
     /// Same walk as MatchesAnyCommaItem, but an item matches when it occurs anywhere inside list
-    /// (case-insensitive substring), not by ees.
+    /// (case-insensitive substring), not by CommaListContainsItem.
     /// </summary>
     internal static unsafe bool ContainsAnyCommaItem(char* list, char* hasList)
     {
@@ -111,11 +111,11 @@ internal partial class Module1
         }
         RulesElement* rulesElement = GetCharElementRules(parent);
         // Besides the parent's type check, the element must be takeable at this level and pass
-        // both eex and eey on the match.
+        // both IsElementAllowedByCampaign and IsCategoryMatchNonEmpty on the match.
         return rulesElement->type == ws.db->type_level
             && CanTakeElementAtLevel(ws.character, ws.character->level_gate, level)
-            && eex(ws, elem)
-            && eey(match);
+            && IsElementAllowedByCampaign(ws, elem)
+            && IsCategoryMatchNonEmpty(match);
     }
 
     internal static unsafe bool IsMatchingClassRule(D20Workspace ws, CharElement* parent, CharLevel* level, RulesElement* elem, CategoryMatch* match)
@@ -130,10 +130,10 @@ internal partial class Module1
         }
         RulesElement* rulesElement = GetCharElementRules(parent);
         // Unlike the parent-rule test, the parent's rules element must be the exact pointer stored
-        // in the character's class_elem, and no eey check on the match is made.
+        // in the character's class_elem, and no IsCategoryMatchNonEmpty check on the match is made.
         return rulesElement == ws.character->class_elem
             && CanTakeElementAtLevel(ws.character, ws.character->class_gate, level)
-            && eex(ws, elem);
+            && IsElementAllowedByCampaign(ws, elem);
     }
 
     internal static unsafe bool IsDbTypeWithFlag(D20Workspace ws, RulesElement* elem)
@@ -164,7 +164,7 @@ internal partial class Module1
 
     internal static unsafe bool HasElementName(D20Workspace ws, RulesElement* elem)
     {
-        bool flag = efk(ws, elem, GetStringTableText(&elem->name));
+        bool flag = CharacterHasElementNamed(ws, elem, GetStringTableText(&elem->name));
         return flag;
     }
 
@@ -192,7 +192,7 @@ internal partial class Module1
 
     internal static unsafe void FreeRulesElement(RulesElement* elem)
     {
-        // The two buffers specific_fields and specific_values are freed before efs runs and
+        // The two buffers specific_fields and specific_values are freed before FreeElementRules runs and
         // before the element itself, since they are reached through the element.
         if (elem->specific_fields != null)
         {
@@ -202,7 +202,7 @@ internal partial class Module1
         {
             free(elem->specific_values);
         }
-        efs(elem);
+        FreeElementRules(elem);
         free((void*)elem);
     }
 
@@ -258,11 +258,11 @@ internal partial class Module1
     {
         for (RulesTypeDB* rulesTypeDBPointer = db->types; rulesTypeDBPointer != null; rulesTypeDBPointer = rulesTypeDBPointer->next)
         {
-            ega(rulesTypeDBPointer);
+            FreeTypeDbElements(rulesTypeDBPointer);
         }
         if (db->extra_types != null)
         {
-            ega(db->extra_types);
+            FreeTypeDbElements(db->extra_types);
         }
     }
 
@@ -282,7 +282,7 @@ internal partial class Module1
 
     internal static unsafe D20Type* FindD20TypeByName(D20Workspace ws, char* type)
     {
-        D20Type* d20TypePointer = egh(ws, type, wcslen(type));
+        D20Type* d20TypePointer = LookupTypeByName(ws, type, wcslen(type));
         return d20TypePointer;
     }
 
@@ -409,8 +409,8 @@ internal partial class Module1
     {
         p->index = -1;
         p->element = elem;
-        dnm(p);
-        cyd(p);
+        MarkChoiceOwnerDirty(p);
+        SyncChoiceSlot(p);
     }
 
     internal static string StripFivePrefix(string originalTitle)
@@ -586,7 +586,7 @@ internal partial class Module1
                 len = num;
             }
         }
-        *type = egh(ws, str, len);
+        *type = LookupTypeByName(ws, str, len);
         return *type != null;
     }
 
@@ -636,7 +636,7 @@ internal partial class Module1
                 break;
             }
             CharElement* charElementPointer1 = d20ChoicePointer->lose;
-            RulesElement* rulesElementPointer = cxy(d20ChoicePointer);
+            RulesElement* rulesElementPointer = ResolveChosenElement(d20ChoicePointer);
             if (charElementPointer == charElementPointer1 && rulesElementPointer != null)
             {
                 // Follows replacements recursively, so a chain of replacements ends at the last
@@ -657,12 +657,12 @@ internal partial class Module1
                 {
                     // The required feat must exist in the rules before a child is created; if
                     // either lookup or creation fails, the rule fails.
-                    RulesElement* rulesElementPointer = efg(ws, GetStringTableText(&rule->name), rule->type);
+                    RulesElement* rulesElementPointer = FindElementByIdOrName(ws, GetStringTableText(&rule->name), rule->type);
                     if (rulesElementPointer == null)
                     {
                         return false;
                     }
-                    CharElement* charElementPointer = eio(ws.character, me, child, RulestextOption.RESOLVE_REQUIRESFEAT1);
+                    CharElement* charElementPointer = GetOrCreateChildSlot(ws.character, me, child, RulestextOption.RESOLVE_REQUIRESFEAT1);
                     if (charElementPointer == null)
                     {
                         return false;
@@ -676,7 +676,7 @@ internal partial class Module1
                     // succeeds, and the first failing child stops the loop.
                     for (int num = 0; num < count; num++)
                     {
-                        if (eio(ws.character, me, child, RulestextOption.RESOLVE_REQUIRESFEAT2) == null)
+                        if (GetOrCreateChildSlot(ws.character, me, child, RulestextOption.RESOLVE_REQUIRESFEAT2) == null)
                         {
                             return false;
                         }
@@ -685,7 +685,7 @@ internal partial class Module1
                 }
             case RuleTypeReferral:
                 {
-                    if (eio(ws.character, me, child, RulestextOption.RESOLVE_REFERRAL) == null)
+                    if (GetOrCreateChildSlot(ws.character, me, child, RulestextOption.RESOLVE_REFERRAL) == null)
                     {
                         return false;
                     }
@@ -729,7 +729,7 @@ internal partial class Module1
         // multiplied by that base; for a modifier of 3 and a base of 2 the result is 6.
         if (add->derived_stat != null)
         {
-            num = ejn(ws, level, add->derived_stat, type_max);
+            num = ComputeLinkedStatValue(ws, level, add->derived_stat, type_max);
             if (add->addend_is_abilmod != 0)
             {
                 num = AbilityModifier(num);

@@ -11,7 +11,7 @@ internal unsafe partial class Module1
 	// prerequisites against it.
 	[ThreadStatic] internal static D20Workspace active_ws;
 
-	// The rule and level that eio is making child slots for.
+	// The rule and level that GetOrCreateChildSlot is making child slots for.
 	[ThreadStatic] static InternalRule* applying_rule;
 	[ThreadStatic] static CharLevel* applying_level;
 
@@ -57,7 +57,7 @@ internal unsafe partial class Module1
 	internal static void ResetChoiceState(D20Character* character)
 	{
 		for (D20Choice* ch = character->choices; ch != null; ch = ch->next)
-			ch->chosen = (cxy(ch) != null) ? 1 : 0;
+			ch->chosen = (ResolveChosenElement(ch) != null) ? 1 : 0;
 	}
 
 	// Stat values are computed when they are asked for, so there is no cache to clear.
@@ -66,7 +66,7 @@ internal unsafe partial class Module1
 	}
 
 	// Every element of a type table is untaken until the level walk adds it again.
-	internal static void dni(RulesTypeDB* tdb)
+	internal static void MarkTypeDbElementsUntaken(RulesTypeDB* tdb)
 	{
 		for (int i = 0; i < tdb->count; i++)
 		{
@@ -76,13 +76,13 @@ internal unsafe partial class Module1
 	}
 
 	// Each element tree starts the update as correct; the walk marks what fails.
-	internal static void dng(D20Workspace ws, CharElement* tree)
+	internal static void MarkElementTreeCorrect(D20Workspace ws, CharElement* tree)
 	{
 		if (tree == null)
 			return;
 		tree->correct = 1;
 		for (CharElement* c = tree->children; c != null; c = c->sibling)
-			dng(ws, c);
+			MarkElementTreeCorrect(ws, c);
 	}
 
 	// ---------- Stats ----------
@@ -230,7 +230,7 @@ internal unsafe partial class Module1
 	}
 
 	// Elements are taken at the level of their tree; the grabbag counts as the first level.
-	internal static uint dli(D20Character* character, CharElement* elem)
+	internal static uint GetElementTakenLevel(D20Character* character, CharElement* elem)
 	{
 		if (elem->level != null)
 			return (uint)elem->level->level_num;
@@ -318,14 +318,14 @@ internal unsafe partial class Module1
 	}
 
 	// The value of a linked stat.
-	internal static int ejn(D20Workspace ws, CharLevel* level, D20Stat* stat, std.BonusList* type_max)
+	internal static int ComputeLinkedStatValue(D20Workspace ws, CharLevel* level, D20Stat* stat, std.BonusList* type_max)
 	{
 		return ComputeStatValue(ws, level, stat, null);
 	}
 
 	// Point-buy cost of a score, counted from 8: 8 = 0, 9 = 1, 10 = 2, ... 13 = 5, 14 = 7, 15 = 9,
 	// 16 = 11, 17 = 14, 18 = 18; anything else is not allowed (-1).
-	internal static int cye(int score)
+	internal static int GetPointBuyCost(int score)
 	{
 		int[] cost = { 0, 1, 2, 3, 4, 5, 7, 9, 11, 14, 18 };
 		return (score < 8 || score > 18) ? -1 : cost[score - 8];
@@ -336,7 +336,7 @@ internal unsafe partial class Module1
 	// Makes (or finds again) the next child slot of `me` for the rule being applied: a slot the
 	// rule made before is moved to the cursor, so choices made in it are kept; otherwise a new one
 	// is made there.
-	internal static CharElement* eio(D20Character* character, CharElement* me, CharElement*** child, RulestextOption option)
+	internal static CharElement* GetOrCreateChildSlot(D20Character* character, CharElement* me, CharElement*** child, RulestextOption option)
 	{
 		CharElement** link = *child;
 		CharElement** scan = link;
@@ -364,7 +364,7 @@ internal unsafe partial class Module1
 	}
 
 	// Removes `lose` from the tree under `tree`.
-	internal static void dls(CharElement* tree, CharElement* lose)
+	internal static void RemoveFromElementTree(CharElement* tree, CharElement* lose)
 	{
 		if (tree == null)
 			return;
@@ -375,18 +375,18 @@ internal unsafe partial class Module1
 				*link = lose->sibling;
 				return;
 			}
-			dls(*link, lose);
+			RemoveFromElementTree(*link, lose);
 		}
 	}
 
 	// Frees the children of an element (and theirs).
-	internal static void dlv(CharElement* element)
+	internal static void FreeElementChildren(CharElement* element)
 	{
 		while (element->children != null)
 		{
 			CharElement* c = element->children;
 			element->children = c->sibling;
-			daz(c, 1u);
+			DestroyCharElement(c, 1u);
 		}
 	}
 
@@ -401,8 +401,8 @@ internal unsafe partial class Module1
 	}
 
 	// Destroys an element: its rules element stops pointing at it, it leaves the character's lists,
-	// its children (each through daz) and choice are released; flag 1 frees it.
-	internal static void* daz(CharElement* element, uint flags)
+	// its children (each through DestroyCharElement) and choice are released; flag 1 frees it.
+	internal static void* DestroyCharElement(CharElement* element, uint flags)
 	{
 		RulesElement* r = GetCharElementRules(element);
 		if (r != null && r->element == element)
@@ -414,7 +414,7 @@ internal unsafe partial class Module1
 	}
 
 	// Releases the element's choice.
-	internal static void dlq(CharElement* element, D20Choice** list)
+	internal static void ReleaseElementChoice(CharElement* element, D20Choice** list)
 	{
 		D20Choice* ch = *list;
 		if (ch == null)
@@ -430,7 +430,7 @@ internal unsafe partial class Module1
 	}
 
 	// A taken element points back at its character element.
-	internal static void dlu(D20Character* character, CharElement* elem)
+	internal static void SetRulesBackPointer(D20Character* character, CharElement* elem)
 	{
 		if (GetCharElementRules(elem) != null)
 			GetCharElementRules(elem)->element = elem;
@@ -455,7 +455,7 @@ internal unsafe partial class Module1
 	{
 		if (!IsSelectRule(rule))
 		{
-			SetCharElementRules(c, efg(ws, (rule->rule_type == RulestextOption.PowerSwap) ? rule->new_power_name.text : rule->name.text, rule->type));
+			SetCharElementRules(c, FindElementByIdOrName(ws, (rule->rule_type == RulestextOption.PowerSwap) ? rule->new_power_name.text : rule->name.text, rule->type));
 			return;
 		}
 		if (c->choice == null)
@@ -466,15 +466,15 @@ internal unsafe partial class Module1
 		// A replace rule's choice loses the named element as soon as the character has it.
 		if (ch->lose == null && rule->rule_type == RulestextOption.RESOLVE_REFERRAL && rule->name.text != null)
 		{
-			RulesElement* lose = efg(ws, rule->name.text, rule->type);
+			RulesElement* lose = FindElementByIdOrName(ws, rule->name.text, rule->type);
 			if (lose != null && lose->element != null)
 				SetChoiceLostElement(ch, lose);
 		}
 		// The unselecting pass (the second) drops a selection that another choice already holds.
 		if (unselect)
 			RefreshChoice(ch, ws);
-		SetCharElementRules(c, cxy(ch));
-		if (cxy(ch) == null)
+		SetCharElementRules(c, ResolveChosenElement(ch));
+		if (ResolveChosenElement(ch) == null)
 		{
 			if (!unselect && !ch->optional)
 				ws.character->complete = 0;
@@ -504,7 +504,7 @@ internal unsafe partial class Module1
 		RulesElement* r = GetCharElementRules(e);
 		if (e->applied != r)
 		{
-			dlv(e);
+			FreeElementChildren(e);
 			e->applied = r;
 		}
 		if (r == null)
@@ -537,13 +537,13 @@ internal unsafe partial class Module1
 				continue;
 			if (!RuleAppliesNow(ws, rule))
 				continue;
-			if (swap && !IsTaken(efg(ws, rule->name.text, rule->type)))
+			if (swap && !IsTaken(FindElementByIdOrName(ws, rule->name.text, rule->type)))
 				continue;
 			CharElement** start = cursor;
 			applying_rule = rule;
 			applying_level = e->level;
 			if (rule->rule_type == RulestextOption.DYNAMIC_IFACE || swap)
-				eio(ws.character, e, &cursor, rule->rule_type);
+				GetOrCreateChildSlot(ws.character, e, &cursor, rule->rule_type);
 			else
 				ApplyRuleChildren(ws, e, rule, &cursor);
 			for (CharElement** link = start; link != cursor; link = &(*link)->sibling)
@@ -554,7 +554,7 @@ internal unsafe partial class Module1
 		{
 			CharElement* stale = *cursor;
 			*cursor = stale->sibling;
-			daz(stale, 1u);
+			DestroyCharElement(stale, 1u);
 		}
 		for (CharElement* c = e->children; c != null; c = c->sibling)
 			ApplyElement(ws, c, e->level, unselect);
@@ -594,7 +594,7 @@ internal unsafe partial class Module1
 				{
 					if (rule->rule_type == RulestextOption.Drop || rule->rule_type == RulestextOption.PowerSwap)
 					{
-						RulesElement* target = efg(ws, rule->name.text, rule->type);
+						RulesElement* target = FindElementByIdOrName(ws, rule->name.text, rule->type);
 						if (target != null && target->element != null)
 							MarkReplaced(target->element);
 					}
@@ -613,7 +613,7 @@ internal unsafe partial class Module1
 				}
 				else if (rule->rule_type == RulestextOption.MaxLevelModify && rule->name.text != null)
 				{
-					RulesElement* target = efg(ws, rule->name.text, rule->type);
+					RulesElement* target = FindElementByIdOrName(ws, rule->name.text, rule->type);
 					if (target != null)
 						SetCharacterElementOverride(ws, target, &rule->setTextField, &rule->setTextValue);
 				}
@@ -643,7 +643,7 @@ internal unsafe partial class Module1
 		CollectAll(ws, true);
 		for (D20Choice* ch = ws.character->choices; ch != null; ch = ch->next)
 		{
-			if (ch->lose != null && cxy(ch) != null && IsChoiceActive(ch, ws) && IsListed(ws.character, ch->lose))
+			if (ch->lose != null && ResolveChosenElement(ch) != null && IsChoiceActive(ch, ws) && IsListed(ws.character, ch->lose))
 				MarkReplaced(ch->lose);
 		}
 		// What is dropped or replaced leaves the character's element list too.
@@ -680,7 +680,7 @@ internal unsafe partial class Module1
 	// ---------- Choices ----------
 
 	// The chosen element: set directly (existing or custom choices), else the option at the index.
-	internal static RulesElement* cxy(D20Choice* ch)
+	internal static RulesElement* ResolveChosenElement(D20Choice* ch)
 	{
 		if (ch->element != null)
 			return ch->element;
@@ -689,54 +689,54 @@ internal unsafe partial class Module1
 		return ch->type_db->elements[ch->index];
 	}
 
-	internal static void cxx(D20Choice* ch, RulesElement* elem)
+	internal static void StoreChoiceElement(D20Choice* ch, RulesElement* elem)
 	{
 		ch->element = elem;
-		cyd(ch);
+		SyncChoiceSlot(ch);
 	}
 
-	internal static CharLevel* cxz(D20Choice* ch)
+	internal static CharLevel* GetChoiceSlotLevel(D20Choice* ch)
 	{
 		return (ch->chelem != null) ? ch->chelem->level : null;
 	}
 
 	internal static RulesElement* GetChosenElement(D20Choice* ch)
 	{
-		return cxy(ch);
+		return ResolveChosenElement(ch);
 	}
 
 	internal static CharLevel* GetChoiceLevel(D20Choice* ch)
 	{
-		return cxz(ch);
+		return GetChoiceSlotLevel(ch);
 	}
 
 	// The selection is about to change.
-	internal static void dnm(D20Choice* ch)
+	internal static void MarkChoiceOwnerDirty(D20Choice* ch)
 	{
 		if (ch->chelem != null && ch->chelem->owner != null)
 			MarkCharacterDirty(ch->chelem->owner);
 	}
 
 	// The selection was stored: the slot takes the chosen element.
-	internal static void cyd(D20Choice* ch)
+	internal static void SyncChoiceSlot(D20Choice* ch)
 	{
-		ch->chosen = (cxy(ch) != null) ? 1 : 0;
+		ch->chosen = (ResolveChosenElement(ch) != null) ? 1 : 0;
 		if (ch->chelem != null)
-			SetCharElementRules(ch->chelem, cxy(ch));
+			SetCharElementRules(ch->chelem, ResolveChosenElement(ch));
 	}
 
 	// True when `elem` is already taken on the character by an element other than `self`.
-	internal static bool dnn(D20Workspace ws, uint level, CharElement* list, CharElement* self, RulesElement* elem)
+	internal static bool IsElementTakenByOther(D20Workspace ws, uint level, CharElement* list, CharElement* self, RulesElement* elem)
 	{
 		return elem != null && elem->element != null && elem->element != self && elem->level != 0 && (uint)elem->level <= level;
 	}
 
-	internal static RulesElement* dna(D20Workspace ws, RulesElement* elem)
+	internal static RulesElement* GetResolvedElement(D20Workspace ws, RulesElement* elem)
 	{
 		return elem;
 	}
 
-	internal static D20Choice* dno(D20Choice* choice, D20Character* character)
+	internal static D20Choice* FindChoiceInCharacter(D20Choice* choice, D20Character* character)
 	{
 		for (D20Choice* ch = character->choices; ch != null; ch = ch->next)
 		{
@@ -750,7 +750,7 @@ internal unsafe partial class Module1
 	[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 	internal static bool IsChoiceActive(D20Choice* ch, D20Workspace ws)
 	{
-		CharLevel* mine = cxz(ch);
+		CharLevel* mine = GetChoiceSlotLevel(ch);
 		for (CharLevel* level = ws.character->levels; level != ws.character->current_level; level = level->next)
 		{
 			if (level == mine)
@@ -769,7 +769,7 @@ internal unsafe partial class Module1
 	internal static bool IsChoiceSelected(D20Choice* ch, uint index)
 	{
 		RulesElement* elem = ChoiceOption(ch, index);
-		return elem != null && elem != cxy(ch) && elem->level != 0;
+		return elem != null && elem != ResolveChosenElement(ch) && elem->level != 0;
 	}
 
 	// The element belongs to every category item of the choice (none of those marked '!').
@@ -792,10 +792,10 @@ internal unsafe partial class Module1
 		D20Workspace ws = active_ws;
 		if (ws == null)
 			return true;
-		if (!eex(ws, elem))
+		if (!IsElementAllowedByCampaign(ws, elem))
 			return false;
 		bool ok;
-		EvaluateLegality(ws, cxz(ch), elem, &ok);
+		EvaluateLegality(ws, GetChoiceSlotLevel(ch), elem, &ok);
 		return ok;
 	}
 
@@ -809,7 +809,7 @@ internal unsafe partial class Module1
 	[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 	internal static bool IsLegalChoice(D20Choice* ch)
 	{
-		RulesElement* elem = cxy(ch);
+		RulesElement* elem = ResolveChosenElement(ch);
 		if (elem == null || ch->existing != 0 || elem->custom != 0)
 			return true;
 		return IsOptionLegal(ch, elem);
@@ -818,7 +818,7 @@ internal unsafe partial class Module1
 	[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 	internal static bool IsChoiceMade(D20Choice* ch, D20Character* character)
 	{
-		return cxy(ch) != null;
+		return ResolveChosenElement(ch) != null;
 	}
 
 	// A choice that a user edit made: its parent is a level's hit-die element.
@@ -845,8 +845,8 @@ internal unsafe partial class Module1
 				break;
 			}
 		}
-		dls(parent, slot);
-		daz(slot, 1u);
+		RemoveFromElementTree(parent, slot);
+		DestroyCharElement(slot, 1u);
 		FreeInternalRule(rule);
 		MarkCharacterDirty(ws.character);
 		return true;
@@ -918,7 +918,7 @@ internal unsafe partial class Module1
 
 	// Auto-completes a choice that has exactly one legal option not taken elsewhere.
 	[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-	internal static bool czk(D20Choice* ch, D20Workspace ws, bool strict)
+	internal static bool TryAutoCompleteChoice(D20Choice* ch, D20Workspace ws, bool strict)
 	{
 		int found = SingleLegalOption(ch);
 		if (found < 0)
@@ -930,7 +930,7 @@ internal unsafe partial class Module1
 	// ---------- Small queries the present code calls ----------
 
 	// The list (comma separated) holds the item, compared without case.
-	internal static bool ees(char* list, char* item)
+	internal static bool CommaListContainsItem(char* list, char* item)
 	{
 		string wanted = new string(item).Trim();
 		foreach (string part in new string(list).Split(','))
@@ -942,18 +942,18 @@ internal unsafe partial class Module1
 	}
 
 	// The campaign does not restrict the element.
-	internal static bool eex(D20Workspace ws, RulesElement* elem)
+	internal static bool IsElementAllowedByCampaign(D20Workspace ws, RulesElement* elem)
 	{
 		return elem->restricted == 0 || ws.UseAllContent;
 	}
 
-	internal static bool eey(CategoryMatch* match)
+	internal static bool IsCategoryMatchNonEmpty(CategoryMatch* match)
 	{
 		return !IsCategoryMatchEmpty(match);
 	}
 
 	// The character has an element of that name.
-	internal static bool efk(D20Workspace ws, RulesElement* elem, char* name)
+	internal static bool CharacterHasElementNamed(D20Workspace ws, RulesElement* elem, char* name)
 	{
 		StringTableStr s;
 		SetStringTableFromChars(&s, name, ws.table);

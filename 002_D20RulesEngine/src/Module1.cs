@@ -735,13 +735,13 @@ internal partial class Module1
 	internal unsafe static void SetChoiceIndex(D20Choice* ch, int index)
 	{
 		ch->element = null;
-		// dnm runs only when the index actually changes, before the new index is stored.
+		// MarkChoiceOwnerDirty runs only when the index actually changes, before the new index is stored.
 		if (ch->index != index)
 		{
-			dnm(ch);
+			MarkChoiceOwnerDirty(ch);
 		}
 		ch->index = index;
-		cyd(ch);
+		SyncChoiceSlot(ch);
 	}
 
 	internal unsafe static void SetChoiceElement(D20Choice* p, RulesElement* elem)
@@ -751,8 +751,8 @@ internal partial class Module1
 		// null.
 		if (p->existing != 0)
 		{
-			cxx(p, elem);
-			SetCharElementRules(p->chelem, cxy(p));
+			StoreChoiceElement(p, elem);
+			SetCharElementRules(p->chelem, ResolveChosenElement(p));
 		}
 		else if (elem == null)
 		{
@@ -776,7 +776,7 @@ internal partial class Module1
 		uint count = (uint)abilities->count;
 		for (uint i = 0u; i < count; i++)
 		{
-			int value = cye(abilities->score[i]);
+			int value = GetPointBuyCost(abilities->score[i]);
 			if (value == -1)
 			{
 				return -1;
@@ -968,7 +968,7 @@ internal partial class Module1
 
 	internal unsafe static void ApplyPendingLoot(D20Workspace ws, [MarshalAs(UnmanagedType.U1)] bool pay)
 	{
-		RulesElement* ptr = cyt(ws, pay);
+		RulesElement* ptr = FindPendingStartingLoot(ws, pay);
 		if (ptr != null)
 		{
 			AddOrPayForLoot(ws, pay, ptr, null, 1);
@@ -977,10 +977,10 @@ internal partial class Module1
 
 	internal unsafe static char* GetLootText(D20Workspace ws, int flags)
 	{
-		char* ptr = cyw(ws, flags);
+		char* ptr = GetClassImplementsText(ws, flags);
 		if (ptr != null)
 		{
-			ptr = cyr(ws, ptr);
+			ptr = GetFirstListItem(ws, ptr);
 		}
 		char* result = ptr;
 		return result;
@@ -1012,12 +1012,12 @@ internal partial class Module1
 	internal unsafe static bool AreLootElementsValid(D20Workspace ws, RulesElement* @base, RulesElement* ench)
 	{
 		bool result;
-		// Null elements pass; only non-null ones are checked with czf.
-		if (@base != null && !czf(ws, @base))
+		// Null elements pass; only non-null ones are checked with IsValidLootElementType.
+		if (@base != null && !IsValidLootElementType(ws, @base))
 		{
 			result = false;
 		}
-		else if (ench != null && !czf(ws, ench))
+		else if (ench != null && !IsValidLootElementType(ws, ench))
 		{
 			result = false;
 		}
@@ -1036,15 +1036,15 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool ValidateChoice(D20Choice* p, D20Workspace ws)
 	{
-		// A choice with an element already set is valid; otherwise czk decides, non-strict here
+		// A choice with an element already set is valid; otherwise TryAutoCompleteChoice decides, non-strict here
 		// and strict in ValidateChoiceStrict.
-		return cxy(p) != null || czk(p, ws, false);
+		return ResolveChosenElement(p) != null || TryAutoCompleteChoice(p, ws, false);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool ValidateChoiceStrict(D20Choice* p, D20Workspace ws)
 	{
-		return cxy(p) != null || czk(p, ws, true);
+		return ResolveChosenElement(p) != null || TryAutoCompleteChoice(p, ws, true);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -1062,7 +1062,7 @@ internal partial class Module1
 		StringTableStr* result;
 		if (ptr != null)
 		{
-			czo(p, ws, GetCharElementRules(ptr));
+			CopyElementNameRef(p, ws, GetCharElementRules(ptr));
 			result = p;
 		}
 		else
@@ -1070,7 +1070,7 @@ internal partial class Module1
 			ptr = ws.IterateCharElements(ptr, ws.db->type_paragonpath);
 			if (ptr != null)
 			{
-				czo(p, ws, GetCharElementRules(ptr));
+				CopyElementNameRef(p, ws, GetCharElementRules(ptr));
 				result = p;
 			}
 			else
@@ -1078,7 +1078,7 @@ internal partial class Module1
 				ptr = ws.IterateCharElements(ptr, ws.db->type_class);
 				if (ptr != null)
 				{
-					czo(p, ws, GetCharElementRules(ptr));
+					CopyElementNameRef(p, ws, GetCharElementRules(ptr));
 					result = p;
 				}
 				else

@@ -293,8 +293,8 @@ namespace D20RulesEngine
                 Update();
                 for (D20Choice* c = character->choices; c != null; c = c->next)
                 {
-                    CharLevel* level = Module1.cxz(c);
-                    if (Module1.cxy(c) != null || level == null)
+                    CharLevel* level = Module1.GetChoiceSlotLevel(c);
+                    if (Module1.ResolveChosenElement(c) != null || level == null)
                         continue;
                     string name = Module1.GetStringTableValue(&c->name);
                     int i = saved.FindIndex(s => s.level == level->level_num && s.name == name);
@@ -364,9 +364,9 @@ namespace D20RulesEngine
                     Module1.WriteText(fp, "  <" + RULE.FIELD + attr(RULE.NAME, new string(s->key.text)) + attr(RULE.VALUE, new string(s->text)) + "/>\n");
                 for (D20Choice* c = character->choices; c != null; c = c->next)
                 {
-                    RulesElement* chosen = Module1.cxy(c);
+                    RulesElement* chosen = Module1.ResolveChosenElement(c);
                     RulesElement* lose = (c->lose == null) ? null : Module1.GetCharElementRules(c->lose);
-                    if (Module1.cxz(c) != level || (chosen == null && lose == null))
+                    if (Module1.GetChoiceSlotLevel(c) != level || (chosen == null && lose == null))
                         continue;
                     Module1.WriteText(fp, "  <" + RULE.RULES_ELEMENT + ((chosen == null) ? "" : Module1.ElementAttrs(chosen, RULE.INTERNAL_ID)) +
                         attr(RULE.GRANTER_NAME, Module1.GetStringTableValue(&c->name)) +

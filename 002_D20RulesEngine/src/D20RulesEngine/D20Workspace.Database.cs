@@ -80,7 +80,7 @@ namespace D20RulesEngine
             if (db == null || name == null)
                 return null;
             char* c = Module1.StrdupManaged(name);
-            D20Type* type = Module1.egh(this, c, (uint)name.Length);
+            D20Type* type = Module1.LookupTypeByName(this, c, (uint)name.Length);
             char* category;
             if (type == null && name.IndexOf(':') >= 0)
                 Module1.ParseTypeWithCategory(this, c, (uint)name.Length, &type, &category);

@@ -32,7 +32,7 @@ namespace D20RulesEngine
                 return true;
             for (D20Choice* ch = NextAutoChoice(null, false); ch != null; ch = NextAutoChoice(ch, false))
             {
-                if (Module1.czk(ch, this, true))
+                if (Module1.TryAutoCompleteChoice(ch, this, true))
                     auto_chosen = true;
             }
             return true;
@@ -44,7 +44,7 @@ namespace D20RulesEngine
         {
             for (D20Choice* ch = IterateCharChoices(prev, null); ch != null; ch = IterateCharChoices(ch, null))
             {
-                if (Module1.cxy(ch) != null || ch->existing != 0 || ch->optional)
+                if (Module1.ResolveChosenElement(ch) != null || ch->existing != 0 || ch->optional)
                     continue;
                 if (Module1.SingleLegalOption(ch) >= 0)
                     return ch;
@@ -88,7 +88,7 @@ namespace D20RulesEngine
         {
             for (D20Choice* ch = IterateCharChoices(prev, type); ch != null; ch = IterateCharChoices(ch, type))
             {
-                if (Module1.cxy(ch) == null ? (with_optional || !ch->optional) : (illegal && !Module1.IsLegalChoice(ch)))
+                if (Module1.ResolveChosenElement(ch) == null ? (with_optional || !ch->optional) : (illegal && !Module1.IsLegalChoice(ch)))
                     return ch;
             }
             return null;

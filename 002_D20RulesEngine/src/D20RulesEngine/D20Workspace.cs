@@ -66,7 +66,7 @@ namespace D20RulesEngine
 
             Module1.ResetLevelStats(character);
             Module1.ClearAllElements(character);
-            Module1.DestroyRulesDB(db);
+            Module1.MarkRulesDbElementsUntaken(db);
             Module1.ResetChoiceState(character);
             Module1.ResetLootState(character);
             Module1.ResetStatCache(character);

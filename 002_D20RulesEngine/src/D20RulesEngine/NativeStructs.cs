@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 
 namespace D20RulesEngine
 {
-	/// <summary>Rule kinds (InternalRule.rule_type) and the child-creation modes passed to eio.</summary>
+	/// <summary>Rule kinds (InternalRule.rule_type) and the child-creation modes passed to GetOrCreateChildSlot.</summary>
 	public enum RulestextOption
 	{
 		DYNAMIC_IFACE = 1,
