@@ -134,13 +134,13 @@ namespace CharTracker
 			_selectedWeapons.Clear();
 			// Selections are cleared before the root name check, so a null or wrongly named
 			// element leaves none, and the list is not rebuilt.
-			if (xe == null || ((XName)"WeaponSelections") != xe.Name)
+			if (xe == null || xe.Name != "WeaponSelections")
 				return;
 
-			foreach (XElement e in xe.Elements((XName)"WeaponSelection"))
+			foreach (XElement e in xe.Elements("WeaponSelection"))
 			{
 				// A WeaponSelection element without a Name attribute throws here.
-				_selectedWeapons.Add(e.Attribute((XName)"Name").Value.ToString());
+				_selectedWeapons.Add(e.Attribute("Name").Value);
 			}
 			InitializeWeaponList();
 		}

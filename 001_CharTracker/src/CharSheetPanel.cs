@@ -658,7 +658,7 @@ namespace CharTracker
 
                 MenuItem mi2 = new MenuItem();
                 mi2.Header = "Delete";
-                mi2.Click += (RoutedEventHandler)((b, e) =>
+                mi2.Click += ((b, e) =>
                 {
                     HandleHideClick();
                 });
@@ -867,8 +867,7 @@ namespace CharTracker
         /// <returns></returns>
         private static string AbbrAbilScoreName(string score)
         {
-            string val = score;
-            switch (val)
+            switch (score)
             {
                 case "Strength"    : return "Str";
                 case "Constitution": return "Con";
@@ -1025,7 +1024,7 @@ namespace CharTracker
             // The default fill behavior holds the height at zero until Completed takes the panel
             // out of its parent and writes the layout back. A parent that is not a Panel keeps a
             // zero-height panel.
-            da.Completed += (EventHandler)((o, e) =>
+            da.Completed += ((o, e) =>
             {
                 // remove the panel on the parent page layout object
                 Panel p = this.Parent as Panel;
@@ -1167,15 +1166,15 @@ namespace CharTracker
 
             public unsafe string GetCountStr(D20Workspace workspace)
             {
-                int ibq = ToInt(workspace.RulesElementField(elem, "Count"));
+                int bundleSize = ToInt(workspace.RulesElementField(elem, "Count"));
                 // A positive "Count" field is a bundle size and multiplies the loot count. For
                 // example, 3 loot of Count 10 gives " (30)". A total of one or less adds nothing.
-                int ilc = ibq > 0 ? workspace.CharLootCount(loot) * ibq : workspace.CharLootCount(loot);
-                if (ilc < 1)
+                int totalCount = bundleSize > 0 ? workspace.CharLootCount(loot) * bundleSize : workspace.CharLootCount(loot);
+                if (totalCount < 1)
                     return em;
-                else if (1 == ilc)
+                else if (1 == totalCount)
                     return em;
-                return " (" + ilc.ToString() + ")";
+                return " (" + totalCount.ToString() + ")";
             }
 
             public static int ToInt(string p)
@@ -1564,9 +1563,9 @@ namespace CharTracker
                 int init = _ws.GetCharStat("Initiative");
                 sp0.Value0 = init.ToString();
                 int rem = init;
-                int idx = _ws.AbilityMod(_ws.GetCharStat("Dexterity"));
-                sp0.Value1 = idx == 0 ? null : idx.ToString();
-                rem -= idx;
+                int dexMod = _ws.AbilityMod(_ws.GetCharStat("Dexterity"));
+                sp0.Value1 = dexMod == 0 ? null : dexMod.ToString();
+                rem -= dexMod;
                 int halflvl = _ws.StockStatHalfLevel();
                 sp0.Value2 = halflvl == 0 ? null : halflvl.ToString();
                 rem -= halflvl;
@@ -1712,7 +1711,7 @@ namespace CharTracker
             else
             {
                 int ival = ToInt(curHpStr);
-                sp.Value0 = ival == 0 ? _ws.GetTextString(RULE.CUR_HP) : ((int)maxHp - ival).ToString();
+                sp.Value0 = ival == 0 ? _ws.GetTextString(RULE.CUR_HP) : (maxHp - ival).ToString();
             }
             sp.Tag0 = RULE.CUR_HP;
             sp.Value1 = _ws.GetTextString(RULE.CUR_SURGES);
@@ -2074,8 +2073,7 @@ namespace CharTracker
                 // remainder. For example, Fortitude 17 at half level 3 has base 13 and 4 left.
                 // Ability 3 goes to Value2 and feat 1 to Value4, leaving 0 for Value7.
                 int adjstat = 10 + _ws.StockStatHalfLevel();
-                string adjstatstr = adjstat.ToString();
-                sp.Value1 = adjstatstr;
+                sp.Value1 = adjstat.ToString();
 
                 int genStat = val - adjstat;
                 int amrStat = 0;
@@ -2174,7 +2172,7 @@ namespace CharTracker
 
                 int speed = _ws.GetCharStat(RULE.SPEED);
                 int rem = speed;
-                int tmp1 = 0;
+                int racialSpeed = 0;
                 sp0.Value0 = speed.ToString();
                 D20StatAdd* iter = null;
                 while(null != (iter = _ws.IterateStatAdds(iter, "Speed")))
@@ -2182,12 +2180,12 @@ namespace CharTracker
                     RulesElement* reSrc = _ws.CharToRulesElement(_ws.StatAddSource(iter));
                     if (_ws.RulesElement_type(reSrc) == _ws.StockTypeRace())
                     {
-                        tmp1 = _ws.StatAddValue(iter);
+                        racialSpeed = _ws.StatAddValue(iter);
                         break;
                     }
                 }
-                sp0.Value1 = tmp1.ToString();
-                rem -= tmp1;
+                sp0.Value1 = racialSpeed.ToString();
+                rem -= racialSpeed;
                 // Value2 is armor and Value3 is the item slot bonus, in ignore-array order.
                 for (int i = 0; i < ignore.Length; i++)
                 {
@@ -2253,7 +2251,7 @@ namespace CharTracker
 
                 // validate acceptable conditions
                 string sCond = _ws.StatAddCondition(stat);
-                int iCond = _ws.StatAddValue(stat);
+                int addValue = _ws.StatAddValue(stat);
                 if (sCond == "")
                     continue;
 
@@ -2288,9 +2286,9 @@ namespace CharTracker
                 else
                 {
                     if (forResist)
-                        sInc = StrResistFormat(iCond, statName, false);
+                        sInc = StrResistFormat(addValue, statName, false);
                     else
-                        sInc = StrBonusFormat(iCond) + sCom + " " + statName;
+                        sInc = StrBonusFormat(addValue) + sCom + " " + statName;
                 }
                 sBuild += sInc + " " + sCond;
 
@@ -2333,13 +2331,13 @@ namespace CharTracker
             }
             else
             {
-                int pInsx = _ws.GetCharStat("Insight");
+                int insight = _ws.GetCharStat("Insight");
                 // A passive score is 10 plus the skill total. For example, Perception 7 shows 17.
-                panel.SubPanels[1].Value0 = (10 + pInsx).ToString();
-                panel.SubPanels[1].Value1 = pInsx.ToString();
-                int pPercx = _ws.GetCharStat("Perception");
-                panel.SubPanels[3].Value0 = (10 + pPercx).ToString();
-                panel.SubPanels[3].Value1 = pPercx.ToString();
+                panel.SubPanels[1].Value0 = (10 + insight).ToString();
+                panel.SubPanels[1].Value1 = insight.ToString();
+                int perception = _ws.GetCharStat("Perception");
+                panel.SubPanels[3].Value0 = (10 + perception).ToString();
+                panel.SubPanels[3].Value1 = perception.ToString();
             }
 
             // update additional stuff
@@ -2487,32 +2485,32 @@ namespace CharTracker
             {
                 // All coin denominations count the same, with ad counted at a tenth, and every 50
                 // coins weigh a pound, rounded down. For example, 120 gp and 30 sp make 3 lb.
-                double tmp3 = coinBuff.cp + coinBuff.sp + coinBuff.gp + coinBuff.pp + coinBuff.ad / 10.0;
-                coinStoneEquivalent = Math.Floor(tmp3 / 50.0);
+                double coins = coinBuff.cp + coinBuff.sp + coinBuff.gp + coinBuff.pp + coinBuff.ad / 10.0;
+                coinStoneEquivalent = Math.Floor(coins / 50.0);
             }
 
             encTotal += coinStoneEquivalent;
 
-            string enc1 = encTotal.ToString() + " lb.";
+            string encumbranceText = encTotal.ToString() + " lb.";
             // Load bands are multiples of strength after the load adjustment. With 14 that is up
             // to 140 normal, 280 heavy and 700 drag, and anything above is overloaded.
             if (encTotal <= (strv * 10))
-                enc1 += CharSheetPanel.em;
+                encumbranceText += CharSheetPanel.em;
             else if (encTotal <= (strv * 20))
-                enc1 += " (Heavy Load)";
+                encumbranceText += " (Heavy Load)";
             else if (encTotal <= (strv * 50))
-                enc1 += " (Drag Load)";
+                encumbranceText += " (Drag Load)";
             else
-                enc1 += " (Overloaded)";
+                encumbranceText += " (Overloaded)";
 
             int discVal = _ws.GetCharStat(RULE.WEIGHT_DISCOUNT);
-            string enc2 = discVal != 0 ? " (" + StrBonusFormat(discVal) + ")" : CharSheetPanel.em;
+            string discountText = discVal != 0 ? " (" + StrBonusFormat(discVal) + ")" : CharSheetPanel.em;
 
             bool isBlank = m_parent.ParentDisplay.IsBlankSheet;
             // A blank sheet keeps the captions but drops all values.
             SubPanels[0].Label0 = "Money on hand: " + (isBlank ? CharSheetPanel.em : _ws.GetPerLevelString("Carried Money", null));
             SubPanels[1].Label0 = "Stored money: " + (isBlank ? CharSheetPanel.em : _ws.GetPerLevelString("Stored Money", null));
-            SubPanels[2].Label0 = "Encumbrance: " + (isBlank ? CharSheetPanel.em : enc1 + " / " + (strv * 10).ToString() + enc2) + " lb.";
+            SubPanels[2].Label0 = "Encumbrance: " + (isBlank ? CharSheetPanel.em : encumbranceText + " / " + (strv * 10).ToString() + discountText) + " lb.";
         }
 
 
@@ -2628,8 +2626,8 @@ namespace CharTracker
                         // 1. attack panel shows attack total and associated attack bonuses
                         b.Value0 = stats.attack.ToString();
                         int accum = 0;
-                        int iba = (int)stats.AttBonusCount();
-                        for (uint j = 0; j < iba; j++)
+                        int bonusCount = (int)stats.AttBonusCount();
+                        for (uint j = 0; j < bonusCount; j++)
                         {
                             // A bonus counts toward a column when its name begins with a source
                             // name. sources order picks the column: half level is Value1 and so on
@@ -2755,8 +2753,8 @@ namespace CharTracker
                         if (inx > -1 && inx < stats.damage.Length)
                             baseDamage = ToInt(stats.damage.Substring(inx));
                         int accum = 0;
-                        int ibd = (int)stats.DmgBonusCount();
-                        for (uint j = 0; j < ibd; j++)
+                        int bonusCount = (int)stats.DmgBonusCount();
+                        for (uint j = 0; j < bonusCount; j++)
                         {
                             bool found = false;
                             for (int k = 0; k < sources.Length; k++)
@@ -2851,7 +2849,7 @@ namespace CharTracker
                     if (null != powMatch)
                     {
                         // With no weapon the stats are asked for as unarmed.
-                        UInt32 unarmed = (uint)(null == weapMatch ? D20Workspace.UNARMED : 0);
+                        UInt32 unarmed = null == weapMatch ? D20Workspace.UNARMED : D20Workspace.NONE;
                         pstat = _ws.PowerStats(weapMatch, powMatch, unarmed);
                         if (pstat == null)
                             continue;
@@ -2949,47 +2947,47 @@ namespace CharTracker
             // sheet display. i just snip the blank lines to get it to fit at the moment
             // but that can be adjusted in the code as well
             // -------------------------------------------------------------------------
-            int ac0 = cPowersAtWill.Count > 6 ? cPowersAtWill.Count : 6;
-            int ac1 = cPowersEncounter.Count > 6 ? cPowersEncounter.Count : 6;
-            int ac2 = cPowersDaily.Count > 6 ? cPowersDaily.Count : 6;
-            int ac3 = cPowersUtility.Count > 8 ? cPowersUtility.Count : 8;
+            int atWillRows = cPowersAtWill.Count > 6 ? cPowersAtWill.Count : 6;
+            int encounterRows = cPowersEncounter.Count > 6 ? cPowersEncounter.Count : 6;
+            int dailyRows = cPowersDaily.Count > 6 ? cPowersDaily.Count : 6;
+            int utilityRows = cPowersUtility.Count > 8 ? cPowersUtility.Count : 8;
             // For example, 10 at-will, 3 encounter, 2 daily and 4 utility start at 10+6+6+8 = 30
             // rows. Blanks are removed in turn from encounter, daily and utility, giving 10+4+5+7
             // = 26.
-            int tot = ac0 + ac1 + ac2 + ac3;
+            int tot = atWillRows + encounterRows + dailyRows + utilityRows;
             bool pass = false;
             // Only blank rows are removed. A category never drops below its power count, and the
             // loop stops once no list has a blank left, even above 26.
             while (tot > 26)
             {
                 pass = false;
-                if (ac0 > cPowersAtWill.Count)
+                if (atWillRows > cPowersAtWill.Count)
                 {
-                    ac0--;
+                    atWillRows--;
                     tot--;
                     pass = true;
                 }
                 if (tot != 26)
                 {
-                    if (ac1 > cPowersEncounter.Count)
+                    if (encounterRows > cPowersEncounter.Count)
                     {
-                        ac1--;
+                        encounterRows--;
                         tot--;
                         pass = true;
                     }
                     if (tot != 26)
                     {
-                        if (ac2 > cPowersDaily.Count)
+                        if (dailyRows > cPowersDaily.Count)
                         {
-                            ac2--;
+                            dailyRows--;
                             tot--;
                             pass = true;
                         }
                         if (tot != 26)
                         {
-                            if (ac3 > cPowersUtility.Count)
+                            if (utilityRows > cPowersUtility.Count)
                             {
-                                ac3--;
+                                utilityRows--;
                                 tot--;
                                 pass = true;
                             }
@@ -3015,31 +3013,31 @@ namespace CharTracker
                 s += 4;
 
                 // uses the same infrastructure (for ease)
-                MakePowersSubpanels(panel, cPowersAtWill, false, ac0, s);
-                s += ac0;
+                MakePowersSubpanels(panel, cPowersAtWill, false, atWillRows, s);
+                s += atWillRows;
 
                 // spacer panel
                 panel.SubPanels.Add(CreateSubPanel("subpanelPowerSpacer", ""));
 
                 panel.SubPanels.Add(CreateSubPanel("subpanelHeaderLabel", "ENCOUNTER POWERS"));
                 s += 2;
-                MakePowersSubpanels(panel, cPowersEncounter, true, ac1, s);
-                s += ac1;
+                MakePowersSubpanels(panel, cPowersEncounter, true, encounterRows, s);
+                s += encounterRows;
 
                 // spacer panel
                 panel.SubPanels.Add(CreateSubPanel("subpanelPowerSpacer", ""));
 
                 panel.SubPanels.Add(CreateSubPanel("subpanelHeaderLabel", "DAILY POWERS"));
                 s += 2;
-                MakePowersSubpanels(panel, cPowersDaily, true, ac2, s);
-                s += ac2;
+                MakePowersSubpanels(panel, cPowersDaily, true, dailyRows, s);
+                s += dailyRows;
 
                 // spacer panel
                 panel.SubPanels.Add(CreateSubPanel("subpanelPowerSpacer", ""));
 
                 panel.SubPanels.Add(CreateSubPanel("subpanelHeaderLabel", "UTILITY POWERS"));
                 s += 2;
-                MakePowersSubpanels(panel, cPowersUtility, true, ac3, s);
+                MakePowersSubpanels(panel, cPowersUtility, true, utilityRows, s);
 
                 // spacer panel
                 panel.SubPanels.Add(CreateSubPanel("subpanelBottomSpacer", ""));
@@ -3047,13 +3045,13 @@ namespace CharTracker
             else
             {
                 s = 4;
-                MakePowersSubpanels(panel, cPowersAtWill, false, ac0, s);
-                s += ac0 + 2;
-                MakePowersSubpanels(panel, cPowersEncounter, true, ac1, s);
-                s += ac1 + 2;
-                MakePowersSubpanels(panel, cPowersDaily, true, ac2, s);
-                s += ac2 + 2;
-                MakePowersSubpanels(panel, cPowersUtility, true, ac3, s);
+                MakePowersSubpanels(panel, cPowersAtWill, false, atWillRows, s);
+                s += atWillRows + 2;
+                MakePowersSubpanels(panel, cPowersEncounter, true, encounterRows, s);
+                s += encounterRows + 2;
+                MakePowersSubpanels(panel, cPowersDaily, true, dailyRows, s);
+                s += dailyRows + 2;
+                MakePowersSubpanels(panel, cPowersUtility, true, utilityRows, s);
             }
         }
 
@@ -3599,10 +3597,10 @@ namespace CharTracker
             for (; iFill < iRows; iFill++)
             {
                 string sUse = iFill < strItems.Count ? strItems[iFill] : "";
-                string iVal = iFill >= iRows - 1 ? "subpanelTextLineLast" : "subpanelTextLine";
+                string templateName = iFill >= iRows - 1 ? "subpanelTextLineLast" : "subpanelTextLine";
                 if (panel.SubPanels.Count <= iFill)
                 {
-                    panel.SubPanels.Add(CreateSubPanel(iVal, sUse));
+                    panel.SubPanels.Add(CreateSubPanel(templateName, sUse));
                 } else
                     panel.SubPanels[iFill].Label0 = sUse;
             }
@@ -3778,21 +3776,21 @@ namespace CharTracker
                     continue;
 
                 string sName = _ws.CharLootName(iter);
-                string sEque = _ws.CharLootEquip(iter) > 0 ? " (E)" : string.Empty;
+                string equippedText = _ws.CharLootEquip(iter) > 0 ? " (E)" : string.Empty;
                 // A positive "Count" field multiplies the loot count. For example, 2 loot of Count
                 // 20 shows " (40)", and a total below one is skipped.
-                int iBundl = ToInt(_ws.RulesElementField(re, "Count"));
-                int iCount = iBundl > 0 ? _ws.CharLootCount(iter) * iBundl : _ws.CharLootCount(iter);
+                int bundleSize = ToInt(_ws.RulesElementField(re, "Count"));
+                int iCount = bundleSize > 0 ? _ws.CharLootCount(iter) * bundleSize : _ws.CharLootCount(iter);
                 if (iCount < 1)
                     continue;
 
-                string sCoun = string.Empty;
-                sCoun = 1 != iCount ? " (" + iCount.ToString() + ")" : string.Empty;
+                string countText = string.Empty;
+                countText = 1 != iCount ? " (" + iCount.ToString() + ")" : string.Empty;
                 if (panel.SubPanels.Count <= pCount)
                 {
                     panel.SubPanels.Add(CreateSubPanel("subpanelTextLine", string.Empty));
                 }
-                panel.SubPanels[pCount].Label0 = sName + sCoun + sEque;
+                panel.SubPanels[pCount].Label0 = sName + countText + equippedText;
                 pCount++;
             }
 
@@ -3834,10 +3832,10 @@ namespace CharTracker
             if (hasCompany)
             {
 
-                M_D20Choice iCompany = _ws.IterateCharChoices(
-                    (M_D20Choice)null, _ws.StockTypeCompanion());
-                if (null != iCompany)
-                    comp = iCompany.ChosenElement();
+                M_D20Choice companionChoice = _ws.IterateCharChoices(
+                    null, _ws.StockTypeCompanion());
+                if (null != companionChoice)
+                    comp = companionChoice.ChosenElement();
             }
 
             // disable companion rendering
@@ -3879,8 +3877,8 @@ namespace CharTracker
                 int computeHp = ToInt(_ws.RulesElementField(comp, RULE.HP_1ST_LEVEL));
                 computeHp += (((int)_ws.Level() - 1) * ToInt(_ws.RulesElementField(comp, RULE.HP_PER_LEVEL)));
                 string animalName = _ws.GetTextString(COMPANION_NAME_TS);
-                string animalObjs = _ws.GetTextString(COMPANION_APPEARANCE_TS);
-                cob.Name = (string.IsNullOrEmpty(animalName) ? _ws.RulesElementName(comp) : animalName + " - ") + "Level " + _ws.Level().ToString() + " " + (string.IsNullOrEmpty(animalObjs) ? em : animalObjs);
+                string animalAppearance = _ws.GetTextString(COMPANION_APPEARANCE_TS);
+                cob.Name = (string.IsNullOrEmpty(animalName) ? _ws.RulesElementName(comp) : animalName + " - ") + "Level " + _ws.Level().ToString() + " " + (string.IsNullOrEmpty(animalAppearance) ? em : animalAppearance);
                 cob.Str = _ws.BeastAbilityScore((UInt32)BEAST_SCORE_INDEX.STR).ToString();
                 cob.Con = _ws.BeastAbilityScore((UInt32)BEAST_SCORE_INDEX.CON).ToString();
                 cob.Dex = _ws.BeastAbilityScore((UInt32)BEAST_SCORE_INDEX.DEX).ToString();
@@ -3896,7 +3894,7 @@ namespace CharTracker
                 cob.Reflex = (ToInt(_ws.RulesElementField(comp, RULE.REFLEX_DEFENSE)) + _ws.Level()).ToString();
                 cob.Will = (ToInt(_ws.RulesElementField(comp, RULE.WILL_DEFENSE)) + _ws.Level()).ToString();
                 cob.HP = computeHp.ToString();
-                cob.Surge = ((int)(computeHp / 4)).ToString() + " (2 surges per day)";
+                cob.Surge = (computeHp / 4).ToString() + " (2 surges per day)";
                 cob.Attack = StrBonusFormat((int)_ws.BeastAttackBonus());
                 cob.Damage = _ws.BeastDamage();
                 cob.BasicAttack =

@@ -826,7 +826,7 @@ namespace CharTracker
 
             // Put the user controlled data in the power card pages
             int reqCards = 0;
-            int curCardIdx = -1;
+            int pageIdx = -1;
 
             bool blankEmpty = false;
 
@@ -834,9 +834,9 @@ namespace CharTracker
             
             foreach (PageLayout page in _pageLayouts)
             {
-                // curCardIdx counts every page, power card or not, so it holds the page's index in
+                // pageIdx counts every page, power card or not, so it holds the page's index in
                 // _pageLayouts for the RemovePage call below.
-                curCardIdx++;
+                pageIdx++;
                 if (CharacterSheet.PageStyle.PowerCards != page.BaseStyle)
                 {
                     continue;
@@ -848,7 +848,7 @@ namespace CharTracker
                 }
 
                 reqCards += page.MaxNumCards;
-                powerMetrics.Add(new IntIntHash(page.MaxNumCards, curCardIdx)); // i1 = Max # of Cards on page, i2 = Index of the page on _pageLayouts
+                powerMetrics.Add(new IntIntHash(page.MaxNumCards, pageIdx)); // i1 = Max # of Cards on page, i2 = Index of the page on _pageLayouts
             }
 
             int numVisiblePowerCards = 0;
@@ -1268,7 +1268,7 @@ namespace CharTracker
                 }
             }
             if (settings.Lookup("MobilePanelsLocked") != null)
-                MobilePanelsLocked = ((settings.Lookup("MobilePanelsLocked") == "True") ? true : false);
+                MobilePanelsLocked = settings.Lookup("MobilePanelsLocked") == "True";
             if (settings.Lookup("CurrentOrientationStyle") != null)
                 _currentOrientation = (CharacterSheet.OrientationStyle)Enum.Parse(typeof(CharacterSheet.OrientationStyle), settings.Lookup("CurrentOrientationStyle"));
             if (settings.Lookup("NewPageLayoutAffinity") != null)
@@ -1276,17 +1276,17 @@ namespace CharTracker
             if (settings.Lookup("NewPowerLayoutAffinity") != null)
                 _newPowerLayoutAffinity = (CharacterSheet.LayoutStyle)Enum.Parse(typeof(CharacterSheet.LayoutStyle), settings.Lookup("NewPowerLayoutAffinity"));
             if (settings.Lookup("ShowPowerCardPages") != null)
-                _showPowerCardPages = ((settings.Lookup("ShowPowerCardPages") == "True") ? true : false);
+                _showPowerCardPages = settings.Lookup("ShowPowerCardPages") == "True";
             if (settings.Lookup("ShowOptionalCards") != null)
-                _showOptionalCards = ((settings.Lookup("ShowOptionalCards") == "True") ? true : false);
+                _showOptionalCards = settings.Lookup("ShowOptionalCards") == "True";
             if (settings.Lookup("ShowBlankPowerCardPage") != null)
-                _showBlankPowerCardPage = ((settings.Lookup("ShowBlankPowerCardPage") == "True") ? true : false);
+                _showBlankPowerCardPage = settings.Lookup("ShowBlankPowerCardPage") == "True";
             if (settings.Lookup("ShowPageNumbers") != null)
                 SetShowPageNumbers(settings.Lookup("ShowPageNumbers") == "True");
             if (settings.Lookup("ZoomLevel") != null)
                 SetZoomLevel(_parent.ToInt(settings.Lookup("ZoomLevel")));
             if (settings.Lookup("PersonalizedData") != null)
-                _personalizedData = ((settings.Lookup("PersonalizedData") == "True") ? true : false);
+                _personalizedData = settings.Lookup("PersonalizedData") == "True";
 
             // Read page layouts
             for (int i = 1; i < pages.Length; i++)

@@ -97,23 +97,22 @@ namespace CharTracker
 
             _loadedCharacterSheets = new List<CharSheetInformation>();
 
-            App PlatformView = Application.Current as App;
-            if (PlatformView != null)
+            App app = Application.Current as App;
+            if (app != null)
             {
                 // Startup files are loaded into the first window only, so the list is emptied after.
                 // Temporary ones are deleted after the attempt, whether or not it succeeded.
-                foreach (string fileName in PlatformView.StartupFilenames)
+                foreach (string fileName in app.StartupFilenames)
                 {
                     string errorStr = this.LoadNewCharSheet(fileName, false);
                     if (errorStr != "")
                         MessageBox.Show(errorStr, "Error loading character");
-                    if (PlatformView.StartupFilenamesAreTemp)
+                    if (app.StartupFilenamesAreTemp)
                         System.IO.File.Delete(fileName);
                 }
-                PlatformView.StartupFilenames.Clear();
+                app.StartupFilenames.Clear();
 
-                App App = Application.Current as App;
-                if (App != null) App.splashScreen.Close(TimeSpan.FromSeconds(0));
+                app.splashScreen.Close(TimeSpan.FromSeconds(0));
             }
         }
         public CharTrackerWindow(D20RulesEngine.D20Workspace workspace, CharacterSheet newSheet)
@@ -416,13 +415,13 @@ namespace CharTracker
         {
             D20RulesEngine.D20Workspace my_ws = csd.Workspace;
 
-            string debugName = my_ws.GetTextString("name");
+            string characterName = my_ws.GetTextString("name");
 
             System.Windows.Forms.SaveFileDialog save_dialog = new System.Windows.Forms.SaveFileDialog();
             save_dialog.Filter = file_filter;
             save_dialog.FilterIndex = 1;
             save_dialog.RestoreDirectory = true;
-            save_dialog.FileName = debugName + file_ext;
+            save_dialog.FileName = characterName + file_ext;
             System.Windows.Forms.DialogResult rval;
 
 			{
@@ -475,9 +474,7 @@ namespace CharTracker
                 // Hero_.dnd4e". Folders split on '\' are left unchanged.
                 pathSlices[pathSlices.Length - 1] = System.Text.RegularExpressions.Regex.Replace(pathSlices[pathSlices.Length - 1], @"[^a-z0-9 \-\.]", "_", System.Text.RegularExpressions.RegexOptions.Compiled | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
-                string str2 = string.Join("\\", pathSlices);
-
-                return str2;
+                return string.Join("\\", pathSlices);
             }
             catch
             {
@@ -1132,7 +1129,7 @@ namespace CharTracker
         {
             bool newVal = CharTracker.Properties.Settings.Default.OverrideFileLayout;
             // This change is not saved here; it persists when the settings are next saved.
-            newVal = newVal ? false : true;
+            newVal = !newVal;
             CharTracker.Properties.Settings.Default.OverrideFileLayout = newVal;
 
             MenuOverrideLayout.IsChecked = newVal;

@@ -18,7 +18,7 @@ namespace CharTracker
     {
         public PageLayout m_parent;
         protected ContextMenu m_cm = new ContextMenu();
-        private Window m_windowDescendant;
+        private Window m_ancestorWindow;
         private Grid m_pageGrid;
         private Grid m_origGrid;
         private MobilePanel m_beforeMobilePanel;
@@ -105,18 +105,18 @@ namespace CharTracker
 
             if (tmpElement is Window)
             {
-                m_windowDescendant = tmpElement as Window;
+                m_ancestorWindow = tmpElement as Window;
 
                 // Move and release are handled on the window and the mouse is captured, so the
                 // drag keeps following the pointer outside this panel.
-                m_windowDescendant.MouseMove += Parent_MouseMove;
-                m_windowDescendant.MouseLeftButtonUp += Parent_MouseLeftButtonUp;
+                m_ancestorWindow.MouseMove += Parent_MouseMove;
+                m_ancestorWindow.MouseLeftButtonUp += Parent_MouseLeftButtonUp;
 
                 eventArgs.MouseDevice.Capture(this);
             }
             else
             {
-                m_windowDescendant = null;
+                m_ancestorWindow = null;
                 return;
             }
 
@@ -158,7 +158,7 @@ namespace CharTracker
             SetZIndexRecursively(100);
             this.Opacity = 0.8;
 
-            var windowPos = eventArgs.MouseDevice.GetPosition(m_windowDescendant);
+            var windowPos = eventArgs.MouseDevice.GetPosition(m_ancestorWindow);
             HitTest(windowPos);
             ChangeHighlight(false);
         }
@@ -217,22 +217,22 @@ namespace CharTracker
             var pos = new Point(origPos.X - m_offsetForDrag.X, origPos.Y - m_offsetForDrag.Y);
             this.RenderTransform = new TranslateTransform(pos.X, pos.Y);
 
-            var windowPos = eventArgs.MouseDevice.GetPosition(m_windowDescendant);
+            var windowPos = eventArgs.MouseDevice.GetPosition(m_ancestorWindow);
             HitTest(windowPos);
             ChangeHighlight(false);
         }   
 
         private void Parent_MouseLeftButtonUp(object sender, MouseButtonEventArgs eventArgs)
         {
-            m_windowDescendant.MouseMove -= this.Parent_MouseMove;
-            m_windowDescendant.MouseLeftButtonUp -= this.Parent_MouseLeftButtonUp;
+            m_ancestorWindow.MouseMove -= this.Parent_MouseMove;
+            m_ancestorWindow.MouseLeftButtonUp -= this.Parent_MouseLeftButtonUp;
 
 
             eventArgs.MouseDevice.Capture(null);
             SetZIndexRecursively(0);
             this.Opacity = 1.0;
 
-            this.HitTest(eventArgs.MouseDevice.GetPosition(m_windowDescendant));
+            this.HitTest(eventArgs.MouseDevice.GetPosition(m_ancestorWindow));
 
             // Dropped outside any column, so the panel goes back to its old column and is appended
             // at the end.
@@ -340,7 +340,7 @@ namespace CharTracker
 
             // Positions arrive in window coordinates and are converted to the page grid before hit
             // testing.
-            position = m_windowDescendant.TranslatePoint(position, m_pageGrid);
+            position = m_ancestorWindow.TranslatePoint(position, m_pageGrid);
 
             var hitTestParameters = new PointHitTestParameters(position);
 

@@ -38,21 +38,21 @@ namespace CharTracker
 		/// </summary>
 		public unsafe void Initialize( )
 		{
-			if( null == _ws || (D20Type*)0 == _type
+			if( null == _ws || null == _type
 			) { return; }
 			Notes.Clear( );
 			_relationKeys.Clear( );
 			_relationType.Clear( );
-			CharElement* core = (CharElement*)0;
+			CharElement* core = null;
 			string key, parentKey = em;
-			CharElement* parent = (CharElement*)0;
-			RulesElement* re = (RulesElement*)0;
-			while( (CharElement*)0 !=
+			CharElement* parent = null;
+			RulesElement* re = null;
+			while( null !=
 				   ( core = _ws.IterateCharElements( core, _type ) ) )
 			{
 				parent = _ws.CharElementParent( core );
 				key = _ws.RulesElementName( core );
-				parentKey = (CharElement*)0 == parent ? string.Empty :
+				parentKey = null == parent ? string.Empty :
 						_ws.RulesElementName( parent );
 				// A child is linked only when its parent was already visited; otherwise it is
 				// Solo.
@@ -160,7 +160,7 @@ namespace CharTracker
 			}
 			// Above iRows / 2 + 1 lines, wrapping is turned off. With iRows 10, 7 lines gives
 			// NoWrap and 6 gives Wrap.
-			tb.TextWrapping = recommendedRows > (int)iRows / 2 + 1 ?
+			tb.TextWrapping = recommendedRows > iRows / 2 + 1 ?
 							  TextWrapping.NoWrap : TextWrapping.Wrap;
 			// At least iRows lines tall: 4 lines with iRows 10 gives 10 * 17 - 2 = 168.
 			RecommendedHeight = ( recommendedRows < iRows ?

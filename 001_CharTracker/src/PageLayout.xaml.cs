@@ -359,18 +359,18 @@ namespace CharTracker
 			
 			// Slots are 242 by 328. Portrait 750x990 gives 3 by 3 = 9 cards, landscape 1000x750
 			// gives 4 by 2 = 8. MaxNumCards is 0 until this runs.
-			_cardsHigh = (int)ContentGrid.Height / 328;
-			_cardsWide = (int)ContentGrid.Width / 242;
+			_cardsHigh = (int)ContentGrid.Height / PowerCard.CardHeightPixels;
+			_cardsWide = (int)ContentGrid.Width / PowerCard.CardWidthPixels;
 			for( int i = 0; i < _cardsHigh; i++ )
 			{
 				RowDefinition rd = new RowDefinition( );
-				rd.Height = new GridLength( 328 );
+				rd.Height = new GridLength( PowerCard.CardHeightPixels );
 				CardGrid.RowDefinitions.Add( rd );
 			}
 			for( int j = 0; j < _cardsWide; j++ )
 			{
 				ColumnDefinition cd = new ColumnDefinition( );
-				cd.Width = new GridLength( 242 );
+				cd.Width = new GridLength( PowerCard.CardWidthPixels );
 				CardGrid.ColumnDefinitions.Add( cd );
 			}
 		}

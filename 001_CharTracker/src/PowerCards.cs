@@ -17,7 +17,7 @@ namespace CharTracker
     {
         #region Member Fields
 
-        protected BasicAttackHolder _bah = null;
+        protected BasicAttackHolder _basicAttackHolder = null;
 
         protected string _iconMelee      = string.Empty;
         protected string _iconRange      = string.Empty;
@@ -38,16 +38,16 @@ namespace CharTracker
 
             if (_rulesElem == null)
             {
-                _bah = new BasicAttackHolder(_parent, new List<String>());
+                _basicAttackHolder = new BasicAttackHolder(_parent, new List<String>());
             }
             else
             {
-                _bah = new BasicAttackHolder(_parent, new List<String>(), _workspace.RulesElementName(_rulesElem), false);
+                _basicAttackHolder = new BasicAttackHolder(_parent, new List<String>(), _workspace.RulesElementName(_rulesElem), false);
             }
             // The back-link is set before the holder joins the parent's list, so code walking that
             // list can reach the card.
-            _bah.PowerCard = this;
-            _parent.BasicAttackList.Add(_bah);
+            _basicAttackHolder.PowerCard = this;
+            _parent.BasicAttackList.Add(_basicAttackHolder);
             InternalId = GetInternalId();
 
 	    ValidCommands.Add(PowerCard.Customize);
@@ -199,7 +199,7 @@ namespace CharTracker
 	    xPowerCard.SetAttributeValue("Class", Class.ToString());
 	    xPowerCard.SetAttributeValue("Blank", _rulesElem == null);
 
-            xPowerCard.Add(_bah.GetLayoutXml());
+            xPowerCard.Add(_basicAttackHolder.GetLayoutXml());
 
 	    return xPowerCard;
 	}
@@ -380,15 +380,15 @@ namespace CharTracker
                     {
                         D20PowerStats power_stat = null;
                         // loop through weapon selection panel
-                        if (_bah.GetSelectedCount() > 0)
+                        if (_basicAttackHolder.GetSelectedCount() > 0)
                             str += "\n";
-                        foreach (WeaponSelection ws in _bah.GetBasicAttackWeapons)
+                        foreach (WeaponSelection ws in _basicAttackHolder.GetBasicAttackWeapons)
                         {
                             if (ws.Selected)
                             {
                                 // A selection with no weapon counts as unarmed, and the UNARMED
                                 // bit is combined with the melee or range preference.
-                                uint unarmed = ws.Weapon == null ? D20Workspace.UNARMED : (uint)0;
+                                uint unarmed = ws.Weapon == null ? D20Workspace.UNARMED : D20Workspace.NONE;
 
                                 // The suffix of the selection name picks the preference, as in
                                 // "Longbow (Range)". Any other name asks for stats with no
@@ -477,7 +477,7 @@ namespace CharTracker
 
 	public void SaveSelections()
 	{
-	    _bah.SaveSelections();
+	    _basicAttackHolder.SaveSelections();
 	}
 
         /// <summary>
@@ -494,7 +494,7 @@ namespace CharTracker
             _parent.PopupShade.Visibility = Visibility.Visible;
 	    _parent.curPowerCard = this;
 
-            _bah.PopulateBasicAttackSelectionPanel();
+            _basicAttackHolder.PopulateBasicAttackSelectionPanel();
             _parent.BasicAttackStackPanel.Visibility = Visibility.Visible;
 	}
 
@@ -1527,10 +1527,10 @@ namespace CharTracker
             Range       = "Personal";
             Target      = "Self";
 
-            int healing = _workspace.GetCharStat("Hit Points");
+            int maxHitPoints = _workspace.GetCharStat("Hit Points");
             // Integer division truncates. For example, 45 hit points with a surge bonus of 2 gives
             // 11 + 2 = 13.
-            SurgeValue = (healing/4 + _workspace.GetCharStat("Healing Surge Value")).ToString();
+            SurgeValue = (maxHitPoints/4 + _workspace.GetCharStat("Healing Surge Value")).ToString();
             SurgesPerDay = _workspace.GetCharStat("Healing Surges").ToString();
 
             PowerDetails = 

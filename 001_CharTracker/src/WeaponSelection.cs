@@ -118,7 +118,7 @@ namespace CharTracker
 			if (null != this.Power)
 			{
 				// The unarmed flag is passed only when there is no weapon; otherwise zero.
-				uint uw = null == this.Weapon ? D20RulesEngine.D20Workspace.UNARMED : 0;
+				uint uw = null == this.Weapon ? D20RulesEngine.D20Workspace.UNARMED : D20RulesEngine.D20Workspace.NONE;
 				D20RulesEngine.D20PowerStats stats = this.ws.PowerStats(this.Weapon, this.Power, uw);
 				if (null != stats)
 				{

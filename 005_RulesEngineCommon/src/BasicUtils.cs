@@ -124,8 +124,7 @@ namespace RulesEngineCommon
 
         public static string BuildCurrentEffectsString(this D20Workspace ws)
         {
-            var sb = string.Empty;
-            return sb;
+            return string.Empty;
         }
 
 

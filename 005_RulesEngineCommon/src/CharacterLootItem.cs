@@ -146,8 +146,8 @@ namespace RulesEngineCommon
             // compare it; the callback writes the new pointer back to the field.
             set
             {
-                IntPtr newValueObject = new IntPtr(loot);
-                base.UpdatePropertyValue<CharacterLootItem, IntPtr>("Loot", ref newValueObject, new IntPtr(value), d =>
+                IntPtr currentPointer = new IntPtr(loot);
+                base.UpdatePropertyValue<CharacterLootItem, IntPtr>("Loot", ref currentPointer, new IntPtr(value), d =>
                     {
                         loot = (CharLoot*)d.ToPointer();
                     });

@@ -25,7 +25,7 @@ namespace RulesEngineCommon
         protected override unsafe void UpdatePropertyValueInternal(IRulesEnginePropertyWrapper owner, object newValue)
         {
             D20Type* type = owner.Builder.Workspace.TypeByName(Name ?? DeclaringProperty.Name);
-            M_D20Choice choice = owner.Builder.Workspace.IterateCharChoices((M_D20Choice)null, type);
+            M_D20Choice choice = owner.Builder.Workspace.IterateCharChoices(null, type);
             // When the character has no choice of this type, the write is dropped.
             if (choice == null) return;
 

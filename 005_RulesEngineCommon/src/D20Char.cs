@@ -497,16 +497,16 @@ namespace RulesEngineCommon
         /// </summary>
         public static unsafe M_D20Choice GetNextAbilityIncrease(D20Workspace ws, M_D20Choice ch, bool companion)
         {
-            string ci = (companion) ? "Companion Ability Increase" : "Ability Increase";
+            string typePrefix = (companion) ? "Companion Ability Increase" : "Ability Increase";
 
             while ((ch = ws.IterateCharChoices(ch)) != null)
             {
-                string teng = ch.type_english;
+                string typeName = ch.type_english;
                 // This is a prefix match, so longer type names starting with the prefix also
                 // count. The length check keeps Substring from throwing on shorter names. "Ability
                 // Increase" never matches the companion types, because those start with
                 // "Companion".
-                if (teng.Length >= ci.Length && teng.Substring(0, ci.Length) == ci)
+                if (typeName.Length >= typePrefix.Length && typeName.Substring(0, typePrefix.Length) == typePrefix)
                 {
                     break;
                 }
@@ -535,7 +535,7 @@ namespace RulesEngineCommon
                     // The index is the position in the filtered list, not the raw choice index. It
                     // stays -1, showing no selection, when the chosen element is not among the
                     // listed options.
-                    if (element_ptr == (RulesElement*)ch.ChosenElement())
+                    if (element_ptr == ch.ChosenElement())
                         sele_index = available_choices.Count;
 
                     available_choices.Add(ws.RulesElementName(element_ptr));

@@ -39,7 +39,7 @@ namespace RulesEngineCommon
             if (CurrentEquipment != null)
             {
                 // The unequip entry sits at the top, and only when something is equipped.
-                CandidateItems.Insert(0, (EquipDescriptionBase)OwnershipHelpers.GetOwner<GearPageData>(this).UnequipItem);
+                CandidateItems.Insert(0, OwnershipHelpers.GetOwner<GearPageData>(this).UnequipItem);
             }
             EnableSelection = CandidateItems.Count > 0;
         }

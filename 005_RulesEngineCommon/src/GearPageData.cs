@@ -132,12 +132,12 @@ namespace RulesEngineCommon
             CharacterLoot.Clear();
             CharacterEquipment.Clear();
 
-            CharLoot* items = null;
-            while ((items = Workspace.IterateCharLoot(items)) != null)
+            CharLoot* charLoot = null;
+            while ((charLoot = Workspace.IterateCharLoot(charLoot)) != null)
             {
                 // Each item is added first and then removed if its quantity is below 1. Only
-                // positive-quantity items stay in CharacterLoot.
-                CharacterLootItem item = new CharacterLootItem(items);
+                // positive-quantity charLoot stay in CharacterLoot.
+                CharacterLootItem item = new CharacterLootItem(charLoot);
                 CharacterLoot.Add(item);
                 if (item.Quantity < 1)
                 {

@@ -108,7 +108,7 @@ namespace RulesEngineCommon
         {
            // Records whether the versatile two-handed form was chosen before adding the item, so
            // the engine reads the flag when applying it.
-           bool used_two_handed = this is VersatileTwoHandEquipDescription ? true : false;
+           bool used_two_handed = this is VersatileTwoHandEquipDescription;
             Workspace.SetTextString("_INTERNAL_VersatileUsedTwoHanded", used_two_handed ? "1" : "0");
 
             // Adds one to the equipped count of this loot entry; Unequip removes one.

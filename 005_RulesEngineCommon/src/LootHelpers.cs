@@ -13,38 +13,38 @@ namespace RulesEngineCommon
 		public static unsafe LootItem CreateLootItem(this ICharacterBuilderState builder, RulesElement* loot)
 		{
 			var ws = builder.Workspace;
-			var g = ws.RulesElement_type(loot);
-			if (g == ws.StockTypeArmor())
+			var type = ws.RulesElement_type(loot);
+			if (type == ws.StockTypeArmor())
 				return new ArmorItem(loot);
-			else if (g == ws.StockTypeWeapon())
+			else if (type == ws.StockTypeWeapon())
 			{
 				if (ws.RulesElementBaseField(loot, "Weapon Category").ToLower().IndexOf("improvised") != -1)
 					return null;
 				return new WeaponItem(loot);
 			}
-			else if (g == ws.StockTypeGear())
+			else if (type == ws.StockTypeGear())
 			{
 				var cat = ws.RulesElementBaseField(loot, "Category");
 				if (cat == "Lodging")
 					return null;
 				return new GearItem(loot);
 			}
-			else if (g == ws.StockTypeMagicItem())
+			else if (type == ws.StockTypeMagicItem())
 			{
-				var w = ws.RulesElementBaseField(loot, "Magic Item Type").ToLower();
+				var magicItemType = ws.RulesElementBaseField(loot, "Magic Item Type").ToLower();
 				// A shield in the arms slot is treated as armor whatever its listed magic item
 				// type.
 				if (ws.RulesElementBaseField(loot, "Item Slot") == "Arms" && ws.RulesElementName(loot).ToLower().Contains("shield"))
-					w = "armor";
+					magicItemType = "armor";
 				// Armor and weapon magic items become enchantments, applied to a base item, not
 				// standalone items.
-				if (w == "armor" || w == "weapon")
+				if (magicItemType == "armor" || magicItemType == "weapon")
 					return new EnchantmentItem(loot);
 				else return new MagicItem(loot);
 			}
-			else if (g == ws.StockTypeRitual())
+			else if (type == ws.StockTypeRitual())
 				return new RitualItem(loot);
-			else if (g == ws.StockTypeRitualScroll())
+			else if (type == ws.StockTypeRitualScroll())
 				return new MagicItem(loot);
 			return null;
 		}

@@ -18,11 +18,11 @@ namespace RulesEngineCommon
             {
                 for (uint i = 0; i < firstChoice.choice_count; ++i)
                 {
-                    RulesElement* icon = firstChoice.ChoiceElement(i);
-                    var name = builder.Workspace.RulesElementName(icon);
+                    RulesElement* element = firstChoice.ChoiceElement(i);
+                    var name = builder.Workspace.RulesElementName(element);
                     if (String.Equals(name, choiceName, StringComparison.InvariantCultureIgnoreCase))
                     {
-                        return icon;
+                        return element;
                     }
                 }
             }
@@ -130,14 +130,14 @@ namespace RulesEngineCommon
 
         public static D20Char LoadD20Char(this ICharacterBuilderState builder, LocalFileInfo fileInfo)
         {
-            var owner = new D20Char() { FileInfo = fileInfo, Owner = builder };
+            var character = new D20Char() { FileInfo = fileInfo, Owner = builder };
             // Returns null when the file failed to load, so callers must check.
-            if (!owner.LoadSucceeded)
+            if (!character.LoadSucceeded)
             {
                 return null;
             }
 
-            return owner;
+            return character;
         }
         public static unsafe string GetChoiceStringValue(this D20Workspace ws, D20Type* choiceType)
         {
@@ -165,7 +165,7 @@ namespace RulesEngineCommon
         public static unsafe RulesElement* GetChosenElement(this D20Workspace ws, D20Type* choiceType)
         {
             M_D20Choice rc;
-            if ((rc = ws.IterateCharChoices((M_D20Choice)null, choiceType)) != null)
+            if ((rc = ws.IterateCharChoices(null, choiceType)) != null)
             {
                 return rc.ChosenElement();
             }
