@@ -848,7 +848,7 @@ namespace CharTracker
                 }
 
                 reqCards += page.MaxNumCards;
-                powerMetrics.Add(new IntIntHash(page.MaxNumCards, pageIdx)); // i1 = Max # of Cards on page, i2 = Index of the page on _pageLayouts
+                powerMetrics.Add(new IntIntHash(page.MaxNumCards, pageIdx));
             }
 
             int numVisiblePowerCards = 0;
@@ -865,7 +865,7 @@ namespace CharTracker
                 PageLayout newPage = AddPage(CharacterSheet.PageStyle.PowerCards, _newPowerLayoutAffinity, false);
                 newPage.SetCardMeasure();
                 reqCards += newPage.MaxNumCards;
-                powerMetrics.Add(new IntIntHash(newPage.MaxNumCards, _pageLayouts.IndexOf(newPage))); // i1 = Max # of Cards on page, i2 = Index of the page on _pageLayouts
+                powerMetrics.Add(new IntIntHash(newPage.MaxNumCards, _pageLayouts.IndexOf(newPage)));
                 placePages = true;
             }
 
@@ -873,10 +873,10 @@ namespace CharTracker
             // visible card. For example, with 8 cards per page, 3 pages and 10 cards: 24-8=16≥10
             // drops one page, and 16-8=8<10 stops at two pages.
             while (powerMetrics.Count > 0 &&
-                   reqCards - powerMetrics.Last().i1 >= numVisiblePowerCards)
+                   reqCards - powerMetrics.Last().MaxCards >= numVisiblePowerCards)
             {
-                RemovePage(powerMetrics.Last().i2);
-                reqCards -= powerMetrics.Last().i1;
+                RemovePage(powerMetrics.Last().PageIndex);
+                reqCards -= powerMetrics.Last().MaxCards;
                 powerMetrics.Remove(powerMetrics.Last());
                 placePages = true;
             }

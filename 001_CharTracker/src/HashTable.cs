@@ -10,28 +10,28 @@ namespace CharTracker
 	/// </summary>
 	public class HashTable
 	{
-		private List<string> _list1 = new List<string>( );
-		private List<string> _list2 = new List<string>( );
+		private List<string> _keys = new List<string>( );
+		private List<string> _values = new List<string>( );
 		
-		public void Add( string s1, string s2 )
+		public void Add( string key, string value )
 		{
-			_list1.Add(s1);
-			_list2.Add(s2);
+			_keys.Add(key);
+			_values.Add(value);
 		}
 		
-		public string Lookup( string s1 )
+		public string Lookup( string key )
 		{
-			int i = _list1.IndexOf( s1 );
-			if( 0 <= i && i < _list2.Count )
-				return _list2[i];
+			int i = _keys.IndexOf( key );
+			if( 0 <= i && i < _values.Count )
+				return _values[i];
 			return null;
 		}
 
-		public string ReverseLookup(string s2)
+		public string ReverseLookup(string value)
 		{
-			int i = _list2.IndexOf( s2 );
-			if( 0 <= i && i < _list1.Count )
-				return _list1[i];
+			int i = _values.IndexOf( value );
+			if( 0 <= i && i < _keys.Count )
+				return _keys[i];
 			return null;
 		}
 		
@@ -40,17 +40,17 @@ namespace CharTracker
 		/// </summary>
 		public List<string> GetKeys( )
 		{
-			return _list1;
+			return _keys;
 		}
 		
 		public List<string> GetVals( )
 		{
-			return _list2;
+			return _values;
 		}
 
 		public int Count
 		{
-			get { return _list1.Count; }
+			get { return _keys.Count; }
 		}
 	}
 }

@@ -5,12 +5,12 @@ namespace CharTracker
 	/// </summary>
 	public class IntIntHash
 	{
-		public int i1;
-		public int i2;
-		public IntIntHash( int _i1, int _i2 )
+		public int MaxCards;
+		public int PageIndex;
+		public IntIntHash( int maxCards, int pageIndex )
 		{
-			i1 = _i1;
-			i2 = _i2;
+			MaxCards = maxCards;
+			PageIndex = pageIndex;
 		}
 	}
 }

@@ -382,31 +382,31 @@ namespace CharTracker
                         // loop through weapon selection panel
                         if (_basicAttackHolder.GetSelectedCount() > 0)
                             str += "\n";
-                        foreach (WeaponSelection ws in _basicAttackHolder.GetBasicAttackWeapons)
+                        foreach (WeaponSelection selection in _basicAttackHolder.GetBasicAttackWeapons)
                         {
-                            if (ws.Selected)
+                            if (selection.Selected)
                             {
                                 // A selection with no weapon counts as unarmed, and the UNARMED
                                 // bit is combined with the melee or range preference.
-                                uint unarmed = ws.Weapon == null ? D20Workspace.UNARMED : D20Workspace.NONE;
+                                uint unarmed = selection.Weapon == null ? D20Workspace.UNARMED : D20Workspace.NONE;
 
                                 // The suffix of the selection name picks the preference, as in
                                 // "Longbow (Range)". Any other name asks for stats with no
                                 // preference.
-                                if (ws.ItemName.EndsWith("(Melee)"))
+                                if (selection.ItemName.EndsWith("(Melee)"))
                                 {
-                                    power_stat = _workspace.PowerStats(ws.Weapon, _rulesElem, D20Workspace.PREFER_MELEE | unarmed);
+                                    power_stat = _workspace.PowerStats(selection.Weapon, _rulesElem, D20Workspace.PREFER_MELEE | unarmed);
                                 }
-                                else if (ws.ItemName.EndsWith("(Range)"))
+                                else if (selection.ItemName.EndsWith("(Range)"))
                                 {
-                                    power_stat = _workspace.PowerStats(ws.Weapon, _rulesElem, D20Workspace.PREFER_RANGE | unarmed);
+                                    power_stat = _workspace.PowerStats(selection.Weapon, _rulesElem, D20Workspace.PREFER_RANGE | unarmed);
                                 }
                                 else
                                 {
-                                    power_stat = _workspace.PowerStats(ws.Weapon, _rulesElem, unarmed);
+                                    power_stat = _workspace.PowerStats(selection.Weapon, _rulesElem, unarmed);
                                 }
 
-                                str += ws.ItemName + ": " + CharSheetPanel.StrBonusFormat(power_stat.attack) + " attack";
+                                str += selection.ItemName + ": " + CharSheetPanel.StrBonusFormat(power_stat.attack) + " attack";
                                 if (!string.IsNullOrEmpty(power_stat.damage))
                                     str += ", " + power_stat.damage + " damage";
                                 str += "\n";

@@ -25,11 +25,10 @@ namespace RulesEngineCommon
 					yield return slot;
 				else
 				{
-					var m = o as MultiEquippedLootSlot;
-					IEquippedLootSlotOwner i = m, otherOwner = m;
-					if (i != null)
-						foreach (var _slot in otherOwner.GetLootSlots())
-							yield return _slot;
+					var multiSlot = o as MultiEquippedLootSlot;
+					if (multiSlot != null)
+						foreach (var nestedSlot in multiSlot.GetLootSlots())
+							yield return nestedSlot;
 				}
 			}
 		}

@@ -451,7 +451,7 @@ namespace RulesEngineCommon
             get { return unequipItem; }
             set
             {
-                this.UpdatePropertyValue<EquippedLootSlot, UnequipDescription>("UnequipItem", ref unequipItem, value);
+                this.UpdatePropertyValue<GearPageData, UnequipDescription>("UnequipItem", ref unequipItem, value);
             }
         }
 
