@@ -127,7 +127,7 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>wcschr.</summary>
-	internal static char* enh(char* s, char c)
+	internal static char* wcschr(char* s, char c)
 	{
 		for (; ; s++)
 		{
@@ -143,7 +143,7 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>wcsrchr.</summary>
-	internal static char* enj(char* s, char c)
+	internal static char* wcsrchr(char* s, char c)
 	{
 		char* found = null;
 		for (; ; s++)

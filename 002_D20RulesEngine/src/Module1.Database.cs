@@ -321,7 +321,7 @@ internal unsafe partial class Module1
 	// ---------- Elements ----------
 
 	/// <summary>
-	/// A new, zeroed element of the type, added at the end of the type's table; filled_size is
+	/// A new, zeroed element of the type, added at the end of the type's table; table_index is
 	/// its index there.
 	/// </summary>
 	internal static RulesElement* NewRulesElement(RulesDB* db, StringTableStruct* table, D20Type* type, string name, string id)
@@ -345,7 +345,7 @@ internal unsafe partial class Module1
 		}
 		elem->type = type;
 		elem->type_db = tdb;
-		elem->filled_size = (uint)tdb->count;
+		elem->table_index = (uint)tdb->count;
 		tdb->elements[tdb->count++] = elem;
 		SetStringTableFromString(&elem->name, name, table);
 		SetStringTableFromString(&elem->MR_ID, id, table);

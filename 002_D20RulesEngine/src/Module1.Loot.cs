@@ -30,7 +30,7 @@ internal partial class Module1
 			RulesElement* @base = GetCharElementRules(loot->base_elem);
 			RulesElement* ench = GetCharElementRules(loot->enchant_elem);
 			loot->base_houserule = (byte)((@base != null && @base->houserule != 0) || (ench != null && ench->houserule != 0) ? 1 : 0);
-			loot->verylame = (byte)(loot->base_houserule != 0 && loot->equip_count > 0 ? 1 : 0);
+			loot->houserule_equipped = (byte)(loot->base_houserule != 0 && loot->equip_count > 0 ? 1 : 0);
 			weight += ws.CharLootWeight(loot) * loot->count;
 			if (loot->equip_count > 0 && @base != null)
 				ApplyElementStats(ws, loot->base_elem, ws.LatestLevel());

@@ -697,7 +697,7 @@ internal partial class Module1
 
     internal static unsafe char* FindLastChar(char* _Str, char _Ch)
     {
-        char* charPointer = enj(_Str, _Ch);
+        char* charPointer = wcsrchr(_Str, _Ch);
         return charPointer;
     }
 

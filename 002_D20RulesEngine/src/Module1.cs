@@ -599,7 +599,7 @@ internal partial class Module1
 
 	internal unsafe static char* FindCharInString(char* _Str, [MarshalAs(UnmanagedType.U2)] char _Ch)
 	{
-		char* found = enh(_Str, _Ch);
+		char* found = wcschr(_Str, _Ch);
 		return found;
 	}
 
@@ -760,7 +760,7 @@ internal partial class Module1
 		}
 		else
 		{
-			SetChoiceIndex(p, (int)elem->filled_size);
+			SetChoiceIndex(p, (int)elem->table_index);
 		}
 	}
 

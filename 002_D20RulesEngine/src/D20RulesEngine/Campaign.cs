@@ -230,9 +230,9 @@ namespace D20RulesEngine
 			}
 		}
 
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool p)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			if (p)
+			if (disposing)
 			{
 				ReleaseResources();
 			}
@@ -240,7 +240,7 @@ namespace D20RulesEngine
 
 		public void Dispose()
 		{
-			Dispose(p: true);
+			Dispose(disposing: true);
 			GC.SuppressFinalize(this);
 		}
 	}

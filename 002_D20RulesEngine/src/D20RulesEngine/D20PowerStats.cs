@@ -57,32 +57,30 @@ namespace D20RulesEngine
 		/// </summary>
 		public unsafe uint DmgBonusCount()
 		{
-			int num;
+			uint num;
 			if (dmg_type_max == null)
 			{
 				num = 0;
 			}
 			else
 			{
-				num = (int)Module1.GetSizedCount(dmg_type_max);
+				num = Module1.GetSizedCount(dmg_type_max);
 			}
-			uint num2 = (uint)num;
-			return num2;
+			return num;
 		}
 
 		public unsafe uint AttBonusCount()
 		{
-			int num;
+			uint num;
 			if (att_type_max == null)
 			{
 				num = 0;
 			}
 			else
 			{
-				num = (int)Module1.GetSizedCount(att_type_max);
+				num = Module1.GetSizedCount(att_type_max);
 			}
-			uint num2 = (uint)num;
-			return num2;
+			return num;
 		}
 
 		public unsafe string DmgBonusName(uint index)
@@ -158,13 +156,13 @@ namespace D20RulesEngine
 			keywords = null;
 			if (ptr != null)
 			{
-				void* ptr2 = Module1.DestroyObject(ptr, 1u);
+				Module1.DestroyObject(ptr, 1u);
 			}
 		}
 
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool p)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			if (p)
+			if (disposing)
 			{
 				ReleaseResources();
 			}
@@ -172,7 +170,7 @@ namespace D20RulesEngine
 
 		public void Dispose()
 		{
-			Dispose(p: true);
+			Dispose(disposing: true);
 			GC.SuppressFinalize(this);
 		}
 	}

@@ -113,7 +113,7 @@ namespace D20RulesEngine
             if (db == null)
                 return null;
             RulesTypeDB* tdb = (prev == null) ? db->types : prev->type_db;
-            uint i = (prev == null) ? 0 : prev->filled_size + 1;
+            uint i = (prev == null) ? 0 : prev->table_index + 1;
             for (; tdb != null; tdb = tdb->next, i = 0)
             {
                 if (type != null && tdb->type != type)

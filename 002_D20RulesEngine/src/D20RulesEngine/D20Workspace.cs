@@ -147,8 +147,8 @@ namespace D20RulesEngine
 
             // These public fields mirror the character's flags only here, at the end of a full
             // run. Any early return above leaves them unchanged.
-            complete = (character->complete != 0) ? true : false;
-            legal = (character->legal != 0) ? true : false;
+            complete = character->complete != 0;
+            legal = character->legal != 0;
 
             return already_updating;
         }
@@ -449,7 +449,7 @@ namespace D20RulesEngine
 
         public Boolean IsCharElementChoice(CharElement* ch_elem)
         {
-            return (ch_elem->choice != null) ? true : false;
+            return ch_elem->choice != null;
         }
 
         public String RulesElementName(RulesElement* elem)
@@ -468,7 +468,7 @@ namespace D20RulesEngine
 
         public uint RulesElementIndex(RulesElement* elem)
         {
-            return elem->filled_size;
+            return elem->table_index;
         }
 
         // Passing null for prev means to start with the first.
@@ -481,14 +481,14 @@ namespace D20RulesEngine
             if (type != null)
                 while (prev != null && (Module1.GetCharElementRules(prev) == null ||
                     Module1.GetCharElementRules(prev)->type != type ||
-                    type == db->type_power && Module1.IsHiddenPower(Module1.GetCharElementRules(prev)) == true))
+                    type == db->type_power && Module1.IsHiddenPower(Module1.GetCharElementRules(prev))))
                     prev = prev->next;
             return prev;
         }
 
         public Boolean CharElementLegal(CharElement* chelem)
         {
-            return (chelem->correct != 0) ? true : false;
+            return chelem->correct != 0;
         }
 
         // ASSUMES chelem EXISTS
@@ -506,12 +506,12 @@ namespace D20RulesEngine
 
         public Boolean RulesElementCustom(RulesElement* elem)
         {
-            return (elem->custom != 0) ? true : false;
+            return elem->custom != 0;
         }
 
         public Boolean RulesElementHouserule(RulesElement* elem)
         {
-            return (elem->houserule != 0) ? true : false;
+            return elem->houserule != 0;
         }
 
         public RulesElement* RulesElementNext(RulesElement* prev)
@@ -726,7 +726,7 @@ namespace D20RulesEngine
 
         public Boolean InternalRuleIsRetrain(InternalRule* rule)
         {
-            return (rule->retrain != 0) ? true : false;
+            return rule->retrain != 0;
         }
 
         public int InternalRuleAtLevelMin(InternalRule* rule)
@@ -866,7 +866,7 @@ namespace D20RulesEngine
 
         public Boolean StatAddAbilMod(D20StatAdd* add)
         {
-            return (add->addend_is_abilmod != 0) ? true : false;
+            return add->addend_is_abilmod != 0;
         }
 
         public Boolean Update()
@@ -961,7 +961,7 @@ namespace D20RulesEngine
 
         public Boolean IsBaseItem(RulesElement* @base)
         {
-            return (@base->type == db->type_weapon || @base->type == db->type_armor) ? true : false;
+            return @base->type == db->type_weapon || @base->type == db->type_armor;
         }
 
         public Boolean IsLoot(RulesElement* elem)
@@ -971,7 +971,7 @@ namespace D20RulesEngine
 
         public Boolean IsImplement(RulesElement* item)
         {
-            return (Module1.FindImplement(this, item) != null) ? true : false;
+            return Module1.FindImplement(this, item) != null;
 
         }
 
@@ -1054,12 +1054,12 @@ namespace D20RulesEngine
 
         public Boolean CharLootSilver(CharLoot* loot)
         {
-            return (loot->is_silver != 0) ? true : false;
+            return loot->is_silver != 0;
         }
 
         public Boolean CharLootShowPowerCard(CharLoot* loot)
         {
-            return (loot->show_power_card != 0) ? true : false;
+            return loot->show_power_card != 0;
         }
 
         public void SetCharLootShowPowerCard(CharLoot* loot, Boolean show)
@@ -1137,18 +1137,18 @@ namespace D20RulesEngine
 
         public Boolean CharLootHouserule(CharLoot* loot)
         {
-            return (loot->base_houserule != 0) ? true : false;
+            return loot->base_houserule != 0;
         }
 
         public Boolean CharLootHouseruleEquipped(CharLoot* loot)
         {
-            return (loot->verylame != 0) ? true : false;
+            return loot->houserule_equipped != 0;
         }
 
         // Look at the body_slot output and if its nonempty, it's equippable.
         public Boolean CanEquipLoot(CharLoot* loot)
         {
-            return string.IsNullOrEmpty(CharLootItemSlot(loot)) ? false : true;
+            return !string.IsNullOrEmpty(CharLootItemSlot(loot));
         }
 
         /// <summary>
@@ -1394,7 +1394,7 @@ namespace D20RulesEngine
             if (ops == null)
                 return false;
 
-            return (ops->rule_type == RulestextOption.STATIC_INT) ? true : false;
+            return ops->rule_type == RulestextOption.STATIC_INT;
         }
 
         /// <summary>

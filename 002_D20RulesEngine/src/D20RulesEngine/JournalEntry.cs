@@ -134,7 +134,7 @@ namespace D20RulesEngine
 		public static void Update(D20Workspace ws)
 		{
 			string key = null;
-			string whole, whole2;
+			string noteText, noteName;
 			JournalEntry je;
 
 			foreach (var ele in ws.journalEntries)
@@ -156,26 +156,26 @@ namespace D20RulesEngine
 				{
 					continue;
 				}
-				whole = ws.GetTextString(key);
+				noteText = ws.GetTextString(key);
 				// For example, "NOTE_abc" becomes "abc". Image and plain-text entries get this
 				// stripped name, while XML entries are given the full key as their id.
-				whole2 = key.Substring(5);
+				noteName = key.Substring(5);
 				// Skipping any notes used for character information like
 				// personality traits, mannerisms, etc
-				if (Array.IndexOf(CharacterInformationNoteNames, whole2) != -1)
+				if (Array.IndexOf(CharacterInformationNoteNames, noteName) != -1)
 					continue;
 				// The test is Length > 6, so a value of exactly "IMAGE:" is not treated as an
 				// image. It falls through to the plain-text branch.
-				if (whole.Length > 6 && whole.Substring(0, 6) == "IMAGE:")
+				if (noteText.Length > 6 && noteText.Substring(0, 6) == "IMAGE:")
 				{
 					// It is an image
-					ws.journalEntries.Add(new ImageEntry(ws, whole2, whole.Substring(6)));
+					ws.journalEntries.Add(new ImageEntry(ws, noteName, noteText.Substring(6)));
 					continue;
 				}
-				if (whole.StartsWith(entryPrefix))
+				if (noteText.StartsWith(entryPrefix))
 				{
 					//  We have an XML entry
-					je = CreateJournalEntry(ws, key, whole.Substring(entryPrefix.Length));
+					je = CreateJournalEntry(ws, key, noteText.Substring(entryPrefix.Length));
 					if (je != null)
 					{
 						ws.journalEntries.Add(je);
@@ -184,7 +184,7 @@ namespace D20RulesEngine
 				else
 				{
 					//  An old-style plain-text entry
-					ws.journalEntries.Add(new AdventureLogEntry(ws, whole2, whole));
+					ws.journalEntries.Add(new AdventureLogEntry(ws, noteName, noteText));
 				}
 			}
 		}

@@ -52,7 +52,7 @@ namespace D20RulesEngine
 		public char* name;
 	}
 
-	/// <summary>A type's element table; RulesElement.filled_size is an element's index in it.</summary>
+	/// <summary>A type's element table; RulesElement.table_index is an element's index in it.</summary>
 	public unsafe struct RulesTypeDB
 	{
 		public RulesTypeDB* next;
@@ -113,7 +113,7 @@ namespace D20RulesEngine
 	{
 		public const int MaxCategories = 128;
 		public RulesTypeDB* type_db;	// the table holding the element
-		public uint filled_size;	// index in that table
+		public uint table_index;	// index in that table
 		public RulesElement* next;	// next element of the same name
 		public int level;	// level at which the character takes it, 0 = none
 		public StringTableStr category;
@@ -312,7 +312,7 @@ namespace D20RulesEngine
 		public byte is_silver;
 		public byte show_power_card;
 		public byte base_houserule;
-		public byte verylame;
+		public byte houserule_equipped;
 		public StringTableStr augment_of;
 	}
 
