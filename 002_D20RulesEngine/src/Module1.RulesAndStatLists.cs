@@ -429,7 +429,7 @@ internal partial class Module1
         string statComment = null;
         // Levels 1 to 30 are scanned; the first missing level ends the whole scan, so later levels
         // are never reached.
-        for (uint num1 = 1; num1 <= 30; num1++)
+        for (uint num1 = 1; num1 <= D20Character.MaxLevel; num1++)
         {
             CharLevel* charLevelPointer = ws.GetLevel(num1);
             if (charLevelPointer == null)
@@ -561,7 +561,7 @@ internal partial class Module1
         }
         if (maxLevel == 0)
         {
-            maxLevel = 30;
+            maxLevel = D20Character.MaxLevel;
         }
         return actualLevel >= minLevel && actualLevel <= maxLevel;
     }
@@ -959,7 +959,7 @@ internal partial class Module1
         StringTableStruct* stringTableStructPointer = (StringTableStruct*)malloc(sizeof(StringTableStruct));
         if (stringTableStructPointer != null)
         {
-            for (uint num = 0; num < 65536; num++)
+            for (uint num = 0; num < StringTableStruct.BucketCount; num++)
             {
                 stringTableStructPointer->roots[num] = 0;
             }

@@ -29,7 +29,7 @@ internal unsafe partial class Module1
 		if (table != null)
 		{
 			StringTableEntryStruct** chain = (StringTableEntryStruct**)table->roots;
-			for (uint i = 0u; i < 65536; i++)
+			for (uint i = 0u; i < StringTableStruct.BucketCount; i++)
 			{
 				if (chain[i] != null)
 				{
@@ -64,7 +64,7 @@ internal unsafe partial class Module1
 		if (table != null)
 		{
 			StringTableEntryStruct** chain = (StringTableEntryStruct**)table->roots;
-			for (uint i = 0u; i < 65536; i++)
+			for (uint i = 0u; i < StringTableStruct.BucketCount; i++)
 			{
 				if (chain[i] != null)
 				{
@@ -82,17 +82,17 @@ internal unsafe partial class Module1
 	internal static int CompareEntry(char* str, StringTableEntryStruct * entry, uint length)
 	{
 		char* value = (char*)(entry + 1);
-		int num = _wcsnicmp(str, value, length);
-		if (num != 0)
+		int cmp = _wcsnicmp(str, value, length);
+		if (cmp != 0)
 		{
-			return num;
+			return cmp;
 		}
-		uint num2 = wcslen(value);
-		if (length > num2)
+		uint entryLength = wcslen(value);
+		if (length > entryLength)
 		{
 			return 1;
 		}
-		if (length < num2)
+		if (length < entryLength)
 		{
 			return -1;
 		}
@@ -105,7 +105,6 @@ internal unsafe partial class Module1
 	/// </summary>
 	internal static uint HashBucket(char* str, uint length)
 	{
-		uint num;
 		uint  n = 5381u;
 		while (true)
 		{
@@ -117,11 +116,10 @@ internal unsafe partial class Module1
 			}
 			char c = *str;
 			str++;
-			int num2 = (int)towlower((ushort)c);
-			n = (n << 5) + n + (uint)num2;
+			int lower = (int)towlower((ushort)c);
+			n = (n << 5) + n + (uint)lower;
 		}
-		num = n % 65536;
-		return num;
+		return n % StringTableStruct.BucketCount;
 	}
 
 	/// <summary>
@@ -130,68 +128,65 @@ internal unsafe partial class Module1
 	/// </summary>
 	internal static StringTableEntryStruct * FindOrAddEntry(StringTableStruct * table, char* str, uint length, bool search_only)
 	{
-		StringTableEntryStruct* result2;
-		for (uint num = 0u; num < length; num++)
+		StringTableEntryStruct* result;
+		for (uint i = 0u; i < length; i++)
 		{
-			if (str[num] == 8217)
+			if (str[i] == '\u2019')
 			{
-				str[num] = '\'';
+				str[i] = '\'';
 			}
 		}
-		uint num2 = HashBucket(str, length);
+		uint bucket = HashBucket(str, length);
 		// Walks the bucket's tree by comparison sign: negative goes to the left slot, positive to
 		// the right, until a match or an empty slot.
-		StringTableEntryStruct** ptr6 = (StringTableEntryStruct**)table->roots + num2;
-		while (*ptr6 != null)
+		StringTableEntryStruct** slot = (StringTableEntryStruct**)table->roots + bucket;
+		while (*slot != null)
 		{
-			int num3 = CompareEntry(str, *ptr6, length);
-			if (num3 == 0)
+			int cmp = CompareEntry(str, *slot, length);
+			if (cmp == 0)
 			{
-				result2 = *ptr6;
-				return result2;
+				result = *slot;
+				return result;
 			}
-			StringTableEntryStruct** ptr3;
-			if (num3 < 0)
+			StringTableEntryStruct** next;
+			if (cmp < 0)
 			{
-				ptr3 = &(*ptr6)->left;
+				next = &(*slot)->left;
 			}
 			else
 			{
-				ptr3 = &(*ptr6)->right;
+				next = &(*slot)->right;
 			}
-			ptr6 = ptr3;
+			slot = next;
 		}
 		// The empty slot reached is where a new entry belongs, so inserting there keeps the tree
 		// ordered.
 		if (search_only)
 		{
-			result2 = null;
+			result = null;
 		}
 		else
 		{
-			*ptr6 = CreateEntry(table, str, length);
-			result2 = *ptr6;
+			*slot = CreateEntry(table, str, length);
+			result = *slot;
 		}
-		return result2;
+		return result;
 	}
 
 
 	internal static StringTableEntryStruct * FindOrAddEntry(StringTableStruct * table, char* str, uint length)
 	{
-		StringTableEntryStruct* result = FindOrAddEntry(table, str, length, false);
-		return result;
+		return FindOrAddEntry(table, str, length, false);
 	}
 
 	internal static StringTableEntryStruct * FindEntry(StringTableStruct * table, char* str, uint len)
 	{
-		StringTableEntryStruct* result = FindOrAddEntry(table, str, len, true);
-		return result;
+		return FindOrAddEntry(table, str, len, true);
 	}
 
 	internal static StringTableEntryStruct * FindOrAddEntry(StringTableStruct * table, char* str)
 	{
-		StringTableEntryStruct* result = FindOrAddEntry(table, str, wcslen(str));
-		return result;
+		return FindOrAddEntry(table, str, wcslen(str));
 	}
 
 	/// <summary>
@@ -199,33 +194,31 @@ internal unsafe partial class Module1
 	/// </summary>
 	internal static char* GetEntryString(StringTableStruct * table, char* str)
 	{
-		char* result2;
+		char* result;
 		StringTableEntryStruct* ptr = FindOrAddEntry(table, str);
 		if (ptr != null)
 		{
-			result2 = (char*)(ptr + 1);
+			result = (char*)(ptr + 1);
 		}
 		else
 		{
-			result2 = null;
+			result = null;
 		}
-		char* result = result2;
 		return result;
 	}
 
 	internal static char* GetEntryString(StringTableStruct * table, char* str, uint length)
 	{
-		char* result2;
+		char* result;
 		StringTableEntryStruct* ptr = FindOrAddEntry(table, str, length);
 		if (ptr != null)
 		{
-			result2 = (char*)(ptr + 1);
+			result = (char*)(ptr + 1);
 		}
 		else
 		{
-			result2 = null;
+			result = null;
 		}
-		char* result = result2;
 		return result;
 	}
 
@@ -237,17 +230,17 @@ internal unsafe partial class Module1
 	internal static bool AddRule(CharLevel * level, InternalRule * rule)
 	{
 		InternalRule* ptr;
-		InternalRule* ptr2 = null;
+		InternalRule* last = null;
 		ptr = GetCharElementRules(level->hit_die)->rules;
 		while (ptr != null)
 		{
-			ptr2 = ptr;
+			last = ptr;
 			ptr = ptr->next;
 		}
 		rule->next = null;
-		if (ptr2 != null)
+		if (last != null)
 		{
-			ptr2->next = rule;
+			last->next = rule;
 		}
 		else
 		{

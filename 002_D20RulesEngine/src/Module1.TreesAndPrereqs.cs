@@ -809,7 +809,7 @@ unsafe internal partial class Module1
         int count = p->count;
         // At most 64 elements fit, each with its flags; further elements
         // are dropped without an error.
-        if ((uint)count >= 64u)
+        if ((uint)count >= Category.MaxItems)
         {
             return;
         }
