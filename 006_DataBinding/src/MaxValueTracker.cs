@@ -95,7 +95,7 @@ namespace DataBinding
             // at 40, and negative reads leave the initial 0.0 in place.
             if (val != 0)
             {
-                tracker.MaxValue = Math.Max(Convert.ToDouble(tracker.MaxValue), val);
+                tracker.MaxValue = Math.Max(tracker.MaxValue, val);
             }
         }
     }

@@ -166,7 +166,7 @@ namespace DataBinding
 
         public static object GetSelectedView(this Selector obj)
         {
-            return (object)obj.GetValue(SelectedViewProperty);
+            return obj.GetValue(SelectedViewProperty);
         }
 
         public static void SetSelectedView(this Selector obj, object value)

@@ -19,7 +19,7 @@ namespace ApplicationUpdate.Client
             // The timestamp has one-second resolution, so two listeners created for the same
             // program within one second get the same file name. Path.GetFileNameWithoutExtension
             // drops any directory part, so only the bare name is used.
-            LogFileName = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "dordevex\\logs"), String.Format("{0}_{1}.log", Path.GetFileNameWithoutExtension(fileName), String.Format("{0}", DateTime.Now.ToString("yyyyMMdd_HHmmss"))));
+            LogFileName = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "dordevex\\logs"), String.Format("{0}_{1}.log", Path.GetFileNameWithoutExtension(fileName), DateTime.Now.ToString("yyyyMMdd_HHmmss")));
         }
     }
 }

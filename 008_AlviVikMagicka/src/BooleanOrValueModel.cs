@@ -34,14 +34,14 @@ namespace AlviVik.Magicka
 				{
 					// The old result must be worked out before the cache is updated; otherwise old
 					// and new would match and the event would be lost.
-					bool oldOrValue = CalculateBooleanValue(model1Value, model2Value);
-					bool newOrValue = CalculateBooleanValue(newValue, model2Value);
+					bool oldCombinedValue = CalculateBooleanValue(model1Value, model2Value);
+					bool newCombinedValue = CalculateBooleanValue(newValue, model2Value);
 					model1Value = newValue;
 					// Raised only when the combined result flips. For example, with OR and model2
 					// true, changes to model1 raise nothing.
-					if (ValueChanged != null && oldOrValue != newOrValue)
+					if (ValueChanged != null && oldCombinedValue != newCombinedValue)
 					{
-						ValueChanged(oldOrValue, newOrValue);
+						ValueChanged(oldCombinedValue, newCombinedValue);
 					}
 				}
 			};
@@ -50,12 +50,12 @@ namespace AlviVik.Magicka
 			{
 				if (oldValue != newValue)
 				{
-					bool oldOrValue = CalculateBooleanValue(model1Value, model2Value);
-					bool newOrValue =  CalculateBooleanValue(model1Value, newValue);
+					bool oldCombinedValue = CalculateBooleanValue(model1Value, model2Value);
+					bool newCombinedValue =  CalculateBooleanValue(model1Value, newValue);
 					model2Value = newValue;
-					if (ValueChanged != null && oldOrValue != newOrValue)
+					if (ValueChanged != null && oldCombinedValue != newCombinedValue)
 					{
-						ValueChanged(oldOrValue, newOrValue);
+						ValueChanged(oldCombinedValue, newCombinedValue);
 					}
 				}
 			};
@@ -69,7 +69,7 @@ namespace AlviVik.Magicka
 		protected override bool CalculateBooleanValue(bool model1Value, bool model2Value)
 		{
 			// Logical AND of the two cached values.
-			return model1Value ? model2Value : false;
+			return model1Value && model2Value;
 		}
 	}
 
@@ -80,7 +80,7 @@ namespace AlviVik.Magicka
 		protected override bool CalculateBooleanValue(bool model1Value, bool model2Value)
 		{
 			// Logical OR of the two cached values.
-			return model1Value ? true : model2Value;
+			return model1Value || model2Value;
 		}
 	}
 }

@@ -116,7 +116,7 @@ namespace AlviVik.Magicka
             blist.RaiseListChangedEvents = true;
             // Events are turned back on before the reset so that one reset notification replaces
             // the per-item events that were suppressed.
-            if (resetListBindings == true)
+            if (resetListBindings)
             {
                 blist.ResetBindings();
             }

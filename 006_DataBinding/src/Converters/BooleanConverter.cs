@@ -74,29 +74,29 @@ namespace DataBinding.Converters
 					// extract number
 					int number = int.Parse(castParameter);
 
-					var value1 = (int)value;
+					var intValue = (int)value;
 
 					// A missing or unrecognized prefix falls through to the default case, which
 					// tests equality.
 					switch (type)
 					{
 						case NOT:
-							result = value1 != number;
+							result = intValue != number;
 							break;
 						case ">":
-							result = value1 > number;
+							result = intValue > number;
 							break;
 						case ">=":
-							result = value1 >= number;
+							result = intValue >= number;
 							break;
 						case "<":
-							result = value1 < number;
+							result = intValue < number;
 							break;
 						case "<=":
-							result = value1 <= number;
+							result = intValue <= number;
 							break;
 						default:
-							result = value1 == number;
+							result = intValue == number;
 							break;
 					}
 				}

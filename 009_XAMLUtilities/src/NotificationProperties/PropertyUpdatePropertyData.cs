@@ -230,20 +230,20 @@ namespace XAMLUtilities.NotificationProperties
             var getPropertyStores = data.FinalGetPropertyStores;
 
             // Update Stores
-            TValueType value2 = value;
+            TValueType storedValue = value;
             for (int i = 0; i < getPropertyStores.Length; i++)
             {
                 var ps = getPropertyStores[i];
-                if (ps.GetPropertyValue(dataSource.DataSourceOwner, dataSource, ref value2))
+                if (ps.GetPropertyValue(dataSource.DataSourceOwner, dataSource, ref storedValue))
                 {
                     // A store that produced a value writes it back through the normal update path,
                     // so a changed result triggers the other stores and notification.
-                    UpdatePropertyValue(dataSource, ref value, value2);
+                    UpdatePropertyValue(dataSource, ref value, storedValue);
                 }
             }
 
             // Return Result
-            return value2;
+            return storedValue;
         }
 
     }

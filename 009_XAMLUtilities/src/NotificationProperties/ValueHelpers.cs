@@ -39,10 +39,10 @@ namespace XAMLUtilities.NotificationProperties
             PushValue(sourceProperty, sourceObject, viewProperty, viewObject);
             return new Disposable(() =>
             {
-                var p1 = sourceKey.GetValue<INotifyPropertyChanged>(2);
-                var p2 = viewKey.GetValue<INotifyPropertyChanged>(2);
-                WeakEventHelpers.RemovePropertyChangedListener(p1, sourceKey, sourceProperty.PropertyName);
-                WeakEventHelpers.RemovePropertyChangedListener(p2, viewKey, viewProperty.PropertyName);
+                var sourceTarget = sourceKey.GetValue<INotifyPropertyChanged>(2);
+                var viewTarget = viewKey.GetValue<INotifyPropertyChanged>(2);
+                WeakEventHelpers.RemovePropertyChangedListener(sourceTarget, sourceKey, sourceProperty.PropertyName);
+                WeakEventHelpers.RemovePropertyChangedListener(viewTarget, viewKey, viewProperty.PropertyName);
             });
         }
 

@@ -212,7 +212,7 @@ namespace XAMLUtilities.ViewModel
 
         public static object GetSelectedView(this Selector obj)
         {
-            return (object)obj.GetValue(SelectedViewProperty);
+            return obj.GetValue(SelectedViewProperty);
         }
 
         public static void SetSelectedView(this Selector obj, object value)

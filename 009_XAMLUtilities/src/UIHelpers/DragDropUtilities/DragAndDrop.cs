@@ -76,7 +76,7 @@ namespace XAMLUtilities.UIHelpers.DragDropUtilities
 
         public static object GetDragStyleKey(DependencyObject obj)
         {
-            return (object)obj.GetValue(DragStyleKeyProperty);
+            return obj.GetValue(DragStyleKeyProperty);
         }
 
         public static void SetDragStyleKey(DependencyObject obj, object value)
