@@ -244,9 +244,9 @@ internal partial class Module1
     {
         // The type databases form a singly linked list through their next field; the extra
         // database, extra_types, is handled separately and may be null.
-        for (RulesTypeDB* rulesTypeDBPointer = db->types; rulesTypeDBPointer != null; rulesTypeDBPointer = rulesTypeDBPointer->next)
+        for (RulesTypeDB* tdb = db->types; tdb != null; tdb = tdb->next)
         {
-            ClearTypeDbEntries(rulesTypeDBPointer);
+            ClearTypeDbEntries(tdb);
         }
         if (db->extra_types != null)
         {
@@ -256,9 +256,9 @@ internal partial class Module1
 
     internal static unsafe void ReleaseRulesDbTypes(RulesDB* db)
     {
-        for (RulesTypeDB* rulesTypeDBPointer = db->types; rulesTypeDBPointer != null; rulesTypeDBPointer = rulesTypeDBPointer->next)
+        for (RulesTypeDB* tdb = db->types; tdb != null; tdb = tdb->next)
         {
-            FreeTypeDbElements(rulesTypeDBPointer);
+            FreeTypeDbElements(tdb);
         }
         if (db->extra_types != null)
         {
@@ -270,14 +270,13 @@ internal partial class Module1
     {
         // The rule block is zero-filled, then its type is set to 8 (STATIC_INT).
         // Returns null if allocation fails.
-        InternalRule* internalRulePointer = (InternalRule*)malloc(sizeof(InternalRule));
-        if (internalRulePointer != null)
+        InternalRule* rule = (InternalRule*)malloc(sizeof(InternalRule));
+        if (rule != null)
         {
-            memset((void*)internalRulePointer, 0, sizeof(InternalRule));
-            internalRulePointer->rule_type = RulestextOption.STATIC_INT;
+            memset((void*)rule, 0, sizeof(InternalRule));
+            rule->rule_type = RulestextOption.STATIC_INT;
         }
-        InternalRule* internalRulePointer1 = internalRulePointer;
-        return internalRulePointer1;
+        return rule;
     }
 
     internal static unsafe D20Type* FindD20TypeByName(D20Workspace ws, char* type)
@@ -310,9 +309,9 @@ internal partial class Module1
     {
         // Prepends the element to the chain kept in its name's table entry: its next link takes
         // the old head, then the entry points to it.
-        StringTableEntryStruct* stringTableEntryStructPointer = GetStringTableEntry(&elem->name);
-        elem->next = stringTableEntryStructPointer->elements;
-        stringTableEntryStructPointer->elements = elem;
+        StringTableEntryStruct* entry = GetStringTableEntry(&elem->name);
+        elem->next = entry->elements;
+        entry->elements = elem;
     }
 
     internal static unsafe bool ValidateStringTable(StringTableStruct* table, RulesDB* db)
@@ -323,8 +322,7 @@ internal partial class Module1
 
     internal static unsafe long GetUnixTime(long* _Time)
     {
-        long num = _time64(_Time);
-        return num;
+        return _time64(_Time);
     }
 
     internal static unsafe CharElement* FindCharElementByName(D20Character* character, StringTableStruct* table, StringTableStr* table_name, D20Type* type)
@@ -334,17 +332,17 @@ internal partial class Module1
         {
             return null;
         }
-        for (CharElement* charElementPointer = character->elements; charElementPointer != null; charElementPointer = charElementPointer->next)
+        for (CharElement* chelem = character->elements; chelem != null; chelem = chelem->next)
         {
             // A character element matches when its rules element's name or MR_ID equals
             // table_name, and, when type is given, its type equals it. The first match in list
             // order wins.
-            if (GetCharElementRules(charElementPointer) != null
-                && (StringTableRefEquals(&GetCharElementRules(charElementPointer)->name, table_name)
-                    || StringTableRefEquals(&GetCharElementRules(charElementPointer)->MR_ID, table_name))
-                && (type == null || GetCharElementRules(charElementPointer)->type == type))
+            if (GetCharElementRules(chelem) != null
+                && (StringTableRefEquals(&GetCharElementRules(chelem)->name, table_name)
+                    || StringTableRefEquals(&GetCharElementRules(chelem)->MR_ID, table_name))
+                && (type == null || GetCharElementRules(chelem)->type == type))
             {
-                return charElementPointer;
+                return chelem;
             }
         }
         return null;
@@ -354,13 +352,13 @@ internal partial class Module1
     {
         if (character != null)
         {
-            for (RulesElementMod* rulesElementModPointer = character->mods; rulesElementModPointer != null; rulesElementModPointer = rulesElementModPointer->next)
+            for (RulesElementMod* mod = character->mods; mod != null; mod = mod->next)
             {
                 // Overrides are keyed by both the element and the field name; the first match in
                 // the list is returned.
-                if (rulesElementModPointer->element == elem && StringTableRefEquals(&rulesElementModPointer->field, field))
+                if (mod->element == elem && StringTableRefEquals(&mod->field, field))
                 {
-                    return rulesElementModPointer;
+                    return mod;
                 }
             }
         }
@@ -381,25 +379,25 @@ internal partial class Module1
         {
             return 1;
         }
-        char* charPointer = start;
-        while (*charPointer != 0 && iswalpha((ushort)(*charPointer)) != 0)
+        char* end = start;
+        while (*end != 0 && iswalpha((ushort)(*end)) != 0)
         {
-            charPointer = charPointer + 1;
+            end = end + 1;
         }
-        return (uint)(charPointer - start);
+        return (uint)(end - start);
     }
 
     internal static unsafe int FindAbilityIndex(AbilityBlock* abilities, char* start, uint len)
     {
         uint count = (uint)abilities->count;
-        for (uint num = 0; num < count; num++)
+        for (uint i = 0; i < count; i++)
         {
-            char* abilityName = (char*)abilities->name[num];
+            char* abilityName = (char*)abilities->name[i];
             // The name must match in length as well as case-insensitively, so "Str" will not match
             // "Strength".
             if (wcslen(abilityName) == len && _wcsnicmp(abilityName, start, len) == 0)
             {
-                return (int)num;
+                return (int)i;
             }
         }
         return -1;
@@ -429,23 +427,23 @@ internal partial class Module1
         string statComment = null;
         // Levels 1 to 30 are scanned; the first missing level ends the whole scan, so later levels
         // are never reached.
-        for (uint num1 = 1; num1 <= D20Character.MaxLevel; num1++)
+        for (uint levelNum = 1; levelNum <= D20Character.MaxLevel; levelNum++)
         {
-            CharLevel* charLevelPointer = ws.GetLevel(num1);
-            if (charLevelPointer == null)
+            CharLevel* level = ws.GetLevel(levelNum);
+            if (level == null)
             {
                 return;
             }
-            for (uint num = 0; num < ws.UserEditCount(charLevelPointer); num++)
+            for (uint i = 0; i < ws.UserEditCount(level); i++)
             {
-                userEditComment = ws.GetUserEditComment(charLevelPointer, num);
+                userEditComment = ws.GetUserEditComment(level, i);
                 if (string.IsNullOrEmpty(userEditComment))
                 {
                     userEditComment = "<unlabeled>";
                 }
                 // Edits that are not stat edits keep the plain "UserEdit" text.
                 str = "UserEdit";
-                if (ws.GetStatUserEdit(charLevelPointer, num, ref statValue, ref statComment))
+                if (ws.GetStatUserEdit(level, i, ref statValue, ref statComment))
                 {
                     str = "";
                     // A value without a leading sign is shown with "+", so "2" becomes "+2
@@ -464,15 +462,15 @@ internal partial class Module1
     internal static unsafe void CollectHouseRuleNotes(D20Workspace ws)
     {
         RulesElement* rulesElementPointer;
-        CharElement* charElementPointer = null;
+        CharElement* chelem = null;
         while (true)
         {
-            charElementPointer = ws.IterateCharElements(charElementPointer, null);
-            if (charElementPointer == null)
+            chelem = ws.IterateCharElements(chelem, null);
+            if (chelem == null)
             {
                 break;
             }
-            rulesElementPointer = ws.CharToRulesElement(charElementPointer);
+            rulesElementPointer = ws.CharToRulesElement(chelem);
             if (rulesElementPointer == null)
             {
                 continue;
@@ -489,27 +487,27 @@ internal partial class Module1
 
     internal static unsafe void CollectItemNotes(D20Workspace ws)
     {
-        CharLoot* charLootPointer;
+        CharLoot* loot;
         string str = null;
-        charLootPointer = null;
+        loot = null;
         while (true)
         {
-            charLootPointer = ws.IterateCharLoot(charLootPointer);
-            if (charLootPointer == null)
+            loot = ws.IterateCharLoot(loot);
+            if (loot == null)
             {
                 break;
             }
             // Loot with a zero count, or with no note, adds no entry.
-            if (ws.CharLootCount(charLootPointer) < 1)
+            if (ws.CharLootCount(loot) < 1)
             {
                 continue;
             }
-            str = ws.CharLootNote(charLootPointer);
+            str = ws.CharLootNote(loot);
             if (string.IsNullOrEmpty(str))
             {
                 continue;
             }
-            ws.characterNotes.Add(new CharacterNote("Item Notes", ws.CharLootName(charLootPointer), str));
+            ws.characterNotes.Add(new CharacterNote("Item Notes", ws.CharLootName(loot), str));
         }
     }
 
@@ -569,21 +567,21 @@ internal partial class Module1
     internal static unsafe bool ParseTypeWithCategory(D20Workspace ws, char* str, uint len, D20Type** type, char** category)
     {
         *category = null;
-        char* charPointer = FindCharInString(str, ':');
-        if (charPointer != null)
+        char* colon = FindCharInString(str, ':');
+        if (colon != null)
         {
-            uint num = (uint)(charPointer - str);
+            uint typeLength = (uint)(colon - str);
             // Text after a colon is split off as a category only when the colon lies within len;
             // for "Feat:Divine" with len 11, the type is "Feat" (len 4) and the category "Divine".
             // An unknown category fails the whole parse.
-            if (num < len)
+            if (typeLength < len)
             {
-                *category = GetEntryString(ws.table, charPointer + 1, len - num - 1);
+                *category = GetEntryString(ws.table, colon + 1, len - typeLength - 1);
                 if (*category == null)
                 {
                     return false;
                 }
-                len = num;
+                len = typeLength;
             }
         }
         *type = LookupTypeByName(ws, str, len);
@@ -592,29 +590,29 @@ internal partial class Module1
 
     internal static unsafe bool SetCharacterElementOverride(D20Workspace ws, RulesElement* elem, StringTableStr* field, StringTableStr* newval)
     {
-        RulesElementMod* rulesElementModPointer;
-        for (rulesElementModPointer = ws.character->mods; rulesElementModPointer != null; rulesElementModPointer = rulesElementModPointer->next)
+        RulesElementMod* mod;
+        for (mod = ws.character->mods; mod != null; mod = mod->next)
         {
-            if (rulesElementModPointer->element == elem && StringTableRefEquals(&rulesElementModPointer->field, field))
+            if (mod->element == elem && StringTableRefEquals(&mod->field, field))
             {
                 // An existing override for the same element and field is updated in place rather
                 // than duplicated.
-                CopyStringTableRef(&rulesElementModPointer->value, newval);
+                CopyStringTableRef(&mod->value, newval);
                 return true;
             }
         }
         // A new record is pushed at the head of the character's override list; a failed
         // allocation returns false with nothing changed.
-        rulesElementModPointer = (RulesElementMod*)malloc(sizeof(RulesElementMod));
-        if (rulesElementModPointer == null)
+        mod = (RulesElementMod*)malloc(sizeof(RulesElementMod));
+        if (mod == null)
         {
             return false;
         }
-        rulesElementModPointer->element = elem;
-        CopyStringTableRef(&rulesElementModPointer->field, field);
-        CopyStringTableRef(&rulesElementModPointer->value, newval);
-        rulesElementModPointer->next = ws.character->mods;
-        ws.character->mods = rulesElementModPointer;
+        mod->element = elem;
+        CopyStringTableRef(&mod->field, field);
+        CopyStringTableRef(&mod->value, newval);
+        mod->next = ws.character->mods;
+        ws.character->mods = mod;
         return true;
     }
 
