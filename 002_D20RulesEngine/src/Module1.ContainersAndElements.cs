@@ -109,8 +109,7 @@ internal partial class Module1
         {
             _invalid_parameter_noinfo();
         }
-        std.df.dg* result = self;
-        return result;
+        return self;
     }
 
     /// <summary>
@@ -578,8 +577,7 @@ internal partial class Module1
         {
             delete((void*)choice);
         }
-        void* result = (void*)choice;
-        return result;
+        return (void*)choice;
     }
 
     /// <summary>
@@ -645,8 +643,7 @@ internal partial class Module1
         {
             delete((void*)stat);
         }
-        void* result = (void*)stat;
-        return result;
+        return (void*)stat;
     }
 
     internal unsafe static void* DestroyHhObject(std.MapBase* self, uint flags)
@@ -656,8 +653,7 @@ internal partial class Module1
         {
             delete((void*)self);
         }
-        void* result = (void*)self;
-        return result;
+        return (void*)self;
     }
 
     internal unsafe static void* DestroyHeObject(std.ListBase* self, uint flags)
@@ -667,8 +663,7 @@ internal partial class Module1
         {
             delete((void*)self);
         }
-        void* result = (void*)self;
-        return result;
+        return (void*)self;
     }
 
     internal unsafe static void* DestroyHbObject(std.SetBase* self, uint flags)
@@ -678,8 +673,7 @@ internal partial class Module1
         {
             delete((void*)self);
         }
-        void* result = (void*)self;
-        return result;
+        return (void*)self;
     }
 
     /// <summary>
@@ -779,8 +773,7 @@ internal partial class Module1
             MarkElementTreeCorrect(ws, level->hit_die);
             level = level->next;
         }
-        bool result = true;
-        return result;
+        return true;
     }
 
     /// <summary>

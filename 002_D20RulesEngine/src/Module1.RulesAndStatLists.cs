@@ -164,8 +164,7 @@ internal partial class Module1
 
     internal static unsafe bool HasElementName(D20Workspace ws, RulesElement* elem)
     {
-        bool flag = CharacterHasElementNamed(ws, elem, GetStringTableText(&elem->name));
-        return flag;
+        return CharacterHasElementNamed(ws, elem, GetStringTableText(&elem->name));
     }
 
     internal static unsafe void ShiftChoicesByOffset(D20Workspace ws, RulesTypeDB* db, int start, int end, int offset)
@@ -316,8 +315,7 @@ internal partial class Module1
 
     internal static unsafe bool ValidateStringTable(StringTableStruct* table, RulesDB* db)
     {
-        bool flag = true;
-        return flag;
+        return true;
     }
 
     internal static unsafe long GetUnixTime(long* _Time)
@@ -514,8 +512,7 @@ internal partial class Module1
     internal static bool ContainsChannelDivinity(string text)
     {
         // Lower-cases the text, so the match ignores case; a null text throws.
-        bool flag = text.ToLower().Contains("channel divinity");
-        return flag;
+        return text.ToLower().Contains("channel divinity");
     }
 
     internal static unsafe bool IsClassFeatureChoice(D20Workspace ws, RulesElement* elem)
@@ -740,8 +737,7 @@ internal partial class Module1
             }
             num = num * add->addend;
         }
-        int num1 = num;
-        return num1;
+        return num;
     }
 
     internal static unsafe bool IsEmptyListState(std.ListState* p)
@@ -908,8 +904,7 @@ internal partial class Module1
 
     internal static unsafe uint GetListMaxSize(std.BonusList* p)
     {
-        uint num = GetMaxCapacity((std.AllocatorBase*)((sbyte*)p + 16));
-        return num;
+        return GetMaxCapacity((std.AllocatorBase*)((sbyte*)p + 16));
     }
 
     internal static unsafe void AssignStatMaxPointer(std.AllocatorBase* p, StatMax** _Ptr, StatMax** _Val)

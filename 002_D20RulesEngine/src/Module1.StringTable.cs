@@ -280,8 +280,7 @@ internal unsafe partial class Module1
 		{
 			delete(p);
 		}
-		void* result = p;
-		return result;
+		return p;
 	}
 
 
@@ -296,8 +295,7 @@ internal unsafe partial class Module1
 			char c = ReadChar(p);
 			if (iswspace(c) == 0)
 			{
-				char result = c;
-				return result;
+				return c;
 			}
 		}
 	}
@@ -354,8 +352,7 @@ internal unsafe partial class Module1
 		{
 			result2 = ReadTag(p);
 		}
-		D20XML.Tag* result = result2;
-		return result;
+		return result2;
 	}
 
 	/// <summary>

@@ -317,8 +317,7 @@ internal partial class Module1
 
 	internal unsafe static sbyte* GetLogicErrorWhat(std.logic_error* p)
 	{
-		sbyte* ptr = emk((std.ErrorMessage*)((nint)p + 12));
-		return ptr;
+		return emk((std.ErrorMessage*)((nint)p + 12));
 	}
 
 	internal unsafe static sbyte* GetRuntimeErrorWhat(std.runtime_error* p)
@@ -661,21 +660,18 @@ internal partial class Module1
 
 	internal unsafe static char* GetStringTableText(StringTableStr* p)
 	{
-		char* result = p->text;
-		return result;
+		return p->text;
 	}
 
 	internal unsafe static string GetStringTableValue(StringTableStr* p)
 	{
-		string result = new string(p->text);
-		return result;
+		return new string(p->text);
 	}
 
 	internal unsafe static StringTableStr* CopyStringTableRef(StringTableStr* p, StringTableStr* source)
 	{
 		p->text = source->text;
-		StringTableStr* result = p;
-		return result;
+		return p;
 	}
 
 	internal unsafe static StringTableStr* AssignStringTableRef(StringTableStr* p, StringTableStr* source)
@@ -723,8 +719,7 @@ internal partial class Module1
 
 	internal unsafe static RulesElement* GetCharElementRules(CharElement* p)
 	{
-		RulesElement* result = p->rules;
-		return result;
+		return p->rules;
 	}
 
 	internal unsafe static void SetCharElementRules(CharElement* p, RulesElement* new_elem)
@@ -982,14 +977,12 @@ internal partial class Module1
 		{
 			ptr = GetFirstListItem(ws, ptr);
 		}
-		char* result = ptr;
-		return result;
+		return ptr;
 	}
 
 	internal unsafe static char* GetDefaultLootText(D20Workspace ws)
 	{
-		char* result = GetLootText(ws, 2);
-		return result;
+		return GetLootText(ws, 2);
 	}
 
 	internal unsafe static RulesElementArray* InitRulesElementArray(RulesElementArray* p)
@@ -1125,14 +1118,12 @@ internal partial class Module1
 		{
 			delete((void*)p);
 		}
-		void* result = (void*)p;
-		return result;
+		return (void*)p;
 	}
 
 	internal unsafe static void* PlacementNew(uint size, void* _Where)
 	{
-		void* result = _Where;
-		return result;
+		return _Where;
 	}
 
 	internal unsafe static void delete(void* p, void* place)
@@ -1147,8 +1138,7 @@ internal partial class Module1
 
 	internal unsafe static std._Container_base_aux* GetAuxContainer(std._Aux_cont* p)
 	{
-		std._Container_base_aux* result = *(std._Container_base_aux**)p;
-		return result;
+		return *(std._Container_base_aux**)p;
 	}
 
 	internal unsafe static std._Container_base_aux* GetContainerBase(std._Container_base_aux* p)
@@ -1221,7 +1211,6 @@ internal partial class Module1
 	{
 		// The entry header sits right before the string text, so this is valid only for
 		// pointers returned by the string table.
-		D20RulesEngine.StringTableEntryStruct* result = (D20RulesEngine.StringTableEntryStruct*)p->text - 1;
-		return result;
+		return (D20RulesEngine.StringTableEntryStruct*)p->text - 1;
 	}
 }

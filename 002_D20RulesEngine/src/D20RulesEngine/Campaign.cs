@@ -112,8 +112,7 @@ namespace D20RulesEngine
 			{
 				result2 = houserule_elems[index];
 			}
-			RulesElement* result = result2;
-			return result;
+			return result2;
 		}
 
 		/// <summary>
@@ -170,8 +169,7 @@ namespace D20RulesEngine
 		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool ToXML(_iobuf * fp, D20Character * character, StringTableStruct * table)
 		{
-			bool result = ToXML(fp, character, table, 0);
-			return result;
+			return ToXML(fp, character, table, 0);
 		}
 
 		/// <summary>

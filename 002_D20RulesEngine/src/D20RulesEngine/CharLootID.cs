@@ -152,8 +152,7 @@ namespace D20RulesEngine
 			StringReader input = null;
 			input = new StringReader(xml);
 			xmlReader = new XmlTextReader(input) { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
-			CharLootID result = FromXML(xmlReader);
-			return result;
+			return FromXML(xmlReader);
 		}
 
 		/// <summary>

@@ -52,8 +52,7 @@ namespace D20RulesEngine
 			{
 				result2 = wrapped->lose;
 			}
-			CharElement* result = result2;
-			return result;
+			return result2;
 		}
 
 		public void ChooseToLose(RulesElement * elem)
@@ -104,84 +103,72 @@ namespace D20RulesEngine
 
 		public RulesElement * ChooseCustom(D20Workspace ws, string name, string url)
 		{
-			RulesElement* result = Module1.CreateCustomChoice(wrapped, ws, name, url);
-			return result;
+			return Module1.CreateCustomChoice(wrapped, ws, name, url);
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		public bool AutoComplete(D20Workspace ws)
 		{
-			bool result = Module1.ValidateChoice(wrapped, ws);
-			return result;
+			return Module1.ValidateChoice(wrapped, ws);
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		public bool PerPageAutoComplete(D20Workspace ws)
 		{
-			bool result = Module1.ValidateChoiceStrict(wrapped, ws);
-			return result;
+			return Module1.ValidateChoiceStrict(wrapped, ws);
 		}
 
 		public RulesElement * ChosenElement()
 		{
-			RulesElement* result = Module1.GetChosenElement(wrapped);
-			return result;
+			return Module1.GetChosenElement(wrapped);
 		}
 
 		public CharLevel * Level()
 		{
-			CharLevel* result = Module1.GetChoiceLevel(wrapped);
-			return result;
+			return Module1.GetChoiceLevel(wrapped);
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		public bool Selected(uint index)
 		{
-			bool result = Module1.IsChoiceSelected(wrapped, index);
-			return result;
+			return Module1.IsChoiceSelected(wrapped, index);
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		public bool Legal(uint index)
 		{
-			bool result = Module1.IsChoiceLegal(wrapped, index);
-			return result;
+			return Module1.IsChoiceLegal(wrapped, index);
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		public bool IsLegalChoice()
 		{
-			bool result = Module1.IsLegalChoice(wrapped);
-			return result;
+			return Module1.IsLegalChoice(wrapped);
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		public bool IsChoiceMade(D20Workspace ws)
 		{
 			// Checks against the workspace's current character.
-			bool result = Module1.IsChoiceMade(wrapped, ws.character);
-			return result;
+			return Module1.IsChoiceMade(wrapped, ws.character);
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		public bool IsChoiceMade(D20Character * character)
 		{
-			bool result = Module1.IsChoiceMade(wrapped, character);
-			return result;
+			return Module1.IsChoiceMade(wrapped, character);
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		public bool IsUserEdit()
 		{
-			bool result = Module1.IsUserEditChoice(wrapped);
-			return result;
+			return Module1.IsUserEditChoice(wrapped);
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		public bool Remove(D20Workspace ws)
 		{
-			bool result = Module1.RemoveChoice(wrapped, ws);
-			return result;
+			return Module1.RemoveChoice(wrapped, ws);
 		}
 
 		/// <summary>
@@ -189,14 +176,12 @@ namespace D20RulesEngine
 		/// </summary>
 		public string Category()
 		{
-			string result = new string(Module1.GetStringTableText(&wrapped->category));
-			return result;
+			return new string(Module1.GetStringTableText(&wrapped->category));
 		}
 
 		public CharElement * chelem()
 		{
-			CharElement* result = wrapped->chelem;
-			return result;
+			return wrapped->chelem;
 		}
 	}
 }
