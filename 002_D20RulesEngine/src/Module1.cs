@@ -868,7 +868,7 @@ internal partial class Module1
 	/// unreadable money, a failed cost lookup, or too little money; nothing is added in
 	/// those cases.
 	/// </summary>
-	internal unsafe static void AddOrPayForLoot(D20Workspace ws, [MarshalAs(UnmanagedType.U1)] bool pay, RulesElement* base_elem, RulesElement* enchant_elem, int num)
+	internal unsafe static void AddOrPayForLoot(D20Workspace ws, [MarshalAs(UnmanagedType.U1)] bool pay, RulesElement* base_elem, RulesElement* enchant_elem, int count)
 	{
 		if (base_elem == null)
 		{
@@ -895,9 +895,9 @@ internal partial class Module1
 			{
 				return;
 			}
-			// The cost is scaled by num before subtracting, so buying 3 items at 5 each needs 15
+			// The cost is scaled by count before subtracting, so buying 3 items at 5 each needs 15
 			// in carried money.
-			cost.Multiply(num);
+			cost.Multiply(count);
 			money.Subtract(cost);
 			D20Currency zero = new D20Currency();
 			// Money is written back only when the result stays at or above zero, so a failed
@@ -908,13 +908,13 @@ internal partial class Module1
 			}
 			ws.SetPerLevelString("Carried Money", null, money.ToString());
 		}
-		ws.AddEquippedLoot(base_elem, enchant_elem, num);
+		ws.AddEquippedLoot(base_elem, enchant_elem, count);
 		// Update runs before the second FindLoot so the newly added entry can be found.
 		ws.Update();
 		loot = ws.FindLoot(base_elem, enchant_elem);
 		// When several items were requested but the entry shows an equip_count of 1, one
 		// more unenchanted copy is added.
-		if (num > 1 && loot != null && loot->equip_count == 1)
+		if (count > 1 && loot != null && loot->equip_count == 1)
 		{
 			ws.AddLoot(base_elem, null, 0, 1);
 			ws.Update();
