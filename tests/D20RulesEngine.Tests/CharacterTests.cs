@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using D20RulesEngine;
 using Xunit;
 
@@ -130,6 +131,25 @@ public unsafe class CharacterTests
         Assert.Equal("5 gp", ws.GetPerLevelString("stored money"));
         Assert.Equal("7 gp", ws.GetPerLevelString("Stored Money", ws.GetLevel(1)));
         Assert.Equal("", ws.GetTextString("Stored Money"));
+    }
+
+    // Old image and plain-text notes, once edited or deleted, are written under their own key.
+    [Fact]
+    public void OldJournalNotesAreEditedAndDeletedInPlace()
+    {
+        D20Workspace ws = Blank();
+        ws.SetTextString("NOTE_Map", "IMAGE:map.png");
+        ws.SetTextString("NOTE_Day one", "We met.");
+        JournalEntry.Update(ws);
+        ws.journalEntries.OfType<ImageEntry>().Single().Title = "Old map";
+        ws.journalEntries.OfType<AdventureLogEntry>().Single().Notes = "We met again.";
+        JournalEntry.Update(ws);
+        Assert.Equal(new[] { "Old map", "Day one" }, ws.journalEntries.Select(e => e.Title));
+        Assert.StartsWith("ENTRY:", ws.GetTextString("NOTE_Map"));
+
+        ws.journalEntries[0].DeleteEntry();
+        JournalEntry.Update(ws);
+        Assert.Equal("We met again.", ((AdventureLogEntry)ws.journalEntries.Single()).Notes);
     }
 
     // A user edit adds to a stat and makes the sheet a house-ruled one; deleting it takes both back.

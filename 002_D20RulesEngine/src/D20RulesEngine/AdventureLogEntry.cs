@@ -124,6 +124,8 @@ namespace D20RulesEngine
         public AdventureLogEntry(D20Workspace ws, string id, string plainText)
             : base(ws, id)
         {
+            // The entry keeps the record it was read from, so edits and deletes reach that record.
+            entryId = "NOTE_" + id;
             _notes = plainText;
             _region = "";
             _treasure = "";

@@ -25,6 +25,8 @@ namespace D20RulesEngine
         public ImageEntry(D20Workspace ws, string id, string imageUri)
             : base(ws, id)
         {
+            // The entry keeps the record it was read from, so edits and deletes reach that record.
+            entryId = "NOTE_" + id;
             _uri = imageUri;
         }
 
