@@ -77,9 +77,10 @@ public class ModelTests
     [Fact]
     public void ObservableListFiltersInsertedItems()
     {
-        var list = new ObservableList<string> { ItemFilter = s => s.ToUpper() };
+        var list = new ObservableList<string> { ItemFilter = s => s == "skip" ? null : s.ToUpper() };
         list.Add("x");
-        Assert.Equal("X", list[0]);
+        list.Add("skip");
+        Assert.Equal(new[] { "X" }, list);
     }
 
     [Fact]

@@ -75,12 +75,14 @@ namespace XAMLUtilities.NotificationProperties
         }
 
         /// <summary>
-        /// Only inserts are filtered. Items replaced through the indexer, and items present before
-        /// ItemFilter was set, are not.
+        /// Only inserts are filtered, and an item the filter turns to null is left out. Items
+        /// replaced through the indexer, and items present before ItemFilter was set, are not.
         /// </summary>
         protected override void InsertItem(int index, TElementType item)
         {
-            base.InsertItem(index, FilterItem(item));
+            var filtered = FilterItem(item);
+            if (filtered != null)
+                base.InsertItem(index, filtered);
         }
 
         #region ICollectionViewFactory Members
