@@ -103,6 +103,8 @@ public class HelperTests
         var clone = (Hero)hero.ForceClone("ID");
         Assert.NotSame(hero, clone);
         Assert.Equal(new object[] { "Ann", null, 2, 4 }, new object[] { clone.Name, clone.ID, clone.Level, clone.Total });
+
+        Assert.IsType<object>(new ArrayList().CreateNewObject(null));
     }
 
     [Fact]

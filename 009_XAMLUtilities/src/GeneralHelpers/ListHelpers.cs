@@ -392,9 +392,10 @@ namespace XAMLUtilities.GeneralHelpers
         }
 
         /// <summary>
-        /// An IList owner yields an instance of the prototype's type or else its element type. An
-        /// IWrapperViewModel owner's CreateNewModel result takes precedence. A wrapper result gets
-        /// its Model through recursion. Any other owner yields null.
+        /// An IList owner yields an instance of the prototype's type or else its element type, which
+        /// is object for a non-generic list. An IWrapperViewModel owner's CreateNewModel result
+        /// takes precedence. A wrapper result gets its Model through recursion. Any other owner
+        /// yields null.
         /// </summary>
         public static object CreateNewObject(this object owner, object prototypeObject)
         {
@@ -402,7 +403,7 @@ namespace XAMLUtilities.GeneralHelpers
             var l = owner as IList;
             if (l != null)
             {
-                var t = prototypeObject == null ? GetElementType(l) : prototypeObject.GetType();
+                var t = prototypeObject == null ? GetElementType(l) ?? typeof(object) : prototypeObject.GetType();
 
                 // string has no parameterless constructor, so Activator.CreateInstance would throw
                 // for it.
