@@ -9,8 +9,25 @@ namespace XAMLUtilities.Win32 {
         public System.Int32 length;
         public System.Int32 flags;
         public System.Int32 showCmd;
-        public System.Windows.Point minPosition;
-        public System.Windows.Point maxPosition;
-        public System.Windows.Rect normalPosition;
+        public POINT minPosition;
+        public POINT maxPosition;
+        public RECT normalPosition;
+    }
+
+    /// <summary>
+    /// The native POINT and RECT hold 32-bit integers, which WINDOWPLACEMENT embeds by value.
+    /// </summary>
+    [StructLayout(layoutKind: LayoutKind.Sequential)]
+    public struct POINT {
+        public System.Int32 X;
+        public System.Int32 Y;
+    }
+
+    [StructLayout(layoutKind: LayoutKind.Sequential)]
+    public struct RECT {
+        public System.Int32 Left;
+        public System.Int32 Top;
+        public System.Int32 Right;
+        public System.Int32 Bottom;
     }
 }
