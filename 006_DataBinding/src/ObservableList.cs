@@ -127,45 +127,61 @@ namespace DataBinding
 
         private void HandleModelChanged(IWrapperViewModel obj)
         {
-            var index = IndexOf(obj);
-            // Writes a wrapper's new model back to the same position in RealList. Equal values are
-            // skipped, which ends the round trip when SynchronizeList sets Model from a Replace.
+            var index = ((System.Collections.IList)SourceCollection).IndexOf(obj);
+            // Writes a wrapper's new model back to the same position in RealList, which the source
+            // list of view models keeps while the view itself may be sorted or filtered. Equal
+            // values are skipped, which ends the round trip when SynchronizeList sets Model from a
+            // Replace.
             if (object.Equals(RealList[index], obj.Model) == false)
                 ((System.Collections.IList)RealList)[index] = obj.Model;
         }
 
         private void SynchronizeList(NotifyCollectionChangedEventArgs args)
         {
-			// New items are placed consecutively from NewStartingIndex.
+			// New items are placed consecutively from NewStartingIndex. Changes go to the source
+			// list, which keeps RealList's order, and the view follows it through its own events.
 			int index = args.NewStartingIndex;
             IWrapperViewModel replace;
+            var viewModels = (ObservableList<object>)SourceCollection;
 
 			switch (args.Action)
 			{
 				case NotifyCollectionChangedAction.Add:
 					foreach (var item in args.NewItems)
 					{
-						InternalList.Insert(index++, GetViewModel(item));
+						viewModels.Insert(index++, GetViewModel(item));
 					}
 					break;
 
 				case NotifyCollectionChangedAction.Replace:
 					foreach (var item in args.NewItems)
 					{
-						replace = InternalList[index] as IWrapperViewModel;
+						replace = viewModels[index] as IWrapperViewModel;
 						// A wrapper that accepts the new model is reused with its state and
 						// listeners; otherwise a new view model replaces it.
 						if (replace != null && replace.CanWrapModel(item))
 							replace.Model = item;
 						else
-							InternalList[index] = GetViewModel(item);
+							viewModels[index] = GetViewModel(item);
 					}
 					break;
 
 				case NotifyCollectionChangedAction.Remove:
 					foreach (var item in args.OldItems)
 					{
-						InternalList.RemoveAt(args.OldStartingIndex);
+						viewModels.RemoveAt(args.OldStartingIndex);
+					}
+					break;
+
+				case NotifyCollectionChangedAction.Move:
+					viewModels.Move(args.OldStartingIndex, args.NewStartingIndex);
+					break;
+
+				case NotifyCollectionChangedAction.Reset:
+					viewModels.Clear();
+					foreach (var item in RealList)
+					{
+						viewModels.Add(GetViewModel(item));
 					}
 					break;
 			}
