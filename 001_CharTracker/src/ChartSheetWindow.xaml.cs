@@ -646,6 +646,7 @@ namespace CharTracker
             }
 
             int pageCount = 0;
+            List<PageLayout> printedLayouts = new List<PageLayout>();
             foreach (PageLayout pageLayout in _currentDisplay.PageLayouts)
             {
               pageCount++;
@@ -697,9 +698,15 @@ namespace CharTracker
 
               ((IAddChild)pageHost).AddChild(fixedPage);
               fdoc.Pages.Add(pageHost);
+              printedLayouts.Add(pageLayout);
+            }
 
-              // Put the on-screen margin and rotation back straight after the page is captured, so
-              // the displayed sheet is left as it was.
+            dialog.PrintDocument(fdoc.DocumentPaginator, "D&D 4E Character Sheet");
+
+            // Put the on-screen margin and rotation back once the pages are printed, so the
+            // displayed sheet is left as it was.
+            foreach (PageLayout pageLayout in printedLayouts)
+            {
               pageLayout.PrintWrapperGrid.Margin = pageCharacterThickness;
               if (CharacterSheet.LayoutStyle.Landscape == pageLayout.LayoutStyle)
               {
@@ -708,8 +715,6 @@ namespace CharTracker
 
               pageLayout.PrintWrapperGrid.SnapsToDevicePixels = true;
             }
-
-            dialog.PrintDocument(fdoc.DocumentPaginator, "D&D 4E Character Sheet");
 
             if (oldZoomLevel != 100)
             {
