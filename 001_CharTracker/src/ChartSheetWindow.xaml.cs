@@ -290,9 +290,9 @@ namespace CharTracker
                 }
                 else
                 {
-                    // Falls back to the display viewed before this one. ChangeView ignores null
-                    // and the display that is already current.
-                    ChangeView(this._lastViewedDisplay);
+                    // Falls back to the display viewed before this one while it is still loaded,
+                    // or else to the first loaded sheet.
+                    ChangeView(GetSheetInfoByDisplay(_lastViewedDisplay) != null ? _lastViewedDisplay : _loadedCharacterSheets[0].m_display);
                 }
             }
             else
