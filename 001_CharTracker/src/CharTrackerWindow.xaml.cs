@@ -158,8 +158,8 @@ namespace CharTracker
                 mnu.Click += (object sender, RoutedEventArgs e) => { this.ChangeView(csd); };
                 this.MenuHeaderWindow.Items.Add(mnu);
                 if (fromBuilder) {
-                    // The position in the Window menu is captured once here. UpdateCharSheet
-                    // relies on this index to find the builder sheet's menu item.
+                    // Records that a builder sheet has a Window menu entry, which UpdateCharSheet
+                    // renames later through the sheet's own m_menu.
                     _windowMenuBuilderIndex = MenuHeaderWindow.Items.Count - 1;
                 }
 
@@ -295,7 +295,7 @@ namespace CharTracker
                         csi.m_display.Update();
                     }
                     if (_windowMenuBuilderIndex > -1) {
-                        MenuItem temp = MenuHeaderWindow.Items[_windowMenuBuilderIndex] as MenuItem;
+                        MenuItem temp = csi.m_menu;
                         if (temp != null) {
                             temp.Header = csi.m_display.DisplayName;
                         }

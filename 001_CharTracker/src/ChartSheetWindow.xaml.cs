@@ -157,8 +157,8 @@ namespace CharTracker
                 MenuHeaderWindow.Items.Add(selectNewCharSheetItem);
                 if (fromBuilder)
                 {
-                    // Records this entry's position in the Window menu, so UpdateCharSheet can
-                    // rename it later. The position is fixed at the time it is added.
+                    // Records that a builder sheet has a Window menu entry, which UpdateCharSheet
+                    // renames later through the sheet's own m_menu.
                     _windowMenuBuilderIndex = MenuHeaderWindow.Items.Count - 1;
                 }
 
@@ -320,7 +320,7 @@ namespace CharTracker
                     // renamed to match the display.
                     if (_windowMenuBuilderIndex > -1)
                     {
-                        MenuItem mi = this.MenuHeaderWindow.Items[this._windowMenuBuilderIndex] as MenuItem;
+                        MenuItem mi = sheet.m_menu;
                         if (mi != null)
                         {
                             mi.Header = sheet.m_display.DisplayName;
