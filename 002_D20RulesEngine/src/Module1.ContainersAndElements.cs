@@ -94,9 +94,8 @@ internal partial class Module1
 
     /// <summary>
     /// Moves the iterator to its next node and returns the same iterator. It reports an invalid
-    /// parameter if the iterator was not valid before the move. It also reports one if the move
-    /// lands on the value at offset 20 of the container, so stepping onto that end position counts
-    /// as an error.
+    /// parameter if the iterator is not valid, or if it already stands on the end position, the
+    /// head at offset 20 of the container; stepping from the last element onto the end is legal.
     /// </summary>
     internal unsafe static std.df.dg* AdvanceIterator(std.df.dg* self)
     {
@@ -104,11 +103,11 @@ internal partial class Module1
         {
             _invalid_parameter_noinfo();
         }
-        *(int*)((byte*)self + 4) = *(int*)dgt(*(int*)((byte*)self + 4));
         if (*(int*)((byte*)self + 4) == *(int*)((byte*)dae((std._Iterator_base_aux*)self) + 20))
         {
             _invalid_parameter_noinfo();
         }
+        *(int*)((byte*)self + 4) = *(int*)dgt(*(int*)((byte*)self + 4));
         return self;
     }
 
