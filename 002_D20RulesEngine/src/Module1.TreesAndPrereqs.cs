@@ -276,7 +276,7 @@ unsafe internal partial class Module1
         return !IteratorsEqual(self, _Right);
     }
 
-    internal static void AdvanceToNextNode(ConstIterator* self)
+    internal static void RetreatToPreviousNode(ConstIterator* self)
     {
         if (!IteratorIsValid((_Iterator_base_aux*)self))
         {
@@ -295,7 +295,7 @@ unsafe internal partial class Module1
         }
         else if (*NodeIsNilFlag(*NodeLeftSlot(*current)) == 0)
         {
-            *current = MinimumNode(*NodeLeftSlot(*current));
+            *current = MaximumNode(*NodeLeftSlot(*current));
         }
         else
         {
@@ -346,7 +346,7 @@ unsafe internal partial class Module1
         }
     }
 
-    internal static TreeNode* MinimumNode(TreeNode* _Pnode)
+    internal static TreeNode* MaximumNode(TreeNode* _Pnode)
     {
         while (*NodeIsNilFlag(*NodeRightSlot(_Pnode)) == 0)
         {
@@ -355,7 +355,7 @@ unsafe internal partial class Module1
         return _Pnode;
     }
 
-    internal static TreeNode* MaximumNode(TreeNode* _Pnode)
+    internal static TreeNode* MinimumNode(TreeNode* _Pnode)
     {
         while (*NodeIsNilFlag(*NodeLeftSlot(_Pnode)) == 0)
         {
@@ -380,21 +380,21 @@ unsafe internal partial class Module1
         return self;
     }
 
-    internal static void RetreatToPreviousNode(ConstIterator* self)
+    internal static void AdvanceToNextNode(ConstIterator* self)
     {
         if (!IteratorIsValid((_Iterator_base_aux*)self))
         {
             _invalid_parameter_noinfo();
         }
         TreeNode** current = (TreeNode**)((byte*)self + 4);
-        // Stepping back from the head sentinel is rejected.
+        // Stepping on from the head sentinel, the end position, is rejected.
         if (*NodeIsNilFlag(*current) != 0)
         {
             _invalid_parameter_noinfo();
         }
         else if (*NodeIsNilFlag(*NodeRightSlot(*current)) == 0)
         {
-            *current = MaximumNode(*NodeRightSlot(*current));
+            *current = MinimumNode(*NodeRightSlot(*current));
         }
         else
         {
